@@ -1,0 +1,6 @@
+/// <summary>
+/// Adds nothing to SpawnableItem.
+/// </summary>
+public class AssetManagementComponent : SpawnableItem
+{
+};

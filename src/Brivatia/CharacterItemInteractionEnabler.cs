@@ -1,0 +1,44 @@
+using UnityEngine;
+
+namespace brivatia
+{
+	public class CharacterItemInteractionEnabler : CharacterItemInteractionBase
+	{
+		[SerializeField] GameObject[] toToggle;
+		[Header("Enabler")]
+		[SerializeField] bool shortClickOnly = true;
+		const float shortClickTime = 0.5f;
+		bool inUse;
+		float lastInput;
+		public override void OnUpdate(float elapsed)
+		{
+			base.OnUpdate(elapsed);
+			if(inUse == true)
+			{
+				// Lost
+				if(currentClient == null)
+				{
+					inUse = false;
+					// Toggles only if the client let go within half a second of starting; longer
+					// holds toggle nothing, even when shortClickOnly is false.
+					if(Time.time - lastInput <= shortClickTime)
+					{
+						foreach(var item in toToggle)
+						{
+							item.SetActive(!item.activeSelf);
+						}				
+					}
+				}
+			}
+			else
+			{
+				if(currentClient != null)
+				{
+					inUse = true;
+					// Start time of this use.
+					lastInput = Time.time;
+				}
+			}
+		}
+	}
+}

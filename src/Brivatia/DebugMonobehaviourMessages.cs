@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace brivatia
+{
+    /// <summary>
+    /// Empty component.
+    /// </summary>
+    public class DebugMonobehaviourMessages : MonoBehaviour
+    {
+    }
+}

@@ -1,0 +1,12 @@
+namespace Brivatia
+{
+    /// <summary>
+    /// Shape used for drone eyes.
+    /// </summary>
+    public enum DroneEyeShape
+    {
+        Diamond,
+        Square,
+        Triangle
+    }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace brivatia
+{
+    /// <summary>
+    /// Adds nothing to the base platform user.
+    /// </summary>
+    public class GDK_PlatformUser : PlatformUser
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace brivatia
+{
+    /// <summary>
+    /// Adds nothing to the base user manager.
+    /// </summary>
+    public class GDK_PlatformUserManager : PlatformUserManager
+    {
+    }
+}

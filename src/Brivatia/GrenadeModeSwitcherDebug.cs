@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace brivatia {
+
+	public class GrenadeModeSwitcherDebug : MonoBehaviour {
+
+	}
+}

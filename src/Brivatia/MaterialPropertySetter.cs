@@ -1,0 +1,40 @@
+using UnityEngine;
+
+namespace brivatia
+{
+    /// <summary>
+    /// Gives the listed renderers a shared material copy and pushes value to one float property of
+    /// it.
+    /// </summary>
+    public class MaterialPropertySetter : MonoBehaviour
+    {
+        public MeshRenderer[] meshRenderers;
+        public Material originalMaterial;
+        public string propertyName;
+        public float value;
+
+        private Material materialInstance;
+        private float previousValue;
+
+        void OnEnable()
+        {
+            // A fresh copy is made every time the component is enabled.
+            materialInstance = Material.Instantiate(originalMaterial);
+            foreach (var mr in meshRenderers)
+            {
+                mr.sharedMaterial = materialInstance;
+            }
+        }
+
+        void Update()
+        {
+            // The property is written only when value changes, so a value left at 0 is never
+            // written.
+            if (value != previousValue)
+            {
+                materialInstance.SetFloat(propertyName, value);
+            }
+            previousValue = value;
+        }
+    }
+}

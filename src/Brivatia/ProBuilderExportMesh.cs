@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace brivatia
+{
+	[ExecuteInEditMode]
+	public class ProBuilderExportMesh : MonoBehaviour
+	{
+		[HideInInspector]
+		public string refGUID = "";
+	}
+}

@@ -1,0 +1,11 @@
+namespace Brivatia
+{
+    /// <summary>
+    /// Selects how stalker legs decide when to step.
+    /// </summary>
+    public enum StalkerLegMode
+    {
+        Distance,
+        Rhythm
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Brivatia
+{
+    public class StalkerNoseHook : MonoBehaviour
+    {
+       
+    }
+}

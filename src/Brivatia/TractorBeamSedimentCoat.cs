@@ -1,0 +1,27 @@
+using UnityEngine;
+
+namespace brivatia
+{
+	public class TractorBeamSedimentCoat : MonoBehaviour
+	{
+		[SerializeField]
+		private ZoneBase zone = default(ZoneBase);
+
+		[SerializeField]
+		private float attractionForce = 10;
+
+		private void Update()
+		{
+			if (SedimentCoat.isActive &&
+				(zone.IsInside(AppManagerSomerville.singleton.gameSettings.currentPlayerTransform.position))
+				)
+			{
+				// An impulse is added every frame while the player is inside, so the total lift
+				// grows with frame rate.
+				AppManagerSomerville.singleton.gameSettings.currentPlayerEntity.rigidBody.AddForce(Vector3.up * attractionForce, ForceMode.Impulse);
+
+			}
+		}
+	}
+
+}

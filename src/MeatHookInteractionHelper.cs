@@ -1,0 +1,6 @@
+using UnityEngine;
+
+[ExtendedMonoBehaviourSearchAttribute.AScriptShouldLiveHere( "JohnW" )]
+public class MeatHookInteractionHelper : MonoBehaviour
+{
+}
