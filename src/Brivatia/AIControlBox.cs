@@ -95,7 +95,7 @@ namespace brivatia
         
         [HideInInspector]
         [SerializeField]
-        public List<global::EntityAICommand> m_Commands = new List<global::EntityAICommand>();
+        public List<EntityAICommand> m_Commands = new List<EntityAICommand>();
 
 
 

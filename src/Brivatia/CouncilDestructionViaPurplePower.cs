@@ -288,7 +288,7 @@ namespace brivatia
                 return;
             }
 
-            if (AppManagerSomerville.singleton.gameStatus.cameraManager.m_CameraShake == AppManagerSomerville.CameraManager.eCameraShake.On)
+            if (AppManagerSomerville.singleton.gameStatus.cameraManager.m_CameraShake == CameraManager.eCameraShake.None)
             {
                 float gain = cameraShakeGainCurve.Evaluate(totalDamageCaused);
 

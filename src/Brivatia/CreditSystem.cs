@@ -409,7 +409,7 @@ namespace brivatia
 			// Player input is set from whether this component is enabled before the end-game
 			// request.
 			AppManagerSomerville.singleton.gameStatus.currentPlayerStatus.SetActionAllowed( PlayerStatus.ePlayerAction.PlayerInput, this.enabled );
-			AppManagerSomerville.singleton.RequestEndGame(offerSaveRequest: true);
+			AppManagerSomerville.singleton.RequestEndGame(true);
 			yield break;
 		}
 

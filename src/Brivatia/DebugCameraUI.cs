@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using System;
 using System.Linq;
-using static HelperEditorSettings;
+using static brivatia.HelperEditorSettings;
 
 namespace brivatia
 {

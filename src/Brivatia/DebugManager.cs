@@ -1329,7 +1329,7 @@ namespace brivatia
         /// Every later post returns null without logging or showing anything. With
         /// showFirstTimeOnly false, the key is still recorded, and the dialog shows every time.
         /// </summary>
-        public static DebugMessageDialog PostErrorDialog(string title, string body, string ok, bool showFirstTimeOnly = true)
+        public static DebugMessageDialog PostErrorDialog(string title, string body, string ok = "ok", bool showFirstTimeOnly = true)
         {
             if (!singleton)
                 return null;

@@ -818,7 +818,7 @@ namespace brivatia
 			}
 			if (!beamUpTarget)
 			{
-				DebugManager.PostErrorDialog("AI Command Failed", string.Format("No BeamMeUp component for entity {0}", this.owner.name), "ok", true, false);
+				DebugManager.PostErrorDialog("AI Command Failed", string.Format("No BeamMeUp component for entity {0}", this.owner.name), "ok", true);
 			}
 			return false;
 		}
@@ -1596,7 +1596,7 @@ namespace brivatia
 		{
 			if (!this.droneComms)
 			{
-				DebugManager.PostErrorDialog("DroneComms Missing", string.Format("{0} has no DroneComms component", this.owner.name), "ok", true, false);
+				DebugManager.PostErrorDialog("DroneComms Missing", string.Format("{0} has no DroneComms component", this.owner.name), "ok", true);
 				return;
 			}
 			if (enable)

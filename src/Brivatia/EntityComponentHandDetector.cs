@@ -6,7 +6,7 @@ namespace brivatia
 {
     public class EntityComponentHandDetector : EntityComponent
     {
-        [ConditionalHide("handCount", 5,comparer = ConditionalHide.Comparer.SmallerThan)]
+        [ConditionalHide("handCount", 5,comparer = ConditionalHideAttribute.Comparer.SmallerThan)]
         [Tooltip("If the foot count is 4 or less, you can assign a biped skeleton runtime instance to make sure the correct feet transforms are used. Biped Skeleton Runtime Instances can also be used with quadrupeds")]
         public BipedSkeletonRuntimeInstance                 bipedSkeletonRuntimeInstance;
         [Tooltip("Which layers should be used when raycasting for footstep collisions.")]

@@ -149,7 +149,7 @@ namespace brivatia
                     {
                         if (ShapeManager.IsInside("sidle_zone", DetectionPoint(), out zoneShape))
                         {
-                            Brivatia.PathBase currentPath = pathFollower.GetCurrentPath();
+                            PathBase currentPath = pathFollower.GetCurrentPath();
                             // Temporary paths never start a sidle; a missing path does not block
                             // it.
                             if (!currentPath || !currentPath.m_TempPath)

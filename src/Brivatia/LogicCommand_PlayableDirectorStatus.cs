@@ -13,7 +13,7 @@ namespace brivatia
 		public enum ActiveTriggerMode {  StopsPlaying, StartsPlaying }
 
 		public PlayableDirector[] playables;
-		[ConditionalHide("arrayLength", ConditionalHide.Comparer.GreaterThan, 1)]public GroupMode groupTarget;
+		[ConditionalHide("arrayLength", ConditionalHideAttribute.Comparer.GreaterThan, 1)]public GroupMode groupTarget;
 		public ActiveTriggerMode triggerMode;
 
 		private bool Inverse => triggerMode == ActiveTriggerMode.StartsPlaying;

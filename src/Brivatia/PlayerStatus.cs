@@ -96,7 +96,7 @@ namespace brivatia
             {
                 return true;
             }
-            GameObject obj = AppManagerSomerville.Helper_FindEntity(mainPlayersAssetID);
+            EntityBase obj = AppManagerSomerville.Helper_FindEntity(mainPlayersAssetID);
             // Available means no entity with this ID exists yet.
             return (obj == null);
         }

@@ -1749,7 +1749,7 @@ namespace brivatia
         {
             var cameraPerlin = GameplayCameraToShake.GetCinemachineComponent<CinemachineBasicMultiChannelPerlin>();
 
-            if (cameraManager.m_CameraShake == CameraManager.E_CameraShakeBehaviours.StandardCameraShake)
+            if (cameraManager.m_CameraShake == CameraManager.eCameraShake.None)
             {
                 // 0 at speed 1 and 1 at MaxCameraShakeHappensWhenGameplayIsAtSpeed. The Max keeps
                 // a setting of 1 from dividing by zero.

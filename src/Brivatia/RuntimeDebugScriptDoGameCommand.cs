@@ -383,7 +383,7 @@ namespace brivatia
                     DebugManager.singleton.RequestDebugLevelMenu = true;
                     break;
                 case eCommand.ExitCurrentGame:
-                    AppManagerSomerville.singleton.RequestEndGame();
+                    AppManagerSomerville.singleton.RequestEndGame(true);
                     break;
                 case eCommand.ToggleStreamingDebug:
                     if (HelperEditorSettings.UserSettings)

@@ -1,11 +1,5 @@
 using UnityEngine;
 namespace brivatia {
-    public enum LimbChain {
-        LeftArm,
-        RightArm,
-        LeftLeg,
-        RightLeg
-    }
     [System.Serializable]
     public struct DummyAnimation {
         public string name;
