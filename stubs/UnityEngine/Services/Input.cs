@@ -1,0 +1,163 @@
+// Stands in for the Unity engine (UnityEngine.Input, the legacy input manager): keys, buttons, axes and the
+// mouse answer from values the start program feeds in with the Set* methods (not part of Unity's API).
+// The frame loop calls NextFrame() at the start of each frame: a key, button or mouse button that went down
+// (or up) since the previous frame reads GetKeyDown (or ...Up) true for exactly that frame.
+// Unknown axes read 0 (Unity throws for an axis name not in its input settings); there is no joystick.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public static class Input
+    {
+        private static readonly object s_Lock = new object();
+        private static readonly Edges<KeyCode> s_Keys = new Edges<KeyCode>();
+        private static readonly Edges<string> s_Buttons = new Edges<string>();
+        private static readonly Edges<int> s_MouseButtons = new Edges<int>();
+        private static readonly Dictionary<string, float> s_Axes = new Dictionary<string, float>();
+        private static Vector3 s_MousePosition;
+
+        // ---- fed by the start program ----
+
+        public static void SetKey(KeyCode key, bool down)
+        {
+            lock (s_Lock) { s_Keys.Set(key, down); }
+        }
+
+        public static void SetButton(string buttonName, bool down)
+        {
+            lock (s_Lock) { s_Buttons.Set(buttonName, down); }
+        }
+
+        public static void SetAxis(string axisName, float value)
+        {
+            lock (s_Lock) { s_Axes[axisName] = value; }
+        }
+
+        public static void SetMousePosition(Vector3 position)
+        {
+            lock (s_Lock) { s_MousePosition = position; }
+        }
+
+        public static void SetMouseButton(int button, bool down)
+        {
+            lock (s_Lock) { s_MouseButtons.Set(button, down); }
+        }
+
+        /// <summary>Called by the frame loop at the start of each frame.</summary>
+        internal static void NextFrame()
+        {
+            lock (s_Lock)
+            {
+                s_Keys.NextFrame();
+                s_Buttons.NextFrame();
+                s_MouseButtons.NextFrame();
+            }
+        }
+
+        // ---- Unity's API ----
+
+        public static bool GetKey(KeyCode key)
+        {
+            lock (s_Lock) { return s_Keys.IsHeld(key); }
+        }
+
+        public static bool GetKeyDown(KeyCode key)
+        {
+            lock (s_Lock) { return s_Keys.WentDown(key); }
+        }
+
+        public static bool GetButton(string buttonName)
+        {
+            lock (s_Lock) { return buttonName != null && s_Buttons.IsHeld(buttonName); }
+        }
+
+        public static bool GetButtonDown(string buttonName)
+        {
+            lock (s_Lock) { return buttonName != null && s_Buttons.WentDown(buttonName); }
+        }
+
+        public static float GetAxis(string axisName)
+        {
+            lock (s_Lock)
+            {
+                float value;
+                return axisName != null && s_Axes.TryGetValue(axisName, out value) ? value : 0f;
+            }
+        }
+
+        public static bool GetMouseButton(int button)
+        {
+            lock (s_Lock) { return s_MouseButtons.IsHeld(button); }
+        }
+
+        public static bool GetMouseButtonDown(int button)
+        {
+            lock (s_Lock) { return s_MouseButtons.WentDown(button); }
+        }
+
+        public static bool GetMouseButtonUp(int button)
+        {
+            lock (s_Lock) { return s_MouseButtons.WentUp(button); }
+        }
+
+        public static Vector3 mousePosition
+        {
+            get { lock (s_Lock) { return s_MousePosition; } }
+        }
+
+        public static string[] GetJoystickNames()
+        {
+            return new string[0];
+        }
+
+        /// <summary>Held state of a set of keys, and which of them went down or up since the previous frame.</summary>
+        private sealed class Edges<TKey>
+        {
+            private readonly HashSet<TKey> m_Held = new HashSet<TKey>();
+            private readonly HashSet<TKey> m_PendingDown = new HashSet<TKey>();
+            private readonly HashSet<TKey> m_PendingUp = new HashSet<TKey>();
+            private readonly HashSet<TKey> m_DownThisFrame = new HashSet<TKey>();
+            private readonly HashSet<TKey> m_UpThisFrame = new HashSet<TKey>();
+
+            public void Set(TKey key, bool down)
+            {
+                if (down)
+                {
+                    if (m_Held.Add(key))
+                    {
+                        m_PendingDown.Add(key);
+                    }
+                }
+                else if (m_Held.Remove(key))
+                {
+                    m_PendingUp.Add(key);
+                }
+            }
+
+            public void NextFrame()
+            {
+                m_DownThisFrame.Clear();
+                m_DownThisFrame.UnionWith(m_PendingDown);
+                m_PendingDown.Clear();
+                m_UpThisFrame.Clear();
+                m_UpThisFrame.UnionWith(m_PendingUp);
+                m_PendingUp.Clear();
+            }
+
+            public bool IsHeld(TKey key)
+            {
+                return m_Held.Contains(key);
+            }
+
+            public bool WentDown(TKey key)
+            {
+                return m_DownThisFrame.Contains(key);
+            }
+
+            public bool WentUp(TKey key)
+            {
+                return m_UpThisFrame.Contains(key);
+            }
+        }
+    }
+}
