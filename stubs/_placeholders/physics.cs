@@ -3,20 +3,6 @@ using System;
 
 namespace UnityEngine
 {
-    public struct Ray
-    {
-        public Vector3 origin;
-        public Vector3 direction;
-        public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; this.direction = direction; }
-    }
-
-    public struct Color32
-    {
-        public byte r, g, b, a;
-        public Color32(byte r, byte g, byte b, byte a) { this.r = r; this.g = g; this.b = b; this.a = a; }
-        public static implicit operator Color32(Color c) { return new Color32((byte)(c.r * 255), (byte)(c.g * 255), (byte)(c.b * 255), (byte)(c.a * 255)); }
-    }
-
     public class Mesh : Object
     {
         public Bounds bounds { get; set; }
