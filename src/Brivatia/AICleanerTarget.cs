@@ -23,7 +23,7 @@ namespace brivatia
         public SedimentPuddle liquidSedimentPuddle;       
         [Min(0f)]
         public float liquidSedimentRange = 0.5f;
-        public Brivatia.SedimentChunk solidSedimentChunk;
+        public brivatia.SedimentChunk solidSedimentChunk;
         private List<(Vector3 position,bool cachedAccessability)> solidSedimentChunkSplinePositions;
         private bool specialDataHasBeenInitialised;
         private SplineBase lookTargetSpline;

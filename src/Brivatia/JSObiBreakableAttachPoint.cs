@@ -56,10 +56,10 @@ namespace brivatia
                 abort = true;
             }
 
-            Brivatia.SedimentChunk.QueryResult sedimentChunkQueryResult = default;
+            brivatia.SedimentChunk.QueryResult sedimentChunkQueryResult = default;
             // While the query volume still reports more filled nodes than the release threshold,
             // the sediment holds the node and breaking is blocked.
-            if (!abort && NodeDetails.queryVolume && NodeDetails.queryVolume.TryGetAsyncQueryResult(ref sedimentChunkQueryResult) && sedimentChunkQueryResult.nodesWithAnyFillProportion > NodeDetails.sedimentReleaseThreshold)
+            if (!abort && NodeDetails.queryVolume && NodeDetails.queryVolume.TryGetAsyncQueryResult(out sedimentChunkQueryResult) && sedimentChunkQueryResult.nodesWithAnyFillProportion > NodeDetails.sedimentReleaseThreshold)
             {
                 abort = true;
             }

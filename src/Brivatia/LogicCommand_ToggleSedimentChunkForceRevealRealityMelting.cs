@@ -7,7 +7,7 @@ namespace brivatia {
 	/// </summary>
 	public class LogicCommand_ToggleSedimentChunkForceRevealRealityMelting : LogicCommand_Action {
 		public bool forceRevealRealityMelting = true;
-		public Brivatia.SedimentChunk[] sedimentChunks;
+		public brivatia.SedimentChunk[] sedimentChunks;
 
 		public override bool DoneExecuting() {
 			// A null array completes without action; an empty one does nothing.

@@ -7,7 +7,7 @@ namespace brivatia
     /// Like LightReceiver, but red light toggles a solid flag instead of raising saturation. While
     /// solid, blue light first only unsets the flag.
     /// </summary>
-    public class SedimentChunk : MonoBehaviour, IHave01Control
+    public partial class SedimentChunk : SedimentNodeSimulation, IHave01Control
     {
         [Space]
         [SerializeField] Collider[] lightReceptionColliders = null;
