@@ -1,0 +1,398 @@
+// Stands in for the Unity engine (UnityEngine.Animator, AnimatorUpdateMode, AnimatorCullingMode): parameters, layer
+// weights, the state last played per layer and the IK goals are kept and read back; no state machine, blending or
+// pose solving runs. A played state's normalized time advances by the frame time while the animator is enabled.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum AnimatorUpdateMode
+    {
+        Normal = 0,
+        AnimatePhysics = 1,
+        Fixed = 1,
+        UnscaledTime = 2
+    }
+
+    public enum AnimatorCullingMode
+    {
+        AlwaysAnimate = 0,
+        CullUpdateTransforms = 1,
+        CullCompletely = 2
+    }
+
+    public class Animator : Behaviour
+    {
+        sealed class LayerState
+        {
+            public string name;
+            public float weight;
+            public bool hasState;
+            public int fullPath;
+            public int shortName;
+            public float normalizedTime;
+            public bool inTransition;
+            public int nextFullPath;
+            public int nextShortName;
+            public float nextNormalizedTime;
+            public float transitionDuration;
+            public float transitionTime;
+        }
+
+        sealed class Goal
+        {
+            public Vector3 position;
+            public Quaternion rotation = Quaternion.identity;
+            public float positionWeight;
+            public float rotationWeight;
+        }
+
+        readonly AnimatorParameters m_Parameters = new AnimatorParameters();
+        readonly List<LayerState> m_Layers = new List<LayerState> { new LayerState { name = "Base Layer", weight = 1f } };
+        readonly Dictionary<AvatarIKGoal, Goal> m_Goals = new Dictionary<AvatarIKGoal, Goal>();
+
+        public Animator()
+        {
+            enabled = true;
+            speed = 1f;
+        }
+
+        public static int StringToHash(string name)
+        {
+            return AnimatorHash.Crc32(name);
+        }
+
+        // Parameters.
+        public AnimatorControllerParameter[] parameters { get { return m_Parameters.GetAll(); } }
+        public int parameterCount { get { return m_Parameters.Count; } }
+        public AnimatorControllerParameter GetParameter(int index) { return m_Parameters.GetInfo(index); }
+
+        public float GetFloat(string name) { return m_Parameters.GetFloat(StringToHash(name)); }
+        public float GetFloat(int id) { return m_Parameters.GetFloat(id); }
+        public void SetFloat(string name, float value) { m_Parameters.SetFloat(StringToHash(name), value); }
+        public void SetFloat(int id, float value) { m_Parameters.SetFloat(id, value); }
+        public void SetFloat(string name, float value, float dampTime, float deltaTime) { m_Parameters.SetFloatDamped(StringToHash(name), value, dampTime, deltaTime); }
+        public void SetFloat(int id, float value, float dampTime, float deltaTime) { m_Parameters.SetFloatDamped(id, value, dampTime, deltaTime); }
+        public bool GetBool(string name) { return m_Parameters.GetBool(StringToHash(name)); }
+        public bool GetBool(int id) { return m_Parameters.GetBool(id); }
+        public void SetBool(string name, bool value) { m_Parameters.SetBool(StringToHash(name), value, AnimatorControllerParameterType.Bool); }
+        public void SetBool(int id, bool value) { m_Parameters.SetBool(id, value, AnimatorControllerParameterType.Bool); }
+        public int GetInteger(string name) { return m_Parameters.GetInt(StringToHash(name)); }
+        public int GetInteger(int id) { return m_Parameters.GetInt(id); }
+        public void SetInteger(string name, int value) { m_Parameters.SetInt(StringToHash(name), value); }
+        public void SetInteger(int id, int value) { m_Parameters.SetInt(id, value); }
+        public void SetTrigger(string name) { m_Parameters.SetBool(StringToHash(name), true, AnimatorControllerParameterType.Trigger); }
+        public void SetTrigger(int id) { m_Parameters.SetBool(id, true, AnimatorControllerParameterType.Trigger); }
+        public void ResetTrigger(string name) { m_Parameters.SetBool(StringToHash(name), false, AnimatorControllerParameterType.Trigger); }
+        public void ResetTrigger(int id) { m_Parameters.SetBool(id, false, AnimatorControllerParameterType.Trigger); }
+
+        // Layers: only the base layer exists unless a controller declares more.
+        public int layerCount { get { return m_Layers.Count; } }
+
+        public string GetLayerName(int layerIndex)
+        {
+            return layerIndex >= 0 && layerIndex < m_Layers.Count ? m_Layers[layerIndex].name : null;
+        }
+
+        public int GetLayerIndex(string layerName)
+        {
+            for (int i = 0; i < m_Layers.Count; i++)
+            {
+                if (m_Layers[i].name == layerName)
+                {
+                    return i;
+                }
+            }
+            return -1;
+        }
+
+        public float GetLayerWeight(int layerIndex)
+        {
+            return layerIndex >= 0 && layerIndex < m_Layers.Count ? m_Layers[layerIndex].weight : 0f;
+        }
+
+        public void SetLayerWeight(int layerIndex, float weight)
+        {
+            // The base layer always has full weight.
+            if (layerIndex > 0 && layerIndex < m_Layers.Count)
+            {
+                m_Layers[layerIndex].weight = weight;
+            }
+        }
+
+        // Settings.
+        public float speed { get; set; }
+        public bool applyRootMotion { get; set; }
+        public AnimatorUpdateMode updateMode { get; set; }
+        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
+        public Avatar avatar { get; set; }
+
+        // Root motion: no motion is produced.
+        public Vector3 deltaPosition { get { return Vector3.zero; } }
+        public Quaternion deltaRotation { get { return Quaternion.identity; } }
+        public Vector3 velocity { get { return Vector3.zero; } }
+        public Vector3 rootPosition { get; set; }
+
+        // States.
+        LayerState Layer(int layer)
+        {
+            if (layer < 0)
+            {
+                layer = 0;
+            }
+            return layer < m_Layers.Count ? m_Layers[layer] : null;
+        }
+
+        void NameHashes(LayerState l, string stateName, out int fullPath, out int shortName)
+        {
+            int dot = stateName.LastIndexOf('.');
+            if (dot >= 0)
+            {
+                fullPath = StringToHash(stateName);
+                shortName = StringToHash(stateName.Substring(dot + 1));
+            }
+            else
+            {
+                shortName = StringToHash(stateName);
+                fullPath = StringToHash(l.name + "." + stateName);
+            }
+        }
+
+        void PlayState(int fullPath, int shortName, int layer, float normalizedTime)
+        {
+            LayerState l = Layer(layer);
+            if (l == null)
+            {
+                return;
+            }
+            l.hasState = true;
+            l.fullPath = fullPath;
+            l.shortName = shortName;
+            l.normalizedTime = float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime;
+            l.inTransition = false;
+        }
+
+        void FadeState(int fullPath, int shortName, float seconds, int layer, float normalizedTimeOffset)
+        {
+            LayerState l = Layer(layer);
+            if (l == null)
+            {
+                return;
+            }
+            if (!l.hasState || seconds <= 0f)
+            {
+                PlayState(fullPath, shortName, layer, normalizedTimeOffset);
+                return;
+            }
+            l.inTransition = true;
+            l.nextFullPath = fullPath;
+            l.nextShortName = shortName;
+            l.nextNormalizedTime = float.IsNegativeInfinity(normalizedTimeOffset) ? 0f : normalizedTimeOffset;
+            l.transitionDuration = seconds;
+            l.transitionTime = 0f;
+        }
+
+        public void Play(string stateName)
+        {
+            Play(stateName, -1, float.NegativeInfinity);
+        }
+
+        public void Play(string stateName, int layer)
+        {
+            Play(stateName, layer, float.NegativeInfinity);
+        }
+
+        public void Play(string stateName, int layer, float normalizedTime)
+        {
+            LayerState l = Layer(layer);
+            if (l == null || stateName == null)
+            {
+                return;
+            }
+            int fullPath, shortName;
+            NameHashes(l, stateName, out fullPath, out shortName);
+            PlayState(fullPath, shortName, layer, normalizedTime);
+        }
+
+        public void Play(int stateNameHash)
+        {
+            PlayState(stateNameHash, stateNameHash, -1, float.NegativeInfinity);
+        }
+
+        public void Play(int stateNameHash, int layer)
+        {
+            PlayState(stateNameHash, stateNameHash, layer, float.NegativeInfinity);
+        }
+
+        public void Play(int stateNameHash, int layer, float normalizedTime)
+        {
+            PlayState(stateNameHash, stateNameHash, layer, normalizedTime);
+        }
+
+        public void CrossFade(string stateName, float normalizedTransitionDuration)
+        {
+            CrossFade(stateName, normalizedTransitionDuration, -1, float.NegativeInfinity);
+        }
+
+        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer)
+        {
+            CrossFade(stateName, normalizedTransitionDuration, layer, float.NegativeInfinity);
+        }
+
+        // Every state has a length of one second, so a normalized duration is also a duration in seconds.
+        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer, float normalizedTimeOffset)
+        {
+            LayerState l = Layer(layer);
+            if (l == null || stateName == null)
+            {
+                return;
+            }
+            int fullPath, shortName;
+            NameHashes(l, stateName, out fullPath, out shortName);
+            FadeState(fullPath, shortName, normalizedTransitionDuration, layer, normalizedTimeOffset);
+        }
+
+        public void CrossFade(int stateHashName, float normalizedTransitionDuration)
+        {
+            FadeState(stateHashName, stateHashName, normalizedTransitionDuration, -1, float.NegativeInfinity);
+        }
+
+        public void CrossFade(int stateHashName, float normalizedTransitionDuration, int layer)
+        {
+            FadeState(stateHashName, stateHashName, normalizedTransitionDuration, layer, float.NegativeInfinity);
+        }
+
+        public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration)
+        {
+            CrossFade(stateName, fixedTransitionDuration, -1, float.NegativeInfinity);
+        }
+
+        public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration, int layer)
+        {
+            CrossFade(stateName, fixedTransitionDuration, layer, float.NegativeInfinity);
+        }
+
+        public void CrossFadeInFixedTime(int stateHashName, float fixedTransitionDuration)
+        {
+            FadeState(stateHashName, stateHashName, fixedTransitionDuration, -1, float.NegativeInfinity);
+        }
+
+        public void CrossFadeInFixedTime(int stateHashName, float fixedTransitionDuration, int layer)
+        {
+            FadeState(stateHashName, stateHashName, fixedTransitionDuration, layer, float.NegativeInfinity);
+        }
+
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
+        {
+            var info = new AnimatorStateInfo();
+            LayerState l = Layer(layerIndex);
+            if (l != null && l.hasState)
+            {
+                info.m_FullPath = l.fullPath;
+                info.m_Name = l.shortName;
+                info.m_NormalizedTime = l.normalizedTime;
+                info.m_Speed = 1f;
+            }
+            return info;
+        }
+
+        public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex)
+        {
+            var info = new AnimatorStateInfo();
+            LayerState l = Layer(layerIndex);
+            if (l != null && l.inTransition)
+            {
+                info.m_FullPath = l.nextFullPath;
+                info.m_Name = l.nextShortName;
+                info.m_NormalizedTime = l.nextNormalizedTime;
+                info.m_Speed = 1f;
+            }
+            return info;
+        }
+
+        public bool IsInTransition(int layerIndex)
+        {
+            LayerState l = Layer(layerIndex);
+            return l != null && l.inTransition;
+        }
+
+        public AnimatorTransitionInfo GetAnimatorTransitionInfo(int layerIndex)
+        {
+            var info = new AnimatorTransitionInfo();
+            LayerState l = Layer(layerIndex);
+            if (l != null && l.inTransition)
+            {
+                info.m_FullPath = l.nextFullPath;
+                info.m_Duration = l.transitionDuration;
+                info.m_NormalizedTime = l.transitionDuration > 0f ? l.transitionTime / l.transitionDuration : 1f;
+            }
+            return info;
+        }
+
+        // Advances the played states by deltaTime seconds (times speed) and completes transitions.
+        public void Update(float deltaTime)
+        {
+            float dt = deltaTime * speed;
+            for (int i = 0; i < m_Layers.Count; i++)
+            {
+                LayerState l = m_Layers[i];
+                if (!l.hasState)
+                {
+                    continue;
+                }
+                l.normalizedTime += dt;
+                if (l.inTransition)
+                {
+                    l.nextNormalizedTime += dt;
+                    l.transitionTime += System.Math.Abs(dt);
+                    if (l.transitionTime >= l.transitionDuration)
+                    {
+                        l.inTransition = false;
+                        l.fullPath = l.nextFullPath;
+                        l.shortName = l.nextShortName;
+                        l.normalizedTime = l.nextNormalizedTime;
+                    }
+                }
+            }
+        }
+
+        // Called each frame by the player loop.
+        void Update()
+        {
+            if (updateMode == AnimatorUpdateMode.Normal)
+            {
+                Update(Time.deltaTime);
+            }
+            else if (updateMode == AnimatorUpdateMode.UnscaledTime)
+            {
+                Update(Time.unscaledDeltaTime);
+            }
+        }
+
+        // Called each physics step by the player loop.
+        void FixedUpdate()
+        {
+            if (updateMode == AnimatorUpdateMode.AnimatePhysics)
+            {
+                Update(Time.fixedDeltaTime);
+            }
+        }
+
+        // Inverse kinematics goals: stored and read back.
+        Goal IKGoal(AvatarIKGoal goal)
+        {
+            Goal g;
+            if (!m_Goals.TryGetValue(goal, out g))
+            {
+                g = new Goal();
+                m_Goals[goal] = g;
+            }
+            return g;
+        }
+
+        public void SetIKPosition(AvatarIKGoal goal, Vector3 goalPosition) { IKGoal(goal).position = goalPosition; }
+        public void SetIKRotation(AvatarIKGoal goal, Quaternion goalRotation) { IKGoal(goal).rotation = goalRotation; }
+        public void SetIKPositionWeight(AvatarIKGoal goal, float value) { IKGoal(goal).positionWeight = value; }
+        public void SetIKRotationWeight(AvatarIKGoal goal, float value) { IKGoal(goal).rotationWeight = value; }
+        public float GetIKPositionWeight(AvatarIKGoal goal) { return IKGoal(goal).positionWeight; }
+    }
+}
