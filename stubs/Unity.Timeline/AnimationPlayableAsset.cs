@@ -7,25 +7,21 @@ namespace UnityEngine.Timeline
 {
     public class AnimationPlayableAsset : PlayableAsset
     {
+        internal AnimationClip m_Clip;
+
         public AnimationPlayableAsset()
         {
             rotation = Quaternion.identity;
             removeStartOffset = true;
         }
 
-        public AnimationClip clip { get; set; }
         public Vector3 position { get; set; }
         public Quaternion rotation { get; set; }
         public bool removeStartOffset { get; set; }
 
-        public override double duration
-        {
-            get { return clip == null || clip.length <= 0f ? PlayableBinding.DefaultDuration : clip.length; }
-        }
-
         public override Playable CreatePlayable(PlayableGraph graph, GameObject owner)
         {
-            return AnimationClipPlayable.Create(graph, clip);
+            return new Playable(AnimationClipPlayable.Create(graph, m_Clip).GetHandle());
         }
     }
 }

@@ -9,12 +9,14 @@ namespace UnityEngine.Timeline
 {
     public interface IMarker
     {
-        double time { get; set; }
+        double time { get; }
     }
 
     public abstract class Marker : ScriptableObject, IMarker
     {
-        public double time { get; set; }
+        internal double m_Time;
+
+        double IMarker.time { get { return m_Time; } }
     }
 
     public class SignalAsset : ScriptableObject
@@ -23,11 +25,13 @@ namespace UnityEngine.Timeline
 
     public class SignalEmitter : Marker, INotification
     {
-        public SignalAsset asset { get; set; }
+        internal SignalAsset m_Asset;
+
+        public SignalAsset asset { get { return m_Asset; } }
 
         public PropertyName id
         {
-            get { return new PropertyName(asset == null ? null : asset.name); }
+            get { return new PropertyName(m_Asset == null ? null : m_Asset.name); }
         }
     }
 

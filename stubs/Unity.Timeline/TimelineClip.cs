@@ -10,12 +10,7 @@ namespace UnityEngine.Timeline
     {
         None = 0,
         Looping = 1,
-        Extrapolation = 2,
-        ClipIn = 4,
-        SpeedMultiplier = 8,
-        Blending = 16,
-        AutoScale = 40,
-        All = -1
+        Blending = 16
     }
 
     public interface ITimelineClipAsset
@@ -36,7 +31,7 @@ namespace UnityEngine.Timeline
         {
             get
             {
-                IPlayableAsset playableAsset = asset as IPlayableAsset;
+                PlayableAsset playableAsset = asset as PlayableAsset;
                 double d = playableAsset == null ? double.MaxValue : playableAsset.duration;
                 return double.IsInfinity(d) || double.IsNaN(d) ? double.MaxValue : d;
             }

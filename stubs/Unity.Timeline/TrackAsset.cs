@@ -68,7 +68,7 @@ namespace UnityEngine.Timeline
             }
         }
 
-        public double end
+        internal double end
         {
             get
             {
@@ -95,16 +95,7 @@ namespace UnityEngine.Timeline
 
         public override IEnumerable<PlayableBinding> outputs
         {
-            get
-            {
-                System.Type bindingType = null;
-                object[] attributes = GetType().GetCustomAttributes(typeof(TrackBindingTypeAttribute), true);
-                if (attributes.Length > 0)
-                {
-                    bindingType = ((TrackBindingTypeAttribute)attributes[0]).type;
-                }
-                return new[] { new PlayableBinding(name, this, bindingType) };
-            }
+            get { return new[] { new PlayableBinding(name, this) }; }
         }
 
         // A track builds no playable of its own; the timeline builds its mixer.
@@ -123,13 +114,10 @@ namespace UnityEngine.Timeline
         }
     }
 
-    [TrackClipType(typeof(AnimationPlayableAsset))]
-    [TrackBindingType(typeof(Animator))]
     public class AnimationTrack : TrackAsset
     {
     }
 
-    [TrackBindingType(typeof(SignalReceiver))]
     public class SignalTrack : TrackAsset
     {
     }

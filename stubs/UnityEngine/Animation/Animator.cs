@@ -1,4 +1,4 @@
-// Stands in for the Unity engine (UnityEngine.Animator, AnimatorUpdateMode, AnimatorCullingMode): parameters, layer
+// Stands in for the Unity engine (UnityEngine.Animator, AnimatorUpdateMode): parameters, layer
 // weights, the state last played per layer and the IK goals are kept and read back; no state machine, blending or
 // pose solving runs. A played state's normalized time advances by the frame time while the animator is enabled.
 using System.Collections.Generic;
@@ -8,16 +8,8 @@ namespace UnityEngine
     public enum AnimatorUpdateMode
     {
         Normal = 0,
-        AnimatePhysics = 1,
         Fixed = 1,
         UnscaledTime = 2
-    }
-
-    public enum AnimatorCullingMode
-    {
-        AlwaysAnimate = 0,
-        CullUpdateTransforms = 1,
-        CullCompletely = 2
     }
 
     public class Animator : Behaviour
@@ -70,8 +62,6 @@ namespace UnityEngine
         public float GetFloat(int id) { return m_Parameters.GetFloat(id); }
         public void SetFloat(string name, float value) { m_Parameters.SetFloat(StringToHash(name), value); }
         public void SetFloat(int id, float value) { m_Parameters.SetFloat(id, value); }
-        public void SetFloat(string name, float value, float dampTime, float deltaTime) { m_Parameters.SetFloatDamped(StringToHash(name), value, dampTime, deltaTime); }
-        public void SetFloat(int id, float value, float dampTime, float deltaTime) { m_Parameters.SetFloatDamped(id, value, dampTime, deltaTime); }
         public bool GetBool(string name) { return m_Parameters.GetBool(StringToHash(name)); }
         public bool GetBool(int id) { return m_Parameters.GetBool(id); }
         public void SetBool(string name, bool value) { m_Parameters.SetBool(StringToHash(name), value, AnimatorControllerParameterType.Bool); }
@@ -213,33 +203,13 @@ namespace UnityEngine
             PlayState(fullPath, shortName, layer, normalizedTime);
         }
 
-        public void Play(int stateNameHash)
+        public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration, int layer)
         {
-            PlayState(stateNameHash, stateNameHash, -1, float.NegativeInfinity);
+            CrossFadeInFixedTime(stateName, fixedTransitionDuration, layer, float.NegativeInfinity);
         }
 
-        public void Play(int stateNameHash, int layer)
-        {
-            PlayState(stateNameHash, stateNameHash, layer, float.NegativeInfinity);
-        }
-
-        public void Play(int stateNameHash, int layer, float normalizedTime)
-        {
-            PlayState(stateNameHash, stateNameHash, layer, normalizedTime);
-        }
-
-        public void CrossFade(string stateName, float normalizedTransitionDuration)
-        {
-            CrossFade(stateName, normalizedTransitionDuration, -1, float.NegativeInfinity);
-        }
-
-        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer)
-        {
-            CrossFade(stateName, normalizedTransitionDuration, layer, float.NegativeInfinity);
-        }
-
-        // Every state has a length of one second, so a normalized duration is also a duration in seconds.
-        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer, float normalizedTimeOffset)
+        // Every state lasts one second, so the time offset is also a normalized time.
+        public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration, int layer, float fixedTimeOffset)
         {
             LayerState l = Layer(layer);
             if (l == null || stateName == null)
@@ -248,37 +218,7 @@ namespace UnityEngine
             }
             int fullPath, shortName;
             NameHashes(l, stateName, out fullPath, out shortName);
-            FadeState(fullPath, shortName, normalizedTransitionDuration, layer, normalizedTimeOffset);
-        }
-
-        public void CrossFade(int stateHashName, float normalizedTransitionDuration)
-        {
-            FadeState(stateHashName, stateHashName, normalizedTransitionDuration, -1, float.NegativeInfinity);
-        }
-
-        public void CrossFade(int stateHashName, float normalizedTransitionDuration, int layer)
-        {
-            FadeState(stateHashName, stateHashName, normalizedTransitionDuration, layer, float.NegativeInfinity);
-        }
-
-        public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration)
-        {
-            CrossFade(stateName, fixedTransitionDuration, -1, float.NegativeInfinity);
-        }
-
-        public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration, int layer)
-        {
-            CrossFade(stateName, fixedTransitionDuration, layer, float.NegativeInfinity);
-        }
-
-        public void CrossFadeInFixedTime(int stateHashName, float fixedTransitionDuration)
-        {
-            FadeState(stateHashName, stateHashName, fixedTransitionDuration, -1, float.NegativeInfinity);
-        }
-
-        public void CrossFadeInFixedTime(int stateHashName, float fixedTransitionDuration, int layer)
-        {
-            FadeState(stateHashName, stateHashName, fixedTransitionDuration, layer, float.NegativeInfinity);
+            FadeState(fullPath, shortName, fixedTransitionDuration, layer, fixedTimeOffset);
         }
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
@@ -290,7 +230,6 @@ namespace UnityEngine
                 info.m_FullPath = l.fullPath;
                 info.m_Name = l.shortName;
                 info.m_NormalizedTime = l.normalizedTime;
-                info.m_Speed = 1f;
             }
             return info;
         }
@@ -304,7 +243,6 @@ namespace UnityEngine
                 info.m_FullPath = l.nextFullPath;
                 info.m_Name = l.nextShortName;
                 info.m_NormalizedTime = l.nextNormalizedTime;
-                info.m_Speed = 1f;
             }
             return info;
         }
@@ -321,8 +259,6 @@ namespace UnityEngine
             LayerState l = Layer(layerIndex);
             if (l != null && l.inTransition)
             {
-                info.m_FullPath = l.nextFullPath;
-                info.m_Duration = l.transitionDuration;
                 info.m_NormalizedTime = l.transitionDuration > 0f ? l.transitionTime / l.transitionDuration : 1f;
             }
             return info;
@@ -355,6 +291,11 @@ namespace UnityEngine
             }
         }
 
+        // No recording is ever played back, so there is no playback mode to leave.
+        public void StopPlayback()
+        {
+        }
+
         // Called each frame by the player loop.
         void Update()
         {
@@ -371,7 +312,7 @@ namespace UnityEngine
         // Called each physics step by the player loop.
         void FixedUpdate()
         {
-            if (updateMode == AnimatorUpdateMode.AnimatePhysics)
+            if (updateMode == AnimatorUpdateMode.Fixed)
             {
                 Update(Time.fixedDeltaTime);
             }
@@ -393,6 +334,5 @@ namespace UnityEngine
         public void SetIKRotation(AvatarIKGoal goal, Quaternion goalRotation) { IKGoal(goal).rotation = goalRotation; }
         public void SetIKPositionWeight(AvatarIKGoal goal, float value) { IKGoal(goal).positionWeight = value; }
         public void SetIKRotationWeight(AvatarIKGoal goal, float value) { IKGoal(goal).rotationWeight = value; }
-        public float GetIKPositionWeight(AvatarIKGoal goal) { return IKGoal(goal).positionWeight; }
     }
 }

@@ -1,6 +1,5 @@
 // Stands in for the Unity engine: the parameter store shared by Animator and AnimatorControllerPlayable. Parameters
 // are kept by name hash, in the order they were first set; a trigger stays set until it is reset.
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -104,19 +103,6 @@ namespace UnityEngine
             e.floatValue = value;
             e.intValue = (int)value;
             e.boolValue = value != 0f;
-        }
-
-        // Moves toward the value with an exponential fall-off of time constant dampTime.
-        internal void SetFloatDamped(int hash, float value, float dampTime, float deltaTime)
-        {
-            if (dampTime <= 0f)
-            {
-                SetFloat(hash, value);
-                return;
-            }
-            float current = GetFloat(hash);
-            float t = 1f - (float)Math.Exp(-Math.Max(0f, deltaTime) / dampTime);
-            SetFloat(hash, current + (value - current) * t);
         }
 
         internal void SetInt(int hash, int value)

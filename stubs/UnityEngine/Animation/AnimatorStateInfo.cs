@@ -1,5 +1,4 @@
-// Stands in for the Unity engine (UnityEngine.AnimatorStateInfo, AnimatorTransitionInfo, AnimatorClipInfo): the
-// answers the Animator stand-in gives about the state it remembers; no state machine runs.
+// Stands in for the Unity engine (UnityEngine.AnimatorStateInfo, AnimatorTransitionInfo): the answers the Animator stand-in gives about the state it remembers; no state machine runs.
 namespace UnityEngine
 {
     public struct AnimatorStateInfo
@@ -7,16 +6,11 @@ namespace UnityEngine
         internal int m_FullPath;
         internal int m_Name;
         internal float m_NormalizedTime;
-        internal float m_Speed;
-        internal bool m_Loop;
 
         public int fullPathHash { get { return m_FullPath; } }
         public int shortNameHash { get { return m_Name; } }
-        public int nameHash { get { return m_FullPath; } }
         public float normalizedTime { get { return m_NormalizedTime; } }
         public float length { get { return 1f; } }
-        public float speed { get { return m_Speed; } }
-        public bool loop { get { return m_Loop; } }
         public int tagHash { get { return 0; } }
 
         public bool IsName(string name)
@@ -34,21 +28,8 @@ namespace UnityEngine
 
     public struct AnimatorTransitionInfo
     {
-        internal int m_FullPath;
         internal float m_NormalizedTime;
-        internal float m_Duration;
 
-        public int fullPathHash { get { return m_FullPath; } }
         public float normalizedTime { get { return m_NormalizedTime; } }
-        public float duration { get { return m_Duration; } }
-    }
-
-    public struct AnimatorClipInfo
-    {
-        internal AnimationClip m_Clip;
-        internal float m_Weight;
-
-        public AnimationClip clip { get { return m_Clip; } }
-        public float weight { get { return m_Weight; } }
     }
 }

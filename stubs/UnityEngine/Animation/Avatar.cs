@@ -1,5 +1,5 @@
-// Stands in for the Unity engine (UnityEngine.Avatar, AvatarIKGoal, HumanBodyBones): an avatar with no humanoid
-// mapping, and the enums that name IK goals and bones.
+// Stands in for the Unity engine (UnityEngine.Avatar, AvatarIKGoal): an avatar with no humanoid mapping, and the
+// goals of inverse kinematics.
 namespace UnityEngine
 {
     public class Avatar : Object

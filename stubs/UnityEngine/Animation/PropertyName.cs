@@ -28,14 +28,6 @@ namespace UnityEngine
             return m_Id;
         }
 
-        public override string ToString()
-        {
-            return AnimatorHash.NameOf(m_Id);
-        }
-
-        public static bool operator ==(PropertyName lhs, PropertyName rhs) { return lhs.m_Id == rhs.m_Id; }
-        public static bool operator !=(PropertyName lhs, PropertyName rhs) { return lhs.m_Id != rhs.m_Id; }
-
         public static implicit operator PropertyName(string name)
         {
             return new PropertyName(name);

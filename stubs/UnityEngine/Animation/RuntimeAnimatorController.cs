@@ -16,23 +16,9 @@ namespace UnityEngine
         readonly Dictionary<AnimationClip, AnimationClip> m_Overrides = new Dictionary<AnimationClip, AnimationClip>();
         RuntimeAnimatorController m_Controller;
 
-        public AnimatorOverrideController()
-        {
-        }
-
         public AnimatorOverrideController(RuntimeAnimatorController controller)
         {
-            runtimeAnimatorController = controller;
-        }
-
-        public RuntimeAnimatorController runtimeAnimatorController
-        {
-            get { return m_Controller; }
-            set
-            {
-                m_Controller = value;
-                m_Overrides.Clear();
-            }
+            m_Controller = controller;
         }
 
         // The clips of the overridden controller, each replaced by its override when one is set.
@@ -57,6 +43,36 @@ namespace UnityEngine
             }
         }
 
+        // Each clip of the overridden controller with its override, or null where none is set.
+        public void GetOverrides(List<KeyValuePair<AnimationClip, AnimationClip>> overrides)
+        {
+            if (overrides == null)
+            {
+                return;
+            }
+            overrides.Clear();
+            if (m_Controller == null)
+            {
+                return;
+            }
+            foreach (AnimationClip clip in m_Controller.animationClips)
+            {
+                overrides.Add(new KeyValuePair<AnimationClip, AnimationClip>(clip, GetOverride(clip)));
+            }
+        }
+
+        public void ApplyOverrides(IList<KeyValuePair<AnimationClip, AnimationClip>> overrides)
+        {
+            if (overrides == null)
+            {
+                return;
+            }
+            foreach (KeyValuePair<AnimationClip, AnimationClip> pair in overrides)
+            {
+                SetOverride(pair.Key, pair.Value);
+            }
+        }
+
         AnimationClip FindOriginal(string name)
         {
             if (m_Controller == null)
@@ -73,35 +89,33 @@ namespace UnityEngine
             return null;
         }
 
-        public AnimationClip this[AnimationClip clip]
+        AnimationClip GetOverride(AnimationClip clip)
         {
-            get
+            AnimationClip replacement;
+            return clip != null && m_Overrides.TryGetValue(clip, out replacement) ? replacement : null;
+        }
+
+        void SetOverride(AnimationClip clip, AnimationClip value)
+        {
+            if (clip == null)
             {
-                AnimationClip replacement;
-                return clip != null && m_Overrides.TryGetValue(clip, out replacement) ? replacement : null;
+                return;
             }
-            set
+            if (value == null)
             {
-                if (clip == null)
-                {
-                    return;
-                }
-                if (value == null)
-                {
-                    m_Overrides.Remove(clip);
-                }
-                else
-                {
-                    m_Overrides[clip] = value;
-                }
+                m_Overrides.Remove(clip);
+            }
+            else
+            {
+                m_Overrides[clip] = value;
             }
         }
 
         // An unknown name (a clip the controller does not use) is ignored, as the engine does.
         public AnimationClip this[string name]
         {
-            get { return this[FindOriginal(name)]; }
-            set { this[FindOriginal(name)] = value; }
+            get { return GetOverride(FindOriginal(name)); }
+            set { SetOverride(FindOriginal(name), value); }
         }
     }
 }

@@ -1,33 +1,40 @@
 // Stands in for the Unity engine (UnityEngine.Animations.AnimationClipPlayable, AnimationMixerPlayable,
-// AnimationLayerMixerPlayable, AnimatorControllerPlayable): typed nodes of the kept playable graph model. A clip
-// node remembers its clip (its duration is the clip's length); a controller node keeps its own parameters.
-// Nothing is sampled or mixed.
+// AnimationLayerMixerPlayable, AnimatorControllerPlayable, AnimationPlayableOutput): typed nodes and outputs of the
+// kept playable graph model. A clip node remembers its clip (its duration is the clip's length); a controller node
+// keeps its own parameters. Nothing is sampled or mixed.
 using UnityEngine.Playables;
 
 namespace UnityEngine.Animations
 {
+    internal static class AnimationNodes
+    {
+        internal static PlayableHandle Create(PlayableGraph graph, System.Type type, int inputCount)
+        {
+            return new PlayableHandle(graph.IsValid() ? new PlayableNode(graph.m_Data, type, inputCount) : null);
+        }
+    }
+
     public struct AnimationClipPlayable : IPlayable
     {
         readonly PlayableHandle m_Handle;
 
-        internal AnimationClipPlayable(PlayableHandle handle)
+        AnimationClipPlayable(PlayableHandle handle)
         {
             m_Handle = handle;
         }
 
         public static AnimationClipPlayable Create(PlayableGraph graph, AnimationClip clip)
         {
-            if (!graph.IsValid())
+            PlayableHandle h = AnimationNodes.Create(graph, typeof(AnimationClipPlayable), 0);
+            if (h.m_Node != null)
             {
-                return new AnimationClipPlayable(PlayableHandle.Null);
+                h.m_Node.clip = clip;
+                if (clip != null)
+                {
+                    h.m_Node.duration = clip.length;
+                }
             }
-            var node = new PlayableNode(graph.m_Data, typeof(AnimationClipPlayable), 0);
-            node.clip = clip;
-            if (clip != null)
-            {
-                node.duration = clip.length;
-            }
-            return new AnimationClipPlayable(new PlayableHandle(node));
+            return new AnimationClipPlayable(h);
         }
 
         public PlayableHandle GetHandle()
@@ -41,15 +48,10 @@ namespace UnityEngine.Animations
             return n == null ? null : n.clip;
         }
 
-        public static implicit operator Playable(AnimationClipPlayable playable)
-        {
-            return new Playable(playable.m_Handle);
-        }
-
         public static explicit operator AnimationClipPlayable(Playable playable)
         {
             PlayableHandle h = playable.GetHandle();
-            PlayableHandle.Cast(h, typeof(AnimationClipPlayable));
+            PlayableHandle.Check(h, typeof(AnimationClipPlayable));
             return new AnimationClipPlayable(h);
         }
     }
@@ -58,18 +60,14 @@ namespace UnityEngine.Animations
     {
         readonly PlayableHandle m_Handle;
 
-        internal AnimationMixerPlayable(PlayableHandle handle)
+        AnimationMixerPlayable(PlayableHandle handle)
         {
             m_Handle = handle;
         }
 
         public static AnimationMixerPlayable Create(PlayableGraph graph, int inputCount = 0)
         {
-            if (!graph.IsValid())
-            {
-                return new AnimationMixerPlayable(PlayableHandle.Null);
-            }
-            return new AnimationMixerPlayable(new PlayableHandle(new PlayableNode(graph.m_Data, typeof(AnimationMixerPlayable), inputCount)));
+            return new AnimationMixerPlayable(AnimationNodes.Create(graph, typeof(AnimationMixerPlayable), inputCount));
         }
 
         public static AnimationMixerPlayable Create(PlayableGraph graph, int inputCount, bool normalizeWeights)
@@ -81,53 +79,25 @@ namespace UnityEngine.Animations
         {
             return m_Handle;
         }
-
-        public static implicit operator Playable(AnimationMixerPlayable playable)
-        {
-            return new Playable(playable.m_Handle);
-        }
-
-        public static explicit operator AnimationMixerPlayable(Playable playable)
-        {
-            PlayableHandle h = playable.GetHandle();
-            PlayableHandle.Cast(h, typeof(AnimationMixerPlayable));
-            return new AnimationMixerPlayable(h);
-        }
     }
 
     public struct AnimationLayerMixerPlayable : IPlayable
     {
         readonly PlayableHandle m_Handle;
 
-        internal AnimationLayerMixerPlayable(PlayableHandle handle)
+        AnimationLayerMixerPlayable(PlayableHandle handle)
         {
             m_Handle = handle;
         }
 
         public static AnimationLayerMixerPlayable Create(PlayableGraph graph, int inputCount = 0)
         {
-            if (!graph.IsValid())
-            {
-                return new AnimationLayerMixerPlayable(PlayableHandle.Null);
-            }
-            return new AnimationLayerMixerPlayable(new PlayableHandle(new PlayableNode(graph.m_Data, typeof(AnimationLayerMixerPlayable), inputCount)));
+            return new AnimationLayerMixerPlayable(AnimationNodes.Create(graph, typeof(AnimationLayerMixerPlayable), inputCount));
         }
 
         public PlayableHandle GetHandle()
         {
             return m_Handle;
-        }
-
-        public static implicit operator Playable(AnimationLayerMixerPlayable playable)
-        {
-            return new Playable(playable.m_Handle);
-        }
-
-        public static explicit operator AnimationLayerMixerPlayable(Playable playable)
-        {
-            PlayableHandle h = playable.GetHandle();
-            PlayableHandle.Cast(h, typeof(AnimationLayerMixerPlayable));
-            return new AnimationLayerMixerPlayable(h);
         }
     }
 
@@ -135,21 +105,20 @@ namespace UnityEngine.Animations
     {
         readonly PlayableHandle m_Handle;
 
-        internal AnimatorControllerPlayable(PlayableHandle handle)
+        AnimatorControllerPlayable(PlayableHandle handle)
         {
             m_Handle = handle;
         }
 
         public static AnimatorControllerPlayable Create(PlayableGraph graph, RuntimeAnimatorController controller)
         {
-            if (!graph.IsValid())
+            PlayableHandle h = AnimationNodes.Create(graph, typeof(AnimatorControllerPlayable), 0);
+            if (h.m_Node != null)
             {
-                return new AnimatorControllerPlayable(PlayableHandle.Null);
+                h.m_Node.controller = controller;
+                h.m_Node.parameters = new AnimatorParameters();
             }
-            var node = new PlayableNode(graph.m_Data, typeof(AnimatorControllerPlayable), 0);
-            node.controller = controller;
-            node.parameters = new AnimatorParameters();
-            return new AnimatorControllerPlayable(new PlayableHandle(node));
+            return new AnimatorControllerPlayable(h);
         }
 
         public PlayableHandle GetHandle()
@@ -159,11 +128,7 @@ namespace UnityEngine.Animations
 
         AnimatorParameters Parameters
         {
-            get
-            {
-                PlayableNode n = m_Handle.Alive ? m_Handle.m_Node : null;
-                return n == null ? null : n.parameters;
-            }
+            get { return m_Handle.Alive ? m_Handle.m_Node.parameters : null; }
         }
 
         public bool GetBool(string name)
@@ -216,25 +181,13 @@ namespace UnityEngine.Animations
                 p.SetBool(Animator.StringToHash(name), false, AnimatorControllerParameterType.Trigger);
             }
         }
-
-        public static implicit operator Playable(AnimatorControllerPlayable playable)
-        {
-            return new Playable(playable.m_Handle);
-        }
-
-        public static explicit operator AnimatorControllerPlayable(Playable playable)
-        {
-            PlayableHandle h = playable.GetHandle();
-            PlayableHandle.Cast(h, typeof(AnimatorControllerPlayable));
-            return new AnimatorControllerPlayable(h);
-        }
     }
 
     public struct AnimationPlayableOutput : IPlayableOutput
     {
         readonly PlayableOutputHandle m_Handle;
 
-        internal AnimationPlayableOutput(PlayableOutputHandle handle)
+        AnimationPlayableOutput(PlayableOutputHandle handle)
         {
             m_Handle = handle;
         }
@@ -243,9 +196,9 @@ namespace UnityEngine.Animations
         {
             if (!graph.IsValid())
             {
-                return new AnimationPlayableOutput(PlayableOutputHandle.Null);
+                return new AnimationPlayableOutput(new PlayableOutputHandle(null));
             }
-            var output = new PlayableOutputData(graph.m_Data, typeof(AnimationPlayableOutput), name);
+            var output = new PlayableOutputData(graph.m_Data, name);
             output.target = target;
             return new AnimationPlayableOutput(new PlayableOutputHandle(output));
         }
@@ -253,11 +206,6 @@ namespace UnityEngine.Animations
         public PlayableOutputHandle GetHandle()
         {
             return m_Handle;
-        }
-
-        public static implicit operator PlayableOutput(AnimationPlayableOutput output)
-        {
-            return new PlayableOutput(output.m_Handle);
         }
     }
 }

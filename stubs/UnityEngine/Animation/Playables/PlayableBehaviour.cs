@@ -21,29 +21,13 @@ namespace UnityEngine.Playables
 
     public struct FrameData
     {
-        public enum EvaluationType
-        {
-            Evaluate = 0,
-            Playback = 1
-        }
-
-        readonly double m_DeltaTime;
-        readonly float m_Weight;
-        readonly EvaluationType m_EvaluationType;
         readonly PlayState m_EffectivePlayState;
 
-        internal FrameData(double deltaTime, float weight, EvaluationType evaluationType, PlayState effectivePlayState)
+        internal FrameData(PlayState effectivePlayState)
         {
-            m_DeltaTime = deltaTime;
-            m_Weight = weight;
-            m_EvaluationType = evaluationType;
             m_EffectivePlayState = effectivePlayState;
         }
 
-        public float deltaTime { get { return (float)m_DeltaTime; } }
-        public float weight { get { return m_Weight; } }
-        public float effectiveWeight { get { return m_Weight; } }
-        public EvaluationType evaluationType { get { return m_EvaluationType; } }
         public PlayState effectivePlayState { get { return m_EffectivePlayState; } }
     }
 
@@ -59,12 +43,5 @@ namespace UnityEngine.Playables
         GameTime = 1,
         UnscaledGameTime = 2,
         Manual = 3
-    }
-
-    public enum DirectorWrapMode
-    {
-        Hold = 0,
-        Loop = 1,
-        None = 2
     }
 }

@@ -136,7 +136,7 @@ namespace UnityEngine.Playables
                 PlayableNode root = m_Root.GetHandle().m_Node;
                 root.time = m_Time;
                 root.duration = duration;
-                var output = new PlayableOutputData(m_Graph.m_Data, typeof(PlayableOutput), name);
+                var output = new PlayableOutputData(m_Graph.m_Data, name);
                 output.source = root;
             }
         }
@@ -197,7 +197,7 @@ namespace UnityEngine.Playables
             BuildGraph();
             if (m_Graph.IsValid())
             {
-                m_Graph.m_Data.Process(0, FrameData.EvaluationType.Evaluate);
+                m_Graph.m_Data.Process();
             }
         }
 
@@ -222,7 +222,7 @@ namespace UnityEngine.Playables
                     return;
             }
             m_Graph.m_Data.Advance(dt);
-            m_Graph.m_Data.Process(dt, FrameData.EvaluationType.Playback);
+            m_Graph.m_Data.Process();
             if (RootAlive && m_State == PlayState.Playing && m_Root.GetTime() > duration)
             {
                 Stop();

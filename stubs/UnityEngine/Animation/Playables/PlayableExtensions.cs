@@ -97,15 +97,5 @@ namespace UnityEngine.Playables
                 n.speed = value;
             }
         }
-
-        public static void Pause<U>(this U playable) where U : struct, IPlayable
-        {
-            PlayableNode n = Node(playable);
-            if (n != null)
-            {
-                n.graph.Sync();
-                n.playState = PlayState.Paused;
-            }
-        }
     }
 }

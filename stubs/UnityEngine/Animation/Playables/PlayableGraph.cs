@@ -76,7 +76,7 @@ namespace UnityEngine.Playables
             {
                 m_Data.Advance(deltaTime);
             }
-            m_Data.Process(deltaTime, FrameData.EvaluationType.Evaluate);
+            m_Data.Process();
         }
 
         public void SetTimeUpdateMode(DirectorUpdateMode value)
@@ -87,11 +87,6 @@ namespace UnityEngine.Playables
                 m_Data.updateMode = value;
                 m_Data.StartClock();
             }
-        }
-
-        public DirectorUpdateMode GetTimeUpdateMode()
-        {
-            return Alive ? m_Data.updateMode : DirectorUpdateMode.GameTime;
         }
 
         List<PlayableNode> Roots()

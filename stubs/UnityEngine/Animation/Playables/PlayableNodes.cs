@@ -77,7 +77,7 @@ namespace UnityEngine.Playables
         }
 
         // Calls ProcessFrame on the script behaviours reached from each output, inputs first.
-        internal void Process(double dt, FrameData.EvaluationType evaluationType)
+        internal void Process()
         {
             var visited = new HashSet<PlayableNode>();
             for (int i = 0; i < outputs.Count; i++)
@@ -85,12 +85,12 @@ namespace UnityEngine.Playables
                 PlayableOutputData o = outputs[i];
                 if (o.valid && o.source != null)
                 {
-                    ProcessNode(o.source, dt, o.weight, o.Target(), evaluationType, visited);
+                    ProcessNode(o.source, o.target, visited);
                 }
             }
         }
 
-        void ProcessNode(PlayableNode n, double dt, float weight, object playerData, FrameData.EvaluationType evaluationType, HashSet<PlayableNode> visited)
+        void ProcessNode(PlayableNode n, object playerData, HashSet<PlayableNode> visited)
         {
             if (n == null || !n.valid || !visited.Add(n))
             {
@@ -98,12 +98,12 @@ namespace UnityEngine.Playables
             }
             for (int i = 0; i < n.inputs.Count; i++)
             {
-                ProcessNode(n.inputs[i], dt * n.speed, weight * n.weights[i], playerData, evaluationType, visited);
+                ProcessNode(n.inputs[i], playerData, visited);
             }
             PlayableBehaviour behaviour = n.behaviour as PlayableBehaviour;
             if (behaviour != null)
             {
-                var info = new FrameData(dt * n.speed, weight, evaluationType, playing && n.playState == PlayState.Playing ? PlayState.Playing : PlayState.Paused);
+                var info = new FrameData(playing && n.playState == PlayState.Playing ? PlayState.Playing : PlayState.Paused);
                 behaviour.ProcessFrame(new Playable(n), info, playerData);
             }
         }
@@ -117,7 +117,7 @@ namespace UnityEngine.Playables
             Sync();
             playing = false;
             PlayableNode[] snapshot = nodes.ToArray();
-            var info = new FrameData(0, 1f, FrameData.EvaluationType.Playback, PlayState.Paused);
+            var info = new FrameData(PlayState.Paused);
             foreach (PlayableNode n in snapshot)
             {
                 PlayableBehaviour behaviour = n.behaviour as PlayableBehaviour;
@@ -291,24 +291,15 @@ namespace UnityEngine.Playables
     {
         internal PlayableGraphData graph;
         internal bool valid = true;
-        internal Type outputType;
         internal string name;
         internal PlayableNode source;
-        internal float weight = 1f;
         internal Object target;
-        internal object userData;
 
-        internal PlayableOutputData(PlayableGraphData graph, Type outputType, string name)
+        internal PlayableOutputData(PlayableGraphData graph, string name)
         {
             this.graph = graph;
-            this.outputType = outputType;
             this.name = name;
             graph.outputs.Add(this);
-        }
-
-        internal object Target()
-        {
-            return userData != null ? userData : target;
         }
     }
 }

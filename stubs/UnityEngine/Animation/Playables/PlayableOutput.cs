@@ -1,7 +1,5 @@
-// Stands in for the Unity engine (UnityEngine.Playables.PlayableOutput, PlayableOutputHandle, IPlayableOutput,
-// PlayableOutputExtensions): outputs of the kept graph model, with their source playable, weight and target.
-using System;
-
+// Stands in for the Unity engine (UnityEngine.Playables.PlayableOutputHandle, IPlayableOutput,
+// PlayableOutputExtensions): outputs of the kept graph model, with their source playable and target.
 namespace UnityEngine.Playables
 {
     public interface IPlayableOutput
@@ -9,7 +7,7 @@ namespace UnityEngine.Playables
         PlayableOutputHandle GetHandle();
     }
 
-    public struct PlayableOutputHandle : IEquatable<PlayableOutputHandle>
+    public struct PlayableOutputHandle
     {
         internal PlayableOutputData m_Output;
 
@@ -18,56 +16,7 @@ namespace UnityEngine.Playables
             m_Output = output;
         }
 
-        public static PlayableOutputHandle Null { get { return new PlayableOutputHandle(null); } }
-
         internal bool Alive { get { return m_Output != null && m_Output.valid && m_Output.graph.valid; } }
-
-        public bool Equals(PlayableOutputHandle other)
-        {
-            return ReferenceEquals(m_Output, other.m_Output);
-        }
-
-        public override bool Equals(object obj)
-        {
-            return obj is PlayableOutputHandle && Equals((PlayableOutputHandle)obj);
-        }
-
-        public override int GetHashCode()
-        {
-            return m_Output == null ? 0 : m_Output.GetHashCode();
-        }
-    }
-
-    public struct PlayableOutput : IPlayableOutput, IEquatable<PlayableOutput>
-    {
-        readonly PlayableOutputHandle m_Handle;
-
-        public PlayableOutput(PlayableOutputHandle handle)
-        {
-            m_Handle = handle;
-        }
-
-        public static PlayableOutput Null { get { return new PlayableOutput(PlayableOutputHandle.Null); } }
-
-        public PlayableOutputHandle GetHandle()
-        {
-            return m_Handle;
-        }
-
-        public bool Equals(PlayableOutput other)
-        {
-            return m_Handle.Equals(other.m_Handle);
-        }
-
-        public override bool Equals(object obj)
-        {
-            return obj is PlayableOutput && Equals((PlayableOutput)obj);
-        }
-
-        public override int GetHashCode()
-        {
-            return m_Handle.GetHashCode();
-        }
     }
 
     public static class PlayableOutputExtensions

@@ -20,7 +20,7 @@ namespace UnityEngine.Playables
         {
             if (!graph.IsValid())
             {
-                return new ScriptPlayable<T>(PlayableHandle.Null);
+                return new ScriptPlayable<T>(new PlayableHandle(null));
             }
             T behaviour = template == null ? new T() : CopyOf(template);
             var node = new PlayableNode(graph.m_Data, typeof(ScriptPlayable<T>), inputCount);
