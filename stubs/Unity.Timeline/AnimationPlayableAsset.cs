@@ -15,9 +15,9 @@ namespace UnityEngine.Timeline
             removeStartOffset = true;
         }
 
-        public Vector3 position { get; set; }
-        public Quaternion rotation { get; set; }
-        public bool removeStartOffset { get; set; }
+        public Vector3 position { get; internal set; }
+        public Quaternion rotation { get; internal set; }
+        public bool removeStartOffset { get; internal set; }
 
         public override Playable CreatePlayable(PlayableGraph graph, GameObject owner)
         {

@@ -1,18 +1,18 @@
-// Stands in for the Unity engine (UnityEngine.AnimationClip, AnimationEvent): a clip's length is kept; a clip made
-// here holds no curves and no events.
+// Stands in for the Unity engine (UnityEngine.AnimationClip, AnimationEvent): a clip made here is empty: no curves,
+// no events, no length.
 namespace UnityEngine
 {
     public class AnimationClip : Object
     {
-        public float length { get; set; }
+        public float length { get { return 0f; } }
 
         public AnimationEvent[] events { get { return new AnimationEvent[0]; } }
     }
 
     public sealed class AnimationEvent
     {
-        public string functionName { get; set; }
-        public string stringParameter { get; set; }
-        public Object objectReferenceParameter { get; set; }
+        public string functionName { get; internal set; }
+        public string stringParameter { get; internal set; }
+        public Object objectReferenceParameter { get; internal set; }
     }
 }

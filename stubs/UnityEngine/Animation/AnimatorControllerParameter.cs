@@ -12,8 +12,8 @@ namespace UnityEngine
 
     public class AnimatorControllerParameter
     {
-        public string name { get; set; }
+        public string name { get; internal set; }
         public int nameHash { get { return AnimatorHash.Crc32(name); } }
-        public AnimatorControllerParameterType type { get; set; }
+        public AnimatorControllerParameterType type { get; internal set; }
     }
 }
