@@ -42,12 +42,6 @@ namespace UnityEngine
         readonly List<LayerState> m_Layers = new List<LayerState> { new LayerState { name = "Base Layer", weight = 1f } };
         readonly Dictionary<AvatarIKGoal, Goal> m_Goals = new Dictionary<AvatarIKGoal, Goal>();
 
-        public Animator()
-        {
-            enabled = true;
-            speed = 1f;
-        }
-
         public static int StringToHash(string name)
         {
             return AnimatorHash.Crc32(name);
@@ -110,7 +104,7 @@ namespace UnityEngine
         }
 
         // Settings.
-        public float speed { get; set; }
+        public float speed { get; set; } = 1f;
         public bool applyRootMotion { get; set; }
         public AnimatorUpdateMode updateMode { get; set; }
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }

@@ -26,11 +26,6 @@ namespace UnityEngine.Animations
     {
         readonly List<ConstraintSource> m_Sources = new List<ConstraintSource>();
 
-        public PositionConstraint()
-        {
-            enabled = true;
-        }
-
         public Vector3 translationOffset { get; set; }
         public bool locked { get; set; }
         public bool constraintActive { get; set; }

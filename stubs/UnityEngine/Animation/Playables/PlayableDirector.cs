@@ -17,11 +17,6 @@ namespace UnityEngine.Playables
         DirectorUpdateMode m_UpdateMode = DirectorUpdateMode.GameTime;
         double m_Time;
 
-        public PlayableDirector()
-        {
-            enabled = true;
-        }
-
         public event Action<PlayableDirector> stopped;
 
         public PlayableAsset playableAsset

@@ -18,14 +18,15 @@ namespace UnityEngine.Playables
         internal readonly List<PlayableNode> nodes = new List<PlayableNode>();
         internal readonly List<PlayableOutputData> outputs = new List<PlayableOutputData>();
 
-        static double Now(DirectorUpdateMode mode)
+        // The graph clock is the game time (unscaled graphs too: the engine's clock offers no unscaled time yet).
+        static double Now()
         {
             return Time.time;
         }
 
         internal void StartClock()
         {
-            clock = Now(updateMode);
+            clock = Now();
         }
 
         // Brings a playing graph up to the current game time.
@@ -35,7 +36,7 @@ namespace UnityEngine.Playables
             {
                 return;
             }
-            double now = Now(updateMode);
+            double now = Now();
             double dt = now - clock;
             clock = now;
             if (dt > 0)
