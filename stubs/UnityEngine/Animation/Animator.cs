@@ -1,6 +1,7 @@
-// Stands in for the Unity engine (UnityEngine.Animator, AnimatorUpdateMode): parameters, layer
-// weights, the state last played per layer and the IK goals are kept and read back; no state machine, blending or
-// pose solving runs. A played state's normalized time advances by the frame time while the animator is enabled.
+// Stands in for the Unity engine (UnityEngine.Animator, AnimatorUpdateMode): parameters, layer weights, the state last
+// played per layer and the IK goals are kept and read back; no state machine, blending or pose solving runs. A played
+// state's normalized time (every state lasts one second) advances with Update(deltaTime) and, while the animator is
+// active and enabled, with the game time that passed, read when the state is asked for.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -8,8 +9,7 @@ namespace UnityEngine
     public enum AnimatorUpdateMode
     {
         Normal = 0,
-        Fixed = 1,
-        UnscaledTime = 2
+        Fixed = 1
     }
 
     public class Animator : Behaviour
@@ -41,6 +41,7 @@ namespace UnityEngine
         readonly AnimatorParameters m_Parameters = new AnimatorParameters();
         readonly List<LayerState> m_Layers = new List<LayerState> { new LayerState { name = "Base Layer", weight = 1f } };
         readonly Dictionary<AvatarIKGoal, Goal> m_Goals = new Dictionary<AvatarIKGoal, Goal>();
+        float m_Clock;
 
         public static int StringToHash(string name)
         {
@@ -143,20 +144,31 @@ namespace UnityEngine
 
         void PlayState(int fullPath, int shortName, int layer, float normalizedTime)
         {
+            Sync();
             LayerState l = Layer(layer);
             if (l == null)
             {
                 return;
             }
+            // Without a time, playing the state already playing keeps its time.
+            bool same = l.hasState && l.fullPath == fullPath;
+            if (!float.IsNegativeInfinity(normalizedTime))
+            {
+                l.normalizedTime = normalizedTime;
+            }
+            else if (!same)
+            {
+                l.normalizedTime = 0f;
+            }
             l.hasState = true;
             l.fullPath = fullPath;
             l.shortName = shortName;
-            l.normalizedTime = float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime;
             l.inTransition = false;
         }
 
         void FadeState(int fullPath, int shortName, float seconds, int layer, float normalizedTimeOffset)
         {
+            Sync();
             LayerState l = Layer(layer);
             if (l == null)
             {
@@ -217,6 +229,7 @@ namespace UnityEngine
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
+            Sync();
             var info = new AnimatorStateInfo();
             LayerState l = Layer(layerIndex);
             if (l != null && l.hasState)
@@ -230,6 +243,7 @@ namespace UnityEngine
 
         public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex)
         {
+            Sync();
             var info = new AnimatorStateInfo();
             LayerState l = Layer(layerIndex);
             if (l != null && l.inTransition)
@@ -243,12 +257,14 @@ namespace UnityEngine
 
         public bool IsInTransition(int layerIndex)
         {
+            Sync();
             LayerState l = Layer(layerIndex);
             return l != null && l.inTransition;
         }
 
         public AnimatorTransitionInfo GetAnimatorTransitionInfo(int layerIndex)
         {
+            Sync();
             var info = new AnimatorTransitionInfo();
             LayerState l = Layer(layerIndex);
             if (l != null && l.inTransition)
@@ -261,7 +277,24 @@ namespace UnityEngine
         // Advances the played states by deltaTime seconds (times speed) and completes transitions.
         public void Update(float deltaTime)
         {
-            float dt = deltaTime * speed;
+            Sync();
+            Step(deltaTime * speed);
+        }
+
+        // Brings the played states up to the current game time.
+        void Sync()
+        {
+            float now = Time.time;
+            float dt = now - m_Clock;
+            m_Clock = now;
+            if (dt > 0f && isActiveAndEnabled)
+            {
+                Step(dt * speed);
+            }
+        }
+
+        void Step(float dt)
+        {
             for (int i = 0; i < m_Layers.Count; i++)
             {
                 LayerState l = m_Layers[i];
@@ -288,28 +321,6 @@ namespace UnityEngine
         // No recording is ever played back, so there is no playback mode to leave.
         public void StopPlayback()
         {
-        }
-
-        // Called each frame by the player loop.
-        void Update()
-        {
-            if (updateMode == AnimatorUpdateMode.Normal)
-            {
-                Update(Time.deltaTime);
-            }
-            else if (updateMode == AnimatorUpdateMode.UnscaledTime)
-            {
-                Update(Time.unscaledDeltaTime);
-            }
-        }
-
-        // Called each physics step by the player loop.
-        void FixedUpdate()
-        {
-            if (updateMode == AnimatorUpdateMode.Fixed)
-            {
-                Update(Time.fixedDeltaTime);
-            }
         }
 
         // Inverse kinematics goals: stored and read back.

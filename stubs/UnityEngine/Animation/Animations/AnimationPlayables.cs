@@ -115,7 +115,6 @@ namespace UnityEngine.Animations
             PlayableHandle h = AnimationNodes.Create(graph, typeof(AnimatorControllerPlayable), 0);
             if (h.m_Node != null)
             {
-                h.m_Node.controller = controller;
                 h.m_Node.parameters = new AnimatorParameters();
             }
             return new AnimatorControllerPlayable(h);

@@ -78,7 +78,6 @@ namespace UnityEngine.Playables
             {
                 n.graph.Sync();
                 n.time = value;
-                n.done = value >= n.duration;
             }
         }
 

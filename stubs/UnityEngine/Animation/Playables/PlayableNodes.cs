@@ -67,10 +67,6 @@ namespace UnityEngine.Playables
             }
             double local = dt * n.speed;
             n.time += local;
-            if (n.time >= n.duration)
-            {
-                n.done = true;
-            }
             for (int i = 0; i < n.inputs.Count; i++)
             {
                 AdvanceNode(n.inputs[i], local, visited);
@@ -169,11 +165,9 @@ namespace UnityEngine.Playables
         internal double time;
         internal double duration = double.MaxValue;
         internal double speed = 1;
-        internal bool done;
         internal PlayState playState = PlayState.Playing;
         internal IPlayableBehaviour behaviour;
         internal AnimationClip clip;
-        internal RuntimeAnimatorController controller;
         internal AnimatorParameters parameters;
 
         internal PlayableNode(PlayableGraphData graph, Type playableType, int inputCount)
