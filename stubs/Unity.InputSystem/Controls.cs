@@ -18,11 +18,7 @@ namespace UnityEngine.InputSystem
 
 namespace UnityEngine.InputSystem.Controls
 {
-    public class AxisControl : InputControl<float>
-    {
-    }
-
-    public class ButtonControl : AxisControl
+    public class ButtonControl : InputControl<float>
     {
         public bool isPressed
         {
@@ -40,15 +36,11 @@ namespace UnityEngine.InputSystem.Controls
         }
     }
 
-    public class Vector2Control : InputControl<Vector2>
+    public class StickControl : InputControl<Vector2>
     {
     }
 
-    public class StickControl : Vector2Control
-    {
-    }
-
-    public class DpadControl : Vector2Control
+    public class DpadControl : InputControl<Vector2>
     {
         public ButtonControl up { get; } = new ButtonControl();
 

@@ -2,8 +2,6 @@
 // UnityEngine.InputSystem.Utilities.ReadOnlyArray<T>): no device is attached, so the device list is empty and
 // there is no current gamepad.
 using System;
-using System.Collections;
-using System.Collections.Generic;
 using UnityEngine.InputSystem.Controls;
 using UnityEngine.InputSystem.Utilities;
 
@@ -51,13 +49,13 @@ namespace UnityEngine.InputSystem
 
 namespace UnityEngine.InputSystem.Utilities
 {
-    public struct ReadOnlyArray<TValue> : IReadOnlyList<TValue>
+    public struct ReadOnlyArray<TValue>
     {
         private readonly TValue[] m_Array;
 
         public ReadOnlyArray(TValue[] array)
         {
-            m_Array = array ?? Array.Empty<TValue>();
+            m_Array = array;
         }
 
         public int Count
@@ -65,24 +63,9 @@ namespace UnityEngine.InputSystem.Utilities
             get { return m_Array != null ? m_Array.Length : 0; }
         }
 
-        public TValue this[int index]
-        {
-            get { return m_Array[index]; }
-        }
-
         public TValue[] ToArray()
         {
             return m_Array != null ? (TValue[])m_Array.Clone() : Array.Empty<TValue>();
-        }
-
-        public IEnumerator<TValue> GetEnumerator()
-        {
-            return ((IEnumerable<TValue>)(m_Array ?? Array.Empty<TValue>())).GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
         }
     }
 }

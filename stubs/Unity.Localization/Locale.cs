@@ -21,7 +21,7 @@ namespace UnityEngine.Localization
     {
         public LocaleIdentifier Identifier { get; set; }
 
-        public static Locale CreateLocale(string code)
+        internal static Locale CreateLocale(string code)
         {
             Locale locale = CreateInstance<Locale>();
             locale.Identifier = new LocaleIdentifier(code);
