@@ -33,3 +33,34 @@ namespace UnityEngine.Timeline
     {
     }
 }
+
+namespace UnityEngine
+{
+    // render
+    public class Shader : Object
+    {
+    }
+}
+
+namespace UnityEngine
+{
+    // physics
+    public class Rigidbody : Component
+    {
+    }
+
+    public class Collider : Component
+    {
+    }
+
+    public class CapsuleCollider : Collider
+    {
+        public float radius { get; set; }
+        public float height { get; set; }
+    }
+
+    public class ConfigurableJoint : Component
+    {
+        public Rigidbody connectedBody { get; set; }
+    }
+}
