@@ -137,6 +137,7 @@ namespace Cinemachine
     public class CinemachineBasicMultiChannelPerlin : CinemachineComponentBase
     {
         public NoiseSettings m_NoiseProfile;
+        public Vector3 m_PivotOffset;
         public float m_AmplitudeGain = 1f;
         public float m_FrequencyGain = 1f;
 
