@@ -133,46 +133,45 @@ namespace RootMotion.Dynamics
             return options;
         }
 
-        /// <summary>Adds a rigidbody, a capsule collider (sized to the bone) and a joint to the parent ragdoll bone, to each ragdoll bone.</summary>
+        /// <summary>Adds a rigidbody, a capsule collider (sized to the bone) and a joint to each ragdoll bone.</summary>
         public static void Create(BipedRagdollReferences r, Options options)
         {
             Transform upperBody = options.chest ? r.chest : (options.spine ? r.spine : r.hips);
-            AddPart(r.hips, null, options.spine ? r.spine : upperBody);
+            AddPart(r.hips, options.spine ? r.spine : upperBody);
             if (options.spine)
             {
-                AddPart(r.spine, r.hips, options.chest ? r.chest : r.head);
+                AddPart(r.spine, options.chest ? r.chest : r.head);
             }
             if (options.chest)
             {
-                AddPart(r.chest, options.spine ? r.spine : r.hips, r.head);
+                AddPart(r.chest, r.head);
             }
-            AddPart(r.head, upperBody, null);
-            AddLimb(r.leftUpperArm, r.leftLowerArm, r.leftHand, upperBody, options.hands);
-            AddLimb(r.rightUpperArm, r.rightLowerArm, r.rightHand, upperBody, options.hands);
-            AddLimb(r.leftUpperLeg, r.leftLowerLeg, r.leftFoot, r.hips, options.feet);
-            AddLimb(r.rightUpperLeg, r.rightLowerLeg, r.rightFoot, r.hips, options.feet);
+            AddPart(r.head, null);
+            AddLimb(r.leftUpperArm, r.leftLowerArm, r.leftHand, options.hands);
+            AddLimb(r.rightUpperArm, r.rightLowerArm, r.rightHand, options.hands);
+            AddLimb(r.leftUpperLeg, r.leftLowerLeg, r.leftFoot, options.feet);
+            AddLimb(r.rightUpperLeg, r.rightLowerLeg, r.rightFoot, options.feet);
         }
 
-        private static void AddLimb(Transform upper, Transform lower, Transform end, Transform parent, bool withEnd)
+        private static void AddLimb(Transform upper, Transform lower, Transform end, bool withEnd)
         {
-            AddPart(upper, parent, lower);
-            AddPart(lower, upper, end);
+            AddPart(upper, lower);
+            AddPart(lower, end);
             if (withEnd)
             {
-                AddPart(end, lower, null);
+                AddPart(end, null);
             }
         }
 
-        private static void AddPart(Transform bone, Transform parentBone, Transform nextBone)
+        private static void AddPart(Transform bone, Transform nextBone)
         {
             if (bone == null)
             {
                 return;
             }
-            Rigidbody body = bone.GetComponent<Rigidbody>();
-            if (body == null)
+            if (bone.GetComponent<Rigidbody>() == null)
             {
-                body = bone.gameObject.AddComponent<Rigidbody>();
+                bone.gameObject.AddComponent<Rigidbody>();
             }
             if (bone.GetComponent<Collider>() == null)
             {
@@ -181,12 +180,10 @@ namespace RootMotion.Dynamics
                 capsule.height = length;
                 capsule.radius = length * 0.2f;
             }
-            ConfigurableJoint joint = bone.GetComponent<ConfigurableJoint>();
-            if (joint == null)
+            if (bone.GetComponent<ConfigurableJoint>() == null)
             {
-                joint = bone.gameObject.AddComponent<ConfigurableJoint>();
+                bone.gameObject.AddComponent<ConfigurableJoint>();
             }
-            joint.connectedBody = parentBone != null ? parentBone.GetComponent<Rigidbody>() : null;
         }
     }
 }
