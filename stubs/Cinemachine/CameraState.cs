@@ -15,7 +15,7 @@ namespace Cinemachine
         /// <summary>The output camera's aspect ratio, copied from it when a brain updates the camera.</summary>
         public float Aspect;
 
-        public static LensSettings Default
+        internal static LensSettings Default
         {
             get
             {

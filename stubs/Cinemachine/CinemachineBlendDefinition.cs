@@ -55,7 +55,7 @@ namespace Cinemachine
 
     public class CinemachineBlenderSettings : ScriptableObject
     {
-        public const string kBlendFromAnyCameraLabel = "**ANY CAMERA**";
+        private const string kBlendFromAnyCameraLabel = "**ANY CAMERA**";
 
         [Serializable]
         public struct CustomBlend

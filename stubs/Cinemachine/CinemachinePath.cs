@@ -21,14 +21,11 @@ namespace Cinemachine
 
         private float[] m_DistanceTable;
 
-        public float MinPos
-        {
-            get { return 0f; }
-        }
+        private const float MinPos = 0f;
 
         public abstract float MaxPos { get; }
 
-        public abstract bool Looped { get; }
+        protected abstract bool Looped { get; }
 
         /// <summary>The length of the path (as measured on the distance table).</summary>
         public float PathLength
@@ -104,7 +101,7 @@ namespace Cinemachine
         }
 
         /// <summary>Clamps a path-unit position to the path, or wraps it when the path is looped.</summary>
-        public float StandardizePos(float pos)
+        protected float StandardizePos(float pos)
         {
             if (Looped && MaxPos > 0f)
             {
@@ -114,7 +111,7 @@ namespace Cinemachine
             return Mathf.Clamp(pos, MinPos, MaxPos);
         }
 
-        public float ToNativePathUnits(float pos, PositionUnits units)
+        private float ToNativePathUnits(float pos, PositionUnits units)
         {
             switch (units)
             {
@@ -208,7 +205,7 @@ namespace Cinemachine
             }
         }
 
-        public override bool Looped
+        protected override bool Looped
         {
             get { return m_Looped; }
         }

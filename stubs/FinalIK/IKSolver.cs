@@ -12,15 +12,11 @@ namespace RootMotion.FinalIK
         public delegate void UpdateDelegate();
 
         [System.Serializable]
-        public class Point
+        public class Bone
         {
             public Transform transform;
             public float weight = 1f;
-        }
 
-        [System.Serializable]
-        public class Bone : Point
-        {
             public Bone()
             {
             }

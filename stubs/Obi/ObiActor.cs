@@ -17,7 +17,7 @@ namespace Obi
             get { return m_Solver; }
         }
 
-        public bool isLoaded
+        internal bool isLoaded
         {
             get { return m_Solver != null && m_SolverIndices != null; }
         }

@@ -23,7 +23,7 @@ namespace Obi
         [SerializeField]
         protected int m_ActiveParticleCount;
 
-        public int particleCount
+        internal int particleCount
         {
             get { return positions != null ? positions.Length : 0; }
         }

@@ -65,7 +65,7 @@ namespace Obi
     {
         public ObiRopeSection section;
         public float thicknessScale = 0.8f;
-        public float uvScale = 1f;
+        public Vector2 uvScale = Vector2.one;
     }
 
     public class ObiRopeLineRenderer : MonoBehaviour

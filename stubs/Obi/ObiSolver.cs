@@ -22,7 +22,7 @@ namespace Obi
             public int iterations;
             public float SORFactor;
 
-            public ConstraintParameters(bool enabled, int iterations)
+            internal ConstraintParameters(bool enabled, int iterations)
             {
                 this.enabled = enabled;
                 this.iterations = iterations;

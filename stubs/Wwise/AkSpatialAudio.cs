@@ -27,9 +27,9 @@ public class AkRoomParams
 /// <summary>A position with its front and top directions.</summary>
 public class AkTransform
 {
-    public Vector3 Position;
-    public Vector3 OrientationFront;
-    public Vector3 OrientationTop;
+    internal Vector3 Position;
+    internal Vector3 OrientationFront;
+    internal Vector3 OrientationTop;
 
     public void Set(float in_positionX, float in_positionY, float in_positionZ, float in_orientFrontX, float in_orientFrontY, float in_orientFrontZ, float in_orientTopX, float in_orientTopY, float in_orientTopZ)
     {

@@ -36,7 +36,7 @@ namespace AK.Wwise
         [SerializeField]
         private string groupName = "";
 
-        public uint GroupId
+        internal uint GroupId
         {
             get { return IsValid() ? AkSoundEngine.GetIDFromString(groupName) : AkSoundEngine.AK_INVALID_UNIQUE_ID; }
         }
