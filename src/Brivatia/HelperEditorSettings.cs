@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using UnityEngine.SceneManagement;
-using DebugCamera = brivatia.DebugCameraSomerville;
 using Random = UnityEngine.Random;
 
 #if UNITY_EDITOR

@@ -11,8 +11,8 @@ namespace brivatia
     public class ItemInteractionAudio : MonoBehaviour
     {
         [Header("Interaction Events")]
-        public AudioEvent startInteracting;
-        public AudioEvent stopInteracting;
+        public AK.Wwise.Event startInteracting;
+        public AK.Wwise.Event stopInteracting;
 
         public ThresholdAudioEventWrapper[] interactionAmountEvents;
 

@@ -11,10 +11,10 @@ namespace brivatia
     public class PlacementGoalAudio : MonoBehaviour
     {
         [Header("Event that plays back when the placement is connected.")]
-        public AudioEvent ConnectedEvent;
+        public AK.Wwise.Event ConnectedEvent;
 
         [Header("Event that plays back when the placement is disconnected.")]
-        public AudioEvent DisconnectedEvent;
+        public AK.Wwise.Event DisconnectedEvent;
 
 
         PlacementGoal placementGoal;
