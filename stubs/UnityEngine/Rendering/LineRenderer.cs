@@ -43,5 +43,7 @@ namespace UnityEngine
 
     public sealed class TrailRenderer : Renderer
     {
+        /// <summary>How long, in seconds, the tail of the trail lasts.</summary>
+        public float time { get; set; } = 5f;
     }
 }
