@@ -54,7 +54,6 @@ namespace UnityEngine.Rendering
             RenderTexture rt = new RenderTexture(w, h, (int)depthBufferBits, colorFormat);
             rt.name = name;
             rt.filterMode = filterMode;
-            rt.wrapMode = wrapMode;
             rt.enableRandomWrite = enableRandomWrite;
             rt.Create();
             return new RTHandle(rt);

@@ -29,7 +29,7 @@ namespace UnityEngine
     public sealed class ComputeBuffer : IDisposable
     {
         private byte[] m_Data;
-        private readonly int m_Count, m_Stride;
+        private readonly int m_Count;
         private uint m_Counter;
 
         public ComputeBuffer(int count, int stride) : this(count, stride, ComputeBufferType.Default, ComputeBufferMode.Immutable) { }
@@ -39,14 +39,11 @@ namespace UnityEngine
         {
             if (count <= 0 || stride <= 0) throw new ArgumentException("ComputeBuffer count and stride must be positive");
             m_Count = count;
-            m_Stride = stride;
             m_Data = new byte[(long)count * stride];
         }
 
         public int count { get { return m_Count; } }
-        public int stride { get { return m_Stride; } }
 
-        public bool IsValid() { return m_Data != null; }
         public void Release() { m_Data = null; }
         public void Dispose() { m_Data = null; }
 

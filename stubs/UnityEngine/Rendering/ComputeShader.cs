@@ -32,18 +32,12 @@ namespace UnityEngine
         public void SetFloat(string name, float val) { m_Values.Set(Shader.PropertyToID(name), val); }
         public void SetFloat(int nameID, float val) { m_Values.Set(nameID, val); }
         public void SetInt(string name, int val) { m_Values.Set(Shader.PropertyToID(name), val); }
-        public void SetInt(int nameID, int val) { m_Values.Set(nameID, val); }
-        public void SetBool(string name, bool val) { m_Values.Set(Shader.PropertyToID(name), val ? 1 : 0); }
-        public void SetBool(int nameID, bool val) { m_Values.Set(nameID, val ? 1 : 0); }
         public void SetVector(string name, Vector4 val) { m_Values.Set(Shader.PropertyToID(name), val); }
         public void SetVector(int nameID, Vector4 val) { m_Values.Set(nameID, val); }
         public void SetMatrix(string name, Matrix4x4 val) { m_Values.Set(Shader.PropertyToID(name), val); }
-        public void SetMatrix(int nameID, Matrix4x4 val) { m_Values.Set(nameID, val); }
 
         public void SetTexture(int kernelIndex, string name, Texture texture) { Kernel(kernelIndex).Set(Shader.PropertyToID(name), texture); }
-        public void SetTexture(int kernelIndex, int nameID, Texture texture) { Kernel(kernelIndex).Set(nameID, texture); }
         public void SetBuffer(int kernelIndex, string name, ComputeBuffer buffer) { Kernel(kernelIndex).Set(Shader.PropertyToID(name), buffer); }
-        public void SetBuffer(int kernelIndex, int nameID, ComputeBuffer buffer) { Kernel(kernelIndex).Set(nameID, buffer); }
 
         public void Dispatch(int kernelIndex, int threadGroupsX, int threadGroupsY, int threadGroupsZ) { }
         public void DispatchIndirect(int kernelIndex, ComputeBuffer argsBuffer, uint argsOffset = 0) { }

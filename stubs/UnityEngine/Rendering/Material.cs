@@ -39,14 +39,14 @@ namespace UnityEngine
 
         public Texture mainTexture
         {
-            get { return GetTexture(s_MainTex); }
+            get { return properties.Get<Texture>(s_MainTex); }
             set { SetTexture(s_MainTex, value); }
         }
 
         public Vector2 mainTextureOffset
         {
-            get { return GetTextureOffset(s_MainTex); }
-            set { SetTextureOffset(s_MainTex, value); }
+            get { Vector4 st = GetST(s_MainTex); return new Vector2(st.z, st.w); }
+            set { SetOffset(s_MainTex, value); }
         }
 
         public void SetFloat(string name, float value) { properties.Set(Shader.PropertyToID(name), value); }
@@ -90,31 +90,19 @@ namespace UnityEngine
         public void SetTexture(string name, Texture value) { properties.Set(Shader.PropertyToID(name), value); }
         public void SetTexture(int nameID, Texture value) { properties.Set(nameID, value); }
         public Texture GetTexture(string name) { return properties.Get<Texture>(Shader.PropertyToID(name)); }
-        public Texture GetTexture(int nameID) { return properties.Get<Texture>(nameID); }
-
-        public void SetMatrix(string name, Matrix4x4 value) { properties.Set(Shader.PropertyToID(name), value); }
-        public void SetMatrix(int nameID, Matrix4x4 value) { properties.Set(nameID, value); }
 
         public void SetBuffer(string name, ComputeBuffer value) { properties.Set(Shader.PropertyToID(name), value); }
-        public void SetBuffer(int nameID, ComputeBuffer value) { properties.Set(nameID, value); }
 
-        public void SetTextureOffset(string name, Vector2 value) { SetTextureOffset(Shader.PropertyToID(name), value); }
-        public void SetTextureOffset(int nameID, Vector2 value)
-        {
-            Vector4 st = GetST(nameID);
-            m_TextureST[nameID] = new Vector4(st.x, st.y, value.x, value.y);
-        }
-        public Vector2 GetTextureOffset(string name) { return GetTextureOffset(Shader.PropertyToID(name)); }
-        public Vector2 GetTextureOffset(int nameID) { Vector4 st = GetST(nameID); return new Vector2(st.z, st.w); }
+        public void SetTextureOffset(string name, Vector2 value) { SetOffset(Shader.PropertyToID(name), value); }
+        public Vector2 GetTextureOffset(string name) { Vector4 st = GetST(Shader.PropertyToID(name)); return new Vector2(st.z, st.w); }
 
-        public void SetTextureScale(string name, Vector2 value) { SetTextureScale(Shader.PropertyToID(name), value); }
-        public void SetTextureScale(int nameID, Vector2 value)
+        public void SetTextureScale(string name, Vector2 value)
         {
-            Vector4 st = GetST(nameID);
-            m_TextureST[nameID] = new Vector4(value.x, value.y, st.z, st.w);
+            int id = Shader.PropertyToID(name);
+            Vector4 st = GetST(id);
+            m_TextureST[id] = new Vector4(value.x, value.y, st.z, st.w);
         }
-        public Vector2 GetTextureScale(string name) { return GetTextureScale(Shader.PropertyToID(name)); }
-        public Vector2 GetTextureScale(int nameID) { Vector4 st = GetST(nameID); return new Vector2(st.x, st.y); }
+        public Vector2 GetTextureScale(string name) { Vector4 st = GetST(Shader.PropertyToID(name)); return new Vector2(st.x, st.y); }
 
         /// <summary>Nothing is drawn; the pass counts as set.</summary>
         public bool SetPass(int pass) { return true; }
@@ -142,6 +130,12 @@ namespace UnityEngine
                     properties.Set(id, new Color(ca.r + (cb.r - ca.r) * t, ca.g + (cb.g - ca.g) * t, ca.b + (cb.b - ca.b) * t, ca.a + (cb.a - ca.a) * t));
                 }
             }
+        }
+
+        private void SetOffset(int nameID, Vector2 value)
+        {
+            Vector4 st = GetST(nameID);
+            m_TextureST[nameID] = new Vector4(st.x, st.y, value.x, value.y);
         }
 
         private Vector4 GetST(int nameID)

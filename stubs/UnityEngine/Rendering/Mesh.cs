@@ -2,6 +2,8 @@
 // data are kept in memory and read back; RecalculateBounds and RecalculateNormals compute for real. No GPU upload.
 using System;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
 using Unity.Collections;
 
 namespace UnityEngine
@@ -104,23 +106,25 @@ namespace UnityEngine
         public void SetVertices<T>(NativeArray<T> inVertices) where T : struct
         {
             List<Vector3> list = new List<Vector3>(inVertices.Length);
-            for (int i = 0; i < inVertices.Length; i++) list.Add(MeshConvert.ToVector3(inVertices[i]));
+            for (int i = 0; i < inVertices.Length; i++)
+            {
+                Vector4 v = MeshConvert.ToVector4(inVertices[i]);
+                list.Add(new Vector3(v.x, v.y, v.z));
+            }
             m_Vertices = list;
             RecalculateBounds();
         }
 
-        public void GetVertices(List<Vector3> vertices)
-        {
-            vertices.Clear();
-            vertices.AddRange(m_Vertices);
-        }
-
         public void SetColors(List<Color> inColors) { m_Colors = inColors == null ? new List<Color>() : new List<Color>(inColors); }
 
-        public void SetUVs(int channel, List<Vector2> uvs) { SetUVChannel(channel, uvs, v => new Vector4(v.x, v.y, 0f, 0f)); }
-        public void SetUVs(int channel, List<Vector3> uvs) { SetUVChannel(channel, uvs, v => new Vector4(v.x, v.y, v.z, 0f)); }
-        public void SetUVs(int channel, List<Vector4> uvs) { SetUVChannel(channel, uvs, v => v); }
-        public void SetUVs(int channel, Vector2[] uvs) { SetUVChannel(channel, uvs, v => new Vector4(v.x, v.y, 0f, 0f)); }
+        public void SetUVs(int channel, List<Vector2> uvs)
+        {
+            if (uvs == null) { m_UVs[channel] = null; return; }
+            List<Vector4> list = new List<Vector4>(uvs.Count);
+            foreach (Vector2 v in uvs) list.Add(new Vector4(v.x, v.y, 0f, 0f));
+            m_UVs[channel] = list;
+        }
+
         public void SetUVs<T>(int channel, NativeArray<T> uvs) where T : struct
         {
             List<Vector4> list = new List<Vector4>(uvs.Length);
@@ -128,38 +132,13 @@ namespace UnityEngine
             m_UVs[channel] = list;
         }
 
-        public void GetUVs(int channel, List<Vector2> uvs)
-        {
-            uvs.Clear();
-            if (m_UVs[channel] == null) return;
-            foreach (Vector4 v in m_UVs[channel]) uvs.Add(new Vector2(v.x, v.y));
-        }
-        public void GetUVs(int channel, List<Vector3> uvs)
-        {
-            uvs.Clear();
-            if (m_UVs[channel] == null) return;
-            foreach (Vector4 v in m_UVs[channel]) uvs.Add(new Vector3(v.x, v.y, v.z));
-        }
-        public void GetUVs(int channel, List<Vector4> uvs)
-        {
-            uvs.Clear();
-            if (m_UVs[channel] != null) uvs.AddRange(m_UVs[channel]);
-        }
+        public void SetTriangles(List<int> triangles, int submesh) { SetSubMesh(triangles == null ? null : triangles.ToArray(), MeshTopology.Triangles, submesh); }
 
-        public void SetTriangles(int[] triangles, int submesh) { SetIndices(triangles, MeshTopology.Triangles, submesh); }
-        public void SetTriangles(List<int> triangles, int submesh) { SetIndices(triangles == null ? null : triangles.ToArray(), MeshTopology.Triangles, submesh); }
-
-        public void SetIndices(int[] indices, MeshTopology topology, int submesh)
-        {
-            while (m_SubMeshes.Count <= submesh) m_SubMeshes.Add(new SubMesh());
-            m_SubMeshes[submesh] = new SubMesh { indices = indices == null ? new int[0] : (int[])indices.Clone(), topology = topology };
-        }
-        public void SetIndices(List<int> indices, MeshTopology topology, int submesh) { SetIndices(indices == null ? null : indices.ToArray(), topology, submesh); }
         public void SetIndices<T>(NativeArray<T> indices, MeshTopology topology, int submesh) where T : struct
         {
             int[] a = new int[indices.Length];
             for (int i = 0; i < a.Length; i++) a[i] = Convert.ToInt32(indices[i]);
-            SetIndices(a, topology, submesh);
+            SetSubMesh(a, topology, submesh);
         }
 
         public int[] GetIndices(int submesh) { return (int[])m_SubMeshes[submesh].indices.Clone(); }
@@ -220,12 +199,10 @@ namespace UnityEngine
             return new MeshDataArray(new[] { new MeshData(mesh) });
         }
 
-        private void SetUVChannel<T>(int channel, IEnumerable<T> uvs, Func<T, Vector4> conv)
+        private void SetSubMesh(int[] indices, MeshTopology topology, int submesh)
         {
-            if (uvs == null) { m_UVs[channel] = null; return; }
-            List<Vector4> list = new List<Vector4>();
-            foreach (T v in uvs) list.Add(conv(v));
-            m_UVs[channel] = list;
+            while (m_SubMeshes.Count <= submesh) m_SubMeshes.Add(new SubMesh());
+            m_SubMeshes[submesh] = new SubMesh { indices = indices ?? new int[0], topology = topology };
         }
 
         public struct MeshData
@@ -244,11 +221,10 @@ namespace UnityEngine
                 for (int i = 0; i < m_Indices.Length; i++) m_Indices[i] = (int[])mesh.m_SubMeshes[i].indices.Clone();
             }
 
-            public int vertexCount { get { return m_Vertices == null ? 0 : m_Vertices.Length; } }
-
             public void GetVertices(NativeArray<Vector3> outVertices)
             {
-                for (int i = 0; i < outVertices.Length && i < vertexCount; i++) outVertices[i] = m_Vertices[i];
+                int n = m_Vertices == null ? 0 : m_Vertices.Length;
+                for (int i = 0; i < outVertices.Length && i < n; i++) outVertices[i] = m_Vertices[i];
             }
 
             /// <summary>A channel the mesh lacks leaves the array as it was.</summary>
@@ -271,37 +247,34 @@ namespace UnityEngine
         {
             private MeshData[] m_Data;
             internal MeshDataArray(MeshData[] data) { m_Data = data; }
-            public int Length { get { return m_Data == null ? 0 : m_Data.Length; } }
             public MeshData this[int index] { get { return m_Data[index]; } }
             public void Dispose() { m_Data = null; }
         }
     }
 
+    /// <summary>Vertex values of 2 to 4 floats (Vector2..4, float2..4) read and written as their floats.</summary>
     internal static class MeshConvert
     {
-        public static Vector3 ToVector3(object v)
+        public static Vector4 ToVector4<T>(T v) where T : struct
         {
-            if (v is Vector3) return (Vector3)v;
-            Vector4 f = ToVector4(v);
-            return new Vector3(f.x, f.y, f.z);
+            Span<float> f = FloatsOf(ref v);
+            return new Vector4(f.Length > 0 ? f[0] : 0f, f.Length > 1 ? f[1] : 0f, f.Length > 2 ? f[2] : 0f, f.Length > 3 ? f[3] : 0f);
         }
 
-        public static Vector4 ToVector4(object v)
+        public static T FromVector4<T>(Vector4 v) where T : struct
         {
-            if (v is Vector4) return (Vector4)v;
-            if (v is Vector3) { Vector3 a = (Vector3)v; return new Vector4(a.x, a.y, a.z, 0f); }
-            if (v is Vector2) { Vector2 b = (Vector2)v; return new Vector4(b.x, b.y, 0f, 0f); }
-            return new Vector4(0f, 0f, 0f, 0f);
+            T r = default(T);
+            Span<float> f = FloatsOf(ref r);
+            float[] src = { v.x, v.y, v.z, v.w };
+            for (int i = 0; i < f.Length && i < 4; i++) f[i] = src[i];
+            return r;
         }
 
-        public static T FromVector4<T>(Vector4 v)
+        private static Span<float> FloatsOf<T>(ref T v) where T : struct
         {
-            object o;
-            if (typeof(T) == typeof(Vector2)) o = new Vector2(v.x, v.y);
-            else if (typeof(T) == typeof(Vector3)) o = new Vector3(v.x, v.y, v.z);
-            else if (typeof(T) == typeof(Vector4)) o = v;
-            else return default(T);
-            return (T)o;
+            int size = Unsafe.SizeOf<T>();
+            if (size % 4 != 0 || size > 16 || RuntimeHelpers.IsReferenceOrContainsReferences<T>()) return Span<float>.Empty;
+            return MemoryMarshal.Cast<T, float>(MemoryMarshal.CreateSpan(ref v, 1));
         }
     }
 }

@@ -26,17 +26,12 @@ namespace UnityEngine
 
     public class RenderTexture : Texture
     {
-        private bool m_Created;
-
         public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
 
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
         {
             this.width = width;
             this.height = height;
-            this.depth = depth;
-            this.format = format;
-            graphicsFormat = GraphicsFormat.R8G8B8A8_UNorm;
             name = string.Empty;
         }
 
@@ -46,28 +41,18 @@ namespace UnityEngine
         {
             this.width = width;
             this.height = height;
-            this.depth = depth;
-            this.format = RenderTextureFormat.Default;
-            graphicsFormat = format;
             name = string.Empty;
         }
 
         /// <summary>The render target that ReadPixels reads; kept as set.</summary>
         public static RenderTexture active { get; set; }
 
-        public int depth { get; set; }
-        public RenderTextureFormat format { get; set; }
-        public GraphicsFormat graphicsFormat { get; set; }
         public bool enableRandomWrite { get; set; }
 
-        public bool Create()
-        {
-            m_Created = true;
-            return true;
-        }
+        /// <summary>Nothing to allocate: the texture exists in memory already.</summary>
+        public bool Create() { return true; }
 
-        public void Release() { m_Created = false; }
-        public bool IsCreated() { return m_Created; }
+        public void Release() { }
 
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format)
         {

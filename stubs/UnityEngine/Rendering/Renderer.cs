@@ -2,7 +2,6 @@
 // drawn; materials, property blocks and settings are kept. renderer.material hands out a per-renderer copy made on
 // first access, as Unity does. bounds come from the mesh and the transform, else a zero-size box at the position.
 using System.Collections.Generic;
-using UnityEngine.Rendering;
 
 namespace UnityEngine
 {
@@ -17,8 +16,6 @@ namespace UnityEngine
 
         /// <summary>Counts as seen by some camera whenever enabled.</summary>
         public bool isVisible { get { return enabled; } }
-
-        public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
 
         public Material sharedMaterial
         {

@@ -46,19 +46,13 @@ namespace UnityEngine
         public Rendering.ShaderPropertyType GetPropertyType(int propertyIndex) { return Rendering.ShaderPropertyType.Float; }
 
         public static void SetGlobalFloat(string name, float value) { s_Globals.Set(PropertyToID(name), value); }
-        public static void SetGlobalFloat(int nameID, float value) { s_Globals.Set(nameID, value); }
         public static void SetGlobalInt(string name, int value) { s_Globals.Set(PropertyToID(name), (float)value); }
-        public static void SetGlobalInt(int nameID, int value) { s_Globals.Set(nameID, (float)value); }
         public static void SetGlobalVector(string name, Vector4 value) { s_Globals.Set(PropertyToID(name), value); }
         public static void SetGlobalVector(int nameID, Vector4 value) { s_Globals.Set(nameID, value); }
         public static void SetGlobalColor(string name, Color value) { s_Globals.Set(PropertyToID(name), value); }
-        public static void SetGlobalColor(int nameID, Color value) { s_Globals.Set(nameID, value); }
         public static void SetGlobalTexture(string name, Texture value) { s_Globals.Set(PropertyToID(name), value); }
-        public static void SetGlobalTexture(int nameID, Texture value) { s_Globals.Set(nameID, value); }
         public static void SetGlobalVectorArray(string name, Vector4[] values) { s_Globals.Set(PropertyToID(name), values == null ? null : (Vector4[])values.Clone()); }
-        public static void SetGlobalVectorArray(int nameID, Vector4[] values) { s_Globals.Set(nameID, values == null ? null : (Vector4[])values.Clone()); }
         public static void SetGlobalBuffer(string name, ComputeBuffer value) { s_Globals.Set(PropertyToID(name), value); }
-        public static void SetGlobalBuffer(int nameID, ComputeBuffer value) { s_Globals.Set(nameID, value); }
 
         public static Vector4 GetGlobalVector(string name) { return GetGlobalVector(PropertyToID(name)); }
         public static Vector4 GetGlobalVector(int nameID)
@@ -71,7 +65,6 @@ namespace UnityEngine
             return s_Globals.Get<Vector4>(nameID);
         }
         public static Texture GetGlobalTexture(string name) { return s_Globals.Get<Texture>(PropertyToID(name)); }
-        public static Texture GetGlobalTexture(int nameID) { return s_Globals.Get<Texture>(nameID); }
     }
 }
 

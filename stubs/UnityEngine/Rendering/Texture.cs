@@ -41,7 +41,6 @@ namespace UnityEngine
         public virtual int width { get { return m_Width; } set { m_Width = value; } }
         public virtual int height { get { return m_Height; } set { m_Height = value; } }
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-        public TextureWrapMode wrapMode { get; set; } = TextureWrapMode.Repeat;
     }
 
     public class Texture2D : Texture
@@ -62,8 +61,6 @@ namespace UnityEngine
             name = string.Empty;
             m_Pixels = new Color[Math.Max(0, width) * Math.Max(0, height)];
         }
-
-        public TextureFormat format { get { return m_Format; } }
 
         /// <summary>A 4x4 black texture, shared.</summary>
         public static Texture2D blackTexture
@@ -158,14 +155,6 @@ namespace UnityEngine
             NativeArray<T> result = new NativeArray<T>(items.Length, Allocator.Persistent);
             for (int i = 0; i < items.Length; i++) result[i] = items[i];
             return result;
-        }
-
-        public void SetPixelData<T>(T[] data, int mipLevel, int sourceDataStartIndex = 0) where T : struct
-        {
-            if (data == null || mipLevel != 0) return;
-            T[] part = new T[Math.Max(0, data.Length - sourceDataStartIndex)];
-            Array.Copy(data, sourceDataStartIndex, part, 0, part.Length);
-            SetPixelDataFrom(part);
         }
 
         public void SetPixelData<T>(NativeArray<T> data, int mipLevel, int sourceDataStartIndex = 0) where T : struct
