@@ -1,30 +1,6 @@
 // Temporary placeholders of types owned by other parts; removed at merge.
 using System;
 
-namespace UnityEngine
-{
-    public class Mesh : Object
-    {
-        public Bounds bounds { get; set; }
-    }
-    public class Texture : Object { }
-    public class Texture2D : Texture { }
-    public class Material : Object { }
-    public class MaterialPropertyBlock { }
-    public class Renderer : Component
-    {
-        public Material material { get; set; }
-        public void GetPropertyBlock(MaterialPropertyBlock properties) { }
-        public void SetPropertyBlock(MaterialPropertyBlock properties) { }
-    }
-    public class MeshRenderer : Renderer { }
-    public class SkinnedMeshRenderer : Renderer { }
-    public class Shader : Object
-    {
-        public static int PropertyToID(string name) { return name == null ? 0 : name.GetHashCode(); }
-    }
-}
-
 namespace Unity.Collections
 {
     public enum Allocator { Temp = 2, Persistent = 4 }

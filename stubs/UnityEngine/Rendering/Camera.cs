@@ -43,8 +43,6 @@ namespace UnityEngine
         private readonly float m_Near = 0.3f;
         private readonly float m_Far = 1000f;
         private readonly bool m_Orthographic = false;
-        private bool m_CustomProjection;
-        private Matrix4x4 m_Projection;
 
         public Camera()
         {
@@ -115,9 +113,7 @@ namespace UnityEngine
                 Transform t = transform;
                 Vector3 pos = t != null ? t.position : Vector3.zero;
                 Quaternion rot = t != null ? t.rotation : Quaternion.identity;
-                Matrix4x4 flip = Matrix4x4.identity;
-                flip.m22 = -1f;
-                return RenderMath.Mul(flip, RenderMath.Inverse(RenderMath.TRS(pos, rot, new Vector3(1f, 1f, 1f))));
+                return Matrix4x4.Scale(new Vector3(1f, 1f, -1f)) * Matrix4x4.TRS(pos, rot, Vector3.one).inverse;
             }
         }
 
@@ -125,18 +121,12 @@ namespace UnityEngine
         {
             get
             {
-                if (m_CustomProjection) return m_Projection;
                 if (m_Orthographic)
                 {
                     float w = orthographicSize * aspect;
                     return RenderMath.Ortho(-w, w, -orthographicSize, orthographicSize, m_Near, m_Far);
                 }
                 return RenderMath.Perspective(m_FieldOfView, aspect, m_Near, m_Far);
-            }
-            set
-            {
-                m_Projection = value;
-                m_CustomProjection = true;
             }
         }
 
@@ -145,8 +135,8 @@ namespace UnityEngine
 
         public Vector3 WorldToViewportPoint(Vector3 position)
         {
-            Vector3 view = RenderMath.MulPoint3x4(worldToCameraMatrix, position);
-            Vector4 clip = RenderMath.Mul(projectionMatrix, new Vector4(view.x, view.y, view.z, 1f));
+            Vector3 view = worldToCameraMatrix.MultiplyPoint3x4(position);
+            Vector4 clip = projectionMatrix * new Vector4(view.x, view.y, view.z, 1f);
             float w = Math.Abs(clip.w) < 1e-20f ? 1e-20f : clip.w;
             return new Vector3(clip.x / w * 0.5f + 0.5f, clip.y / w * 0.5f + 0.5f, -view.z);
         }
@@ -180,9 +170,8 @@ namespace UnityEngine
 
         private Vector3 ViewportToWorld(Vector3 v)
         {
-            Matrix4x4 invProj = RenderMath.Inverse(projectionMatrix);
             float nx = v.x * 2f - 1f, ny = v.y * 2f - 1f;
-            Vector3 onNear = RenderMath.MulPoint(invProj, new Vector3(nx, ny, -1f));
+            Vector3 onNear = projectionMatrix.inverse.MultiplyPoint(new Vector3(nx, ny, -1f));
             Vector3 view;
             if (m_Orthographic || Math.Abs(onNear.z) < 1e-20f)
             {
@@ -192,7 +181,7 @@ namespace UnityEngine
             {
                 view = onNear * (v.z / -onNear.z);
             }
-            return RenderMath.MulPoint3x4(RenderMath.Inverse(worldToCameraMatrix), view);
+            return worldToCameraMatrix.inverse.MultiplyPoint3x4(view);
         }
 
         private int PixelWidth { get { return targetTexture != null ? targetTexture.width : Screen.width; } }

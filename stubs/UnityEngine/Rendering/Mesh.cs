@@ -163,13 +163,9 @@ namespace UnityEngine
                 m_Bounds = new Bounds();
                 return;
             }
-            Vector3 min = m_Vertices[0], max = m_Vertices[0];
-            foreach (Vector3 v in m_Vertices)
-            {
-                min = new Vector3(Math.Min(min.x, v.x), Math.Min(min.y, v.y), Math.Min(min.z, v.z));
-                max = new Vector3(Math.Max(max.x, v.x), Math.Max(max.y, v.y), Math.Max(max.z, v.z));
-            }
-            m_Bounds = new Bounds((min + max) * 0.5f, max - min);
+            Bounds b = new Bounds(m_Vertices[0], Vector3.zero);
+            foreach (Vector3 v in m_Vertices) b.Encapsulate(v);
+            m_Bounds = b;
         }
 
         /// <summary>Area-weighted face normals summed per vertex and normalised.</summary>
