@@ -21,8 +21,8 @@ namespace UnityEngine.Rendering
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = false)]
     public sealed class VolumeComponentMenuAttribute : Attribute
     {
-        public readonly string menu;
+        private readonly string m_Menu;
 
-        public VolumeComponentMenuAttribute(string menu) { this.menu = menu; }
+        public VolumeComponentMenuAttribute(string menu) { m_Menu = menu; }
     }
 }

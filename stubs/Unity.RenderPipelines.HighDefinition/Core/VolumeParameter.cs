@@ -1,22 +1,18 @@
 // Stands in for the Scriptable Render Pipeline core package (UnityEngine.Rendering.VolumeParameter<T> and the
-// parameter kinds used): a value and its override state, kept and read back. ClampedFloatParameter clamps on set.
+// parameter kinds used): a value (and its override state) kept and read back. ClampedFloatParameter clamps on set.
 using System;
 
 namespace UnityEngine.Rendering
 {
-    public abstract class VolumeParameter
-    {
-        public bool overrideState;
-    }
-
-    public class VolumeParameter<T> : VolumeParameter
+    public class VolumeParameter<T>
     {
         protected T m_Value;
+        private bool m_OverrideState;
 
         public VolumeParameter(T value, bool overrideState)
         {
             m_Value = value;
-            this.overrideState = overrideState;
+            m_OverrideState = overrideState;
         }
 
         public virtual T value
@@ -41,8 +37,8 @@ namespace UnityEngine.Rendering
     [Serializable]
     public class ClampedFloatParameter : FloatParameter
     {
-        public float min;
-        public float max;
+        private readonly float min;
+        private readonly float max;
 
         public ClampedFloatParameter(float value, float min, float max, bool overrideState = false) : base(value, overrideState)
         {

@@ -42,7 +42,6 @@ namespace UnityEngine
         private float m_FieldOfView = 60f;
         private readonly float m_Near = 0.3f;
         private readonly float m_Far = 1000f;
-        private readonly bool m_Orthographic = false;
 
         public Camera()
         {
@@ -117,17 +116,10 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>A perspective projection from fieldOfView, aspect and the clip planes (0.3 to 1000).</summary>
         public Matrix4x4 projectionMatrix
         {
-            get
-            {
-                if (m_Orthographic)
-                {
-                    float w = orthographicSize * aspect;
-                    return RenderMath.Ortho(-w, w, -orthographicSize, orthographicSize, m_Near, m_Far);
-                }
-                return RenderMath.Perspective(m_FieldOfView, aspect, m_Near, m_Far);
-            }
+            get { return RenderMath.Perspective(m_FieldOfView, aspect, m_Near, m_Far); }
         }
 
         /// <summary>Nothing is rendered.</summary>
@@ -172,15 +164,7 @@ namespace UnityEngine
         {
             float nx = v.x * 2f - 1f, ny = v.y * 2f - 1f;
             Vector3 onNear = projectionMatrix.inverse.MultiplyPoint(new Vector3(nx, ny, -1f));
-            Vector3 view;
-            if (m_Orthographic || Math.Abs(onNear.z) < 1e-20f)
-            {
-                view = new Vector3(onNear.x, onNear.y, -v.z);
-            }
-            else
-            {
-                view = onNear * (v.z / -onNear.z);
-            }
+            Vector3 view = onNear * (v.z / -onNear.z);
             return worldToCameraMatrix.inverse.MultiplyPoint3x4(view);
         }
 

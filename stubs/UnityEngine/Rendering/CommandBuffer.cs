@@ -14,7 +14,7 @@ namespace UnityEngine.Rendering
         public static implicit operator RenderTargetIdentifier(Texture tex) { return new RenderTargetIdentifier(tex); }
     }
 
-    public class CommandBuffer : IDisposable
+    public class CommandBuffer
     {
         public string name { get; set; } = string.Empty;
 
@@ -25,7 +25,6 @@ namespace UnityEngine.Rendering
         public void DrawRenderer(Renderer renderer, Material material, int submeshIndex = 0, int shaderPass = -1) { }
         public void Blit(RenderTargetIdentifier source, RenderTargetIdentifier dest) { }
         public void Blit(RenderTargetIdentifier source, RenderTargetIdentifier dest, Material mat) { }
-        public void Dispose() { }
     }
 
     public struct ScriptableRenderContext

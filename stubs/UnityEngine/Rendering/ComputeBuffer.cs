@@ -56,20 +56,10 @@ namespace UnityEngine
             BitConverter.TryWriteBytes(dst.m_Data.AsSpan(dstOffsetBytes, 4), src.m_Counter);
         }
 
+        /// <summary>Copies the array's bytes in; an array of a type with references (not blittable) is ignored.</summary>
         public void SetData(Array data)
         {
-            if (data == null || m_Data == null) return;
-            GCHandle h = GCHandle.Alloc(data, GCHandleType.Pinned);
-            try
-            {
-                int elem = Marshal.SizeOf(data.GetType().GetElementType());
-                int n = (int)Math.Min((long)data.Length * elem, m_Data.LongLength);
-                Marshal.Copy(h.AddrOfPinnedObject(), m_Data, 0, n);
-            }
-            finally
-            {
-                h.Free();
-            }
+            Copy(data, true);
         }
 
         public void SetData<T>(List<T> data) where T : struct
@@ -86,13 +76,27 @@ namespace UnityEngine
 
         public void GetData(Array data)
         {
+            Copy(data, false);
+        }
+
+        private void Copy(Array data, bool toBuffer)
+        {
             if (data == null || m_Data == null) return;
-            GCHandle h = GCHandle.Alloc(data, GCHandleType.Pinned);
+            GCHandle h;
+            try
+            {
+                h = GCHandle.Alloc(data, GCHandleType.Pinned);
+            }
+            catch (ArgumentException)
+            {
+                return;
+            }
             try
             {
                 int elem = Marshal.SizeOf(data.GetType().GetElementType());
                 int n = (int)Math.Min((long)data.Length * elem, m_Data.LongLength);
-                Marshal.Copy(m_Data, 0, h.AddrOfPinnedObject(), n);
+                if (toBuffer) Marshal.Copy(h.AddrOfPinnedObject(), m_Data, 0, n);
+                else Marshal.Copy(m_Data, 0, h.AddrOfPinnedObject(), n);
             }
             finally
             {

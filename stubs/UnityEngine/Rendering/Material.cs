@@ -13,7 +13,7 @@ namespace UnityEngine
         public Material(Shader shader)
         {
             this.shader = shader;
-            name = shader != null ? shader.name : string.Empty;
+            name = string.Empty;
         }
 
         /// <summary>A copy of the source's shader and property values.</summary>

@@ -1,4 +1,4 @@
-// Helper of the rendering stand-ins (no Unity type): the projection matrices the Camera builds and the world box
+// Helper of the rendering stand-ins (no Unity type): the projection matrix the Camera builds and the world box
 // of a renderer, on top of the math part's Matrix4x4 and Bounds.
 using System;
 
@@ -16,20 +16,6 @@ namespace UnityEngine
             m.m22 = -(far + near) / (far - near);
             m.m23 = -2f * far * near / (far - near);
             m.m32 = -1f;
-            return m;
-        }
-
-        /// <summary>OpenGL-style orthographic projection.</summary>
-        public static Matrix4x4 Ortho(float left, float right, float bottom, float top, float near, float far)
-        {
-            Matrix4x4 m = new Matrix4x4();
-            m.m00 = 2f / (right - left);
-            m.m11 = 2f / (top - bottom);
-            m.m22 = -2f / (far - near);
-            m.m03 = -(right + left) / (right - left);
-            m.m13 = -(top + bottom) / (top - bottom);
-            m.m23 = -(far + near) / (far - near);
-            m.m33 = 1f;
             return m;
         }
 
