@@ -40,8 +40,6 @@ namespace UnityEngine
 
         private const float k_SensorHeight = 24f;
         private float m_FieldOfView = 60f;
-        private readonly float m_Near = 0.3f;
-        private readonly float m_Far = 1000f;
 
         public Camera()
         {
@@ -86,7 +84,8 @@ namespace UnityEngine
             set { m_FieldOfView = value; }
         }
 
-        public float nearClipPlane { get { return m_Near; } }
+        public float nearClipPlane { get; set; } = 0.3f;
+        public float farClipPlane { get; set; } = 1000f;
 
         /// <summary>In millimetres, on a 36x24 sensor; tied to fieldOfView.</summary>
         public float focalLength
@@ -116,10 +115,10 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>A perspective projection from fieldOfView, aspect and the clip planes (0.3 to 1000).</summary>
+        /// <summary>A perspective projection from fieldOfView, aspect and the clip planes.</summary>
         public Matrix4x4 projectionMatrix
         {
-            get { return RenderMath.Perspective(m_FieldOfView, aspect, m_Near, m_Far); }
+            get { return RenderMath.Perspective(m_FieldOfView, aspect, nearClipPlane, farClipPlane); }
         }
 
         /// <summary>Nothing is rendered.</summary>
@@ -149,8 +148,8 @@ namespace UnityEngine
         public Ray ScreenPointToRay(Vector3 pos)
         {
             Vector3 vp = ScreenToViewport(pos);
-            Vector3 near = ViewportToWorld(new Vector3(vp.x, vp.y, m_Near));
-            Vector3 far = ViewportToWorld(new Vector3(vp.x, vp.y, m_Near + 1f));
+            Vector3 near = ViewportToWorld(new Vector3(vp.x, vp.y, nearClipPlane));
+            Vector3 far = ViewportToWorld(new Vector3(vp.x, vp.y, nearClipPlane + 1f));
             return new Ray(near, far - near);
         }
 
