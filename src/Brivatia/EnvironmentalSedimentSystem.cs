@@ -89,6 +89,36 @@ namespace Brivatia
         }
 
         /// <summary>
+        /// Pours an amount of fill into the nearest liquid puddle node with room left within range
+        /// (molten chunk sediment running down into a puddle). Returns whether a node took it.
+        /// </summary>
+        internal static bool DropSedimentIntoPuddles(Vector3 position, float range, float amount)
+        {
+            SedimentPuddle bestPuddle = null;
+            int bestNode = -1;
+            for (int i = 0; i < puddles.Count; i++)
+            {
+                if (!puddles[i])
+                {
+                    continue;
+                }
+                var node = puddles[i].FindNodeToTakeFill(position, range, out var distance);
+                if (node >= 0)
+                {
+                    bestPuddle = puddles[i];
+                    bestNode = node;
+                    range = distance;
+                }
+            }
+            if (bestPuddle == null)
+            {
+                return false;
+            }
+            bestPuddle.AddFillToNode(bestNode, amount);
+            return true;
+        }
+
+        /// <summary>
         /// The nearest node, over every puddle, within the query's range that passes its filter.
         /// </summary>
         public static bool GetClosestPuddleNode(SedimentPuddle.ClosestNodeQueryInput input, out SedimentPuddle.ClosestNodeQueryResult result)

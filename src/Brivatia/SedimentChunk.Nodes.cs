@@ -192,16 +192,7 @@ namespace brivatia
 
             if (action == EnvironmentalSedimentSystem.Action.Melt || action == EnvironmentalSedimentSystem.Action.Wash)
             {
-                var input = new SedimentPuddle.ClosestNodeQueryInput
-                {
-                    queryPosition = nodeWorldSpacePositions[nodeIndex],
-                    queryRange = meltedSedimentDropRange,
-                    filter = SedimentPuddle.ClosestNodeQueryFilter.FilterWaterNodesOnly,
-                };
-                if (EnvironmentalSedimentSystem.GetClosestPuddleNode(input, out var puddleNode))
-                {
-                    puddleNode.puddle.AddFillToNode(puddleNode.nodeIndex, melted);
-                }
+                EnvironmentalSedimentSystem.DropSedimentIntoPuddles(nodeWorldSpacePositions[nodeIndex], meltedSedimentDropRange, melted);
             }
         }
 

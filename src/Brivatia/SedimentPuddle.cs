@@ -333,9 +333,10 @@ namespace Brivatia
         }
 
         /// <summary>
-        /// Spreads an amount of fill evenly over the liquid nodes within radius of a world position;
-        /// with none that close, the nearest liquid node within one node spacing more takes it all.
-        /// Returns whether any node took fill.
+        /// Spreads an amount of fill evenly over the liquid nodes with room left within radius of a
+        /// world position; with none that close, the nearest such node within one node spacing more
+        /// takes it all (so a full spot overflows to its neighbours). Returns whether any node took
+        /// fill.
         /// </summary>
         internal bool AddSediment(Vector3 worldPosition, float radius, float amount)
         {
@@ -354,14 +355,14 @@ namespace Brivatia
             var receivers = new List<int>();
             for (int i = 0; i < positions.Length; i++)
             {
-                if (!nodeDynamicStates[i].isFrozen && ((Vector3)positions[i] - worldPosition).sqrMagnitude <= radiusSq)
+                if (CanTakeFill(nodeDynamicStates[i]) && ((Vector3)positions[i] - worldPosition).sqrMagnitude <= radiusSq)
                 {
                     receivers.Add(i);
                 }
             }
             if (receivers.Count == 0)
             {
-                var nearest = FindClosestNode(worldPosition, radius + gridSpacing, state => !state.isFrozen, out _);
+                var nearest = FindClosestNode(worldPosition, radius + gridSpacing, CanTakeFill, out _);
                 if (nearest < 0)
                 {
                     return false;
@@ -374,6 +375,14 @@ namespace Brivatia
                 AddFillToNode(receivers[i], share);
             }
             return true;
+        }
+
+        /// <summary>
+        /// The nearest liquid node with room left within range of a world position, or -1.
+        /// </summary>
+        internal int FindNodeToTakeFill(Vector3 worldPosition, float range, out float distance)
+        {
+            return FindClosestNode(worldPosition, range, CanTakeFill, out distance);
         }
 
         protected override void Awake()
@@ -470,6 +479,11 @@ namespace Brivatia
             {
                 collider.enabled = frozenNodeCount > 0;
             }
+        }
+
+        private bool CanTakeFill(NodeDynamicState state)
+        {
+            return !state.isFrozen && state.fill < maxNodeFill;
         }
 
         private int CellCount => Mathf.Max(gridCountX - 1, 0) * Mathf.Max(gridCountZ - 1, 0);

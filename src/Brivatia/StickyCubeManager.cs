@@ -77,7 +77,7 @@ namespace brivatia
         }
 
         /// <summary>
-        /// True where the cell under the position holds solid sediment.
+        /// True where the cell at the position holds solid sediment.
         /// </summary>
         public bool CanStand(Vector3 position)
         {
