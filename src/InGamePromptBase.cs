@@ -340,7 +340,7 @@ public class InGamePromptBase : MonoBehaviour
                 case eDeactivationStyle.WhenPlayerCharges:
                     // Unlike the other cases, this calls the player interaction controller with no
                     // player-ready check.
-                    if(AppManagerSomerville.Helper_PlayerInteractionController.GetActiveCharge() != EntityComponentChargePower.State.None)
+                    if(AppManagerSomerville.Helper_PlayerInteractionController.GetActiveCharge() != EntityComponentChargePower.Power.None)
                     {
                         SetState(false);
                     }

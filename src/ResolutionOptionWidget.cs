@@ -56,8 +56,8 @@ public class ResolutionOptionWidget : MonoBehaviour, ISelectHandler, IDeselectHa
 
             // Vertical widgets use up and down instead of left and right; the press only counts on
             // the frame the button goes down.
-            bool goingForward = currentInput.GetInput((_widgetOrientation == MultiOptionWidgetOrientation.Horizontal ? InputControllerSomerville.eControlType.eMenuRight : InputControllerSomerville.eControlType.eMenuUp), out analogueValue, InputControllerSomerville.eTrigger.OnFrameWeWerePressedOnly);
-            bool goingBack = currentInput.GetInput((_widgetOrientation == MultiOptionWidgetOrientation.Horizontal ? InputControllerSomerville.eControlType.eMenuLeft : InputControllerSomerville.eControlType.eMenuDown), out analogueValue, InputControllerSomerville.eTrigger.OnFrameWeWerePressedOnly);
+            bool goingForward = currentInput.GetInput((_widgetOrientation == MultiOptionWidgetOrientation.Horizontal ? InputControllerSomerville.eControlType.MenuMoveRight : InputControllerSomerville.eControlType.MenuMoveUp), out analogueValue, InputControllerSomerville.eTrigger.OnFrameWeWerePressedOnly);
+            bool goingBack = currentInput.GetInput((_widgetOrientation == MultiOptionWidgetOrientation.Horizontal ? InputControllerSomerville.eControlType.MenuMoveLeft : InputControllerSomerville.eControlType.MenuMoveDown), out analogueValue, InputControllerSomerville.eTrigger.OnFrameWeWerePressedOnly);
 
             int previousOptionIndex = _currentResIndex;
 

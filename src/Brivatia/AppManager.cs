@@ -1044,12 +1044,13 @@ namespace brivatia
 
         private int GetTestValue()
         {
-            // Starts one below button00 because the loop pre-increments, so the first button
-            // checked is button00 itself.
-            int testValue = (int)InputControllerSomerville.eControlType.button00 - 1;
+            // Starts one below MenuMoveUp because the loop pre-increments, so the first button
+            // checked is MenuMoveUp itself.
+            int testValue = (int)InputControllerSomerville.eControlType.MenuMoveUp - 1;
 
-            // Checks the five buttons from button00 upward and returns the index of the first one
-            // pressed this frame, or -1 if none; only one press counts per frame.
+            // Checks the five menu buttons from MenuMoveUp on (up, down, left, right, select) and
+            // returns the index of the first one pressed this frame, or -1 if none; only one press
+            // counts per frame.
             for (int i = 0; i < 5; ++i)
             {
                 if (inputControllerManager.currentInputController.GetInput((InputControllerSomerville.eControlType)(++testValue), InputControllerSomerville.eTrigger.OnFrameWeWerePressedOnly))

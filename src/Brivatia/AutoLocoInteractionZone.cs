@@ -518,7 +518,7 @@ namespace brivatia
 
                 if (activeWhenPlayerCharges)
                 {
-                    if (interactionController.GetActiveCharge() != Brivatia_Charge.eChargeType.None)
+                    if (interactionController.GetActiveCharge() != EntityComponentChargePower.Power.None)
                     {
                         requestToActivateALNow = true;
                     }

@@ -98,7 +98,7 @@ namespace brivatia {
                 return false;
             }
 
-            if(inputStyle == eUserInputStyle.Grab) {
+            if(inputStyle == eUserInputStyle.GrabOnly) {
                 return true;
             } else {
                 // Is there a better way to do this than black list?
@@ -334,7 +334,7 @@ namespace brivatia {
 
                     if(!HasRequiredInputAndAbleToInteract()) {
                         nextState = eState.ReleasingItem;
-                    } else if(inputStyle == eUserInputStyle.Grab && !this.CanClientInteractWithItem(currentClient.IsIn2dMode(),
+                    } else if(inputStyle == eUserInputStyle.GrabOnly && !this.CanClientInteractWithItem(currentClient.IsIn2dMode(),
                                                                currentClient.cached_EntityComponentInteractionController, false)) {
                         nextState = eState.ReleasingItem;
                     }
@@ -351,14 +351,14 @@ namespace brivatia {
                         // state, better way to do this?
                         if(inputStyle == eUserInputStyle.ChargeOnly || inputStyle == eUserInputStyle.ChargeOrGrab ||
                            inputStyle == eUserInputStyle.GrabToOperateChargeToChargeOnly) {
-                            bool chargeLocked = chargeRestriction != ChargeRestriction.NotLocked; // i.e. it is locked out.
+                            bool chargeLocked = chargeRestriction != eChargeRestriction.None; // i.e. it is locked out.
 
                             if(currentClient && !chargeLocked &&
                                !currentClient.cached_EntityComponentInteractionController.DoWeIgnoreThisInteraction(this)) {
                                 EntityComponentChargePower chargeState =
                                     currentClient.GetEntityComponent<EntityComponentChargePower>();
 
-                                if(chargeState && chargeState.CurrentState != EntityComponentChargePower.eState.None) {
+                                if(chargeState && chargeState.CurrentState != EntityComponentChargePower.State.None) {
                                     nextState = eState.None;
                                 }
                             }

@@ -1390,7 +1390,7 @@ namespace brivatia
                 }
 
                 // don't drag the item past the ends of the path it is restricted to
-                if (restrictToPath && restrictToPath.mode == RestrictToPath.eMode.Path && restrictToPath.path)
+                if (restrictToPath && restrictToPath.mode == RestrictToPath.eMode.RestrictToSpecificPath && restrictToPath.path)
                 {
                     float splineTime = restrictToPath.path.FindClosestSplineTime(dynamicBody.transform.position, 1.0f);
                     // Applies only once the item is past an end that it is not allowed to leave.

@@ -40,7 +40,7 @@ namespace brivatia
         public override void OnUpdate(float elapsed)
         {
             // early out for unequipped items
-            if (visualStatus == eVisualStatus.Hidden)
+            if (visualStatus == eVisualStatus.None)
             {
                 return;
             }

@@ -76,7 +76,7 @@ namespace brivatia
         public override void UpdateVisualStatus(eVisualStatus newVisualStatus)
         {
             base.UpdateVisualStatus(newVisualStatus);
-            bool active = newVisualStatus != eVisualStatus.Hidden;
+            bool active = newVisualStatus != eVisualStatus.None;
             foreach (var itemRenderer in skinnedMeshInstances)
             {
                 itemRenderer.gameObject.SetActive(active);

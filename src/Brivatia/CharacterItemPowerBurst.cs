@@ -60,7 +60,7 @@ namespace brivatia
         public override void OnUpdate(float deltaTime)
         {
             // early out for unequipped items
-            if (visualStatus == eVisualStatus.Hidden)
+            if (visualStatus == eVisualStatus.None)
             {
                 return;
             }

@@ -48,7 +48,7 @@ namespace brivatia
 		public override void OnUpdate(float elapsed)
 		{
 			// A detached item is left entirely alone, including its visibility toggle.
-			if (visualStatus == eVisualStatus.Detached)
+			if (visualStatus == eVisualStatus.None)
 			{
 				return;
 			}

@@ -826,7 +826,7 @@ namespace brivatia
                     }
                 }
 
-                if (interactionFeedbackChargable.current_mode == InteractionFeedbackChargable.eMode.Always)
+                if (interactionFeedbackChargable.current_mode == InteractionFeedbackChargable.eMode.None)
                 {
                     if (!flickerOBJ.activeInHierarchy)
                     {

@@ -5,7 +5,6 @@ using UnityEngine;
 
 using UnityEngine.SocialPlatforms;
 using Brivatia.Audio.Audio;
-using static ChargePower;
 using TMPro;
 
 namespace brivatia

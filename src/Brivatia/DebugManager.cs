@@ -466,10 +466,10 @@ namespace brivatia
 
                     if (hasFocus)
                     {
-                        // With the hold control set to Null, a press alone cycles the debug
+                        // With the hold control set to None, a press alone cycles the debug
                         // movement mode. Otherwise the hold control must be held while the toggle
                         // is pressed.
-                        if (debugMovementToggleHold == InputControllerSomerville.eControlType.Null ||
+                        if (debugMovementToggleHold == InputControllerSomerville.eControlType.None ||
                             AppManagerSomerville.singleton.inputControllerManager.currentInputController.
                                 GetInput(debugMovementToggleHold, InputControllerSomerville.eTrigger.OnHeld))
                         {

@@ -37,6 +37,7 @@ namespace brivatia
             BarkWantingSomething,
             StepForwardAndBack,
             LookAround,
+            None, // no performance chosen yet
         };
 
         [ConditionalHide("command", (int)eCommand.BespokePerformance)]

@@ -161,7 +161,7 @@ namespace brivatia
 						}
 						else
 						{
-							this.OnSetLookCommand((setLookCommand.action == EntityAICommandSetLook.eAction.SetLookTarget) ? setLookCommand.Target : null, 0f);
+							this.OnSetLookCommand((setLookCommand.action == EntityAICommandSetLook.eAction.SetLookAt) ? setLookCommand.Target : null, 0f);
 						}
 						instantCommand = true;
 						result = true;
@@ -511,7 +511,7 @@ namespace brivatia
 				EntityComponentChargePower cached_EntityComponentChargePower = entity.cached_EntityComponentChargePower;
 				// Any state other than Uncharging counts as charging. Being within
 				// maxDistanceWeSeePlayerChargeFrom also counts as close enough to react.
-				if (cached_EntityComponentChargePower && cached_EntityComponentChargePower.CurrentState != EntityComponentChargePower.ChargePowerState.Uncharging)
+				if (cached_EntityComponentChargePower && cached_EntityComponentChargePower.CurrentState != EntityComponentChargePower.State.None)
 				{
 					is_charging_one_arm = true;
 					cached_EntityComponentChargePower.CurrentChargeTime();

@@ -571,7 +571,7 @@ namespace brivatia
             followStyle = eFollowStyle.IndoorMode;
             switch (_followStyle)
             {
-                case EntityAICommandSetDogCommand.eFollowStyle.OutdoorMode:
+                case EntityAICommandSetDogCommand.eFollowStyle.InLargeOutsideSpace:
                     followStyle = eFollowStyle.OutdoorMode;
                     break;
                 case EntityAICommandSetDogCommand.eFollowStyle.InTightInsideSpace:
@@ -961,7 +961,7 @@ namespace brivatia
 									if ((playFetchCarryTimer > 2 & in_range_owner) || playFetchInteractionPeriod <= 0)
 									{
 										playFetchInteractionPeriod = 4;
-										navigationInteractionBehaviours.SetInteractionRequired(EntityAICommandInteraction.eMode.StopInteracting, (MonoBehaviourGuidReferenceBase)null);
+										navigationInteractionBehaviours.SetInteractionRequired(EntityAICommandInteraction.eMode.StopInteracting, (CharacterItemInteractionBase)null);
 										
 										playFetchModeNew = ePlayFetchMode.IgnoreItem;
 									}

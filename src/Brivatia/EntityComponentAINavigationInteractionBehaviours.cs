@@ -1764,7 +1764,7 @@ namespace brivatia
         /// </summary>
         public void SetInteractionRequired(EntityAICommandInteraction.eMode mode, CharacterItemInteractionBase item, float optionalTargetValue = -1.0f)
         {
-            if (mode == EntityAICommandInteraction.eMode.StartInteraction || mode == EntityAICommandInteraction.eMode.SetInteractionToValueThenFinish)
+            if (mode == EntityAICommandInteraction.eMode.StartInteracting || mode == EntityAICommandInteraction.eMode.SetInteractionToValueThenFinish)
             {
                 interactionRequired = item;
 
@@ -1926,7 +1926,7 @@ namespace brivatia
             EntityComponentIKManagerBase ikManager = owner.GetEntityComponent<EntityComponentIKManagerBase>();
             if (ikManager)
             {
-                if (lookAction == EntityAICommandSetLook.eAction.LookAtTarget)
+                if (lookAction == EntityAICommandSetLook.eAction.SetLookAt)
                 {
                     // Resolve from specified target
                     if (lookTarget)

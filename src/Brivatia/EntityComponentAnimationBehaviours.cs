@@ -250,6 +250,7 @@ namespace brivatia
 			FollowBehind4m,
 			BentoFamilyFollowPosition,
 			MaintainMinimumDistanceFromTarget,
+			WhereWeAreNow, // follows the target with no offset and without turning the offset with it
 		}
 
 		public static Vector3 BentoFamilyFollowOffset = new Vector3(-1.0f, 0.0f, 1.0f);
@@ -315,7 +316,8 @@ namespace brivatia
 			BestPositionForShowingMyCommunicationToTarget, // will offset to world left or right depending where the target is
 			WorldLeftForCommunication,
 			WorldRightForCommunication,
-			WithinDistanceOfTargetPosition
+			WithinDistanceOfTargetPosition,
+			EndUpFacingTargetsWayButStandOnPlayer, // no side offset: goes to the target itself, optionally ending on its yaw
 		}
 		[AddButton(AddTo.NewChild)]
 		public UnityEngine.Object Target;

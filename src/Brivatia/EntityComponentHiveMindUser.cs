@@ -296,7 +296,7 @@ namespace brivatia
 		public void SetWalkOnlyMode(bool walkOnly)
 		{
 			if (NavigationInteractionBehaviour)
-				NavigationInteractionBehaviour.SetMovementScale(walkOnly ? EntityComponentSimpleMover.eOverrideSpeedMode.Walk : EntityComponentSimpleMover.eOverrideSpeedMode.None);
+				NavigationInteractionBehaviour.SetMovementScale(walkOnly ? EntityComponentSimpleMover.eOverrideSpeedMode.ForceSlow : EntityComponentSimpleMover.eOverrideSpeedMode.None);
 		}
 
 		private void UpdateVisuals(float elapsed)

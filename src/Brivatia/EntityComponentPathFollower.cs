@@ -602,7 +602,7 @@ namespace brivatia
 
                     if(((path_within_use_distance.m_PathType != PathBase.ePathType.Blocker) && Vector3.Dot(path_current_dir, dir) < 0.0f) || 
                         (path_within_use_distance.m_PathType == PathBase.ePathType.Blocker && path_within_use_distance.m_BlockerPathDirection == PathBase.eBlockerPathDirection.Both && Vector3.Dot(path_current_dir, dir) < 0.0f)
-                        || (path_within_use_distance.m_PathType == PathBase.ePathType.Blocker && path_within_use_distance.m_BlockerPathDirection == PathBase.eBlockerPathDirection.BackwardOnly)) // Ensure the direction we pull is dependent on where the player is standing
+                        || (path_within_use_distance.m_PathType == PathBase.ePathType.Blocker && path_within_use_distance.m_BlockerPathDirection == PathBase.eBlockerPathDirection.Left)) // Ensure the direction we pull is dependent on where the player is standing
                     {
                         dir=-dir;
                     }

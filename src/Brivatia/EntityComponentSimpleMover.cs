@@ -15,7 +15,11 @@ namespace brivatia
 
         public enum eTargetMode { None, TargetIsStationary, TargetIsMoving }
 
-        public enum eOverrideSpeedMode { None, Custom, ForceSlow, ForceFast, LockedToTargetPosition }
+        /// <summary>
+        /// _60Percent caps both walk and run at 60% of normal speed; Idle scales movement to zero so
+        /// the mover holds its place.
+        /// </summary>
+        public enum eOverrideSpeedMode { None, Custom, ForceSlow, ForceFast, LockedToTargetPosition, _60Percent, Idle }
 
         public enum eNavMeshLinkMode { None, NotInUse, UsingLink }
 
@@ -1400,6 +1404,12 @@ namespace brivatia
                     break;
                 case eOverrideSpeedMode.ForceFast:
                     CurrentMovementScaleWalk = CurrentMovementScaleRun = _fastMovementScale;
+                    break;
+                case eOverrideSpeedMode._60Percent:
+                    CurrentMovementScaleWalk = CurrentMovementScaleRun = 0.6f;
+                    break;
+                case eOverrideSpeedMode.Idle:
+                    CurrentMovementScaleWalk = CurrentMovementScaleRun = 0f;
                     break;
                 default:
                     // Both scales and the acceleration scale return to 1 for None and

@@ -242,8 +242,8 @@ namespace brivatia
             if (animTrack && animTrack.hasClips)
             {
                 // if loading an entity from an awake state, then we need to know where they are so we can create a valid offset list
-                Vector3 currentEntityPosition = (extraData == null || (extraData.style == BrivatiaSequenceController.eEntityStyle.SnapToClipPositionEval)) ? OwnerPositionTracker.position : extraData.startPosition;
-                Quaternion currentEntityRotation = (extraData == null || (extraData.style == BrivatiaSequenceController.eEntityStyle.SnapToClipPositionEval)) ? OwnerPositionTracker.rotation : extraData.startRotation;
+                Vector3 currentEntityPosition = (extraData == null || (extraData.style == BrivatiaSequenceController.eEntityStyle.UseSceneLocation)) ? OwnerPositionTracker.position : extraData.startPosition;
+                Quaternion currentEntityRotation = (extraData == null || (extraData.style == BrivatiaSequenceController.eEntityStyle.UseSceneLocation)) ? OwnerPositionTracker.rotation : extraData.startRotation;
 
                 // build the list of offsets based on the clips played in this sequence
                 foreach (TimelineClip clip in animTrack.GetClips())

@@ -47,7 +47,7 @@ public class EntityFreezeZone : MonoBehaviour
 
 		// The interaction must carry a non-default charge even when chargeLight decides the
 		// colour.
-		if (this._interaction.CurrentCharge == EntityComponentChargePower.Power.Default)
+		if (this._interaction.CurrentCharge == EntityComponentChargePower.Power.None)
             return;
 
 		if (!this.zone || !this.zone.gameObject.activeSelf)

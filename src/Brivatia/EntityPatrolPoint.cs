@@ -153,11 +153,11 @@ namespace brivatia
             bool wantDisableLook = target == null;
             if (stalkerAI)
             {
-                stalkerAI.HelperSetLook(wantDisableLook ? EntityAICommandSetLook.eAction.Disable : EntityAICommandSetLook.eAction.SetTarget, target);
+                stalkerAI.HelperSetLook(wantDisableLook ? EntityAICommandSetLook.eAction.CancelLookAt : EntityAICommandSetLook.eAction.SetLookAt, target);
             }
             else if (ai)
             {
-                ai.HelperSetLook(wantDisableLook ? EntityAICommandSetLook.eAction.Disable : EntityAICommandSetLook.eAction.SetTarget, target);
+                ai.HelperSetLook(wantDisableLook ? EntityAICommandSetLook.eAction.CancelLookAt : EntityAICommandSetLook.eAction.SetLookAt, target);
             }
         }
     }

@@ -16,7 +16,7 @@ namespace brivatia
         /// </summary>
         public override void OnOwnerUpdate(EntityPlayer owner)
         {
-            if (control != InputControllerSomerville.eControlType.No_Control)
+            if (control != InputControllerSomerville.eControlType.None)
             {
                 // because we could be mid-way through a reset, the current controller might be null (as disabled) ...
                 if (AppManagerSomerville.singleton.inputControllerManager.IsPlayerControlAllowed)

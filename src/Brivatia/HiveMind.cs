@@ -1380,7 +1380,7 @@ namespace brivatia
                 bool conditionMet = true;
                 // player is charging or using an item
                 bool doPlayerChargingOrUsingItem =
-                    stateDrivenCharacter.chargePower.CurrentState != EntityComponentChargePower.ChargingState.Idle;
+                    stateDrivenCharacter.chargePower.CurrentState != EntityComponentChargePower.State.None;
 
                 var condition = FirstInteractionConditionValid(stateDrivenCharacter.interactionController);
                 if(condition == eInteractionConditions.DontSwapControlOnChargingOrUse)

@@ -123,7 +123,7 @@ namespace brivatia
 				// not paused.
 				switch (executeMode)
 				{
-					case AppManagerSomerville.eExecuteMode.EverySceneInEditor: { return AppManagerSomerville.IsGameReady; }
+					case AppManagerSomerville.eExecuteMode.WaitTillGameReady: { return AppManagerSomerville.IsGameReady; }
 					case AppManagerSomerville.eExecuteMode.WaitTillPlayerCreated: { return AppManagerSomerville.IsGameAndMainPlayerReady; }
 					default: { return true; }
 				}

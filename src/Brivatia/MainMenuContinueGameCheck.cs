@@ -105,7 +105,7 @@ namespace brivatia
             {
                 // Waits until no save load or write is in progress, so the panels are not switched
                 // from half-loaded data.
-                if (AppManagerSomerville.singleton.platformManager.GetSaveManager().GetLoadSaveStatus() == SaveLoadManagerSomerville.eStatus.None)
+                if (AppManagerSomerville.singleton.platformManager.GetSaveManager().GetLoadSaveStatus() == PlatformSaveManager.LoadSaveStatus.eIdle)
                 {
                     _setUpScreen = true;
 

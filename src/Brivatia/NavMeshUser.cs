@@ -37,7 +37,7 @@ namespace brivatia
 
 		private eMode currentMode = eMode.UseNavMesh;
 
-		private EntityComponentAINavigationInteractionBehaviours.eAgentType agentType = EntityComponentAINavigationInteractionBehaviours.eAgentType.person;
+		private EntityComponentAINavigationInteractionBehaviours.eAgentType agentType = EntityComponentAINavigationInteractionBehaviours.eAgentType.Humanoid;
 		private float agentRadius = 0.5f;
 		private bool userHasTeleported = false;
 		private bool hasFinalTarget = false;

@@ -159,7 +159,7 @@ namespace brivatia
             lastState = currentState;
             switch (trigger)
             {
-                case InputControllerSomerville.eTrigger.OnFrameWePressedOnly:
+                case InputControllerSomerville.eTrigger.OnFrameWeWerePressedOnly:
                     return (!lastLastState && currentState);
                 case InputControllerSomerville.eTrigger.OnFrameWeWereReleasedOnly:
                     return (!currentState && lastLastState);

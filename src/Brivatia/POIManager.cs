@@ -30,7 +30,8 @@ namespace brivatia
             Drone = 1 << 8,
             Stalker = 1 << 9,
             BipedAdult = 1 << 10,
-            BipedChild = 1 << 11
+            BipedChild = 1 << 11,
+            None = 0
         }
 
         /// <summary>

@@ -104,7 +104,7 @@ namespace brivatia
                 {
                     // Buttons read 1 or 0 from the control currently driving the action, and 0
                     // when nothing is actuating it.
-                    case InputDefinition.Type.Button:
+                    case eInputMode.DigitalButton:
                         // so ideally we want actuated, let us check if that is supported in this device and if it isnt then use pressed - otherwise we find the whole thing only gives us actuated value
                         if (action.activeControl != null)
                             value = ((UnityEngine.InputSystem.Controls.ButtonControl)action.activeControl).isPressed ? 1 : 0;

@@ -12,6 +12,11 @@ namespace brivatia
             Custom,
             MainPlayerRoot,
             MainPlayerCentreOfMass,
+            /// <summary>
+            /// Triggered by an entity given by reference or asset tag; only a ShapeCollection, which
+            /// is handed the object, can test it, so a lone primitive reports false.
+            /// </summary>
+            EntityAssetTagId,
         }
 
         const float debugAnimPeriod = 1.0f;

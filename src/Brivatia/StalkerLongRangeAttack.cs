@@ -161,7 +161,7 @@ namespace brivatia
             
             switch (this.style)
             {
-                case EntityComponentAIStalkerBrain.eLongDistanceAttackStyle.PlayerCanEvade:
+                case EntityComponentAIStalkerBrain.eLongDistanceAttackStyle.KillPlayerIfTheyDontEvadeInTime:
                     // Compares squared distances, so the radius is squared; for example, a radius
                     // of 1 allows up to 1 unit.
                     meshHitsPlayer = (AppManagerSomerville.Helper_PlayerEntity.WorldPosition - EndPosition).sqrMagnitude <= (minimumEvadeDeathDistance * minimumEvadeDeathDistance);
