@@ -334,7 +334,7 @@ namespace brivatia {
 
                     if(!HasRequiredInputAndAbleToInteract()) {
                         nextState = eState.ReleasingItem;
-                    } else if(inputStyle == eUserInputStyle.GrabOnly && !this.CanClientInteractWithItem(currentClient.IsIn2dMode(),
+                    } else if(inputStyle == eUserInputStyle.GrabOnly && !CharacterItemInteractionStyle.CanClientInteractWithItem(this, currentClient.IsIn2dMode(),
                                                                currentClient.cached_EntityComponentInteractionController, false)) {
                         nextState = eState.ReleasingItem;
                     }
