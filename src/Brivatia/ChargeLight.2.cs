@@ -218,7 +218,7 @@ public class ChargeLightManager {
         else { if(lights.Contains(item)) lights.Remove(item); }
     }
 
-    public static void Register(Collider item, bool register) {
+    public static void Register(Collider item, bool register = true) {
         Instance._Register(item, register);
     }
     private void _Register(Collider item, bool register) {

@@ -334,7 +334,7 @@ namespace brivatia
 
 			if ( isListening || CurrentState == State.Registering_Response || CurrentState == State.Signalling_Major_Understanding || CurrentState == State.Signalling_Minor_Understanding )
 			{
-				text += $"Heard:{( sentenceHeardValid ? CommunicationSequence.GetAsDebugInfo( sentenceHeard ) : "-" )}\n";
+				text += $"Heard:{( sentenceHeardValid ? CommunicationSequence.GetAsDebugInfo( sentenceHeard, false ) : "-" )}\n";
 			}
 
 			if ( isListening || CurrentState == State.Signalling_Major_Understanding )
@@ -1136,7 +1136,7 @@ namespace brivatia
 				ActiveDialogSequence = null;
 			}
 		}
-		public virtual void ResetCommunicationSequence( State newState )
+		public virtual void ResetCommunicationSequence( State newState = State.Idle )
 		{
 			// This takes effect on the next PollState, while the dialogue is cleared immediately.
 			ForceOverrideState = newState;

@@ -1368,7 +1368,7 @@ namespace brivatia
             PostErrorDialog("Deprecated Script In Use", string.Format("{0} has been deprecated and may no longer function", type), "ok");
         }
         
-        public static DebugMessageDialog PostDebugMessageDialog(string title, string body, string ok, DebugMessageDialog prefab = null)
+        public static DebugMessageDialog PostDebugMessageDialog(string title, string body, string ok = "ok", DebugMessageDialog prefab = null)
         {
             // Each open dialog shifts the new one 16 units right, 16 down and 1 back, so stacked
             // dialogs stay visible. For example, with 3 in use the offset is (48, -48, 3).

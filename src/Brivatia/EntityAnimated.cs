@@ -202,7 +202,7 @@ namespace brivatia
             }
         }
 
-        public override void OnTeleport(Vector3 position, Quaternion rotation, bool updateRotation, bool isNavLinkTeleport = false)
+        public override void OnTeleport(Vector3 position, Quaternion rotation, bool updateRotation = true, bool isNavLinkTeleport = false)
         {
             base.OnTeleport(position, rotation, updateRotation, isNavLinkTeleport);
 

@@ -986,7 +986,7 @@ namespace brivatia
             DoRotationUpdatedHouseKeeping();
         }
 
-        public virtual void OnTeleport(Vector3 position, Quaternion rotation, bool updateRotation, bool isNavLinkTeleport = false)
+        public virtual void OnTeleport(Vector3 position, Quaternion rotation, bool updateRotation = true, bool isNavLinkTeleport = false)
         {
             // Setting last position to the target stops the teleport from showing as speed or
             // movement.
@@ -1014,7 +1014,7 @@ namespace brivatia
         }
 
 
-        public virtual void OnDebugSlideTeleport(Transform target, bool updateRotation)
+        public virtual void OnDebugSlideTeleport(Transform target, bool updateRotation = true)
         {
             // kick off the  slide operation
             debugSlideTeleportStart = WorldPosition;
@@ -1066,7 +1066,7 @@ namespace brivatia
 
         }
 
-        public virtual void OnTeleport(Transform target, bool updateRotation)
+        public virtual void OnTeleport(Transform target, bool updateRotation = true)
         {
             OnTeleport(target.position, target.rotation, updateRotation);
         }

@@ -21,7 +21,7 @@ namespace brivatia {
 			public BLEND_TYPE Type;
 			public CameraZone3D.BLEND_DIRECTION BlendDirection;
 
-			public BlendData(byte[] guid, bool retainCam, float speed, BLEND_TYPE type, CameraZone3D.BLEND_DIRECTION blendDirection = CameraZone3D.BLEND_DIRECTION.X) {
+			public BlendData(byte[] guid, bool retainCam, float speed = 0.1f, BLEND_TYPE type = BLEND_TYPE.LINEAR, CameraZone3D.BLEND_DIRECTION blendDirection = CameraZone3D.BLEND_DIRECTION.X) {
 				Serialized_GUID = guid;
 				RetainCamera = retainCam;
 				Speed = speed;

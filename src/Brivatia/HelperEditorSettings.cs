@@ -792,7 +792,7 @@ namespace brivatia
 			}
 		}
 
-		public static bool ShowNavigationDebugInfo(EntityBase entity)
+		public static bool ShowNavigationDebugInfo(EntityBase entity = null)
 		{
 			if (entity && entity.EditorOnly_ShowNavDebug)
 				return true;

@@ -93,7 +93,7 @@ namespace brivatia
         #endregion
         #region Override Functions
         // call this to preview the pose
-        public virtual void SetData(BipedIKManager bipedIKManager, Vector3 parentPosition, Quaternion parentRotation, float weight)
+        public virtual void SetData(BipedIKManager bipedIKManager, Vector3 parentPosition, Quaternion parentRotation, float weight = 1.0f)
         {
         }
         public virtual void FromInspectorGUI(IKPoseMannequinTool iKPoseMannequin)
@@ -213,7 +213,7 @@ namespace brivatia
         public override void SetDataEditor(Transform[] sceneObjects, Vector3 parentPosition, Quaternion parentRotation, FullBodyBipedIK fullBodyBipedIK, float weight)
         {
         }
-        public override void SetData(BipedIKManager bipedIKManager, Vector3 parentPosition, Quaternion parentRotation, float weight)
+        public override void SetData(BipedIKManager bipedIKManager, Vector3 parentPosition, Quaternion parentRotation, float weight = 1.0f)
         {
             if (!bipedIKManager.IsEnabled)
             {

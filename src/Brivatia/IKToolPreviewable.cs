@@ -49,7 +49,7 @@ namespace brivatia
 		/// Unlike the single pose overload, this one always replaces the list when the array
 		/// reference differs.
 		/// </summary>
-		public static void MakePreviewable(GameObject target, IKPoseBase[] editingPosePrefabs, Transform poseParentTransform)
+		public static void MakePreviewable(GameObject target, IKPoseBase[] editingPosePrefabs, Transform poseParentTransform = null)
 		{
 
 			IKToolPreviewable comp = target.GetComponent<IKToolPreviewable>();

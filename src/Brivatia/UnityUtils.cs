@@ -257,7 +257,7 @@ namespace brivatia
             return results;
         }
 
-        public static List<T> FindAllComponentsInScene<T>(bool allScenes, bool includeInactive)
+        public static List<T> FindAllComponentsInScene<T>(bool allScenes = true, bool includeInactive = false)
         {
             List<T> components = new List<T>() ;
             if (allScenes)
