@@ -51,7 +51,7 @@ namespace brivatia
             }
 
             if (!animator) {
-                DebugManager.PostErrorDialog(name: "AnimatorBoneTester", message: string.Format("Failed to find animator on {0}", name), completion: "OK", UsesTimeout: true);
+                DebugManager.PostErrorDialog(title: "AnimatorBoneTester", body: string.Format("Failed to find animator on {0}", name), ok: "OK");
                 // Without an animator, an error dialog is shown and the component disables itself.
                 this.enabled = false;
             }

@@ -622,7 +622,7 @@ namespace brivatia
 
                 // The character is moved into NPC mode and follows followTarget. EnsureReleased
                 // must undo this.
-                stateDrivenCharacterBase.SetNPCTarget(followTarget, overrideLocoMode: true); //sets NPCMode to true
+                stateDrivenCharacterBase.SetNPCTarget(followTarget, endUpFacingTargetYaw: false); //sets NPCMode to true
 
                 WeAreControllingPlayer = true;
             }

@@ -56,7 +56,7 @@ namespace brivatia
         [Header("Find an item in the scene based on name?")]
         public string optionalTargetName = "";
 
-        [ConditionalHide("action", ConditionalHideAttribute.Comparer.Equals, eAction.Goto)]
+        [ConditionalHide("action", ConditionalHideAttribute.Comparer.Equals, (int)eAction.Goto)]
         public float getWithinRange = 0.1f;
         [Space]
         public bool headForNearestPointOnPath = true;

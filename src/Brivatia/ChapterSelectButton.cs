@@ -184,7 +184,7 @@ namespace brivatia
         {
             // The menu to return to is set before the restart is requested, and the reload point
             // is set as active before restarting from it.
-            AppManagerSomerville.singleton.unityMenuManager.SetMenuWanted(_parentMenu);
+            AppManagerSomerville.singleton.unityMenuManager.SetMenuWanted(_parentMenu, true);
             AppManagerSomerville.singleton.SetActiveReloadPoint(_checkpoints[_checkpointIndex]._checkpointLoadName);
             AppManagerSomerville.singleton.RequestRestartGameFromReloadPoint(_checkpoints[_checkpointIndex]._checkpointLoadName);
 

@@ -9,7 +9,7 @@ public class CharacterItemInteractionBase : RegisteredObject
 	[Header("Activation Criteria")]
 	public CharacterItemInteractionStyle.eType activationCriteria = CharacterItemInteractionStyle.eType.Cylinder_50x50;
 
-	[ConditionalHideAttribute(nameof(activationCriteria), ConditionalHideAttribute.Comparer.NotEqual, CharacterItemInteractionStyle.eType.UseBoundingZone)]
+	[ConditionalHideAttribute(nameof(activationCriteria), ConditionalHideAttribute.Comparer.NotEqual, (int)CharacterItemInteractionStyle.eType.UseBoundingZone)]
 	public Transform customActivationCentre;
 	[AddButton(AddTo.NewChild)]
 	public ZoneBase boundingZone;

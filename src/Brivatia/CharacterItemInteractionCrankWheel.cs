@@ -690,11 +690,11 @@ namespace brivatia
 
                 if (operationMode == eOperationMode.HorizontalSliderStyle)
                 {
-                    is_being_controlled = interactionController.GetUserInput(this, ref userValue, Vector3.right);
+                    is_being_controlled = interactionController.GetUserInput(this, ref userValue, Vector3.right, false);
                 }
                 else
                 {
-                    is_being_controlled = interactionController.GetUserInput(this, ref userValue, Vector3.up);
+                    is_being_controlled = interactionController.GetUserInput(this, ref userValue, Vector3.up, false);
                 }
 
                 if (is_being_controlled)

@@ -974,7 +974,7 @@ namespace brivatia
                         UpdateAttachment(false);
 
                         if (goalOwned)
-                            goalOwned.OnUse(goalUser, usedToPutDown: true);
+                            goalOwned.OnUse(goalUser, wantsToUse: true);
 
                         ReleaseItemFromCharacter();
                         nextState = eState.GettingUpWithoutItem;
@@ -1227,7 +1227,7 @@ namespace brivatia
                         UpdateAttachment(false);
                         
                         if (goalOwned)
-                            goalOwned.OnUse(goalUser, usedToPutDown: true);
+                            goalOwned.OnUse(goalUser, wantsToUse: true);
                         
                         ReleaseItemFromCharacter();
                         ApplyMomentum(elapsed);
@@ -1266,7 +1266,7 @@ namespace brivatia
                         }
 
 
-                        var aimDirection = throwable.GetAimType(user_input_aim_2d.y, stateDrivenCharacterBase.throwingUpDeadZoneSize);
+                        var aimDirection = throwable.GetAimType(user_input_aim_2d.y, stateDrivenCharacterBase.throwingUpDeadZoneSize, -stateDrivenCharacterBase.throwingDownDeadZoneSize);
                         ExecuteThrow(aimDirection, elapsed);
                         return true;
                     }
@@ -1457,7 +1457,7 @@ namespace brivatia
                                             ((user_input_aim_2d.y > stateDrivenCharacterBase.throwingDeadZoneSize) ||
                                              (user_input_aim_2d.y < -stateDrivenCharacterBase.throwingDownDeadZoneSize)));
                     var aimDirection =
-                        throwable.GetAimType(user_input_aim_2d.y, stateDrivenCharacterBase.throwingUpDeadZoneSize);
+                        throwable.GetAimType(user_input_aim_2d.y, stateDrivenCharacterBase.throwingUpDeadZoneSize, -stateDrivenCharacterBase.throwingDownDeadZoneSize);
                     if (chargingThrow || lookingToTheSide)
                     {
                         if (lookingToTheSide && throwable.poi)

@@ -320,7 +320,7 @@ namespace brivatia
         /// </summary>
         public static void AddNeighbour(CameraMixerPath cmp, CameraMixerPath otherCMP, CameraMixerPath.BridgeData otherBridgeData)
         {
-            var newBridgeData = new CameraMixerPath.BridgeData(otherBridgeData.NeighbourNodeIndex, otherBridgeData.LocalNodeIndex, otherCMP.GUID.ToByteArray());
+            var newBridgeData = new CameraMixerPath.BridgeData(otherBridgeData.NeighbourNodeIndex, otherBridgeData.LocalNodeIndex, otherCMP.GUID.ToByteArray(), !otherBridgeData.DrawUI);
             newBridgeData.BlendSpeed = otherBridgeData.BlendSpeed;
             newBridgeData.BlendType = otherBridgeData.BlendType;
                

@@ -16,7 +16,7 @@ namespace brivatia {
 			DebugManager.DrawCircle(axis, transform.position, 1.0f, segments: 12, Color.white);
 
 			// draw arc between clamps, obviously
-			DebugManager.DrawArc(-axis, transform.position, .5f, segments: 12, Color.cyan, startAngle: range.x, endAngle: range.y - range.x);
+			DebugManager.DrawArc(-axis, transform.position, .5f, segments: 12, Color.cyan, startAngle: range.x, arcAngle: range.y - range.x);
 
 			// see actual rotation
 			var rotation = Quaternion.AngleAxis(-Mathf.Lerp(range.x, range.y, value), arrowHead);

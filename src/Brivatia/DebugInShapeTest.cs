@@ -12,7 +12,7 @@ namespace brivatia {
 			rend.material = zone.IsInside(transform.position) ? matIn : matOut;
 
 			// Star is oriented toward the main camera; Camera.main must exist.
-			DebugManager.DrawStar(Camera.main.transform.forward, zone.GetClosestPoint(transform.position), inner: .5f, outer: .5f, points: 5, Color.yellow);
+			DebugManager.DrawStar(Camera.main.transform.forward, zone.GetClosestPoint(transform.position), radius: .5f, innerRadius: .5f, segments: 5, Color.yellow);
 		}
 	}
 }

@@ -311,7 +311,7 @@ namespace brivatia
             }
 
             // A true return ends the blend between search styles.
-            if (animatedBeam.OnUpdate(elapsed, end_pos, new_transition_percent))
+            if (animatedBeam.OnUpdate(elapsed, end_pos, new_transition_percent, 0.1f))
             {
                 if (currentTargetDataIsInTransition)
                 {

@@ -260,7 +260,7 @@ namespace brivatia
 										// An unknown POI is reported as done at once, so the
 										// caller's script is not left waiting.
 										instantCommand = true;
-										DebugManager.PostDebugMessageDialog("Drone POI not found", string.Format("No such POI for {0} to examine!", this.GetOwner().name), "ok", null, false);
+										DebugManager.PostDebugMessageDialog("Drone POI not found", string.Format("No such POI for {0} to examine!", this.GetOwner().name), "ok", null);
 									}
 									break;
 								case EntityAICommandSetCleanerDroneCommand.eCommand.GoCleanTarget:
@@ -286,7 +286,7 @@ namespace brivatia
 											int validationCode = this.userCleaner.ActiveTarget.IsDataValid();
 											if (validationCode < 0)
 											{
-												DebugManager.PostDebugMessageDialog("AICleanerTarget", string.Format("GoCleanTarget - AICleanerTarget {0} has bad data - Code {1} !", this.userCleaner.ActiveTarget.name, validationCode), "ok", null, false);
+												DebugManager.PostDebugMessageDialog("AICleanerTarget", string.Format("GoCleanTarget - AICleanerTarget {0} has bad data - Code {1} !", this.userCleaner.ActiveTarget.name, validationCode), "ok", null);
 												this.userCleaner.ActiveTarget.DoValidateData();
 											}
 											if (!command.AsyncCommand)
@@ -302,7 +302,7 @@ namespace brivatia
 										else
 										{
 											instantCommand = true;
-											DebugManager.PostDebugMessageDialog("AICleanerTarget not found", string.Format("No such Target for {0} to clean!", this.GetOwner().name), "ok", null, false);
+											DebugManager.PostDebugMessageDialog("AICleanerTarget not found", string.Format("No such Target for {0} to clean!", this.GetOwner().name), "ok", null);
 										}
 										break;
 									}
@@ -1060,7 +1060,7 @@ namespace brivatia
 				int validationCode = this.userCleaner.ActiveTarget.IsDataValid();
 				if (validationCode < 0)
 				{
-					DebugManager.PostDebugMessageDialog("AICleanerTarget", string.Format("AICleanerTarget {0} has bad data {1}!", this.userCleaner.ActiveTarget.name, validationCode), "ok", null, false);
+					DebugManager.PostDebugMessageDialog("AICleanerTarget", string.Format("AICleanerTarget {0} has bad data {1}!", this.userCleaner.ActiveTarget.name, validationCode), "ok", null);
 					this.userCleaner.ActiveTarget.DoValidateData();
 				}
 				result = EntityComponentAICleanerDroneBrain.eMasterMode.CleanTarget;

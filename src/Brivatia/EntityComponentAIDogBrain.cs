@@ -1213,7 +1213,7 @@ namespace brivatia
 			// idle_style moves toward the wanted value at idleAnimationLerpSpeed per second, so a
 			// full swing of 1 takes about 2 seconds.
 			currentIdleAnimation = Utils.ApproachPerFrame(currentIdleAnimation, idleAnimationWanted, elapsed * idleAnimationLerpSpeed);
-            animatorControl.SetAnimParam("idle_style", currentIdleAnimation);
+            animatorControl.SetAnimParam("idle_style", currentIdleAnimation, false);
         }
 
         // External support ...

@@ -1082,7 +1082,7 @@ namespace brivatia
                 }
                 else if (gotoTargetAllowanceRange > 0.0f)
                 {
-                    if (simpleMover.IsDesiredFinalTargetWithinRange(OwnerPositionTracker.position, gotoTargetAllowanceRange))
+                    if (simpleMover.IsDesiredFinalTargetWithinRange(OwnerPositionTracker.position, gotoTargetAllowanceRange, true))
                     {
                         return false;
                     }

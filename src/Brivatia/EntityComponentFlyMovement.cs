@@ -81,7 +81,7 @@ namespace brivatia
 
             // Runs after velocity is applied so the clamp to the area overrides any movement that
             // left it this frame.
-            if(m_FlightGuide != null && !m_FlightGuide.Area.IsInside(m_RootTrans.position, false, debugDraw: true)) 
+            if(m_FlightGuide != null && !m_FlightGuide.Area.IsInside(m_RootTrans.position, false)) 
 			{
                 // Writing the transform position directly snaps the owner to the nearest point of
                 // the area instead of sliding it there.

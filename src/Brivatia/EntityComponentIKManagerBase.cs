@@ -67,7 +67,7 @@ namespace brivatia
             if (bipedSkeletonInstance && owningAnimator)
             {
                 {
-                    bipedSkeletonInstance.OnInitialise(transform: owningAnimator.transform);
+                    bipedSkeletonInstance.OnInitialise(_parent: owningAnimator.transform);
                 }
 
                 var aimRigs = GetComponentsInChildren<AimIK>();

@@ -69,7 +69,7 @@ namespace brivatia
 			if (target != null)
 			{
 				lookAt.ForceOverrideLookTargetObject = target.gameObject;
-				lookAt.RequestLookAtTarget(target.gameObject);
+				lookAt.RequestLookAtTarget(target.gameObject, 1.0f);
 				lookAt.lookActiveTargetObject.transform.position = target.position;
 			}
 

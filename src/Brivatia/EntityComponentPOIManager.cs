@@ -676,7 +676,7 @@ public class EntityComponentPOIManager : EntityComponent
 			Vector3 origin = sensorPosition; // one of these will be sufficient and less attention-grabby than using the full head transform
 
 			if (HelperEditorSettings.DebugShowLivePOI)
-				DebugManager.DrawArrow(origin, target);
+				DebugManager.DrawArrow(origin, target, Color.white);
 
 			// calculate desired angles here
 			Vector3 direction = target - origin;

@@ -363,7 +363,7 @@ namespace brivatia
 
             if(HelperEditorSettings.DebugShowPath)
             {
-                DebugManager.DrawArrow(OwnerPositionTracker.position, currentPathPosition);
+                DebugManager.DrawArrow(OwnerPositionTracker.position, currentPathPosition, Color.white);
             }
 
             Vector3 aligned = Utils.AlignToFlatAxis(pos, currentPathFacing, OwnerPositionTracker.position);
@@ -541,7 +541,7 @@ namespace brivatia
                 {
                     if(!allow180)
                     {
-                        characterBase.Set180Restricted("EntityComponentPathFollower: Path join code");
+                        characterBase.Set180Restricted("EntityComponentPathFollower: Path join code", true);
                     }
                     m_OnRestrictedPath = true;
                 }

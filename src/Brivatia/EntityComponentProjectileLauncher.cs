@@ -61,7 +61,7 @@ namespace brivatia
                 {
                     EntityTrajectileBase t = trajectile as EntityTrajectileBase;
                     // Assumes targetPoint is assigned whenever a trajectile spawns.
-                    t.SetTarget(targetPoint.position);
+                    t.SetTarget(targetPoint.position, null);
                 }
             }
 

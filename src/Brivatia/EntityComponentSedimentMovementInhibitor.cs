@@ -162,7 +162,7 @@ namespace brivatia
             Vector3 up = Vector3.up * segmentHeight * 0.5f;
             Vector3 start = transform.TransformPoint(characterController.center - up);
             Vector3 end = transform.TransformPoint(characterController.center + up);
-            DebugManager.DrawSphereCast(start, (end - start).normalized, owner.unityCharacterController.radius * capsuleCastRadiusMultiplier, segmentHeight, Color.magenta * 0.25f, Vector3.zero);
+            DebugManager.DrawSphereCast(start, (end - start).normalized, owner.unityCharacterController.radius * capsuleCastRadiusMultiplier, segmentHeight, Color.magenta * 0.25f, Vector3.zero, false);
         }
 
         public override void OnUpdate(float elapsed)

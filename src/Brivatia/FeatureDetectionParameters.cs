@@ -665,7 +665,7 @@ namespace brivatia
             {
                 if (ShowAllDebug || debugShowBlockerDetection)
                 {
-                    DebugManager.DrawSphereCast(worldBlockerRaycastOffset, direction, this.blockerSphereRadius, this.blockerRaycastDistance, HelperEditorSettings.color_SphereCast, hitInfo.point, hit: true);
+                    DebugManager.DrawSphereCast(worldBlockerRaycastOffset, direction, this.blockerSphereRadius, this.blockerRaycastDistance, HelperEditorSettings.color_SphereCast, hitInfo.point, showHit: true);
                 }
     
                 // Hit

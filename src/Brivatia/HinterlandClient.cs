@@ -162,7 +162,7 @@ namespace brivatia
                     // Disabled reload points are included so the test sequence is not shaped by
                     // in-game enable state; only IncludeInAutomatedTestSequence and the filter
                     // decide.
-                    var reloadPoints = progressionMaster.definitions[i].GetReloadPoints(includeDisabled: true);
+                    var reloadPoints = progressionMaster.definitions[i].GetComponentsInChildren<GameProgressionReloadPoint>(includeInactive: true);
                     foreach (var reloadPoint in reloadPoints)
                     {
                         if (ShouldIncludeReloadPoint(reloadPoint))

@@ -2326,7 +2326,7 @@ namespace brivatia
                             // its ignore list so it is not reallocated the next frame.
                             if (!MovementLatch && allowNPCWalkAwayFromInteractionToStopOperatingIt && AlternateLeader.IsUsingAnyStaticIntendedInteraction && stopnpc)
                             {
-                                AlternateLeader.NavigationInteractionBehaviour.interactionController.SetInteractionIgnore(lastInteractionUsed);
+                                AlternateLeader.NavigationInteractionBehaviour.interactionController.SetInteractionIgnore(lastInteractionUsed, true);
                                 newState = eSnakeToggleState.PlayerAttachedNPCControlOnly_ReleaseNPC;
                             }
                             else

@@ -79,7 +79,7 @@ public class JSNavLinkHelper : MonoBehaviour
 
             // With a scene set, waits for that scene to finish loading. Otherwise it waits until
             // the stream manager is idle. After enabling once, the component turns itself off.
-            if (enableWhenThisSceneIsFullyLoaded ? AppManagerSomerville.singleton.streamManager.IsSceneFullyLoaded(enableWhenThisSceneIsFullyLoaded) : !AppManagerSomerville.singleton.streamManager.IsBusy())
+            if (enableWhenThisSceneIsFullyLoaded ? AppManagerSomerville.singleton.streamManager.IsSceneFullyLoaded(enableWhenThisSceneIsFullyLoaded, true) : !AppManagerSomerville.singleton.streamManager.IsBusy())
             {
                 // no more failures
                 EnableLinks();

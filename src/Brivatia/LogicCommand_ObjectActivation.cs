@@ -149,7 +149,7 @@ namespace brivatia
             bool wasActive = Utils.EnsureActive(item, wantActive);
             if (wasActive)
             {
-                HelperEditorSettings.UpdateObjectComments_ObjectEnabled(debugOnlyOwner ? debugOnlyOwner.gameObject : null, item);
+                HelperEditorSettings.UpdateObjectComments_ObjectEnabled(debugOnlyOwner ? debugOnlyOwner.gameObject : null, item, wantActive);
             }
         }
 

@@ -103,7 +103,7 @@ public class LogicCommand_TransmitValue : LogicCommand_Action
 	private void TransmitID()
     {
 		// Find all the receivers with the ID
-		SceneCommunicator[] foundReceivers = SceneCommunicatorManager.Find(id);
+		var foundReceivers = SceneCommunicatorManager.Find(id);
 
         // Set their values
         foreach (SceneCommunicator receiver in foundReceivers)

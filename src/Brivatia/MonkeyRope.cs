@@ -68,7 +68,7 @@ namespace brivatia
                     if (verticalInput < -.5f)
                     {
                         pullup += deltaTime;
-                        johnDummy.LerpPose(hold: 0, finishHold: 2, pullup);
+                        johnDummy.LerpPose(startPoseID: 0, endPoseID: 2, pullup);
                         return;
                     }
                     else if (pullup > 0f) pullup -= deltaTime * 5;
@@ -84,7 +84,7 @@ namespace brivatia
                 var pointerAnimSpeed = (MathUtils.CheapSin(moved * animateSpeed) + 1f) / 2f;
                 var savedSpeed = Mathf.Clamp01(pointerAnimSpeed);
 
-                johnDummy.LerpPose(hold: 0, finishHold: 1, savedSpeed);
+                johnDummy.LerpPose(startPoseID: 0, endPoseID: 1, savedSpeed);
             }
             else 
             {

@@ -49,24 +49,19 @@ namespace brivatia
                 out splineTime, 
                 out usedSteps))
             {
-                // A destroy timer of zero keeps each marker for a single frame, so the star and
-                // arrow follow the target without piling up.
+                // The star and arrow last a single frame, so they follow the target without
+                // piling up.
                 DebugManager.DrawStar(
                     Vector3.up, 
-                    position: finalPos, 
-                    length: 0.2f, 
-                    width: 0.1f, 
+                    origin: finalPos, 
+                    radius: 0.2f, 
+                    innerRadius: 0.1f, 
                     10, 
-                    color: Color.blue, 
-                    destroyTimer: 0.0f, 
-                    topLevel: true);
+                    colour: Color.blue);
                 DebugManager.DrawArrow(
                     start: target.position, 
                     end: finalDir, 
-                    color: Color.green, 
-                    destroyTimer: 0.0f, 
-                    topLevel: true,
-                    topDown: false);
+                    colour: Color.green);
             }
         }
     }

@@ -36,7 +36,7 @@ namespace brivatia {
 				return;
 			}
 			if (!spawned) {
-				drone = ReferencingUtils.ResolveGameObjectFromReferenceOrDirectLinkOrEntityAssetTagId<Transform>(droneSpawner, allowFail:false);
+				drone = ReferencingUtils.ResolveGameObjectFromReferenceOrDirectLinkOrEntityAssetTagId<Transform>(droneSpawner, ignoreError:false);
 				// This checks the spawner reference rather than the resolved drone, so a failed
 				// resolve still sets spawned and parents the core to a null transform.
 				if (droneSpawner) {

@@ -69,7 +69,7 @@ namespace brivatia
                         // pull in and out.
                         float mult = cycleCurve.Evaluate(currentCycle / cycleDuration);
                         SetCurrentDistance(currentDistance - deltaTime * pullingSpeed * mult);
-                        johnDummy.LerpPose(hold: 0, finishHold: 1, 1f - mult);
+                        johnDummy.LerpPose(startPoseID: 0, endPoseID: 1, 1f - mult);
                     }
                 }
                 else

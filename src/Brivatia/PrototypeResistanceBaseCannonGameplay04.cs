@@ -355,14 +355,14 @@ namespace brivatia
 		void Start()
 		{
 			SetSedimentChunkVisible(false);
-			liquidInPipeEmitter = new ResistanceBaseEmitObjectsOverTime(liquidInPipePrefab, Vector2.one, maxNumberOfObjects: maxNumberOfDrones);
+			liquidInPipeEmitter = new ResistanceBaseEmitObjectsOverTime(liquidInPipePrefab, Vector2.one, maxNumberOfObjectsAtOnce: maxNumberOfDrones);
 
 			liquidPrevisMesh.enabled = false;
 			lightOnBlueChamber.enabled = true;
 			lightOnRedChamber.enabled = false;
 			lightOnPurpleChamber.enabled = false;
 
-			droneEmitter = new ResistanceBaseEmitObjectsOverTime(dronePrefab, Vector2.one, maxNumberOfObjects: maxNumberOfDrones);
+			droneEmitter = new ResistanceBaseEmitObjectsOverTime(dronePrefab, Vector2.one, maxNumberOfObjectsAtOnce: maxNumberOfDrones);
 			droneSplineTravellerPrefab = dronePrefab.GetComponent<ResistanceBaseSplineTraveller>();
 
 			if (gameplaySpeedMultiplierPerExplosion.length > 1)

@@ -71,9 +71,9 @@ namespace brivatia
                     if (johnDummy != null)
                     {
                         if (!canGoBack || axisInput > 0f)
-                            johnDummy.LerpPose(hold: 0, finishHold: 1, 1f - mult);
+                            johnDummy.LerpPose(startPoseID: 0, endPoseID: 1, 1f - mult);
                         else
-                            johnDummy.LerpPose(hold: 2, finishHold: 0, 1f - mult);
+                            johnDummy.LerpPose(startPoseID: 2, endPoseID: 0, 1f - mult);
                     }
 
                     if(receiver != null)

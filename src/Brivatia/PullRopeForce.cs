@@ -56,8 +56,8 @@ namespace brivatia
                 var shouldSoak = Mathf.Abs(axisInput - momentum) * Mathf.Sign(axisInput);
                 bufferedForce = shouldSoak * speed;
 
-                if (axisInput > 0f) johnDummy.LerpPose(hold: 0, finishHold: 2, axisInput);
-                else johnDummy.LerpPose(hold: 0, finishHold: 1, -axisInput);
+                if (axisInput > 0f) johnDummy.LerpPose(startPoseID: 0, endPoseID: 2, axisInput);
+                else johnDummy.LerpPose(startPoseID: 0, endPoseID: 1, -axisInput);
 
                 // Only one fling per stick press; releasing resets pushed.
                 if (!pushed && Mathf.Abs(bufferedForce) > 0.001f)

@@ -117,7 +117,7 @@ namespace brivatia
 
                         //Hand is sufficiently engaged so allow the door to be forcefully opened
                         //Fetch current motion input
-                        PlayerCharacterInputState historicInput = AppManagerSomerville.Helper_PlayerStateDrivenCharacterBase.GetHistoricInput();
+                        PlayerCharacterInputState historicInput = AppManagerSomerville.Helper_PlayerStateDrivenCharacterBase.GetHistoricInput(0);
 
 
                         //Apply force

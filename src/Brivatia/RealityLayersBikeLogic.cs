@@ -97,7 +97,7 @@ namespace brivatia
             // it resolves. Bones are cached only once it does.
             if(!kidEntity)
             {
-                kidEntity = ReferencingUtils.ResolveGameObjectFromReferenceOrDirectLinkOrEntityAssetTagId<EntityBase>(_kidEntity, showWarnings: false);
+                kidEntity = ReferencingUtils.ResolveGameObjectFromReferenceOrDirectLinkOrEntityAssetTagId<EntityBase>(_kidEntity, ignoreError: true);
                 if(kidEntity)
                 {
                     // A null component leaves kidSkeleton null, and the bone lookups below then

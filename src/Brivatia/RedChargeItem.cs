@@ -199,7 +199,7 @@ namespace brivatia
                 // Registration happens on the first Update rather than in Awake, then the item
                 // goes straight to Idle.
                 case eState.Initializing:
-                    RedPowerTargetManager.Register(this, boundingZone);
+                    RedPowerTargetManager.Register(this, boundingZone, true);
                     SetState(eState.Idle);
                     break;
                 

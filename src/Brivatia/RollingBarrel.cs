@@ -52,7 +52,7 @@ namespace brivatia
                 // slides.
                 barrelPivot.Rotate(Vector3.up, Mathf.PI * 20f * speed * deltaTime * mult, Space.Self);
                 // Alternates between poses 1 and 2 at three cycles per second while pushing.
-                johnDummy.LerpPose(hold: 1, finishHold: 2, MathUtils.CheapSin(Time.time * 3f) * .5f + .5f);
+                johnDummy.LerpPose(startPoseID: 1, endPoseID: 2, MathUtils.CheapSin(Time.time * 3f) * .5f + .5f);
             }
             else johnDummy.SetPose(0);
 

@@ -312,7 +312,7 @@ namespace brivatia
                         if (debugLightingHelper == null)
                         {
                             // attempt to find
-                            List<DebugLightingHelper> debugLightingHelpers = SomervilleUtils.FindComponentsInAllScenesAndAppManagerSomerville<DebugLightingHelper>();
+                            List<DebugLightingHelper> debugLightingHelpers = SomervilleUtils.FindComponentsInAllScenesAndAppManagerSomerville<DebugLightingHelper>(true);
                             // The first helper found in any loaded scene, or in the app manager,
                             // is reused. A new one is created only when none exists.
                             if (debugLightingHelpers.Count > 0)
@@ -789,7 +789,7 @@ namespace brivatia
                     // failed add or remove posts nothing.
                     if (inventory.CountItems("gid_bala_helmet") == 0)
                     {
-                        if (inventory.AttemptTransfer("gid_bala_helmet"))
+                        if (inventory.AttemptTransfer("gid_bala_helmet", null))
                         {
                             DebugManager.PostMessage(string.Format("{0} added", "gid_bala_helmet"));
                         }

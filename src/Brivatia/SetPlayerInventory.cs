@@ -34,7 +34,7 @@ namespace brivatia
                     // removals are applied.
                     if (setup)
                     {
-                        inventory.OnReset();
+                        inventory.OnReset(null);
                         foreach (var w in setup.items)
                         {
                             inventory.AddItem(w.itemID);

@@ -25,7 +25,7 @@ namespace brivatia
 			base.DoDebugDrawShape(colour);
 
 			colour = MakeDebugColor(colour);
-			DebugManager.DrawArc(upNormal: Vector3.up, transform.position, radius, edgeTotal: 12, colour, transform.eulerAngles.y, arcAngle, height, top: true, debugDotWireframeLines);
+			DebugManager.DrawArc(surfaceNormal: Vector3.up, transform.position, radius, segments: 12, colour, transform.eulerAngles.y, arcAngle, height, dottedLine: debugDotWireframeLines);
 		}
 
 		// Is this position inside us

@@ -20,7 +20,7 @@ namespace brivatia
         public EndPhysics behaviourWhenDone = EndPhysics.ChangeCollisionLayer;
 
         [Tooltip("Refer to the Layer dropdown at the top of the gameObject for the corresponding IDs")]
-        [ConditionalHide(nameof(behaviourWhenDone), EndPhysics.ChangeCollisionLayer)]
+        [ConditionalHide(nameof(behaviourWhenDone), (int)EndPhysics.ChangeCollisionLayer)]
         public int layerWhenOver;
 
         [Header("Optional transmitters")]

@@ -3426,7 +3426,7 @@ namespace brivatia
                     hit_distance = (OwnerPositionTracker.position.y - hitInfo.point.y);
                     if (HelperEditorSettings.DebugShowFloorDetection)
                     {
-                        DebugManager.DrawSphereCast(floorCheckSphereStart, Vector3.down, search_radius, maxFloorSearchDistance, Color.red, hitInfo.point);
+                        DebugManager.DrawSphereCast(floorCheckSphereStart, Vector3.down, search_radius, maxFloorSearchDistance, Color.red, hitInfo.point, true);
                     }
                 }
             }
@@ -4258,7 +4258,7 @@ namespace brivatia
             float ownerYaw = owningEntity.PositionTracker.eulerAngles.y;
             float animYaw = 0f;
 
-            if (!ikManager.bipedSkeletonInstance.GetFlatYawRotationFromBone(BipedSkeletonDefinition.eBone.Hips, ref animYaw, verboseIKDebug: false)) { return ownerYaw; }
+            if (!ikManager.bipedSkeletonInstance.GetFlatYawRotationFromBone(BipedSkeletonDefinition.eBone.Hips, ref animYaw, postMissingWarning: false)) { return ownerYaw; }
 
             float blendTime = IsPendingRootMotionYaw == true ? 0.1f : 0.1f;
             float _blendFactor = 1f;

@@ -616,7 +616,7 @@ namespace brivatia
 				// Snaps the centre one radius out from the surface along its normal.
 				Vector3 snappedSegmentCentre = normal * radius + location;
 				ourSegments[segmentIndex].Centre = snappedSegmentCentre;
-				DebugManager.DrawArrow(segmentCentre, snappedSegmentCentre, Color.white, 0, showInGame: true, cameraSpace: false);
+				DebugManager.DrawArrow(segmentCentre, snappedSegmentCentre, Color.white, 0);
 				
 				// Only the head drives the steering normal; other segments just get snapped.
 				if(segmentIndex == 0)

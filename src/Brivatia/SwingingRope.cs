@@ -115,7 +115,7 @@ namespace brivatia
                 var pointerAnimSpeed = (MathUtils.CheapSin(johnHeight * animateSpeed) + 1f) / 2f;
                 var savedSpeed = Mathf.Clamp01(pointerAnimSpeed);
 
-                johnDummy.LerpPose(hold: 0, finishHold: 1, savedSpeed);
+                johnDummy.LerpPose(startPoseID: 0, endPoseID: 1, savedSpeed);
             }
 
             if (GetLeftStick(out horizontalInput, out verticalInput))

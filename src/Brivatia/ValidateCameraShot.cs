@@ -38,7 +38,7 @@ namespace brivatia
             } 
             if (cameraManager != null && m_VCam != null)
             {
-                cameraManager.ActivateExternalCamera(m_VCam, type: CameraManager.eExternalCameraType.None);
+                cameraManager.ActivateExternalCamera(m_VCam, camType: CameraManager.eExternalCameraType.None);
             }
 
             // The first Update with a player stops further Init calls. Until then activation is
