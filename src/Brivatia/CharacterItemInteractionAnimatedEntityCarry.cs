@@ -3,7 +3,7 @@ using System.Linq;
 using Brivatia;
 using Obi;
 using UnityEngine;
-using static Brivatia.Utils;
+using static brivatia.Utils;
 namespace brivatia
 {
     /// <summary>

@@ -1,5 +1,4 @@
 using UnityEngine;
-using MathUtils;
 
 namespace brivatia
 {
@@ -110,7 +109,7 @@ namespace brivatia
             johnDummy.transform.rotation = Quaternion.identity;
             // Sine maps to 0..1, swinging between climb poses 2 and 3 as the ladder position
             // changes.
-            float t = Mathf.Clamp01(((MathUtils.MathUtils.CheapSin(movedAmount * animateSpeed) + 1) / 2));
+            float t = Mathf.Clamp01(((MathUtils.CheapSin(movedAmount * animateSpeed) + 1) / 2));
             johnDummy.LerpPose(2, 3, t);
         }
 

@@ -93,7 +93,7 @@ namespace brivatia
             [ConditionalHide("useCustomCurve")]
             public AnimationCurve customCurve;
             [ConditionalHide("useCustomCurve", Inverse = true)]
-            public Ease easeType;
+            public DG.Tweening.Ease easeType;
         }
 
         [Serializable]

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using static MathUtils;
-using static Utils;
+using static brivatia.Utils;
 using Unity.Mathematics;
 using Unity.Collections;
 

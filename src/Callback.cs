@@ -1,0 +1,7 @@
+namespace CallbackContainers
+{
+    /// <summary>
+    /// A callback taking one argument.
+    /// </summary>
+    public delegate void Callback<T>(T arg);
+}
