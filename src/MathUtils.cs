@@ -9,7 +9,7 @@ public static class MathUtils
     #region Scalars
 
     /// <summary>
-    /// A fast approximation of Mathf.Sin (error below 0.001), for wobbles and pulses.
+    /// A fast approximation of Mathf.Sin (within about 0.001), for wobbles and pulses.
     /// </summary>
     public static float CheapSin(float x)
     {
