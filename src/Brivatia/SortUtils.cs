@@ -11,7 +11,7 @@ namespace brivatia
         /// Sorts the list in place with an insertion sort: stable (equal items keep their order),
         /// no allocation, and fast on lists that are short or already nearly sorted.
         /// </summary>
-        public static void InsertionSort<T>(IList<T> list, IComparer<T> comparer)
+        public static void InsertionSort<T>(this IList<T> list, IComparer<T> comparer)
         {
             for (int i = 1; i < list.Count; ++i)
             {
