@@ -16,7 +16,7 @@ namespace brivatia
 	public abstract class RegisteredObjectManagerSingleton<T> : MonoBehaviour where T : RegisteredObject
 	{
 		/// <summary>
-		/// The first manager of this type to wake; a later one stays idle while it lives.
+		/// The manager of this type that woke last; one it replaced stays idle until destroyed.
 		/// </summary>
 		protected static RegisteredObjectManagerSingleton<T> instance;
 
@@ -65,14 +65,12 @@ namespace brivatia
 			return true;
 		}
 
+		/// <summary>
+		/// The manager that wakes last serves: a new game's managers may wake before the last game's
+		/// are gone (a destroy lands at the end of the frame), so the new one does not wait for them.
+		/// </summary>
 		void Awake()
 		{
-			if (instance && instance != this)
-			{
-				Debug.LogWarning(string.Format("{0}: a second manager of {1} is ignored.", name, typeof(T).Name), this);
-				return;
-			}
-
 			instance = this;
 			for (int i = 0; i < activeItems.Count; i++)
 			{
