@@ -66,3 +66,12 @@ namespace Steamworks
         }
     }
 }
+
+namespace Steamworks
+{
+    /// <summary>Stands in for Steamworks.SteamApps: the offline client's game language. No ownership question is asked here.</summary>
+    public static class SteamApps
+    {
+        public static string GetCurrentGameLanguage() { return "english"; }
+    }
+}

@@ -51,6 +51,8 @@ namespace UnityEngine
         public static void SetGlobalVector(int nameID, Vector4 value) { s_Globals.Set(nameID, value); }
         public static void SetGlobalColor(string name, Color value) { s_Globals.Set(PropertyToID(name), value); }
         public static void SetGlobalTexture(string name, Texture value) { s_Globals.Set(PropertyToID(name), value); }
+        public static void SetGlobalFloatArray(string name, float[] values) { s_Globals.Set(PropertyToID(name), values == null ? null : (float[])values.Clone()); }
+        public static void SetGlobalMatrixArray(string name, Matrix4x4[] values) { s_Globals.Set(PropertyToID(name), values == null ? null : (Matrix4x4[])values.Clone()); }
         public static void SetGlobalVectorArray(string name, Vector4[] values) { s_Globals.Set(PropertyToID(name), values == null ? null : (Vector4[])values.Clone()); }
         public static void SetGlobalBuffer(string name, ComputeBuffer value) { s_Globals.Set(PropertyToID(name), value); }
 

@@ -1,8 +1,0 @@
-// Temporary placeholders of types owned by other parts; removed at merge.
-namespace Steamworks
-{
-    public static class SteamApps
-    {
-        public static string GetCurrentGameLanguage() { return "english"; }
-    }
-}
