@@ -1,0 +1,133 @@
+// Stands in for the Unity engine's player loop: the start program and the tests drive frames with it. One
+// frame: input edges, time, scene loads, Start, FixedUpdate steps, Invoke, Update, coroutines, LateUpdate,
+// end-of-frame coroutines, then the objects destroyed this frame; Application.Quit is seen at the end.
+using System;
+using System.Collections.Generic;
+using UnityEngine.SceneManagement;
+
+namespace UnityEngine
+{
+    public static class EngineLoop
+    {
+        static bool s_QuitRequested;
+
+        /// <summary>Set at the end of the frame in which Application.Quit was called, after OnApplicationQuit ran;
+        /// from then on Frame does nothing (the player has quit) until Reset.</summary>
+        public static bool quitRequested
+        {
+            get { return s_QuitRequested; }
+        }
+
+        /// <summary>One frame of 1/60 s.</summary>
+        public static void Frame()
+        {
+            Frame(1f / 60f);
+        }
+
+        /// <summary>One frame that took deltaTime seconds of real time.</summary>
+        public static void Frame(float deltaTime)
+        {
+            if (s_QuitRequested)
+            {
+                return;
+            }
+            Input.NextFrame();
+            Time.BeginFrame(deltaTime);
+            SceneManager.ActiveSceneData();
+            SceneManager.ProcessOperations();
+            ScriptRegistry.RunStarts();
+
+            while (Time.NextFixedStep())
+            {
+                Time.s_InFixedStep = true;
+                try
+                {
+                    ScriptRegistry.Run(ScriptRegistry.fixedUpdates, FixedUpdateOf);
+                }
+                finally
+                {
+                    Time.s_InFixedStep = false;
+                }
+            }
+
+            ScriptRegistry.RunStarts();
+            Invokes.Run();
+            ScriptRegistry.Run(ScriptRegistry.updates, UpdateOf);
+            Coroutines.ResumeAfterUpdate();
+            ScriptRegistry.Run(ScriptRegistry.lateUpdates, LateUpdateOf);
+            Coroutines.ResumeEndOfFrame();
+            Destruction.ProcessQueue();
+
+            if (Application.quitRequested)
+            {
+                s_QuitRequested = true;
+                SendApplicationQuit();
+            }
+        }
+
+        /// <summary>n frames of 1/60 s.</summary>
+        public static void Frames(int n)
+        {
+            for (int i = 0; i < n && !s_QuitRequested; i++)
+            {
+                Frame();
+            }
+        }
+
+        /// <summary>Destroys every object (OnDisable, OnDestroy), unloads every scene, clears the build list,
+        /// and resets Time and the quit flag: the next object made starts a fresh player.</summary>
+        public static void Reset()
+        {
+            SceneManager.Reset();
+            foreach (ScriptableObject so in ScriptableObject.s_Live.ToArray())
+            {
+                Destruction.DestroyNow(so);
+            }
+            ScriptableObject.s_Live.Clear();
+            Destruction.Clear();
+            Coroutines.Clear();
+            Invokes.Clear();
+            ScriptRegistry.Clear();
+            Time.Reset();
+            Application.quitRequested = false;
+            s_QuitRequested = false;
+        }
+
+        static void SendApplicationQuit()
+        {
+            List<MonoBehaviour> targets = new List<MonoBehaviour>();
+            foreach (SceneData scene in SceneManager.LoadedWithDontDestroy())
+            {
+                foreach (GameObject root in scene.roots.ToArray())
+                {
+                    foreach (MonoBehaviour mb in root.GetComponentsInChildren<MonoBehaviour>())
+                    {
+                        targets.Add(mb);
+                    }
+                }
+            }
+            foreach (MonoBehaviour mb in targets)
+            {
+                if (!mb.m_Destroyed)
+                {
+                    Messages.Call(mb, mb.Info.OnApplicationQuit);
+                }
+            }
+        }
+
+        static System.Reflection.MethodInfo FixedUpdateOf(ScriptInfo info)
+        {
+            return info.FixedUpdate;
+        }
+
+        static System.Reflection.MethodInfo UpdateOf(ScriptInfo info)
+        {
+            return info.Update;
+        }
+
+        static System.Reflection.MethodInfo LateUpdateOf(ScriptInfo info)
+        {
+            return info.LateUpdate;
+        }
+    }
+}
