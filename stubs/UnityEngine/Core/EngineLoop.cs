@@ -31,9 +31,9 @@ namespace UnityEngine
             {
                 return;
             }
+            SceneManager.ActiveSceneData();
             Input.NextFrame();
             Time.BeginFrame(deltaTime);
-            SceneManager.ActiveSceneData();
             SceneManager.ProcessOperations();
             ScriptRegistry.RunStarts();
 

@@ -344,9 +344,14 @@ namespace UnityEngine
             }
             if (IsEngineType(t))
             {
+                // Engine structs are copied by value; engine classes only when serializable (AnimationCurve, UnityEvent).
+                if (!t.IsValueType && !t.IsDefined(typeof(SerializableAttribute), false))
+                {
+                    return Skip;
+                }
                 if (v == null)
                 {
-                    return t.IsAbstract || t.IsInterface ? Skip : (NewInstance(t) ?? Skip);
+                    return t.IsAbstract ? Skip : (NewInstance(t) ?? Skip);
                 }
                 return EngineValue(v, ctx);
             }
@@ -388,7 +393,7 @@ namespace UnityEngine
                 return false;
             }
             return typeof(Object).IsAssignableFrom(t) || t.IsPrimitive || t.IsEnum || t == typeof(string)
-                || (IsEngineType(t) && !typeof(Delegate).IsAssignableFrom(t)) || IsSerializableUserType(t);
+                || (IsEngineType(t) && (t.IsValueType || t.IsDefined(typeof(SerializableAttribute), false))) || IsSerializableUserType(t);
         }
 
         /// <summary>State of an engine stand-in: copied in depth (its own classes, arrays and collections).</summary>

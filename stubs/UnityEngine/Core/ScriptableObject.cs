@@ -15,7 +15,7 @@ namespace UnityEngine
             return (T)CreateInstance(typeof(T));
         }
 
-        public static ScriptableObject CreateInstance(Type type)
+        internal static ScriptableObject CreateInstance(Type type)
         {
             if (type == null || !typeof(ScriptableObject).IsAssignableFrom(type) || type.IsAbstract || type.ContainsGenericParameters)
             {

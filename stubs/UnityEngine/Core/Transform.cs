@@ -258,7 +258,7 @@ namespace UnityEngine
 
         public void SetParent(Transform p, bool worldPositionStays)
         {
-            if (p == m_Parent && (object)p == (object)m_Parent)
+            if ((object)p == (object)m_Parent)
             {
                 return;
             }
