@@ -64,6 +64,13 @@ namespace UnityEngine
 
         public int layer { get; set; }
 
+        /// <summary>"Untagged" until set (the start program tags its cameras and player, e.g. "MainCamera").</summary>
+        public string tag
+        {
+            get { return m_Tag; }
+            set { m_Tag = string.IsNullOrEmpty(value) ? "Untagged" : value; }
+        }
+
         public bool CompareTag(string tag)
         {
             return m_Tag == tag;

@@ -160,13 +160,18 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Turns forward towards the point, with up towards the world's up.</summary>
         public void LookAt(Vector3 worldPosition)
+        {
+            LookAt(worldPosition, Vector3.up);
+        }
+
+        /// <summary>Turns forward towards the point, with up as near worldUp as it can be.</summary>
+        public void LookAt(Vector3 worldPosition, Vector3 worldUp)
         {
             Vector3 dir = worldPosition - position;
             if (dir.sqrMagnitude > 1e-12f)
             {
-                rotation = Quaternion.LookRotation(dir, Vector3.up);
+                rotation = Quaternion.LookRotation(dir, worldUp);
             }
         }
 
