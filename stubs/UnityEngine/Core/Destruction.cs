@@ -102,10 +102,9 @@ namespace UnityEngine
             {
                 foreach (Component c in go.m_Components.ToArray())
                 {
-                    MonoBehaviour mb = c as MonoBehaviour;
-                    if (mb != null && !mb.m_Destroyed)
+                    if (!c.m_Destroyed)
                     {
-                        mb.PrepareDestroy();
+                        c.PrepareDestroy();
                     }
                 }
             }

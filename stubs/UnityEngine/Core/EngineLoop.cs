@@ -95,22 +95,22 @@ namespace UnityEngine
 
         static void SendApplicationQuit()
         {
-            List<MonoBehaviour> targets = new List<MonoBehaviour>();
+            List<Component> targets = new List<Component>();
             foreach (SceneData scene in SceneManager.LoadedWithDontDestroy())
             {
                 foreach (GameObject root in scene.roots.ToArray())
                 {
-                    foreach (MonoBehaviour mb in root.GetComponentsInChildren<MonoBehaviour>())
+                    foreach (Component c in root.GetComponentsInChildren<Component>())
                     {
-                        targets.Add(mb);
+                        targets.Add(c);
                     }
                 }
             }
-            foreach (MonoBehaviour mb in targets)
+            foreach (Component c in targets)
             {
-                if (!mb.m_Destroyed)
+                if (!c.m_Destroyed)
                 {
-                    Messages.Call(mb, mb.Info.OnApplicationQuit);
+                    Messages.Call(c, c.Info.OnApplicationQuit);
                 }
             }
         }

@@ -174,6 +174,10 @@ namespace UnityEngine
             m_Transform = t;
             m_Components[0] = t;
             old.m_Destroyed = true;
+            if (activeInHierarchy)
+            {
+                t.OnHierarchyActivated();
+            }
             return t;
         }
 

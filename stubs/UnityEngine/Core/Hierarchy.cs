@@ -44,8 +44,7 @@ namespace UnityEngine
                 int[] index = new int[sorted.Length];
                 for (int i = 0; i < sorted.Length; i++)
                 {
-                    MonoBehaviour mb = sorted[i] as MonoBehaviour;
-                    orders[i] = mb != null ? mb.Info.order : 0;
+                    orders[i] = sorted[i].Info.order;
                     index[i] = i;
                 }
                 Array.Sort(index, (a, b) => orders[a] != orders[b] ? orders[a].CompareTo(orders[b]) : a.CompareTo(b));

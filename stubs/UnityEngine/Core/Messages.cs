@@ -12,6 +12,7 @@ namespace UnityEngine
         static readonly Dictionary<Type, ScriptInfo> s_Cache = new Dictionary<Type, ScriptInfo>();
 
         internal readonly MethodInfo Awake, OnEnable, Start, FixedUpdate, Update, LateUpdate, OnDisable, OnDestroy, OnApplicationQuit;
+        internal readonly MethodInfo OnTransformParentChanged;
         internal readonly int order;
 
         ScriptInfo(Type t)
@@ -26,6 +27,7 @@ namespace UnityEngine
             OnDisable = Messages.FindMethod(t, "OnDisable", none);
             OnDestroy = Messages.FindMethod(t, "OnDestroy", none);
             OnApplicationQuit = Messages.FindMethod(t, "OnApplicationQuit", none);
+            OnTransformParentChanged = Messages.FindMethod(t, "OnTransformParentChanged", none);
             DefaultExecutionOrder attr = (DefaultExecutionOrder)Attribute.GetCustomAttribute(t, typeof(DefaultExecutionOrder), true);
             order = attr != null ? attr.order : 0;
         }
@@ -76,6 +78,26 @@ namespace UnityEngine
                 Debug.LogException(e.InnerException ?? e);
             }
             return null;
+        }
+
+        /// <summary>OnTransformParentChanged to the scripts of a reparented object and of its children, if active.</summary>
+        internal static void ParentChanged(Transform t)
+        {
+            if (!t.m_GameObject.activeInHierarchy)
+            {
+                return;
+            }
+            foreach (Component c in t.m_GameObject.m_Components.ToArray())
+            {
+                if (!c.m_Destroyed)
+                {
+                    Call(c, c.Info.OnTransformParentChanged);
+                }
+            }
+            foreach (Transform child in t.m_Children.ToArray())
+            {
+                ParentChanged(child);
+            }
         }
 
         /// <summary>Calls a one-argument or argument-less method of that name on every script of the object.</summary>

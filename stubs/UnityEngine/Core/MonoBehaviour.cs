@@ -1,5 +1,6 @@
 // Stands in for the Unity engine (UnityEngine.MonoBehaviour): scripts get Awake, OnEnable, Start, the update
-// messages, OnDisable and OnDestroy from the stand-in player loop (EngineLoop), plus coroutines and Invoke.
+// messages, OnDisable and OnDestroy from the stand-in player loop (EngineLoop, through Component), plus
+// coroutines and Invoke.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -9,121 +10,24 @@ namespace UnityEngine
 {
     public class MonoBehaviour : Behaviour
     {
-        ScriptInfo m_Info;
-        internal readonly long m_Seq;
-        internal bool m_Awoken;
-        internal bool m_Live;
-        internal bool m_Started;
-        internal bool m_StartQueued;
         internal List<Coroutine> m_Coroutines;
 
         public MonoBehaviour()
         {
-            m_Seq = ScriptRegistry.NextSeq();
         }
 
-        internal ScriptInfo Info
-        {
-            get
-            {
-                if (m_Info == null)
-                {
-                    m_Info = ScriptInfo.Get(GetType());
-                }
-                return m_Info;
-            }
-        }
-
-        internal override void OnHierarchyActivated()
-        {
-            if (!m_Awoken)
-            {
-                m_Awoken = true;
-                Messages.Call(this, Info.Awake);
-                if (m_Destroyed || m_GameObject == null || !m_GameObject.activeInHierarchy)
-                {
-                    return;
-                }
-            }
-            if (m_Enabled && !m_Live)
-            {
-                GoLive();
-            }
-        }
-
+        /// <summary>Coroutines stop when the GameObject is deactivated (not when the script is disabled).</summary>
         internal override void OnHierarchyDeactivated()
         {
-            if (m_Live)
-            {
-                GoDormant();
-            }
+            base.OnHierarchyDeactivated();
             Coroutines.StopAll(this);
         }
 
-        internal override void OnEnabledChanged()
+        internal override void PrepareDestroy()
         {
-            if (!m_Awoken || m_Destroyed || m_GameObject == null || !m_GameObject.activeInHierarchy)
-            {
-                return;
-            }
-            if (m_Enabled && !m_Live)
-            {
-                GoLive();
-            }
-            else if (!m_Enabled && m_Live)
-            {
-                GoDormant();
-            }
-        }
-
-        internal override bool IsActiveAndEnabled()
-        {
-            return m_Live;
-        }
-
-        void GoLive()
-        {
-            m_Live = true;
-            ScriptRegistry.Add(this);
-            Messages.Call(this, Info.OnEnable);
-        }
-
-        void GoDormant()
-        {
-            m_Live = false;
-            ScriptRegistry.Remove(this);
-            Messages.Call(this, Info.OnDisable);
-        }
-
-        /// <summary>First half of destruction: OnDisable if live; coroutines and invokes end.</summary>
-        internal void PrepareDestroy()
-        {
-            if (m_Live)
-            {
-                GoDormant();
-            }
+            base.PrepareDestroy();
             Coroutines.StopAll(this);
             Invokes.CancelAll(this);
-        }
-
-        internal override void OnDestroying()
-        {
-            PrepareDestroy();
-            if (m_Awoken)
-            {
-                Messages.Call(this, Info.OnDestroy);
-            }
-        }
-
-        internal void RunStart()
-        {
-            m_Started = true;
-            object result = Messages.Call(this, Info.Start);
-            IEnumerator routine = result as IEnumerator;
-            if (routine != null && !m_Destroyed && m_GameObject.activeInHierarchy)
-            {
-                Coroutines.Start(this, routine, null);
-            }
         }
 
         // ---- Coroutines ----

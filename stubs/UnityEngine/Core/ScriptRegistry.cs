@@ -1,4 +1,4 @@
-// Stands in for the Unity engine: the player loop's lists of enabled scripts per phase, kept in
+// Stands in for the Unity engine: the player loop's lists of enabled components per phase, kept in
 // [DefaultExecutionOrder] order (lower first), then in creation order.
 using System;
 using System.Collections.Generic;
@@ -9,29 +9,29 @@ namespace UnityEngine
     /// <summary>The scripts that have one message (Update, LateUpdate or FixedUpdate), sorted for calling.</summary>
     internal sealed class PhaseList
     {
-        readonly List<MonoBehaviour> m_Items = new List<MonoBehaviour>();
-        MonoBehaviour[] m_Snapshot = new MonoBehaviour[0];
+        readonly List<Component> m_Items = new List<Component>();
+        Component[] m_Snapshot = new Component[0];
         bool m_Changed;
 
-        static int Compare(MonoBehaviour a, MonoBehaviour b)
+        internal static int Compare(Component a, Component b)
         {
             int c = a.Info.order.CompareTo(b.Info.order);
             return c != 0 ? c : a.m_Seq.CompareTo(b.m_Seq);
         }
 
-        int IndexOf(MonoBehaviour mb)
+        int IndexOf(Component c)
         {
             int lo = 0;
             int hi = m_Items.Count - 1;
             while (lo <= hi)
             {
                 int mid = (lo + hi) / 2;
-                int c = Compare(m_Items[mid], mb);
-                if (c == 0)
+                int cmp = Compare(m_Items[mid], c);
+                if (cmp == 0)
                 {
                     return mid;
                 }
-                if (c < 0)
+                if (cmp < 0)
                 {
                     lo = mid + 1;
                 }
@@ -43,19 +43,19 @@ namespace UnityEngine
             return ~lo;
         }
 
-        internal void Add(MonoBehaviour mb)
+        internal void Add(Component c)
         {
-            int i = IndexOf(mb);
+            int i = IndexOf(c);
             if (i < 0)
             {
-                m_Items.Insert(~i, mb);
+                m_Items.Insert(~i, c);
                 m_Changed = true;
             }
         }
 
-        internal void Remove(MonoBehaviour mb)
+        internal void Remove(Component c)
         {
-            int i = IndexOf(mb);
+            int i = IndexOf(c);
             if (i >= 0)
             {
                 m_Items.RemoveAt(i);
@@ -63,7 +63,7 @@ namespace UnityEngine
             }
         }
 
-        internal MonoBehaviour[] Snapshot()
+        internal Component[] Snapshot()
         {
             if (m_Changed)
             {
@@ -76,7 +76,7 @@ namespace UnityEngine
         internal void Clear()
         {
             m_Items.Clear();
-            m_Snapshot = new MonoBehaviour[0];
+            m_Snapshot = new Component[0];
             m_Changed = false;
         }
     }
@@ -87,7 +87,7 @@ namespace UnityEngine
         internal static readonly PhaseList fixedUpdates = new PhaseList();
         internal static readonly PhaseList updates = new PhaseList();
         internal static readonly PhaseList lateUpdates = new PhaseList();
-        static readonly List<MonoBehaviour> s_PendingStart = new List<MonoBehaviour>();
+        static readonly List<Component> s_PendingStart = new List<Component>();
 
         internal static long NextSeq()
         {
@@ -95,42 +95,42 @@ namespace UnityEngine
         }
 
         /// <summary>A script became enabled on an active object.</summary>
-        internal static void Add(MonoBehaviour mb)
+        internal static void Add(Component c)
         {
-            ScriptInfo info = mb.Info;
+            ScriptInfo info = c.Info;
             if (info.FixedUpdate != null)
             {
-                fixedUpdates.Add(mb);
+                fixedUpdates.Add(c);
             }
             if (info.Update != null)
             {
-                updates.Add(mb);
+                updates.Add(c);
             }
             if (info.LateUpdate != null)
             {
-                lateUpdates.Add(mb);
+                lateUpdates.Add(c);
             }
-            if (!mb.m_Started && !mb.m_StartQueued)
+            if (!c.m_Started && !c.m_StartQueued)
             {
-                mb.m_StartQueued = true;
-                s_PendingStart.Add(mb);
+                c.m_StartQueued = true;
+                s_PendingStart.Add(c);
             }
         }
 
-        internal static void Remove(MonoBehaviour mb)
+        internal static void Remove(Component c)
         {
-            ScriptInfo info = mb.Info;
+            ScriptInfo info = c.Info;
             if (info.FixedUpdate != null)
             {
-                fixedUpdates.Remove(mb);
+                fixedUpdates.Remove(c);
             }
             if (info.Update != null)
             {
-                updates.Remove(mb);
+                updates.Remove(c);
             }
             if (info.LateUpdate != null)
             {
-                lateUpdates.Remove(mb);
+                lateUpdates.Remove(c);
             }
         }
 
@@ -141,19 +141,15 @@ namespace UnityEngine
             {
                 return;
             }
-            MonoBehaviour[] batch = s_PendingStart.ToArray();
+            Component[] batch = s_PendingStart.ToArray();
             s_PendingStart.Clear();
-            Array.Sort(batch, (a, b) =>
+            Array.Sort(batch, PhaseList.Compare);
+            foreach (Component c in batch)
             {
-                int c = a.Info.order.CompareTo(b.Info.order);
-                return c != 0 ? c : a.m_Seq.CompareTo(b.m_Seq);
-            });
-            foreach (MonoBehaviour mb in batch)
-            {
-                mb.m_StartQueued = false;
-                if (mb.m_Live && !mb.m_Started && !mb.m_Destroyed)
+                c.m_StartQueued = false;
+                if (c.m_Live && !c.m_Started && !c.m_Destroyed)
                 {
-                    mb.RunStart();
+                    c.RunStart();
                 }
             }
         }
@@ -161,11 +157,11 @@ namespace UnityEngine
         /// <summary>Calls one update message on every started script of the list that is still enabled.</summary>
         internal static void Run(PhaseList list, Func<ScriptInfo, MethodInfo> message)
         {
-            foreach (MonoBehaviour mb in list.Snapshot())
+            foreach (Component c in list.Snapshot())
             {
-                if (mb.m_Live && mb.m_Started && !mb.m_Destroyed)
+                if (c.m_Live && c.m_Started && !c.m_Destroyed)
                 {
-                    Messages.Call(mb, message(mb.Info));
+                    Messages.Call(c, message(c.Info));
                 }
             }
         }

@@ -316,6 +316,7 @@ namespace UnityEngine
             {
                 Activation.HierarchyChanged(go, nowActive);
             }
+            Messages.ParentChanged(this);
         }
 
         static float Divide(float a, float b, float fallback)
