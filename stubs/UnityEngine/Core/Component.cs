@@ -162,7 +162,7 @@ namespace UnityEngine
             MonoBehaviour mb = this as MonoBehaviour;
             if (routine != null && mb != null && !m_Destroyed && m_GameObject.activeInHierarchy)
             {
-                Coroutines.Start(mb, routine, null);
+                Coroutines.Start(mb, routine);
             }
         }
 

@@ -11,7 +11,6 @@ namespace UnityEngine
         internal enum Wait { None, NextFrame, Seconds, EndOfFrame, Coroutine, Async }
 
         internal MonoBehaviour m_Owner;
-        internal string m_MethodName;
         internal readonly Stack<IEnumerator> m_Stack = new Stack<IEnumerator>();
         internal Wait m_Wait;
         internal int m_WaitFrame;
@@ -68,11 +67,10 @@ namespace UnityEngine
     {
         static readonly List<Coroutine> s_All = new List<Coroutine>();
 
-        internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine, string methodName)
+        internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine)
         {
             Coroutine co = new Coroutine();
             co.m_Owner = owner;
-            co.m_MethodName = methodName;
             co.m_Stack.Push(routine);
             if (owner.m_Coroutines == null)
             {

@@ -22,6 +22,7 @@ namespace UnityEngine
         {
             Build(name, typeof(Transform));
             SceneManager.AddRoot(this, SceneManager.ActiveSceneData());
+            m_Transform.OnHierarchyActivated();
         }
 
         public GameObject(string name, params Type[] components) : this(name)

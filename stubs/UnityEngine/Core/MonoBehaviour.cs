@@ -12,10 +12,6 @@ namespace UnityEngine
     {
         internal List<Coroutine> m_Coroutines;
 
-        public MonoBehaviour()
-        {
-        }
-
         /// <summary>Coroutines stop when the GameObject is deactivated (not when the script is disabled).</summary>
         internal override void OnHierarchyDeactivated()
         {
@@ -43,7 +39,7 @@ namespace UnityEngine
             {
                 return null;
             }
-            return Coroutines.Start(this, routine, null);
+            return Coroutines.Start(this, routine);
         }
 
         public Coroutine StartCoroutine(string methodName)
@@ -59,7 +55,7 @@ namespace UnityEngine
                 return null;
             }
             IEnumerator routine = Messages.Call(this, m) as IEnumerator;
-            return routine != null ? Coroutines.Start(this, routine, methodName) : null;
+            return routine != null ? Coroutines.Start(this, routine) : null;
         }
 
         bool CanRunCoroutines()
