@@ -3,6 +3,7 @@
 // end-of-frame coroutines, then the objects destroyed this frame; Application.Quit is seen at the end.
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine
@@ -10,6 +11,7 @@ namespace UnityEngine
     public static class EngineLoop
     {
         static bool s_QuitRequested;
+        static bool s_RuntimeInitialized;
 
         /// <summary>Set at the end of the frame in which Application.Quit was called, after OnApplicationQuit ran;
         /// from then on Frame does nothing (the player has quit) until Reset.</summary>
@@ -53,6 +55,7 @@ namespace UnityEngine
             ScriptRegistry.RunStarts();
             Invokes.Run();
             ScriptRegistry.Run(ScriptRegistry.updates, UpdateOf);
+            AI.NavMeshAgent.StepAgents(Time.deltaTime);
             Coroutines.ResumeAfterUpdate();
             ScriptRegistry.Run(ScriptRegistry.lateUpdates, LateUpdateOf);
             Coroutines.ResumeEndOfFrame();
@@ -91,6 +94,35 @@ namespace UnityEngine
             Time.Reset();
             Application.quitRequested = false;
             s_QuitRequested = false;
+            s_RuntimeInitialized = false;
+        }
+
+        /// <summary>The game's [RuntimeInitializeOnLoadMethod] methods, once per player start, before its first scene.</summary>
+        internal static void RunRuntimeInitializers()
+        {
+            if (s_RuntimeInitialized)
+            {
+                return;
+            }
+            s_RuntimeInitialized = true;
+            string engine = typeof(EngineLoop).Assembly.GetName().Name;
+            foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                if (assembly.IsDynamic || !Array.Exists(assembly.GetReferencedAssemblies(), n => n.Name == engine))
+                {
+                    continue;
+                }
+                foreach (Type type in assembly.GetTypes())
+                {
+                    foreach (MethodInfo method in type.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    {
+                        if (method.IsDefined(typeof(RuntimeInitializeOnLoadMethodAttribute), false) && method.GetParameters().Length == 0)
+                        {
+                            method.Invoke(null, null);
+                        }
+                    }
+                }
+            }
         }
 
         static void SendApplicationQuit()

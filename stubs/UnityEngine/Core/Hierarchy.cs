@@ -99,6 +99,7 @@ namespace UnityEngine
                 c = (Component)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
                 c.AssignInstanceId();
             }
+            ObjectCloner.FillSerializedDefaults(c);
             return c;
         }
 

@@ -272,6 +272,51 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>
+        /// A new script or asset as Unity's serializer leaves it: no serialized field is null. Strings become "",
+        /// arrays and lists empty, serializable classes (and serializable engine classes such as UnityEvent) new
+        /// instances, filled the same way; references to engine objects stay null.
+        /// </summary>
+        internal static void FillSerializedDefaults(object target)
+        {
+            FillDefaults(target, target.GetType(), new Context(), 0);
+        }
+
+        static void FillDefaults(object target, Type type, Context ctx, int depth)
+        {
+            for (Type level = type; level != null && level != typeof(object) && !IsCoreType(level) && !IsEngineType(level); level = level.BaseType)
+            {
+                foreach (FieldInfo f in level.GetFields(DeclaredFields))
+                {
+                    Type ft = f.FieldType;
+                    if (f.IsLiteral || f.IsInitOnly || IsNonSerialized(f) || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false))
+                        || typeof(Object).IsAssignableFrom(ft))
+                    {
+                        continue;
+                    }
+                    object value = f.GetValue(target);
+                    if (value == null)
+                    {
+                        value = SerializedValue(null, ft, ctx, depth);
+                        if (value == Skip || value == null)
+                        {
+                            continue;
+                        }
+                        f.SetValue(target, value);
+                    }
+                    if (depth + 1 < MaxDepth && IsSerializableUserType(ft))
+                    {
+                        // A struct is filled through its box and stored back.
+                        FillDefaults(value, ft, ctx, depth + 1);
+                        if (ft.IsValueType)
+                        {
+                            f.SetValue(target, value);
+                        }
+                    }
+                }
+            }
+        }
+
         /// <summary>[NonSerialized] (the NotSerialized field flag, 0x80).</summary>
         static bool IsNonSerialized(FieldInfo f)
         {

@@ -23,6 +23,7 @@ namespace UnityEngine
                 return null;
             }
             ScriptableObject so = (ScriptableObject)Activator.CreateInstance(type, true);
+            ObjectCloner.FillSerializedDefaults(so);
             so.Register();
             return so;
         }

@@ -123,6 +123,7 @@ namespace UnityEngine.SceneManagement
         {
             if (s_Active == null)
             {
+                EngineLoop.RunRuntimeInitializers();
                 s_InitialIsDefault = s_BuildNames.Count == 0;
                 s_Active = NewScene(s_BuildNames.Count > 0 ? s_BuildNames[0] : DefaultInitialScene);
                 s_Loaded.Add(s_Active);
