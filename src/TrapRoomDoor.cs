@@ -90,12 +90,12 @@ public class TrapRoomDoor : MonoBehaviour
 
     private void Start()
     {
-        audioObject = AudioObjectManager.Register(gameObject);
+        audioObject = brivatia.AudioObjectManager.Register(gameObject);
     }
 
     private void OnDestroy()
     {
-        AudioObjectManager.Unregister(gameObject);
+        brivatia.AudioObjectManager.Unregister(gameObject);
         audioObject = null;
     }
 

@@ -22,7 +22,7 @@ namespace brivatia
             this.audioObject = brivatia.AudioObjectManager.Register(this.gameObject);
             if (this.audioObject != null)
             {
-                AudioListenerManager.OverrideListenerForObject(this.listener, this.audioObject.handleId);
+                Brivatia.AudioListenerManager.OverrideListenerForObject(this.listener, this.audioObject.handleId);
             }
 
             // The first animator found under this object is used when none is assigned.

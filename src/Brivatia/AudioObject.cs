@@ -429,7 +429,7 @@ namespace brivatia
 
         public void SetRtpcValueWithPriority(uint rtpcId, float value, int priority)
         {
-            rtpcValueAccumulator.SetRtpcValueWithPriority(rtpcId, value, priority);
+            rtpcValueAccumulator.SetRtpcValueWithPriority(rtpcId, value, priority, 1.0f);
         }
 
         public void CommitRtpcValues()

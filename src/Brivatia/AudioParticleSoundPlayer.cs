@@ -239,7 +239,7 @@ namespace brivatia
             // Start assumes registration returns an audio object; the handlers later check for
             // null because OnDestroy clears it.
             audioObject = AudioObjectManager.Register(gameObject);
-            AudioListenerManager.OverrideListenerForObject(listener, audioObject.handleId);
+            Brivatia.AudioListenerManager.OverrideListenerForObject(listener, audioObject.handleId);
 
             // Create the sound assets using the Wwise events
             particleLifetimeSoundAsset = SoundAssetUtils.CreateDynamicSoundAsset(particleBornEvent, particleDiedEvent);

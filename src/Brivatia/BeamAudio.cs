@@ -66,7 +66,7 @@ namespace brivatia
         {
             beamLoopSoundAsset = SoundAssetUtils.CreateDynamicSoundAsset(beamLoopStartEvent, beamLoopStopEvent);
             audioObject = AudioObjectManager.Register(gameObject);
-            AudioListenerManager.OverrideListenerForObject(listener, audioObject.handleId);
+            Brivatia.AudioListenerManager.OverrideListenerForObject(listener, audioObject.handleId);
 
             previousLookDirection = beamMeshGenerator.lookDirection;
         }
@@ -134,7 +134,7 @@ namespace brivatia
 
         void Update()
         {
-            if(AudioListenerManager.FindListener(listener, out AudioListenerBase listenerBase))
+            if(Brivatia.AudioListenerManager.FindListener(listener, out AudioListenerBase listenerBase))
             {
                 UpdateContainment(listenerBase.transform.position);
                 UpdateSpeed();

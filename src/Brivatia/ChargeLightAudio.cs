@@ -24,23 +24,23 @@ namespace brivatia
 
 
         [Header("Charge Rattle"), Tooltip("A loop that plays when the item is being charged, for rattles and other item specific sounds")]
-        public AudioEvent itemChargeLoopStartEvent;
+        public AK.Wwise.Event itemChargeLoopStartEvent;
         [Tooltip("Optional stop event for the item charge loop")]
-        public AudioEvent itemChargeLoopStopEvent;
+        public AK.Wwise.Event itemChargeLoopStopEvent;
 
         [Header("Override Charge Loops (Optional)")]
-        public AudioEvent blueChargeOverrideStartEvent;
-        public AudioEvent blueChargeOverrideStopEvent;
+        public AK.Wwise.Event blueChargeOverrideStartEvent;
+        public AK.Wwise.Event blueChargeOverrideStopEvent;
         [Space]
-        public AudioEvent redChargeOverrideStartEvent;
-        public AudioEvent redChargeOverrideStopEvent;
+        public AK.Wwise.Event redChargeOverrideStartEvent;
+        public AK.Wwise.Event redChargeOverrideStopEvent;
         [Space]
-        public AudioEvent purpleChargeOverrideStartEvent;
-        public AudioEvent purpleChargeOverrideStopEvent;
+        public AK.Wwise.Event purpleChargeOverrideStartEvent;
+        public AK.Wwise.Event purpleChargeOverrideStopEvent;
 
         [Header("Light Loop")]
-        public AudioEvent lightOnEvent;
-        public AudioEvent lightOffEvent;
+        public AK.Wwise.Event lightOnEvent;
+        public AK.Wwise.Event lightOffEvent;
 
         [Header("Light Flicker Events (Deprecated)")]
         public ThresholdAudioEventWrapper lightFlickerThresholdWrapper;
@@ -115,7 +115,7 @@ namespace brivatia
             {
                 lightFlickerThresholdWrapper.audioObject = audioObject;
                 audioObject.OverrideAttenuationScalingFactor(attenuationDistanceMultiplier);
-                AudioListenerManager.OverrideListenerForObject(listener, audioObject.handleId);
+                Brivatia.AudioListenerManager.OverrideListenerForObject(listener, audioObject.handleId);
             }
 
             return isInitialised;

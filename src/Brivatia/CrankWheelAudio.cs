@@ -14,8 +14,8 @@ namespace brivatia
         public CharacterItemInteractionCrankWheel crankWheel;
 
         [Header("Events")]
-        public AudioEvent startTurningEvent;
-        public AudioEvent stopTurningEvent;
+        public AK.Wwise.Event startTurningEvent;
+        public AK.Wwise.Event stopTurningEvent;
 
         [Header("Parameters")]
         public RTPC currentAngleRtpc;

@@ -177,7 +177,7 @@ namespace brivatia
             base.OnOwnerInitialised(_owner);
 
             audioObject = AudioObjectManager.Register(_owner.gameObject);
-            AudioListenerManager.OverrideListenerForObject(listener, audioObject.handleId);
+            Brivatia.AudioListenerManager.OverrideListenerForObject(listener, audioObject.handleId);
 
             inMotionSwitch.SetValue(audioObject.gameObject);
             stateDrivenCharacter = _owner.GetEntityComponent<EntityComponentMasterPlayerController>()?.stateDrivenCharacter;

@@ -19,8 +19,8 @@ namespace brivatia
         public float attenuationDistanceMultiplier = 1f;
 
         [Header("Light Loop")]
-        public AudioEvent lightOnEvent;
-        public AudioEvent lightOffEvent;
+        public AK.Wwise.Event lightOnEvent;
+        public AK.Wwise.Event lightOffEvent;
 
         [Header("Light Parameters")]
         public RTPC lightFlickerMagnitudeRtpc;
@@ -46,7 +46,7 @@ namespace brivatia
 
             if (audioObject != null)
             {
-                AudioListenerManager.OverrideListenerForObject(listener, audioObject.handleId);
+                Brivatia.AudioListenerManager.OverrideListenerForObject(listener, audioObject.handleId);
                 audioObject.OverrideAttenuationScalingFactor(attenuationDistanceMultiplier);
 
                 // Covers a light that is already on before the switchedOn event would fire.

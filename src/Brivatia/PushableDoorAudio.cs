@@ -14,8 +14,8 @@ namespace brivatia
         public PushableDoor pushableDoor;
 
         [Header("Door Moving Sounds")]
-        public AudioEvent doorMovingLoopStartEvent;
-        public AudioEvent doorMovingLoopStopEvent;
+        public AK.Wwise.Event doorMovingLoopStartEvent;
+        public AK.Wwise.Event doorMovingLoopStopEvent;
 
         [Header("Sound Parameters")]
         public RTPC doorAngularSpeedRtpc;

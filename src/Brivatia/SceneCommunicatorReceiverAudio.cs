@@ -46,7 +46,7 @@ namespace brivatia
             if (audioObject == null)
                 return;
 
-            AudioListenerManager.OverrideListenerForObject(listener, audioObject.handleId);
+            Brivatia.AudioListenerManager.OverrideListenerForObject(listener, audioObject.handleId);
 
             // Events are muted until DelayInit runs, so values arriving at spawn make no sound.
             foreach (var thing in thresholdEvents)

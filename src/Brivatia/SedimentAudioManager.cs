@@ -175,7 +175,7 @@ namespace brivatia
         private void UpdateSedimentPuddleAudio()
         {
             // Check if there is a valid listener
-            if(AudioListenerManager.FindListener(listener, out AudioListenerBase listenerBase))
+            if(Brivatia.AudioListenerManager.FindListener(listener, out AudioListenerBase listenerBase))
             {
                 // For all puddles, check if we are close enough to the puddle to hear it
                 foreach (var instance in sedimentPuddleAudioInstances)

@@ -222,8 +222,8 @@ namespace brivatia
 			sedimentChunkAudioGameObj = new GameObject("Sediment Chunk Proxy Audio Object");
 			sedimentChunkAudioGameObj.transform.SetParent(ownerGameObject.transform);
 			sedimentChunkAudioObject = AudioObjectManager.Register(sedimentChunkAudioGameObj);
-			AudioObjectManager.SetPositionMode(sedimentChunkAudioObject.handleId, 
-				AudioObjectManager.PositionMode.MultipleMovingPositions, MAX_POSITIONS
+			Brivatia.AudioObjectManager.SetPositionMode(sedimentChunkAudioObject.handleId, 
+				Brivatia.AudioObjectManager.PositionMode.MultipleMovingPositions, MAX_POSITIONS
 			);
 			// Environments are assigned by hand in Update from the bounds of the positions rather
 			// than by a spatial test.
@@ -249,8 +249,8 @@ namespace brivatia
 		public void Deinit()
 		{
 			thresholdPlayback.StopPlayback();
-			AudioObjectManager.SetPositionMode(sedimentChunkAudioObject.handleId, 
-				AudioObjectManager.PositionMode.SinglePosition,
+			Brivatia.AudioObjectManager.SetPositionMode(sedimentChunkAudioObject.handleId, 
+				Brivatia.AudioObjectManager.PositionMode.SinglePosition,
 				1
 			);
 			AudioObjectManager.Unregister(sedimentChunkAudioObject.gameObject);
@@ -283,7 +283,7 @@ namespace brivatia
 			// Calculate the raw summation of all the radii that were added/removed from this sediment chunk, which
 			// will be used to evaluate our state change sound asset for the sediment chunk.
 			var totalCollectedChunkFillChange = 0f;
-			if (AudioListenerManager.FindListener(listenerAsset, out var listenerBase))
+			if (Brivatia.AudioListenerManager.FindListener(listenerAsset, out var listenerBase))
 			{
 				float3 listenerPosition = listenerBase.transform.position;
 				float4x4 localToWorldMatrix = sedimentChunk.transform.localToWorldMatrix;
@@ -351,7 +351,7 @@ namespace brivatia
 				ResetSpatialState();
 
 			// Sort our positions list by nearest to furthest away positions.
-			if (AudioListenerManager.FindListener(listenerAsset, out var listenerBase) && 
+			if (Brivatia.AudioListenerManager.FindListener(listenerAsset, out var listenerBase) && 
 			    positionsListWrapper.Count > 0)
 			{
 				// Scheduled and completed at once, so the sort is finished before the list is read
@@ -360,7 +360,7 @@ namespace brivatia
 					referencePosition = listenerBase.transform.position,
 					positionsToSort = positionsList
 				}.Schedule().Complete();
-				AudioObjectManager.SetMultiplePositionModePositions(
+				Brivatia.AudioObjectManager.SetMultiplePositionModePositions(
 					sedimentChunkAudioObject.handleId,
 					positionsListWrapper
 				);

@@ -54,9 +54,9 @@ namespace brivatia
 			audioObject = AudioObjectManager.Register(audioGameObject);
 			// Sized by the node count, but Update also adds one centroid per island, so the
 			// position list can exceed it.
-			AudioObjectManager.SetPositionMode(
+			Brivatia.AudioObjectManager.SetPositionMode(
 				audioObject.handleId,
-				AudioObjectManager.PositionMode.MultipleMovingPositions, 
+				Brivatia.AudioObjectManager.PositionMode.MultipleMovingPositions, 
 				sedimentPuddle.simulationNodeCount
 			);
 			
@@ -75,9 +75,9 @@ namespace brivatia
 		{
 			multiPositions = null;
 			Stop();
-			AudioObjectManager.SetPositionMode(
+			Brivatia.AudioObjectManager.SetPositionMode(
 				audioObject.handleId,
-				AudioObjectManager.PositionMode.SinglePosition,
+				Brivatia.AudioObjectManager.PositionMode.SinglePosition,
 				1
 			);
 			AudioObjectManager.Unregister(audioObject.gameObject);
@@ -137,7 +137,7 @@ namespace brivatia
 				}
 			}
 			
-			AudioObjectManager.SetMultiplePositionModePositions(audioObject.handleId, multiPositions);
+			Brivatia.AudioObjectManager.SetMultiplePositionModePositions(audioObject.handleId, multiPositions);
 			SetRTPC.SetValueWithParameters(largestIsland, puddleSizeRtpc, false, audioObject);
 
 			solidifyOneShotCooldownTimer = Mathf.Max(solidifyOneShotCooldownTimer - Time.deltaTime, 0);

@@ -106,7 +106,7 @@ namespace brivatia
             if (audioObject != null) 
             {
                 // Set our listener
-                AudioListenerManager.OverrideListenerForObject(listener, audioObject.handleId);
+                Brivatia.AudioListenerManager.OverrideListenerForObject(listener, audioObject.handleId);
             }
 
             // Seeds the previous position so the first Update's speed estimate is not measured
@@ -183,7 +183,7 @@ namespace brivatia
                 Vector3 currentPosition = transform.position;
 
                 AudioListenerBase listenerObject;
-                if (AudioListenerManager.FindListener(listener, out listenerObject))
+                if (Brivatia.AudioListenerManager.FindListener(listener, out listenerObject))
                 {
                     
                     Vector3 speed = (currentPosition - prevPosition) / Time.deltaTime;
