@@ -12,6 +12,8 @@ public static partial class AkSoundEngine
         public Vector3 top;
         public ulong roomId = AkRoom.INVALID_ROOM_ID;
         public float scalingFactor = 1f;
+        public readonly List<Vector3> positions = new List<Vector3>();
+        public AkMultiPositionType multiPositionType;
         public readonly List<KeyValuePair<uint, float>> auxSends = new List<KeyValuePair<uint, float>>();
     }
 
@@ -85,6 +87,40 @@ public static partial class AkSoundEngine
         settings.position = transform.position;
         settings.front = transform.forward;
         settings.top = transform.up;
+        return AKRESULT.AK_Success;
+    }
+
+    public static AKRESULT SetObjectPosition(GameObject gameObject, Vector3 position, Vector3 forward, Vector3 up)
+    {
+        if (gameObject == null)
+        {
+            return AKRESULT.AK_Fail;
+        }
+        GameObjectSettings settings = Settings(gameObject);
+        settings.position = position;
+        settings.front = forward;
+        settings.top = up;
+        return AKRESULT.AK_Success;
+    }
+
+    /// <summary>Several positions for one game object (a sound heard from each); the first becomes its position.</summary>
+    public static AKRESULT SetMultiplePositions(GameObject in_GameObjectID, AkPositionArray in_pPositions, ushort in_NumPositions, AkMultiPositionType in_eMultiPositionType)
+    {
+        if (in_GameObjectID == null || in_pPositions == null)
+        {
+            return AKRESULT.AK_Fail;
+        }
+        GameObjectSettings settings = Settings(in_GameObjectID);
+        settings.positions.Clear();
+        for (int i = 0; i < in_NumPositions && i < in_pPositions.positions.Count; ++i)
+        {
+            settings.positions.Add(in_pPositions.positions[i]);
+        }
+        if (settings.positions.Count > 0)
+        {
+            settings.position = settings.positions[0];
+        }
+        settings.multiPositionType = in_eMultiPositionType;
         return AKRESULT.AK_Success;
     }
 
@@ -184,5 +220,32 @@ public static partial class AkSoundEngine
     public static AKRESULT RemovePortal(ulong in_PortalID)
     {
         return s_Portals.Remove(in_PortalID) ? AKRESULT.AK_Success : AKRESULT.AK_IDNotFound;
+    }
+}
+
+public enum AkMultiPositionType
+{
+    MultiPositionType_SingleSource = 0,
+    MultiPositionType_MultiSources = 1,
+    MultiPositionType_MultiDirections = 2,
+}
+
+/// <summary>Stands in for the Wwise integration's AkPositionArray: positions gathered for SetMultiplePositions.</summary>
+public class AkPositionArray
+{
+    internal readonly List<Vector3> positions = new List<Vector3>();
+
+    public AkPositionArray(uint in_Count)
+    {
+    }
+
+    public void Reset()
+    {
+        positions.Clear();
+    }
+
+    public void Add(Vector3 in_Pos, Vector3 in_Forward, Vector3 in_Top)
+    {
+        positions.Add(in_Pos);
     }
 }
