@@ -108,8 +108,8 @@ namespace UnityEngine
             return r;
         }
 
-        /// <summary>Nothing to upload.</summary>
-        public void Apply() { }
+        /// <summary>Nothing to upload (and no mipmaps to rebuild).</summary>
+        public void Apply(bool updateMipmaps = true) { }
 
         /// <summary>Reads from the active render target, where nothing is ever drawn: the area reads as clear (0,0,0,0).</summary>
         public void ReadPixels(Rect source, int destX, int destY)
