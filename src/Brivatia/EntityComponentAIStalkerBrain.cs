@@ -563,7 +563,7 @@ namespace brivatia
           EntityAICommand pendingPlaySequenceCommand = this.pendingPlaySequenceCommand;
           this.pendingPlaySequenceCommand = (EntityAICommand) null;
           pendingPlaySequenceCommand.onCommandComplete.Invoke(pendingPlaySequenceCommand);
-          pendingPlaySequenceCommand.onCommandComplete = (Callback<EntityAICommand>) null;
+          pendingPlaySequenceCommand.onCommandComplete = (EntityAICommand.OnCommandComplete) null;
         }
       }
 
@@ -572,7 +572,7 @@ namespace brivatia
         EntityAICommand pendingLongAttackCommand = this.pendingLongAttackCommand;
         this.pendingLongAttackCommand = (EntityAICommand) null;
         pendingLongAttackCommand.onCommandComplete.Invoke(pendingLongAttackCommand);
-        pendingLongAttackCommand.onCommandComplete = (Callback<EntityAICommand>) null;
+        pendingLongAttackCommand.onCommandComplete = (EntityAICommand.OnCommandComplete) null;
       }
       UpdateLookingAtTargets(elapsed);
     }
