@@ -341,8 +341,7 @@ namespace brivatia
 				smoothedChunkMeltRate = Utils.ApproachPerFrame(
 					current: smoothedChunkMeltRate,
 					target: rawChunkMeltRate,
-					maxStep: float.MaxValue,
-					speed: smoothingSpeed * Time.deltaTime
+					step: smoothingSpeed * Time.deltaTime
 				);
 			}
 
