@@ -44,7 +44,7 @@ public static class MathUtils
     /// <summary>
     /// Maps value from fromMin..fromMax onto toMin..toMax without clamping.
     /// </summary>
-    public static float Remap(float value, float fromMin, float fromMax, float toMin, float toMax)
+    public static float Remap(this float value, float fromMin, float fromMax, float toMin, float toMax)
     {
         if (fromMin == fromMax)
         {
@@ -206,7 +206,7 @@ public static class MathUtils
     /// <summary>
     /// How far along the segment a-b the point nearest to point lies, 0 at a to 1 at b.
     /// </summary>
-    public static float PositionOnLine(Vector3 a, Vector3 b, Vector3 point)
+    public static float PositionOnLine(this Vector3 a, Vector3 b, Vector3 point)
     {
         Vector3 ab = b - a;
         float lengthSqr = ab.sqrMagnitude;

@@ -25,5 +25,15 @@ namespace brivatia
                 list[j + 1] = item;
             }
         }
+
+        /// <summary>
+        /// Exchanges the items at indices a and b.
+        /// </summary>
+        public static void Swap<T>(this IList<T> list, int a, int b)
+        {
+            T item = list[a];
+            list[a] = list[b];
+            list[b] = item;
+        }
     }
 }

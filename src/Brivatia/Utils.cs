@@ -49,6 +49,14 @@ namespace brivatia
         }
 
         /// <summary>
+        /// UnityUtils.AddRichTextColourTag as an extension on the text.
+        /// </summary>
+        public static string AddRichTextColourTag(this string mainText, Color colour)
+        {
+            return UnityUtils.AddRichTextColourTag(mainText, colour);
+        }
+
+        /// <summary>
         /// EnsureActive for a GameObject or for the GameObject of a component.
         /// </summary>
         public static bool EnsureActive(UnityEngine.Object target, bool activeIn)

@@ -149,6 +149,25 @@ namespace RootMotion.FinalIK
         public Bone bone1 = new Bone();
         public Bone bone2 = new Bone();
         public Bone bone3 = new Bone();
+        public Quaternion IKRotation = Quaternion.identity;
+        public float IKRotationWeight = 1f;
+        public Vector3 bendGoalPosition;
+        public float bendGoalWeight;
+
+        /// <summary>Sets the three bones of the limb; root is the character's root.</summary>
+        public void SetChain(Transform bone1, Transform bone2, Transform bone3, Transform root)
+        {
+            this.bone1.transform = bone1;
+            this.bone2.transform = bone2;
+            this.bone3.transform = bone3;
+        }
+
+        /// <summary>Kept: the point the middle joint bends towards, with its weight.</summary>
+        public void SetBendGoalPosition(Vector3 goalPosition, float weight)
+        {
+            bendGoalPosition = goalPosition;
+            bendGoalWeight = Mathf.Clamp01(weight);
+        }
     }
 
     [System.Serializable]
