@@ -52,46 +52,15 @@ namespace brivatia
                 Vector3 a = vertices[triangles[i]];
                 Vector3 b = vertices[triangles[i + 1]];
                 Vector3 c = vertices[triangles[i + 2]];
-                if (IntersectTriangle(localOrigin, localDirection, a, b, c, out float t))
+                if (SedimentCollisionUtils.RayTriangle(localOrigin, localDirection, a, b, c, out float t, out Vector3 normal))
                 {
                     RaycastHit hit = new RaycastHit();
                     hit.point = localOrigin + localDirection * t;
-                    hit.normal = Vector3.Cross(b - a, c - a).normalized;
+                    hit.normal = normal;
                     hit.distance = t;
                     results.Add(hit);
                 }
             }
-        }
-
-        /// <summary>
-        /// Ray-triangle test (Moller-Trumbore); t is the ray parameter of the hit, 0 or more.
-        /// </summary>
-        static bool IntersectTriangle(Vector3 origin, Vector3 direction, Vector3 a, Vector3 b, Vector3 c, out float t)
-        {
-            t = 0f;
-            Vector3 edge1 = b - a;
-            Vector3 edge2 = c - a;
-            Vector3 p = Vector3.Cross(direction, edge2);
-            float determinant = Vector3.Dot(edge1, p);
-            if (Mathf.Abs(determinant) < 1e-8f)
-            {
-                return false;
-            }
-            float inverse = 1f / determinant;
-            Vector3 s = origin - a;
-            float u = Vector3.Dot(s, p) * inverse;
-            if (u < 0f || u > 1f)
-            {
-                return false;
-            }
-            Vector3 q = Vector3.Cross(s, edge1);
-            float v = Vector3.Dot(direction, q) * inverse;
-            if (v < 0f || u + v > 1f)
-            {
-                return false;
-            }
-            t = Vector3.Dot(edge2, q) * inverse;
-            return t >= 0f;
         }
 
         public void Dispose()
