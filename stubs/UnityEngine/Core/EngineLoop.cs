@@ -78,7 +78,7 @@ namespace UnityEngine
         }
 
         /// <summary>Destroys every object (OnDisable, OnDestroy), unloads every scene, clears the build list,
-        /// and resets Time and the quit flag: the next object made starts a fresh player.</summary>
+        /// and resets Time, Input and the quit flag: the next object made starts a fresh player.</summary>
         public static void Reset()
         {
             SceneManager.Reset();
@@ -92,6 +92,7 @@ namespace UnityEngine
             Invokes.Clear();
             ScriptRegistry.Clear();
             Time.Reset();
+            Input.Reset();
             Application.quitRequested = false;
             s_QuitRequested = false;
             s_RuntimeInitialized = false;

@@ -87,23 +87,28 @@ namespace UnityEngine
             get { return m_ActiveSelf; }
         }
 
+        /// <summary>False inside a prefab asset: it is in no scene and gets no messages.</summary>
         public bool activeInHierarchy
         {
-            get
+            get { return ActiveSelfUpTheChain() && !(m_Scene != null && m_Scene.isPrefabAssets); }
+        }
+
+        /// <summary>This object and all its parents active: what GetComponent(s)InChildren/InParent look at, so
+        /// they answer on a prefab asset as on a scene object.</summary>
+        internal bool ActiveSelfUpTheChain()
+        {
+            if (m_Destroyed)
             {
-                if (m_Destroyed)
+                return false;
+            }
+            for (Transform t = m_Transform; t != null; t = t.m_Parent)
+            {
+                if (!t.m_GameObject.m_ActiveSelf)
                 {
                     return false;
                 }
-                for (Transform t = m_Transform; t != null; t = t.m_Parent)
-                {
-                    if (!t.m_GameObject.m_ActiveSelf)
-                    {
-                        return false;
-                    }
-                }
-                return true;
             }
+            return true;
         }
 
         public void SetActive(bool value)

@@ -170,7 +170,7 @@ namespace UnityEngine
 
         internal static Component FirstInChildren(GameObject go, Type type, bool includeInactive)
         {
-            if (!includeInactive && !go.activeInHierarchy)
+            if (!includeInactive && !go.ActiveSelfUpTheChain())
             {
                 return null;
             }
@@ -196,7 +196,7 @@ namespace UnityEngine
 
         internal static void AllInChildren(GameObject go, Type type, bool includeInactive, List<Component> found)
         {
-            if (!includeInactive && !go.activeInHierarchy)
+            if (!includeInactive && !go.ActiveSelfUpTheChain())
             {
                 return;
             }
@@ -214,7 +214,7 @@ namespace UnityEngine
         {
             for (Transform t = go.m_Transform; t != null; t = t.m_Parent)
             {
-                if (!includeInactive && !t.m_GameObject.activeInHierarchy)
+                if (!includeInactive && !t.m_GameObject.ActiveSelfUpTheChain())
                 {
                     continue;
                 }

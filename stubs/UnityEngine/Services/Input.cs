@@ -3,6 +3,8 @@
 // The frame loop calls NextFrame() at the start of each frame: a key, button or mouse button that went down
 // (or up) since the previous frame reads GetKeyDown (or ...Up) true for exactly that frame.
 // Unknown axes read 0 (Unity throws for an axis name not in its input settings); there is no joystick.
+// The start program may give the project's Input Manager entries (DefineButton, DefineAxis: Unity reads them from
+// the project settings): a button or axis name then also answers from its keys, with no smoothing (the raw value).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -15,6 +17,7 @@ namespace UnityEngine
         private static readonly Edges<int> s_MouseButtons = new Edges<int>();
         private static readonly Dictionary<string, float> s_Axes = new Dictionary<string, float>();
         private static Vector3 s_MousePosition;
+        private static readonly List<VirtualAxis> s_VirtualAxes = new List<VirtualAxis>();
 
         // ---- fed by the start program ----
 
@@ -43,6 +46,36 @@ namespace UnityEngine
             lock (s_Lock) { s_MouseButtons.Set(button, down); }
         }
 
+        /// <summary>Start program only: an Input Manager button, held while any of its keys is.</summary>
+        public static void DefineButton(string buttonName, params KeyCode[] keys)
+        {
+            lock (s_Lock) { s_VirtualAxes.Add(new VirtualAxis(buttonName, new KeyCode[0], keys)); }
+        }
+
+        /// <summary>Start program only: an Input Manager key axis, -1 while a negative key is held, +1 while a positive one
+        /// is (both: 0). Its positive keys also make it a button of that name, as in Unity.</summary>
+        public static void DefineAxis(string axisName, KeyCode negative, KeyCode positive, KeyCode altNegative, KeyCode altPositive)
+        {
+            lock (s_Lock)
+            {
+                s_VirtualAxes.Add(new VirtualAxis(axisName, new KeyCode[] { negative, altNegative }, new KeyCode[] { positive, altPositive }));
+            }
+        }
+
+        /// <summary>EngineLoop.Reset: a fresh player, nothing held, no Input Manager entries.</summary>
+        internal static void Reset()
+        {
+            lock (s_Lock)
+            {
+                s_Keys.Clear();
+                s_Buttons.Clear();
+                s_MouseButtons.Clear();
+                s_Axes.Clear();
+                s_VirtualAxes.Clear();
+                s_MousePosition = Vector3.zero;
+            }
+        }
+
         /// <summary>Called by the frame loop at the start of each frame.</summary>
         internal static void NextFrame()
         {
@@ -68,12 +101,12 @@ namespace UnityEngine
 
         public static bool GetButton(string buttonName)
         {
-            lock (s_Lock) { return buttonName != null && s_Buttons.IsHeld(buttonName); }
+            lock (s_Lock) { return buttonName != null && (s_Buttons.IsHeld(buttonName) || AnyKey(buttonName, true, false)); }
         }
 
         public static bool GetButtonDown(string buttonName)
         {
-            lock (s_Lock) { return buttonName != null && s_Buttons.WentDown(buttonName); }
+            lock (s_Lock) { return buttonName != null && (s_Buttons.WentDown(buttonName) || AnyKey(buttonName, true, true)); }
         }
 
         public static float GetAxis(string axisName)
@@ -81,7 +114,13 @@ namespace UnityEngine
             lock (s_Lock)
             {
                 float value;
-                return axisName != null && s_Axes.TryGetValue(axisName, out value) ? value : 0f;
+                if (axisName == null || !s_Axes.TryGetValue(axisName, out value))
+                {
+                    value = 0f;
+                }
+                // Several entries of one name: the largest reading wins, as in Unity.
+                float keys = (AnyKey(axisName, true, false) ? 1f : 0f) - (AnyKey(axisName, false, false) ? 1f : 0f);
+                return Mathf.Abs(keys) > Mathf.Abs(value) ? keys : value;
             }
         }
 
@@ -108,6 +147,40 @@ namespace UnityEngine
         public static string[] GetJoystickNames()
         {
             return new string[0];
+        }
+
+        /// <summary>A positive (or negative) key of a defined axis or button of that name is held (or went down this frame).</summary>
+        private static bool AnyKey(string name, bool positive, bool wentDown)
+        {
+            foreach (VirtualAxis axis in s_VirtualAxes)
+            {
+                if (axis.name != name)
+                {
+                    continue;
+                }
+                foreach (KeyCode key in positive ? axis.positive : axis.negative)
+                {
+                    if (key != KeyCode.None && (wentDown ? s_Keys.WentDown(key) : s_Keys.IsHeld(key)))
+                    {
+                        return true;
+                    }
+                }
+            }
+            return false;
+        }
+
+        private sealed class VirtualAxis
+        {
+            public readonly string name;
+            public readonly KeyCode[] negative;
+            public readonly KeyCode[] positive;
+
+            public VirtualAxis(string name, KeyCode[] negative, KeyCode[] positive)
+            {
+                this.name = name;
+                this.negative = negative;
+                this.positive = positive;
+            }
         }
 
         /// <summary>Held state of a set of keys, and which of them went down or up since the previous frame.</summary>
@@ -142,6 +215,15 @@ namespace UnityEngine
                 m_UpThisFrame.Clear();
                 m_UpThisFrame.UnionWith(m_PendingUp);
                 m_PendingUp.Clear();
+            }
+
+            public void Clear()
+            {
+                m_Held.Clear();
+                m_PendingDown.Clear();
+                m_PendingUp.Clear();
+                m_DownThisFrame.Clear();
+                m_UpThisFrame.Clear();
             }
 
             public bool IsHeld(TKey key)

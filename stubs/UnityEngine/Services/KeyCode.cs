@@ -1,4 +1,5 @@
-// Stands in for the Unity engine (UnityEngine.KeyCode): the keys the scripts name, with Unity's numeric values.
+// Stands in for the Unity engine (UnityEngine.KeyCode): the keys the scripts name, and those the start program's
+// Input Manager table binds, with Unity's numeric values.
 namespace UnityEngine
 {
     public enum KeyCode
@@ -11,8 +12,10 @@ namespace UnityEngine
         Alpha1 = 49,
         Alpha2 = 50,
         Alpha3 = 51,
+        A = 97,
         B = 98,
         C = 99,
+        D = 100,
         F = 102,
         K = 107,
         L = 108,
@@ -51,6 +54,8 @@ namespace UnityEngine
         F11 = 292,
         F12 = 293,
         RightShift = 303,
-        LeftShift = 304
+        LeftShift = 304,
+        LeftControl = 306,
+        LeftAlt = 308
     }
 }

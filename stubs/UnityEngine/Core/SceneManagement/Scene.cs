@@ -19,6 +19,8 @@ namespace UnityEngine.SceneManagement
         internal string path;
         internal int buildIndex;
         internal bool isLoaded = true;
+        /// <summary>The holder of the prefab assets: not a scene Unity would list or search.</summary>
+        internal bool isPrefabAssets;
         internal readonly List<GameObject> roots = new List<GameObject>();
 
         internal SceneData(int handle, string name, string path, int buildIndex)

@@ -31,6 +31,7 @@ namespace UnityEngine.SceneManagement
         static readonly List<Operation> s_Operations = new List<Operation>();
         static SceneData s_Active;
         static SceneData s_DontDestroyOnLoad;
+        static SceneData s_PrefabAssets;
         static bool s_InitialIsDefault;
 
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
@@ -140,6 +141,19 @@ namespace UnityEngine.SceneManagement
                 s_All[s_DontDestroyOnLoad.handle] = s_DontDestroyOnLoad;
             }
             return s_DontDestroyOnLoad;
+        }
+
+        /// <summary>Where prefab assets live: no loaded scene, so they get no messages and searches don't see them.
+        /// Not in the handle table, so their GameObject.scene is not valid, as for a prefab asset in Unity.</summary>
+        internal static SceneData PrefabAssetScene()
+        {
+            if (s_PrefabAssets == null)
+            {
+                s_PrefabAssets = new SceneData(++s_NextHandle, "", "", -1);
+                s_PrefabAssets.isLoaded = false;
+                s_PrefabAssets.isPrefabAssets = true;
+            }
+            return s_PrefabAssets;
         }
 
         /// <summary>Every loaded scene, the DontDestroyOnLoad one last.</summary>
@@ -427,7 +441,12 @@ namespace UnityEngine.SceneManagement
         /// <summary>EngineLoop.Reset: every scene's objects destroyed, no scene loaded, no build list.</summary>
         internal static void Reset()
         {
-            foreach (SceneData d in LoadedWithDontDestroy())
+            List<SceneData> all = LoadedWithDontDestroy();
+            if (s_PrefabAssets != null)
+            {
+                all.Add(s_PrefabAssets);
+            }
+            foreach (SceneData d in all)
             {
                 foreach (GameObject root in d.roots.ToArray())
                 {
@@ -441,6 +460,7 @@ namespace UnityEngine.SceneManagement
             s_BuildPaths.Clear();
             s_Active = null;
             s_DontDestroyOnLoad = null;
+            s_PrefabAssets = null;
             s_InitialIsDefault = false;
         }
 

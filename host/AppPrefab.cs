@@ -1,0 +1,109 @@
+// The app-manager prefab the boot scene's AppLaunchControl instantiates, and the prefabs it points at (the game
+// status, the debug-settings holder), as their serialized data would have them: the game's real classes, with the
+// references between them set. References inside a prefab are remapped to the clone by Instantiate.
+using System.Collections.Generic;
+using brivatia;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Host
+{
+    public static class AppPrefab
+    {
+        public static AppManagerSomerville Build(BootAssets assets)
+        {
+            GameObject root = PrefabAssets.Create("AppManagerSomerville");
+            AppManagerSomerville app = root.AddComponent<AppManagerSomerville>();
+            app.appBuildSettings = assets.buildSettings;
+            app.masterGameDefinition = assets.gameDefinition;
+            app.buildHelperEditorSettings = NewHelperEditorSettings();
+            app.masterGameStatusPrefab = NewMasterGameStatus();
+
+            app.gameSettings = root.AddComponent<SomervilleGameSettings>();
+            app.platformSettings = root.AddComponent<PlatformSettings>();
+            app.graphicsManager = root.AddComponent<GraphicsManager>();
+
+            app.platformManager = BootAssets.Child(root, "PlatformManager").AddComponent<PlatformManager>();
+            app.platformManager._gameAchievementSet = ScriptableObject.CreateInstance<AchievementSet>();
+            app.platformManager._gameAchievementSet.name = "AchievementSet";
+            app.screenFadeManager = NewScreenFade(root);
+            app.streamManager = BootAssets.Child(root, "StreamManager").AddComponent<StreamManager>();
+            app.unityMenuManager = NewMenuManager(root);
+            app.inputControllerManager = NewInputManager(root);
+            app.audioManager = NewAudioManager(root);
+
+            GameObject world = BootAssets.Child(root, "WorldManager");
+            WorldManager worldManager = world.AddComponent<WorldManager>();
+            worldManager.poiManager = world.AddComponent<POIManager>();
+            app.gameSettings.worldManager = worldManager;
+
+            app.appOnlyCamera = BootAssets.Child(root, "AppOnlyCamera").AddComponent<Camera>();
+            GameObject gameCamera = BootAssets.Child(root, "InGameCamera");
+            gameCamera.tag = "MainCamera";
+            app.inGameCamera = gameCamera.AddComponent<Camera>();
+            return app;
+        }
+
+        /// <summary>The game-session prefab: the managers a game needs, all on one object.</summary>
+        static MasterGameStatus NewMasterGameStatus()
+        {
+            GameObject root = PrefabAssets.Create("MasterGameStatus");
+            MasterGameStatus status = root.AddComponent<MasterGameStatus>();
+            status.cameraManager = root.AddComponent<CameraManager>();
+            status.currentPlayerStatus = root.AddComponent<PlayerStatus>();
+            status.entityManager = root.AddComponent<EntityManager>();
+            status.gameItemManager = root.AddComponent<GameItemManager>();
+            return status;
+        }
+
+        /// <summary>The debug-settings holder the build reads (HelperEditorSettings.UserSettings): its defaults.</summary>
+        static HelperEditorSettings NewHelperEditorSettings()
+        {
+            GameObject root = PrefabAssets.Create("HelperEditorSettings");
+            return root.AddComponent<HelperEditorSettings>();
+        }
+
+        /// <summary>The fade: a full-screen overlay image, faded along straight alpha curves.</summary>
+        static ScreenFadeManager NewScreenFade(GameObject root)
+        {
+            GameObject go = BootAssets.Child(root, "ScreenFadeManager");
+            ScreenFadeManager fade = go.AddComponent<ScreenFadeManager>();
+            Image overlay = BootAssets.Child(go, "Overlay").AddComponent<Image>();
+            overlay.color = Color.black;
+            fade.screenOverlayImage = overlay;
+            fade.alphaCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+            fade.alphaCurveFadeOut = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+            return fade;
+        }
+
+        /// <summary>No menu pages: the pause control and the back control are the game's, the menus are engine data.</summary>
+        static UnityMenuManager NewMenuManager(GameObject root)
+        {
+            UnityMenuManager menu = BootAssets.Child(root, "UnityMenuManager").AddComponent<UnityMenuManager>();
+            menu._pauseGameControl = InputControllerSomerville.eControlType.PauseGame;
+            menu._menuBackControl = InputControllerSomerville.eControlType.MenuCancel;
+            return menu;
+        }
+
+        /// <summary>The input manager and its one control scheme: the keyboard controller with the host's table.</summary>
+        static InputControllerManager NewInputManager(GameObject root)
+        {
+            GameObject go = BootAssets.Child(root, "InputControllerManager");
+            InputControllerManager manager = go.AddComponent<InputControllerManager>();
+            InputControllerSomerville keyboard = BootAssets.Child(go, "Keyboard").AddComponent<InputControllerSomerville>();
+            keyboard.AvailableControls = InputSettings.Controls();
+            return manager;
+        }
+
+        /// <summary>The game's audio manager and the four sub-managers it finds on its own object.</summary>
+        static GameAudioManager NewAudioManager(GameObject root)
+        {
+            GameObject go = BootAssets.Child(root, "GameAudioManager");
+            go.AddComponent<AudioObjectManager>();
+            go.AddComponent<AudioEnvironmentManager>();
+            go.AddComponent<AudioRoomManager>();
+            go.AddComponent<AudioGameSyncManager>();
+            return go.AddComponent<GameAudioManager>();
+        }
+    }
+}

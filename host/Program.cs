@@ -1,0 +1,39 @@
+// dotnet run --project host [-- --data DIR]: boots the game, reports when it is ready and when the player is held,
+// then runs about 60 frames a second while commands come in on stdin (see the README's "Start" section).
+using System;
+using System.IO;
+using System.Threading;
+
+namespace Host
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            string dataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".brivatia-host");
+            for (int i = 0; i < args.Length; i++)
+            {
+                if (args[i] == "--data" && i + 1 < args.Length)
+                {
+                    dataPath = Path.GetFullPath(args[++i]);
+                }
+                else
+                {
+                    Console.Error.WriteLine("usage: Host [--data DIR]");
+                    return 2;
+                }
+            }
+
+            Console.WriteLine("[host] data folder: " + dataPath);
+            GameHost host = GameHost.Boot(dataPath);
+            Console.WriteLine("[host] booting");
+
+            CommandReader commands = new CommandReader(Console.In);
+            commands.Start();
+            Session session = new Session(host, commands);
+            session.Run();
+            Console.WriteLine("[host] ended after " + host.FrameCount + " frames");
+            return 0;
+        }
+    }
+}
