@@ -18,9 +18,13 @@ namespace Host
                 {
                     KeyCode key;
                     bool down;
-                    if (w.Length != 3 || !Enum.TryParse(w[1], true, out key) || !Enum.IsDefined(typeof(KeyCode), key) || !UpDown(w[2], out down))
+                    if (w.Length != 3 || !UpDown(w[2], out down))
                     {
                         return "usage: key <KeyCode> down|up (e.g. key W down)";
+                    }
+                    if (!Enum.TryParse(w[1], true, out key) || !Enum.IsDefined(typeof(KeyCode), key))
+                    {
+                        return "no key '" + w[1] + "' (keys: " + string.Join(" ", Enum.GetNames(typeof(KeyCode))) + ")";
                     }
                     Input.SetKey(key, down);
                     return null;

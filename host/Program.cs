@@ -2,7 +2,6 @@
 // then runs about 60 frames a second while commands come in on stdin (see the README's "Start" section).
 using System;
 using System.IO;
-using System.Threading;
 
 namespace Host
 {
@@ -24,9 +23,8 @@ namespace Host
                 }
             }
 
-            Console.WriteLine("[host] data folder: " + dataPath);
+            Console.WriteLine("[host] booting; data folder (Application.persistentDataPath): " + dataPath);
             GameHost host = GameHost.Boot(dataPath);
-            Console.WriteLine("[host] booting");
 
             CommandReader commands = new CommandReader(Console.In);
             commands.Start();
