@@ -8,6 +8,12 @@ using Xunit;
 
 namespace Game.Tests
 {
+    /// <summary>The engine stand-in is one static player: tests that run it go one at a time, apart from all others.</summary>
+    [CollectionDefinition("Player loop", DisableParallelization = true)]
+    public class PlayerLoopCollection
+    {
+    }
+
     [Collection("Player loop")]
     public class BootTests
     {
@@ -35,7 +41,10 @@ namespace Game.Tests
             finally
             {
                 EngineLoop.Reset();
-                Directory.Delete(data, true);
+                if (Directory.Exists(data))
+                {
+                    Directory.Delete(data, true);
+                }
             }
         }
     }
