@@ -1,7 +1,6 @@
 // The app-manager prefab the boot scene's AppLaunchControl instantiates, and the prefabs it points at (the game
 // status, the debug-settings holder), as their serialized data would have them: the game's real classes, with the
 // references between them set. References inside a prefab are remapped to the clone by Instantiate.
-using System.Collections.Generic;
 using brivatia;
 using UnityEngine;
 using UnityEngine.UI;
