@@ -181,7 +181,10 @@ namespace Game.Tests
         {
             using (BootedGame game = FadedInGame())
             {
-                AppManagerSomerville.singleton.audioManager.fadeAmountParameter = Wwise<AK.Wwise.RTPC>("Screen_Fade");
+                AudioManager audio = AppManagerSomerville.singleton.audioManager;
+                audio.fadeAmountParameter = Wwise<AK.Wwise.RTPC>("Screen_Fade");
+                audio.fadeOutState = Wwise<AK.Wwise.State>("Faded_Out");
+                SetField(audio.fadeOutState, "groupName", "Screen_Fade_State");
                 ScreenFadeManager fade = AppManagerSomerville.singleton.screenFadeManager;
                 Image overlay = fade.screenOverlayImage;
                 Assert.False(overlay.gameObject.activeSelf);
@@ -194,10 +197,56 @@ namespace Game.Tests
                 int type = (int)AkRTPCValue_type.RTPCValue_Global;
                 AkSoundEngine.GetRTPCValue(AkSoundEngine.GetIDFromString("Screen_Fade"), null, 0, out value, ref type);
                 Assert.InRange(value, 0.4f, 0.6f);
+                uint state;
+                AkSoundEngine.GetState(AkSoundEngine.GetIDFromString("Screen_Fade_State"), out state);
+                Assert.Equal(AkSoundEngine.GetIDFromString("Faded_Out"), state);
 
                 game.Frames(20);
                 Assert.True(fade.IsCompletelyFadedOut());
                 Assert.Equal(1f, overlay.color.a);
+            }
+        }
+        [Fact]
+        public void CreditsEventFadesTheCreditsInOverTheBlackenedGameAndTheStopEventHandsBackControl()
+        {
+            using (BootedGame game = FadedInGame())
+            {
+                GameObject root = new GameObject("EndCredits");
+                root.SetActive(false);
+                GameObject group = BootAssets.Child(root, "CreditsGroup");
+                group.AddComponent<RectTransform>();
+                CanvasGroup text = group.AddComponent<CanvasGroup>();
+                text.alpha = 0f;
+                CreditSystem credits = root.AddComponent<CreditSystem>();
+                credits.m_StartCreditsEvent = EventManager.CreateEventData("StartEndCredits");
+                credits.m_StopCreditsEvent = EventManager.CreateEventData("SkipEndCredits");
+                credits.m_CreditsGroupObj = group;
+                credits.m_HeaderTemplate = BootAssets.Child(root, "HeaderTemplate");
+                credits.m_HeaderTemplate.AddComponent<RectTransform>();
+                credits.m_NameTemplate = BootAssets.Child(root, "NameTemplate");
+                credits.m_NameTemplate.AddComponent<RectTransform>();
+                credits.m_TextFadeAppearDuration = 0.5f;
+                credits.m_TextFadeDisappearDuration = 0.25f;
+                credits.m_BackgroundFadeToBlackDuration = 0.5f;
+                credits.m_BackgroundFadeToGameDuration = 0.25f;
+                root.SetActive(true);
+                game.Frames(2);
+                List<PlayerStatus.ePlayerAction> allowed = new List<PlayerStatus.ePlayerAction> { PlayerStatus.ePlayerAction.PlayerInput, PlayerStatus.ePlayerAction.MoveAround };
+                AppManagerSomerville.singleton.gameStatus.currentPlayerStatus.SetActionsAllowed(allowed);
+
+                EventManager.FireEvent(root, credits.m_StartCreditsEvent);
+                game.Frames(40);
+                Assert.Equal(1f, text.alpha);
+                Assert.True(AppManagerSomerville.singleton.screenFadeManager.IsCompletelyFadedOut());
+                Assert.DoesNotContain(PlayerStatus.ePlayerAction.PlayerInput, allowed);
+                Assert.DoesNotContain(PlayerStatus.ePlayerAction.MoveAround, allowed);
+
+                EventManager.FireEvent(root, credits.m_StopCreditsEvent);
+                game.Frames(30);
+                Assert.Equal(0f, text.alpha);
+                Assert.True(AppManagerSomerville.singleton.screenFadeManager.IsCompletelyFadedIn());
+                Assert.Contains(PlayerStatus.ePlayerAction.PlayerInput, allowed);
+                Assert.Contains(PlayerStatus.ePlayerAction.MoveAround, allowed);
             }
         }
     }
