@@ -161,14 +161,10 @@ namespace Game.Tests
                 data.lightDimmer = 2f;
                 Light_Flicker flicker = lamp.AddComponent<Light_Flicker>();
                 flicker.lightFlicker = AnimationCurve.Linear(0f, 0.25f, 1f, 0.25f);
-                flicker.bounceLights = missingBounceLight ? new Light[1] : new Light[0];
-                flicker._bounceLightsDefaultIntensitySettings = new List<float>();
-                flicker._bounceLightsNonePowerColors = new List<Color>();
-                flicker._bounceLightsData = new List<HDAdditionalLightData>();
-                flicker._bounceLightslightIntensity = new List<float>();
-                flicker.extraFogQuads = new DynamicFog[0];
-                flicker._extraFogQuadsAlpha = new List<float>();
-                flicker._extraFogQuadsColors = new List<Color>();
+                if (missingBounceLight)
+                {
+                    flicker.bounceLights = new Light[1];
+                }
                 lamp.SetActive(true);
 
                 game.Frames(3);

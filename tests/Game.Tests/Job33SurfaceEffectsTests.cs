@@ -67,7 +67,6 @@ namespace Game.Tests
                 MaterialRemap remap = statue.AddComponent<MaterialRemap>();
                 remap.fromMaterials = new List<Material> { NewMaterial("Rock") };
                 remap.toMaterials = new List<Material> { NewMaterial("Glow") };
-                remap.ignoreMaterials = new List<Material>();
                 remap.removeInstanceFromMaterialNames = removeInstanceFromNames;
                 MaterialRemapper remapper = statue.AddComponent<MaterialRemapper>();
                 remapper.visualsParent = statue.transform;

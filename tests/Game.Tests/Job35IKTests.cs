@@ -58,7 +58,6 @@ namespace Game.Tests
                 bones["john:R_hand"].localPosition = new Vector3(0.5f, 1.2f, 0f);
                 skeleton = model.AddComponent<BipedSkeletonRuntimeInstance>();
                 skeleton.definition = definition;
-                skeleton.boneReferences = new List<BipedSkeletonRuntimeInstance.BoneReference>();
 
                 GameObject ikObject = BootAssets.Child(root, "IK");
                 BipedIKManager manager = ikObject.AddComponent<BipedIKManager>();
@@ -82,8 +81,6 @@ namespace Game.Tests
                 ik.owningAnimator = animator;
                 ik.bipedSkeletonInstance = skeleton;
                 ik.bipedIKManager = manager;
-                ik.ignoredLayers = new List<string>();
-                ik.lookIKBoneHierarchy = new List<BipedSkeletonDefinition.eBone>();
             }
 
             Transform Bone(Transform parent, string name)

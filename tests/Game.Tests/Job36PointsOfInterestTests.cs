@@ -31,7 +31,6 @@ namespace Game.Tests
             entity.useDebugDialog = false;
             EntityComponentPOIManager poiManager = BootAssets.Child(root, "EntityComponentPOIManager").AddComponent<EntityComponentPOIManager>();
             poiManager.character = character;
-            poiManager.poiEmotionLayerLists = new List<POIAnimLayer>();
             root.SetActive(true);
             return poiManager;
         }

@@ -55,8 +55,6 @@ namespace Game.Tests
             AudioEvent audio = go.AddComponent<AudioEvent>();
             audio.startEvent = Wwise<AK.Wwise.Event>(start);
             audio.stopEvent = Wwise<AK.Wwise.Event>(stop);
-            audio.pauseEvent = new AK.Wwise.Event();
-            audio.unpauseEvent = new AK.Wwise.Event();
             SetField(audio, "startEventReason", System.Enum.ToObject(audio.GetType().GetNestedType("EventPostReason", BindingFlags.NonPublic), startReason));
             SetField(audio, "stopEventReason", System.Enum.ToObject(audio.GetType().GetNestedType("EventPostReason", BindingFlags.NonPublic), stopReason));
             return audio;
@@ -77,42 +75,49 @@ namespace Game.Tests
         }
 
         const int OnStart = 0;
-        const int OnDestroy = 1;
         const int OnPlayerZoneEnter = 6;
         const int OnPlayerZoneExit = 7;
         const int None = 8;
 
         [Fact]
-        public void FlickeringLampPostsItsHumOnItselfWithTheFlickerAsParameter()
+        public void SoundsOfAnEntityAndALampReachTheSoundEngineWithTheirObjectsAndParameters()
         {
             using (BootedGame game = new BootedGame())
             {
+                GameObject player = game.Player.gameObject;
+                AudioEvent breath = player.AddComponent<AudioEvent>();
+                breath.startEvent = Wwise<AK.Wwise.Event>("Play_Player_Breath");
+
                 GameObject lamp = new GameObject("Lamp");
                 lamp.SetActive(false);
                 lamp.AddComponent<Light>();
                 lamp.AddComponent<HDAdditionalLightData>();
                 Light_Flicker flicker = lamp.AddComponent<Light_Flicker>();
                 flicker.lightFlicker = AnimationCurve.Linear(0f, 0.25f, 1f, 0.25f);
-                LightFlickerAudio audio = lamp.AddComponent<LightFlickerAudio>();
-                audio.lightFlicker = flicker;
-                audio.lightOnEvent = Wwise<AK.Wwise.Event>("Play_Lamp_Hum");
-                audio.lightOffEvent = Wwise<AK.Wwise.Event>("Stop_Lamp_Hum");
-                audio.lightFlickerMagnitudeRtpc = Wwise<AK.Wwise.RTPC>("Lamp_Flicker");
+                LightFlickerAudio hum = lamp.AddComponent<LightFlickerAudio>();
+                hum.lightFlicker = flicker;
+                hum.lightOnEvent = Wwise<AK.Wwise.Event>("Play_Lamp_Hum");
+                hum.lightOffEvent = Wwise<AK.Wwise.Event>("Stop_Lamp_Hum");
+                hum.lightFlickerMagnitudeRtpc = Wwise<AK.Wwise.RTPC>("Lamp_Flicker");
                 lamp.SetActive(true);
 
                 game.Frames(3);
 
-                AkSoundEngine.PostedEvent hum = LastPost("Play_Lamp_Hum", lamp);
-                Assert.NotNull(hum);
-                Assert.Equal(AkSoundEngine.GetIDFromString("Play_Lamp_Hum"), hum.EventId);
+                AkSoundEngine.PostedEvent breathPost = LastPost("Play_Player_Breath", player);
+                Assert.NotNull(breathPost);
+                Assert.Equal(AkSoundEngine.GetIDFromString("Play_Player_Breath"), breathPost.EventId);
+                AkSoundEngine.PostedEvent humPost = LastPost("Play_Lamp_Hum", lamp);
+                Assert.NotNull(humPost);
+                Assert.Equal(AkSoundEngine.GetIDFromString("Play_Lamp_Hum"), humPost.EventId);
                 AkRTPCValue_type from;
                 Assert.Equal(0.25f, ObjectRtpc("Lamp_Flicker", lamp, out from));
                 Assert.Equal(AkRTPCValue_type.RTPCValue_GameObject, from);
+                Assert.Equal(0f, ObjectRtpc("Lamp_Flicker", player, out from));
             }
         }
 
         [Fact]
-        public void AudioEventOnThePlayerStartsOnZoneEntryAndStopsOnExit()
+        public void ZoneAudioEventStartsWhenThePlayerEntersAndStopsWhenThePlayerLeaves()
         {
             using (BootedGame game = new BootedGame())
             using (new LongSounds())

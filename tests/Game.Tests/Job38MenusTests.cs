@@ -4,7 +4,6 @@ using System.Reflection;
 using brivatia;
 using Host;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.UI;
 using Xunit;
 
@@ -25,7 +24,7 @@ namespace Game.Tests
             MenuManager_Menu menu = go.AddComponent<MenuManager_Menu>();
             menu._pauseGameWhenActive = pausesGame;
             menu._allowBack = true;
-            go.AddComponent<UnityMenuCollection>().whiteList = new List<Selectable>();
+            go.AddComponent<UnityMenuCollection>();
 
             UnityMenuManager menus = AppManagerSomerville.singleton.unityMenuManager;
             menus._menuTypes.Add(new MenuType { _name = name, _menuManager = menu });
@@ -47,8 +46,6 @@ namespace Game.Tests
             action.thisMenu = thisMenu;
             action.otherMenu = otherMenu;
             MenuButton button = BootAssets.Child(item, "Button").AddComponent<MenuButton>();
-            button.onSelect = new UnityEvent();
-            button.onDeselect = new UnityEvent();
             action.button = button;
             return action;
         }
@@ -156,7 +153,6 @@ namespace Game.Tests
                 UnityMenuItemActionOnSliderGameValue volume = item.AddComponent<UnityMenuItemActionOnSliderGameValue>();
                 volume.type = UnityMenuItemActionOnSliderGameValue.eType.MasterVolume;
                 MenuSlider slider = BootAssets.Child(item, "Slider").AddComponent<MenuSlider>();
-                slider.onSelect = new UnityEvent();
                 volume.button = slider;
                 new GameObject("OpenOptions").AddComponent<UnityMenuControl>().menu = "Options";
                 game.Frames(20);
