@@ -115,8 +115,9 @@ namespace UnityEngine
                 List<Type> chain = new List<Type>();
                 for (Type t = type; t != null && t != typeof(object) && t != typeof(ValueType); t = t.BaseType)
                 {
-                    // The engine's own base classes (Object, MonoBehaviour, ...) hold nothing of the script's.
-                    if (t.Assembly == typeof(JsonFields).Assembly)
+                    // The engine's own object classes (Object, MonoBehaviour, ...) hold nothing of the script's;
+                    // a package's serializable class (a Wwise event, say) is written like the game's own.
+                    if (t.Assembly == typeof(JsonFields).Assembly && typeof(Object).IsAssignableFrom(t))
                     {
                         break;
                     }
