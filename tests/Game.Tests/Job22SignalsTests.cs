@@ -1,0 +1,185 @@
+// Job 22: scene signal wiring: value transmitters/receivers by id (SceneCommunicatorManager, transmitters, receivers, AnimationDriver*) and named events (EventManager, EventSender).
+using brivatia;
+using UnityEngine;
+using UnityEngine.Events;
+using Xunit;
+
+namespace Game.Tests
+{
+    [Collection("Player loop")]
+    public class Job22SignalsTests
+    {
+        /// <summary>A receiver that moves target along movement by the value it receives under id.</summary>
+        static AnimationDriverPosition Lift(string id, Transform target, float turnOnDuration)
+        {
+            GameObject go = Level.Object("LiftDriver", Vector3.zero);
+            AnimationDriverPosition driver = go.AddComponent<AnimationDriverPosition>();
+            driver.id = id;
+            driver.movement = new Vector3(0f, 2f, 0f);
+            driver.target = target;
+            driver.turnOnDuration = turnOnDuration;
+            return driver;
+        }
+
+        [Fact]
+        public void TransmitterRampDrivesTheReceiverWithItsId()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                Level.Manager<SceneCommunicatorManager>();
+                Transform platform = Level.Wake(Level.Object("Platform", Vector3.zero).transform);
+                Level.Wake(Lift("lift_a", platform, 0f));
+                Level.Wake(Lift("lift_b", Level.Wake(Level.Object("Other", Vector3.zero).transform), 0f));
+
+                GameObject go = Level.Object("Lever", Vector3.zero);
+                ValueTransmitter lever = go.AddComponent<ValueTransmitter>();
+                lever.id = "lift_a";
+                lever.timeToReach = 1f;
+                Level.Wake(lever);
+
+                game.Frames(31);
+                Assert.InRange(platform.localPosition.y, 0.8f, 1.2f);
+                game.Frames(40);
+                Assert.Equal(2f, platform.localPosition.y, 4);
+                Assert.Equal(0f, GameObject.Find("Other").transform.localPosition.y);
+            }
+        }
+
+        /// <summary>Transmit counts the receivers that handled the value, skipping the sender's own object; a repeated
+        /// value is dropped by an animation driver, and a driver with a duration moves there over time.</summary>
+        [Fact]
+        public void TransmitCountsHandlersAndSkipsTheSendersOwnReceivers()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                Level.Manager<SceneCommunicatorManager>();
+                Transform door = Level.Wake(Level.Object("Door", Vector3.zero).transform);
+                AnimationDriverPosition slow = Level.Wake(Lift("gate", door, 0.5f));
+                GameObject sender = Level.Object("Sender", Vector3.zero);
+                sender.AddComponent<SceneCommunicatorReceiver>().id = "gate";
+                sender.SetActive(true);
+                game.Frames(1);
+
+                Assert.Equal(1, SceneCommunicatorManager.Transmit("gate", 1f, sender));
+                Assert.Equal(2, SceneCommunicatorManager.Transmit("gate", 0.5f));
+                Assert.Equal(1, SceneCommunicatorManager.Transmit("gate", 0.5f));
+                Assert.Equal(0, SceneCommunicatorManager.Transmit("nobody", 1f));
+
+                Assert.Equal(0f, slow.GetCurrentValue());
+                game.Frames(20);
+                Assert.Equal(0.5f, slow.GetCurrentValue(), 4);
+                Assert.Equal(1f, door.localPosition.y, 4);
+            }
+        }
+
+        /// <summary>A digital driver takes only the ends of its input range; an in-between value keeps the last target,
+        /// or, latched, the value it had reached.</summary>
+        [Theory]
+        [InlineData(false, 0.3f, 1f)]
+        [InlineData(true, 0.3f, 0f)]
+        [InlineData(false, 1.5f, 1f)]
+        public void DigitalDriverSnapsToTheEndsOfItsRange(bool latched, float value, float expected)
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                Level.Manager<SceneCommunicatorManager>();
+                AnimationDriverPosition driver = Lift("hatch", Level.Wake(Level.Object("Hatch", Vector3.zero).transform), 1f);
+                driver.mode = AnimationDriverBase.eMode.Digital;
+                driver.stopIfInbetween = latched;
+                Level.Wake(driver);
+                game.Frames(1);
+
+                driver.OnReceive(1f);
+                driver.OnReceive(value);
+                game.Frames(90);
+                Assert.Equal(expected, driver.GetCurrentValue(), 4);
+            }
+        }
+
+        /// <summary>A retransmitter maps its input range onto its output range and forwards only changed values.</summary>
+        [Fact]
+        public void RetransmitterRemapsAndForwardsOnlyChanges()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                Level.Manager<SceneCommunicatorManager>();
+                GameObject go = Level.Object("Relay", Vector3.zero);
+                SceneCommunicatorRetransmitter relay = go.AddComponent<SceneCommunicatorRetransmitter>();
+                relay.id = "crank";
+                relay.inputRange = new MinMax(0f, 10f);
+                relay.outputID = "bridge";
+                relay.outputRange = new MinMax(1f, 0f);
+                Level.Wake(relay);
+                Transform bridge = Level.Wake(Level.Object("Bridge", Vector3.zero).transform);
+                AnimationDriverPosition driver = Level.Wake(Lift("bridge", bridge, 0f));
+                game.Frames(1);
+
+                Assert.Equal(1, SceneCommunicatorManager.Transmit("crank", 2.5f));
+                Assert.Equal(0.75f, driver.GetCurrentValue(), 4);
+                Assert.Equal(1.5f, bridge.localPosition.y, 4);
+                Assert.Equal(0, SceneCommunicatorManager.Transmit("crank", 2.5f));
+            }
+        }
+
+        /// <summary>Threshold events fire on crossings only, the threshold itself counting as above.</summary>
+        [Fact]
+        public void ThresholdReceiverFiresOnCrossingsOnly()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                Level.Manager<SceneCommunicatorManager>();
+                GameObject go = Level.Object("Alarm", Vector3.zero);
+                SceneCommunicatorReceiverThresholdEvent alarm = go.AddComponent<SceneCommunicatorReceiverThresholdEvent>();
+                alarm.id = "pressure";
+                Level.Set(alarm, "threshold", 0.5f);
+                int above = 0;
+                int below = 0;
+                Level.Get<UnityEvent>(alarm, "onReceiveWentAboveThreshold").AddListener(() => above++);
+                Level.Get<UnityEvent>(alarm, "onReceiveWentBelowThreshold").AddListener(() => below++);
+                Level.Wake(alarm);
+                game.Frames(1);
+
+                foreach (float v in new[] { 0.2f, 0.5f, 0.9f, 0.4f, 0.1f, 0.6f })
+                {
+                    SceneCommunicatorManager.Transmit("pressure", v);
+                }
+                Assert.Equal(2, above);
+                Assert.Equal(1, below);
+            }
+        }
+
+        /// <summary>A script EventSender fires its events on its first update; a sender-specific listener hears only that
+        /// sender, an any-sender listener hears every sender.</summary>
+        [Fact]
+        public void NamedEventReachesSenderSpecificAndAnySenderListeners()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                EventData opened = EventManager.CreateEventData("Job22_DoorOpened_" + System.Guid.NewGuid().ToString("N"));
+                GameObject go = Level.Object("DoorEvents", Vector3.zero);
+                EventSender sender = go.AddComponent<EventSender>();
+                sender.m_Events.Add(opened);
+                GameObject other = Level.Wake(Level.Object("Other", Vector3.zero).transform).gameObject;
+                int fromDoor = 0;
+                int fromOther = 0;
+                int fromAny = 0;
+                EventManager.AddEventListener(opened, () => fromDoor++, go);
+                EventManager.AddEventListener(opened, () => fromOther++, other);
+                EventManager.AddEventListener(opened, () => fromAny++);
+
+                Level.Wake(sender);
+                game.Frames(3);
+                Assert.Equal(1, fromDoor);
+                Assert.Equal(0, fromOther);
+                Assert.Equal(1, fromAny);
+
+                EventManager.FireEvent(other, opened.name);
+                Assert.Equal(1, fromOther);
+                Assert.Equal(2, fromAny);
+                EventManager.RemoveEventListener(opened);
+                EventManager.RemoveEventListener(opened, go);
+                EventManager.RemoveEventListener(opened, other);
+            }
+        }
+    }
+}
