@@ -325,6 +325,7 @@ namespace brivatia {
 			if( interactionController.HasInteractionTargetValue ) {
 				// An externally supplied target is capped by the current lock limit.
 				targetDistance = Mathf.Min( interactionController.InteractionTargetValue, max_value );
+				target_distance_updated = true;
 			}
 
 			else {

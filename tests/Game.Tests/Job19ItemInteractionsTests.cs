@@ -172,6 +172,50 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>A non-player user (an NPC's interaction controller) operates the slider it intends without any
+        /// input: pushed fully open, or stopped at a target value; the value goes out through the transmitter.</summary>
+        [Theory]
+        [InlineData(-1f, 1f)]
+        [InlineData(0.25f, 0.25f)]
+        public void NpcSlidesTheSliderItIntends(float targetValue, float expected)
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                Level.Manager<CharacterItemInteractionManager>();
+                Level.Manager<SceneCommunicatorManager>();
+                Vector3 wall = new Vector3(-4f, 1f, -4f);
+                CharacterItemInteractionSlider slider = Interaction<CharacterItemInteractionSlider>("Shutter", wall + new Vector3(0f, 0f, 0.6f));
+                slider.pickUpPose = Level.Object("Pose", slider.transform.position, slider.gameObject).AddComponent<IKPoseBase>();
+                slider.sliderTransform = Level.Object("Handle", slider.transform.position, slider.gameObject).transform;
+                slider.sceneCommunicatorTransmitter = slider.gameObject.AddComponent<SceneCommunicatorTransmitter>();
+                slider.sceneCommunicatorTransmitter.id = "shutter";
+                Level.Wake(slider);
+                Transform shutter = Level.Wake(Level.Object("ShutterBlind", Vector3.zero).transform);
+                GameObject driverObject = Level.Object("ShutterDriver", Vector3.zero);
+                AnimationDriverPosition driver = driverObject.AddComponent<AnimationDriverPosition>();
+                driver.id = "shutter";
+                driver.target = shutter;
+                Level.Wake(driver);
+
+                GameObject prefab = PrefabAssets.Create("Worker");
+                EntityBase worker = prefab.AddComponent<EntityBase>();
+                GameObject hands = new GameObject("Hands");
+                hands.transform.SetParent(prefab.transform, false);
+                hands.AddComponent<EntityComponentInteractionController>();
+                EntityBase npc = AppManagerSomerville.singleton.gameStatus.entityManager.SpawnEntity(worker, wall, Quaternion.identity);
+                game.Frames(3);
+
+                EntityComponentInteractionController controller = npc.cached_EntityComponentInteractionController;
+                controller.SetIntent(slider);
+                controller.SetInteractionTargetValue(targetValue);
+                game.Frames(150);
+                Assert.Same(npc, slider.GetCurrentClient());
+                Assert.Equal(expected, slider.GetTransmitterData(), 3);
+                Assert.Equal(expected * 2f, slider.sliderTransform.localPosition.y, 3);
+                Assert.Equal(expected, shutter.localPosition.y, 3);
+            }
+        }
+
         /// <summary>An item that starts by a placement goal taking its style is socketed there on its first updates:
         /// moved onto the goal, parented to it, and the goal transmits 1.</summary>
         [Theory]
