@@ -196,6 +196,70 @@ namespace Game.Tests
             }
         }
 
+        static GameObject Child(GameObject parent, string name, Vector3 localPosition)
+        {
+            GameObject go = new GameObject(name);
+            go.transform.SetParent(parent.transform, false);
+            go.transform.localPosition = localPosition;
+            return go;
+        }
+
+        /// <summary>Calling the elevator with a floor's button: the car travels from floor 0 to that floor, whose
+        /// doors open while the ground floor's close.</summary>
+        [Fact]
+        public void FloorButtonBringsTheElevatorToItsFloor()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                Vector3 shaft = new Vector3(-12f, 0f, 0f);
+                GameObject doorPrefab = PrefabAssets.Create("ElevatorDoors");
+                ElevatorDoors doors = doorPrefab.AddComponent<ElevatorDoors>();
+                Level.Set(doors, "leftDoorPivot", Child(doorPrefab, "Left", Vector3.zero).transform);
+                Level.Set(doors, "rightDoorPivot", Child(doorPrefab, "Right", Vector3.zero).transform);
+
+                GameObject buttonPrefab = PrefabAssets.Create("ElevatorButton");
+                ElevatorButton button = buttonPrefab.AddComponent<ElevatorButton>();
+                GameObject buttonZone = Child(buttonPrefab, "Zone", new Vector3(1f, 1f, 0f));
+                Child(buttonZone, "Cuboid", Vector3.zero).AddComponent<ShapeCuboid>().transform.localScale = Vector3.one * 1.5f;
+                Level.Set(button, "zone", buttonZone.AddComponent<ZoneBase>());
+                Level.Set(button, "rend", buttonPrefab.AddComponent<MeshRenderer>());
+
+                GameObject carPrefab = PrefabAssets.Create("Elevator");
+                RegularElevator elevator = carPrefab.AddComponent<RegularElevator>();
+                Transform pivot = Child(carPrefab, "Car", Vector3.zero).transform;
+                GameObject panelObject = Child(carPrefab, "Panel", Vector3.zero);
+                ElevatorPanel panel = panelObject.AddComponent<ElevatorPanel>();
+                Level.Set(panel, "elevator", elevator);
+                Level.Set(panel, "maskWindow", Child(panelObject, "Mask", Vector3.zero).transform);
+                Level.Set(panel, "johnHandPivot", Child(panelObject, "Hand", Vector3.zero).transform);
+                Level.Set(panel, "buttons", new Renderer[] { Child(panelObject, "B0", Vector3.zero).AddComponent<MeshRenderer>(), Child(panelObject, "B1", Vector3.up).AddComponent<MeshRenderer>() });
+                Level.Set(elevator, "pivot", pivot);
+                Level.Set(elevator, "zone", Level.Wake(Level.Zone("Car", shaft + Vector3.up, new Vector3(2f, 2f, 2f))));
+                Level.Set(elevator, "movements", new[] { new Vector3(0f, 4f, 0f) });
+                Level.Set(elevator, "doorPrefab", doors);
+                Level.Set(elevator, "buttonPrefab", button);
+                Level.Set(elevator, "panel", panel);
+                Level.Set(elevator, "speed", 2f);
+
+                RegularElevator spawned = (RegularElevator)AppManagerSomerville.singleton.gameStatus.entityManager.SpawnHelper(elevator, shaft, Quaternion.identity);
+                game.Frames(40);
+                ElevatorDoors[] floorDoors = Level.Get<ElevatorDoors[]>(spawned, "doors");
+                Transform car = spawned.transform.GetChild(0);
+                Assert.Equal(-2f, floorDoors[0].transform.GetChild(0).localPosition.x, 3);
+                Assert.Equal(0f, floorDoors[1].transform.GetChild(0).localPosition.x, 3);
+
+                Level.Teleport(game.Player, shaft + new Vector3(1f, 5f, 0f));
+                game.Frames(2);
+                Input.SetKey(KeyCode.Space, true);
+                game.Frames(60);
+                Assert.InRange(car.localPosition.y, 1f, 3f);
+                game.Frames(120);
+                Assert.Equal(4f, car.localPosition.y, 3);
+                Assert.Equal(0f, floorDoors[0].transform.GetChild(0).localPosition.x, 3);
+                Assert.Equal(-2f, floorDoors[1].transform.GetChild(0).localPosition.x, 3);
+            }
+        }
+
         /// <summary>A button ramps its receiver from 0 to 1 after a press and then drops it back to 0; an enable
         /// receiver switches its targets on each threshold crossing.</summary>
         [Fact]
