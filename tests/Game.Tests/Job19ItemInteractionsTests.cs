@@ -1,4 +1,4 @@
-// Job 19: character item interactions: the player's interaction controller reaching and grabbing scene interactions (toggle switch, activation rules), and placement goals.
+// Job 19: character item interactions: the player's interaction controller reaching for and operating scene interactions (toggle switch, activation rules), an NPC operating a slider, placement goals.
 using System.Collections.Generic;
 using brivatia;
 using UnityEngine;
@@ -205,7 +205,7 @@ namespace Game.Tests
                 EntityBase npc = AppManagerSomerville.singleton.gameStatus.entityManager.SpawnEntity(worker, wall, Quaternion.identity);
                 game.Frames(3);
 
-                EntityComponentInteractionController controller = npc.cached_EntityComponentInteractionController;
+                EntityComponentInteractionController controller = npc.GetEntityComponent<EntityComponentInteractionController>();
                 controller.SetIntent(slider);
                 controller.SetInteractionTargetValue(targetValue);
                 game.Frames(150);
