@@ -1,5 +1,6 @@
 // Stands in for the Timeline package (UnityEngine.Timeline.TimelineAsset): a timeline's tracks and its length. The
-// playable it creates is a single root whose time the director advances; tracks are not mixed.
+// playable it creates is a single root whose time the director advances; tracks are not mixed. CreateTrack is the
+// package's authoring call, through which a level's timeline assets are built in code (as an asset file holds them).
 using System.Collections.Generic;
 using UnityEngine.Playables;
 
@@ -8,6 +9,22 @@ namespace UnityEngine.Timeline
     public class TimelineAsset : PlayableAsset
     {
         internal readonly List<TrackAsset> m_Tracks = new List<TrackAsset>();
+
+        /// <summary>A new track of type T named name, under parent, or at the root when parent is null.</summary>
+        public T CreateTrack<T>(TrackAsset parent, string name) where T : TrackAsset, new()
+        {
+            T track = ScriptableObject.CreateInstance<T>();
+            track.name = name;
+            if (parent != null)
+            {
+                parent.m_Children.Add(track);
+            }
+            else
+            {
+                m_Tracks.Add(track);
+            }
+            return track;
+        }
 
         // The tracks that produce an output: every track below the root, depth first, less group tracks.
         public IEnumerable<TrackAsset> GetOutputTracks()

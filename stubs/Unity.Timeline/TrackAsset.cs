@@ -1,5 +1,6 @@
 // Stands in for the Timeline package (UnityEngine.Timeline.TrackAsset, AnimationTrack, SignalTrack): a
 // track's clips, child tracks and markers are kept; its start and end come from its clips and markers.
+// CreateDefaultClip is the package's authoring call: a clip of the default length placed after the track's last clip.
 using System.Collections.Generic;
 using UnityEngine.Playables;
 
@@ -10,6 +11,18 @@ namespace UnityEngine.Timeline
         internal readonly List<TimelineClip> m_Clips = new List<TimelineClip>();
         internal readonly List<TrackAsset> m_Children = new List<TrackAsset>();
         internal readonly List<IMarker> m_Markers = new List<IMarker>();
+
+        const double k_DefaultClipDuration = 5.0;
+
+        public TimelineClip CreateDefaultClip()
+        {
+            TimelineClip clip = new TimelineClip();
+            clip.start = m_Clips.Count > 0 ? end : 0;
+            clip.duration = k_DefaultClipDuration;
+            clip.displayName = name;
+            m_Clips.Add(clip);
+            return clip;
+        }
 
         public IEnumerable<TimelineClip> GetClips()
         {
