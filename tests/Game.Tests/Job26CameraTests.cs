@@ -1,0 +1,171 @@
+// Job 26: camera control (CameraManager, CameraDetails, CameraSettings zones, CameraZoneBase, GlobalCameraMixer).
+using brivatia;
+using Cinemachine;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    [Collection("Player loop")]
+    public class Job26CameraTests
+    {
+        /// <summary>The game camera's rig: the camera-rig brain on the in-game camera, and the side-on camera the
+        /// camera manager follows the player with (its CameraDetails, with look and follow targets).</summary>
+        sealed class Rig
+        {
+            public CameraManager manager;
+            public CinemachineBrain brain;
+            public CinemachineVirtualCamera sideOn;
+            public CameraDetails details;
+        }
+
+        static Rig BuildRig()
+        {
+            Rig rig = new Rig();
+            rig.manager = AppManagerSomerville.singleton.gameStatus.cameraManager;
+            rig.brain = AppManagerSomerville.singleton.inGameCamera.gameObject.AddComponent<CinemachineBrain>();
+            rig.sideOn = VirtualCamera("vCam SideOn");
+
+            GameObject go = new GameObject("CameraDetails_SideOn");
+            rig.details = go.AddComponent<CameraDetails>();
+            rig.details.mode = CameraManager.eMode.SideOnPathFollowingMode;
+            rig.details.style = CameraManager.eStyle.SideOn;
+            rig.details.followOffset = new Vector3(10f, 2f, 0f);
+            rig.details.cinemachineCamera = rig.sideOn;
+            rig.details.cinemachineLookAtTransform = new GameObject("SideOn_LookAt").transform;
+            rig.details.cinemachineFollowTransform = new GameObject("SideOn_Follow").transform;
+            rig.manager.cameras.Add(rig.details);
+            return rig;
+        }
+
+        static CinemachineVirtualCamera VirtualCamera(string name)
+        {
+            CinemachineVirtualCamera cam = new GameObject(name).AddComponent<CinemachineVirtualCamera>();
+            cam.Priority = CameraManager.InactiveCameraPriority;
+            return cam;
+        }
+
+        static Vector3 PlayerPosition
+        {
+            get { return AppManagerSomerville.Helper_PlayerEntity.transform.position; }
+        }
+
+        /// <summary>A camera zone of one cuboid centred at `centre`, switching to its own virtual camera.</summary>
+        static CameraZoneBase CameraZone(string name, Vector3 centre, CinemachineVirtualCamera camera)
+        {
+            GameObject go = new GameObject(name);
+            go.SetActive(false);
+            go.transform.position = centre;
+            go.transform.localScale = new Vector3(6f, 6f, 6f);
+            ShapeCollection shapes = go.AddComponent<ShapeCollection>();
+            shapes.shapes.Add(go.AddComponent<ShapeCuboid>());
+            CameraZoneBase zone = go.AddComponent<CameraZoneBase>();
+            zone.ZoneCamera = camera;
+            go.SetActive(true);
+            return zone;
+        }
+
+        [Fact]
+        public void EnteringACameraZoneMakesItsCameraLive()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                Rig rig = BuildRig();
+                game.Frames(2);
+                Assert.Same(rig.sideOn, rig.brain.ActiveVirtualCamera);
+
+                CinemachineVirtualCamera bridge = VirtualCamera("vCam Bridge");
+                CameraZone("Zone Bridge", PlayerPosition + new Vector3(20f, 0f, 0f), bridge);
+                game.Frames(3);
+                Assert.Same(rig.sideOn, rig.brain.ActiveVirtualCamera);
+
+                game.Player.transform.position += new Vector3(20f, 0f, 0f);
+                game.Frames(3);
+                Assert.Same(bridge, rig.brain.ActiveVirtualCamera);
+                Assert.Equal(CameraManager.eMode.ExternalCameraInUse, rig.manager.currentMode);
+                Assert.Equal(CameraManager.InactiveCameraPriority, rig.sideOn.Priority);
+            }
+        }
+
+        /// <summary>The side-on camera follows the player at the yaw of the camera-settings zone it is in: the
+        /// default side-on yaw outside any zone, the zone's bespoke yaw or its own facing, turned 180 on request.</summary>
+        [Theory]
+        [InlineData(false, CameraSettings.eCameraStyle.StaticSideOnUsingBespokeYaw, false, 90f)]
+        [InlineData(true, CameraSettings.eCameraStyle.StaticSideOnUsingBespokeYaw, false, 30f)]
+        [InlineData(true, CameraSettings.eCameraStyle.StaticSideOnUsingBespokeYaw, true, 210f)]
+        [InlineData(true, CameraSettings.eCameraStyle.SideOnPathFollowingMode, false, 45f)]
+        public void SideOnCameraFollowsThePlayerAtTheZoneYaw(bool inZone, CameraSettings.eCameraStyle style, bool flip, float expectedYaw)
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                Rig rig = BuildRig();
+                new GameObject("ShapeManager").AddComponent<ShapeManager>();
+                GameObject zone = new GameObject("CameraSettingsZone");
+                zone.SetActive(false);
+                zone.transform.position = PlayerPosition + (inZone ? Vector3.zero : new Vector3(30f, 0f, 0f));
+                zone.transform.rotation = Quaternion.Euler(0f, 45f, 0f);
+                zone.transform.localScale = new Vector3(6f, 6f, 6f);
+                zone.AddComponent<ShapeCuboid>().tags.Add("is_camera_zone");
+                CameraSettings settings = zone.AddComponent<CameraSettings>();
+                settings.cameraStyle = style;
+                settings.bespokeCameraYaw = 30f;
+                settings.flipView180 = flip;
+                zone.SetActive(true);
+                game.Frames(3);
+
+                Vector3 expectedFollow = PlayerPosition + Quaternion.AngleAxis(expectedYaw, Vector3.up) * rig.details.followOffset;
+                Assert.Equal(expectedYaw, Mathf.Repeat(CameraManager.GetStyleYaw(CameraManager.eStyle.SideOn), 360f), 3);
+                Assert.True(Vector3.Distance(expectedFollow, rig.details.cinemachineFollowTransform.position) < 0.01f);
+            }
+        }
+
+        [Fact]
+        public void DeactivatingTheExternalCameraReturnsToThePreviousMode()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                Rig rig = BuildRig();
+                game.Frames(2);
+                CinemachineVirtualCamera timeline = VirtualCamera("vCam Timeline");
+                CinemachineVirtualCamera other = VirtualCamera("vCam Other");
+                rig.manager.ActivateExternalCamera(timeline, CameraManager.eExternalCameraType.Timeline);
+                game.Frames(1);
+                Assert.Same(timeline, rig.brain.ActiveVirtualCamera);
+
+                other.Priority = CameraManager.ActiveCameraPriority - 1;
+                rig.manager.DeactivateExternalCamera(other);
+                Assert.Equal(CameraManager.InactiveCameraPriority, other.Priority);
+                Assert.Equal(CameraManager.eMode.ExternalCameraInUse, rig.manager.currentMode);
+
+                rig.manager.DeactivateExternalCamera(timeline);
+                game.Frames(1);
+                Assert.Equal(CameraManager.eMode.SideOnPathFollowingMode, rig.manager.currentMode);
+                Assert.Equal(CameraManager.eExternalCameraType.None, rig.manager.ExternalCameraMode);
+                Assert.Same(rig.sideOn, rig.brain.ActiveVirtualCamera);
+            }
+        }
+
+        /// <summary>A 3D-zone camera only gives way to another 3D-zone camera.</summary>
+        [Theory]
+        [InlineData(CameraManager.eExternalCameraType.Zone_3D, CameraManager.eExternalCameraType.Path_2D, false)]
+        [InlineData(CameraManager.eExternalCameraType.Zone_3D, CameraManager.eExternalCameraType.Zone_3D, true)]
+        [InlineData(CameraManager.eExternalCameraType.Path_2D, CameraManager.eExternalCameraType.Zone_3D, true)]
+        public void AZone3DCameraOnlyGivesWayToAnotherZone3DCamera(CameraManager.eExternalCameraType first, CameraManager.eExternalCameraType second, bool secondTakesOver)
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                Rig rig = BuildRig();
+                game.Frames(2);
+                CinemachineVirtualCamera a = VirtualCamera("vCam A");
+                CinemachineVirtualCamera b = VirtualCamera("vCam B");
+                rig.manager.ActivateExternalCamera(a, first);
+                rig.manager.ActivateExternalCamera(b, second);
+                game.Frames(1);
+
+                Assert.Same(secondTakesOver ? b : a, rig.brain.ActiveVirtualCamera);
+                Assert.Same(secondTakesOver ? b : a, rig.manager.ActiveExternalCamera);
+                Assert.Equal(secondTakesOver ? second : first, rig.manager.ExternalCameraMode);
+            }
+        }
+    }
+}
