@@ -2,6 +2,7 @@
 // simulation. An enabled actor under a solver is loaded into it: its blueprint's particles get solver slots at their
 // positions, and a rope gets one structural element per pair of consecutive particles, whose rest lengths add up to
 // the rope's rest length. Positions only change if something sets them, so a rope keeps its blueprint's shape.
+// An actor moved under another parent moves to the solver above its new place, as in Obi.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -68,6 +69,14 @@ namespace Obi
         protected virtual void OnDisable()
         {
             Unload();
+        }
+
+        private void OnTransformParentChanged()
+        {
+            if (isActiveAndEnabled && GetComponentInParent<ObiSolver>() != m_Solver)
+            {
+                Reload();
+            }
         }
 
         /// <summary>Loads the actor into the solver above it again (after its blueprint changed).</summary>
