@@ -145,6 +145,52 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>The global mixer, on a mixing camera of the level, takes over the game camera while the player is
+        /// in one of its 3D camera zones, blending that zone's camera in; leaving the zone hands the camera back.</summary>
+        [Fact]
+        public void TheGlobalMixerBlendsInTheCameraOfTheZoneThePlayerIsIn()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                try
+                {
+                    Rig rig = BuildRig();
+                    rig.brain.m_CustomBlends = ScriptableObject.CreateInstance<CinemachineBlenderSettings>();
+                    GameObject mixerObject = new GameObject("GlobalCameraMixer");
+                    mixerObject.SetActive(false);
+                    CinemachineMixingCamera mixing = mixerObject.AddComponent<CinemachineMixingCamera>();
+                    mixing.Priority = CameraManager.InactiveCameraPriority;
+                    mixerObject.AddComponent<GlobalCameraMixer>();
+                    CinemachineVirtualCamera hall = VirtualCamera("vCam Hall");
+                    hall.transform.SetParent(mixerObject.transform, false);
+
+                    GameObject zoneObject = new GameObject("CameraZone3D Hall");
+                    zoneObject.SetActive(false);
+                    zoneObject.transform.position = PlayerPosition;
+                    zoneObject.transform.localScale = new Vector3(6f, 6f, 6f);
+                    zoneObject.AddComponent<CameraZone3D>().m_Camera = hall;
+                    zoneObject.SetActive(true);
+                    mixerObject.SetActive(true);
+                    game.Frames(60);
+
+                    Assert.Same(mixing, rig.brain.ActiveVirtualCamera);
+                    Assert.Equal(CameraManager.eExternalCameraType.Global, rig.manager.ExternalCameraMode);
+                    Assert.Equal(1f, mixing.GetWeight(hall));
+
+                    game.Player.transform.position += new Vector3(30f, 0f, 0f);
+                    game.Frames(3);
+                    Assert.Same(rig.sideOn, rig.brain.ActiveVirtualCamera);
+                    Assert.Equal(0f, mixing.GetWeight(hall));
+                }
+                finally
+                {
+                    // The mixer's "in use" flag is a static the game never clears; the next boot in this process
+                    // starts without a mixer.
+                    GlobalCameraMixer.GlobalCameraMixerActive = false;
+                }
+            }
+        }
+
         /// <summary>A 3D-zone camera only gives way to another 3D-zone camera.</summary>
         [Theory]
         [InlineData(CameraManager.eExternalCameraType.Zone_3D, CameraManager.eExternalCameraType.Path_2D, false)]
