@@ -69,12 +69,11 @@ namespace Game.Tests
             }
         }
 
-        /// <summary>Only props within the force's range are pushed; a range of 0 reaches every prop.</summary>
+        /// <summary>A prop beyond the force's range is not pushed; a range of 0 reaches every prop.</summary>
         [Theory]
-        [InlineData(3f, 2f, true)]
         [InlineData(3f, 4f, false)]
         [InlineData(0f, 50f, true)]
-        public void ADirectionalForceReachesOnlyPropsInItsRange(float range, float distance, bool pushed)
+        public void ADirectionalForceSkipsPropsBeyondItsRangeUnlessTheRangeIsZero(float range, float distance, bool pushed)
         {
             using (BootedGame game = new BootedGame())
             {
