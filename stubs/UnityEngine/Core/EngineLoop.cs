@@ -1,6 +1,7 @@
 // Stands in for the Unity engine's player loop: the start program and the tests drive frames with it. One
 // frame: input edges, time, scene loads, Start, FixedUpdate steps, Invoke, Update, coroutines, LateUpdate,
-// end-of-frame coroutines, then the objects destroyed this frame; Application.Quit is seen at the end.
+// OnGUI (once: the frame's repaint), end-of-frame coroutines, then the objects destroyed this frame;
+// Application.Quit is seen at the end.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -58,6 +59,7 @@ namespace UnityEngine
             AI.NavMeshAgent.StepAgents(Time.deltaTime);
             Coroutines.ResumeAfterUpdate();
             ScriptRegistry.Run(ScriptRegistry.lateUpdates, LateUpdateOf);
+            ScriptRegistry.Run(ScriptRegistry.guis, OnGUIOf);
             Coroutines.ResumeEndOfFrame();
             Destruction.ProcessQueue();
 
@@ -161,6 +163,11 @@ namespace UnityEngine
         static System.Reflection.MethodInfo LateUpdateOf(ScriptInfo info)
         {
             return info.LateUpdate;
+        }
+
+        static System.Reflection.MethodInfo OnGUIOf(ScriptInfo info)
+        {
+            return info.OnGUI;
         }
     }
 }

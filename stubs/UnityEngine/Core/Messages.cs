@@ -11,7 +11,7 @@ namespace UnityEngine
     {
         static readonly Dictionary<Type, ScriptInfo> s_Cache = new Dictionary<Type, ScriptInfo>();
 
-        internal readonly MethodInfo Awake, OnEnable, Start, FixedUpdate, Update, LateUpdate, OnDisable, OnDestroy, OnApplicationQuit;
+        internal readonly MethodInfo Awake, OnEnable, Start, FixedUpdate, Update, LateUpdate, OnGUI, OnDisable, OnDestroy, OnApplicationQuit;
         internal readonly MethodInfo OnTransformParentChanged;
         internal readonly int order;
 
@@ -24,6 +24,7 @@ namespace UnityEngine
             FixedUpdate = Messages.FindMethod(t, "FixedUpdate", none);
             Update = Messages.FindMethod(t, "Update", none);
             LateUpdate = Messages.FindMethod(t, "LateUpdate", none);
+            OnGUI = Messages.FindMethod(t, "OnGUI", none);
             OnDisable = Messages.FindMethod(t, "OnDisable", none);
             OnDestroy = Messages.FindMethod(t, "OnDestroy", none);
             OnApplicationQuit = Messages.FindMethod(t, "OnApplicationQuit", none);

@@ -6,7 +6,7 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-    /// <summary>The scripts that have one message (Update, LateUpdate or FixedUpdate), sorted for calling.</summary>
+    /// <summary>The scripts that have one message (Update, LateUpdate, FixedUpdate or OnGUI), sorted for calling.</summary>
     internal sealed class PhaseList
     {
         readonly List<Component> m_Items = new List<Component>();
@@ -87,6 +87,7 @@ namespace UnityEngine
         internal static readonly PhaseList fixedUpdates = new PhaseList();
         internal static readonly PhaseList updates = new PhaseList();
         internal static readonly PhaseList lateUpdates = new PhaseList();
+        internal static readonly PhaseList guis = new PhaseList();
         static readonly List<Component> s_PendingStart = new List<Component>();
 
         internal static long NextSeq()
@@ -110,6 +111,10 @@ namespace UnityEngine
             {
                 lateUpdates.Add(c);
             }
+            if (info.OnGUI != null)
+            {
+                guis.Add(c);
+            }
             if (!c.m_Started && !c.m_StartQueued)
             {
                 c.m_StartQueued = true;
@@ -131,6 +136,10 @@ namespace UnityEngine
             if (info.LateUpdate != null)
             {
                 lateUpdates.Remove(c);
+            }
+            if (info.OnGUI != null)
+            {
+                guis.Remove(c);
             }
         }
 
@@ -171,6 +180,7 @@ namespace UnityEngine
             fixedUpdates.Clear();
             updates.Clear();
             lateUpdates.Clear();
+            guis.Clear();
             s_PendingStart.Clear();
         }
     }
