@@ -1,0 +1,206 @@
+// Job 39: bespoke level set-pieces - the reality-layers vehicle stream (frozen by red, melted by blue, crashes)
+// and the reality pod, run by the level's logic steps.
+using System;
+using System.Collections.Generic;
+using brivatia;
+using SplineMesh;
+using UnityEngine;
+using Xunit;
+using VehicleState = brivatia.RealityLayersVehicleOnSpline.eVehicleState;
+
+namespace Game.Tests
+{
+    [Collection("Player loop")]
+    public class Job39SetPieceTests
+    {
+        /// <summary>The road: a straight spline 100 m long, well away from the player.</summary>
+        static Spline Road()
+        {
+            Spline spline = new GameObject("Road").AddComponent<Spline>();
+            spline.nodes.Add(new SplineNode { position = new Vector3(0f, 0f, 50f), direction = new Vector3(10f, 0f, 50f) });
+            spline.nodes.Add(new SplineNode { position = new Vector3(100f, 0f, 50f), direction = new Vector3(110f, 0f, 50f) });
+            return spline;
+        }
+
+        /// <summary>The vehicle prefab: its death box, red and blue light receivers (solid to red at 0, to blue
+        /// at 1), the objects the blue melt switches, and a half-second crash tumble.</summary>
+        static RealityLayersVehicleOnSpline VehiclePrefab()
+        {
+            GameObject root = PrefabAssets.Create("Car");
+            root.AddComponent<BoxCollider>().size = new Vector3(2f, 2f, 4f);
+            RealityLayersVehicleOnSpline vehicle = root.AddComponent<RealityLayersVehicleOnSpline>();
+            vehicle.redLightReceiver = Child(root, "RedReceiver").AddComponent<LightReceiver>();
+            vehicle.redLightReceiver.solidity = 0f;
+            vehicle.blueLightReceiver = Child(root, "BlueReceiver").AddComponent<LightReceiver>();
+            vehicle.blueLightReceiver.solidity = 1f;
+            vehicle.bluePowerEnablesObjects.Add(Child(root, "Melted"));
+            vehicle.bluePowerEnablesObjects[0].SetActive(false);
+            vehicle.bluePowerDisablesObjects.Add(Child(root, "Body"));
+            vehicle.crashAnimPivot = Child(root, "Pivot").transform;
+            vehicle.placeholderCrashAnim = AnimationCurve.Linear(0f, 0f, 0.5f, 40f);
+            return vehicle;
+        }
+
+        static GameObject Child(GameObject parent, string name)
+        {
+            GameObject go = new GameObject(name);
+            go.transform.SetParent(parent.transform, false);
+            return go;
+        }
+
+        static RealityLayersVehicleStream Stream(int vehicles, out GameObject afterStopped)
+        {
+            GameObject go = new GameObject("VehicleStream");
+            go.SetActive(false);
+            RealityLayersVehicleStream stream = go.AddComponent<RealityLayersVehicleStream>();
+            stream.spline = Road();
+            stream.spawnVehicleStyle = RealityLayersVehicleStream.eSpawnStyle.spawnSimultaneously;
+            stream.numberOfVehiclesToSpawn = vehicles;
+            stream.vehiclePrefabToSpawn = VehiclePrefab();
+            afterStopped = new GameObject("Crossing");
+            afterStopped.SetActive(false);
+            stream.enableWhenAllVehiclesStopped.Add(afterStopped);
+            go.SetActive(true);
+            return stream;
+        }
+
+        static LinearGameplayLogic RoadLogic(RealityLayersVehicleStream stream, params LogicCommand_RealityLayersRoadAction.eAction[] actions)
+        {
+            List<LogicCommand> commands = new List<LogicCommand>();
+            foreach (LogicCommand_RealityLayersRoadAction.eAction action in actions)
+            {
+                LogicCommand_RealityLayersRoadAction command = ScriptableObject.CreateInstance<LogicCommand_RealityLayersRoadAction>();
+                command.vehicleStream = stream;
+                command.action = action;
+                commands.Add(command);
+            }
+            LinearGameplayLogic logic = new GameObject("RoadLogic").AddComponent<LinearGameplayLogic>();
+            logic.logicCommands = commands.ToArray();
+            return logic;
+        }
+
+        static List<RealityLayersVehicleOnSpline> Vehicles()
+        {
+            return new List<RealityLayersVehicleOnSpline>(UnityEngine.Object.FindObjectsOfType<RealityLayersVehicleOnSpline>());
+        }
+
+        [Fact]
+        public void AVehicleFrozenByRedStopsTheStreamAndTheNextOneCrashesIntoIt()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                GameObject crossing;
+                RealityLayersVehicleStream stream = Stream(2, out crossing);
+                RoadLogic(stream, LogicCommand_RealityLayersRoadAction.eAction.StartSpawningVehicles);
+                Assert.True(game.host.RunUntil(() => Vehicles().Count == 2, 10));
+                game.Frames(10);
+                Vector3 before = Vehicles()[0].transform.position;
+                game.Frames(1);
+                Assert.True(Vehicles()[0].transform.position.x > before.x);
+
+                // The player's red light on the first car: its red receiver turns solid.
+                RealityLayersVehicleOnSpline frozen = Vehicles()[0];
+                frozen.redLightReceiver.SetSolidityManually(1f);
+                RealityLayersVehicleOnSpline follower = Vehicles().Find(v => v != frozen);
+                List<VehicleState> followerStates = new List<VehicleState>();
+                follower.vehicleStateChanged += (v, state) => followerStates.Add(state);
+
+                Assert.True(game.host.RunUntil(() => crossing.activeSelf, 600));
+                Assert.Equal(VehicleState.frozenByRed, frozen.vehicleState);
+                Assert.Equal(new[] { VehicleState.crashing, VehicleState.stationary }, followerStates);
+                Assert.False(follower.GetComponent<Collider>().enabled);
+            }
+        }
+
+        [Fact]
+        public void BlueMeltsAVehicleOnceUntilItLoopsButNeverAFrozenOne()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                GameObject crossing;
+                RealityLayersVehicleStream stream = Stream(2, out crossing);
+                RoadLogic(stream, LogicCommand_RealityLayersRoadAction.eAction.StartSpawningVehicles);
+                Assert.True(game.host.RunUntil(() => Vehicles().Count == 2, 10));
+                RealityLayersVehicleOnSpline melted = Vehicles()[0];
+                RealityLayersVehicleOnSpline frozen = Vehicles()[1];
+                GameObject meltedLook = melted.bluePowerEnablesObjects[0];
+                GameObject body = melted.bluePowerDisablesObjects[0];
+
+                frozen.redLightReceiver.SetSolidityManually(1f);
+                game.Frames(1);
+                frozen.blueLightReceiver.SetSolidityManually(0f);
+                melted.blueLightReceiver.SetSolidityManually(0.5f);
+                game.Frames(1);
+
+                Assert.False(frozen.bluePowerEnablesObjects[0].activeSelf);
+                Assert.True(meltedLook.activeSelf);
+                Assert.False(body.activeSelf);
+
+                // Looping round the road resets the melt: the receivers and the car's look come back.
+                melted.SetNormalizedPositionOnSpline(0.999f);
+                game.Frames(2);
+                Assert.False(meltedLook.activeSelf);
+                Assert.True(body.activeSelf);
+                Assert.Equal(1f, melted.blueLightReceiver.solidity);
+            }
+        }
+
+        [Fact]
+        public void StoppingTheLoopParksEveryVehicleAtTheEndOfTheRoad()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                GameObject crossing;
+                RealityLayersVehicleStream stream = Stream(3, out crossing);
+                RoadLogic(stream, LogicCommand_RealityLayersRoadAction.eAction.StartSpawningVehicles, LogicCommand_RealityLayersRoadAction.eAction.StopSpawningAndLooping);
+                Assert.True(game.host.RunUntil(() => crossing.activeSelf, 600));
+
+                foreach (RealityLayersVehicleOnSpline vehicle in Vehicles())
+                {
+                    Assert.Equal(VehicleState.stationary, vehicle.vehicleState);
+                    Assert.Equal(100f, vehicle.transform.position.x, 1);
+                }
+            }
+        }
+
+        [Fact]
+        public void ADormantPodShowsItsInteriorWhenTheLevelActivatesItAndItsDestructionIsAnnounced()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                GameObject go = new GameObject("RealityPod");
+                go.SetActive(false);
+                RealityLayersRealityPod pod = go.AddComponent<RealityLayersRealityPod>();
+                pod.cameraForRenderingToTexture = Child(go, "InteriorCamera").AddComponent<Camera>();
+                GameObject interior = Child(go, "Interior");
+                pod.objectsToHideUntilPodIsActivated.Add(interior);
+                List<string> fired = new List<string>();
+                EventData destroyed = EventManager.CreateEventData("PodDestroyed_" + Guid.NewGuid().ToString("N"));
+                EventManager.AddEventListener(destroyed, () => fired.Add(destroyed.name));
+                pod.eventsWhenCompleted.Add(destroyed);
+                go.SetActive(true);
+                game.Frames(1);
+
+                Assert.False(interior.activeSelf);
+                Assert.False(pod.cameraForRenderingToTexture.gameObject.activeSelf);
+
+                LinearGameplayLogic logic = new GameObject("PodLogic").AddComponent<LinearGameplayLogic>();
+                logic.logicCommands = new LogicCommand[] { PodAction(pod, LogicCommand_RealityPodAction.eAction.ActivateRealityPod), PodAction(pod, LogicCommand_RealityPodAction.eAction.DestroyRealityPod) };
+                game.Frames(4);
+
+                Assert.True(interior.activeSelf);
+                Assert.True(pod.cameraForRenderingToTexture.gameObject.activeSelf);
+                Assert.True(pod.podHasBeenDestroyed);
+                Assert.Equal(new[] { destroyed.name }, fired);
+            }
+        }
+
+        static LogicCommand_RealityPodAction PodAction(RealityLayersRealityPod pod, LogicCommand_RealityPodAction.eAction action)
+        {
+            LogicCommand_RealityPodAction command = ScriptableObject.CreateInstance<LogicCommand_RealityPodAction>();
+            command.realityPod = pod;
+            command.action = action;
+            return command;
+        }
+    }
+}
