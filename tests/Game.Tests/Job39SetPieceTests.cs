@@ -202,5 +202,82 @@ namespace Game.Tests
             command.action = action;
             return command;
         }
+    
+        /// <summary>Sets a serialized field the way the inspector does, private ones included.</summary>
+        static void Serialized(object target, string field, object value)
+        {
+            for (Type t = target.GetType(); t != null; t = t.BaseType)
+            {
+                System.Reflection.FieldInfo info = t.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
+                if (info != null)
+                {
+                    info.SetValue(target, value);
+                    return;
+                }
+            }
+            throw new ArgumentException(field);
+        }
+
+        /// <summary>The crank prefab: a wheel turned from inside its zone (a sphere of radius 3), and under it the
+        /// fog machine the wheel winds in from 10 m out to 4 m out.</summary>
+        static CrankWheel CrankPrefab()
+        {
+            GameObject root = PrefabAssets.Create("FogCrank");
+            CrankWheel wheel = root.AddComponent<CrankWheel>();
+            Serialized(wheel, "pivot", Child(root, "Pivot").transform);
+            GameObject zoneObject = Child(root, "Zone");
+            zoneObject.AddComponent<ShapeCollection>();
+            Child(zoneObject, "Sphere").AddComponent<ShapeSphere>().transform.localScale = Vector3.one * 3f;
+            Serialized(wheel, "zone", zoneObject.AddComponent<ZoneBase>());
+
+            GameObject machineObject = Child(root, "FogMachine");
+            machineObject.transform.localPosition = new Vector3(0f, 0f, 10f);
+            MoveFogMachine machine = machineObject.AddComponent<MoveFogMachine>();
+            machine.fartherTransform = Child(root, "Far").transform;
+            machine.fartherTransform.localPosition = new Vector3(0f, 0f, 10f);
+            machine.closerTransform = Child(root, "Near").transform;
+            machine.closerTransform.localPosition = new Vector3(0f, 0f, 4f);
+            machine.tether = Child(machineObject, "Tether").transform;
+            machine.coil = Child(root, "Coil").transform;
+            machine.line = machine.coil.gameObject.AddComponent<LineRenderer>();
+            machine.line.positionCount = 2;
+            return wheel;
+        }
+
+        [Fact]
+        public void CrankingTheWheelWindsTheFogMachineInAndTheSecondaryChargeSendsItBack()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                Vector3 at = game.Player.transform.position;
+                CrankWheel wheel = (CrankWheel)AppManagerSomerville.singleton.gameStatus.entityManager.SpawnHelper(CrankPrefab(), at, Quaternion.identity);
+                Transform machine = wheel.GetComponentInChildren<MoveFogMachine>().transform;
+                game.Frames(2);
+                Assert.Equal(at.z + 10f, machine.position.z, 3);
+
+                // Hold the grab button inside the zone and turn the right stick clockwise, round and round.
+                Input.SetKey(KeyCode.Space, true);
+                float stickAngle = 0f;
+                bool turned = game.host.RunUntil(() =>
+                {
+                    stickAngle += 6f * Mathf.Deg2Rad;
+                    Input.SetAxis("Mouse X", Mathf.Sin(stickAngle));
+                    Input.SetAxis("Mouse Y", Mathf.Cos(stickAngle));
+                    return wheel.GetOpenness() >= 0.9f;
+                }, 1200);
+                Input.SetKey(KeyCode.Space, false);
+                Input.SetAxis("Mouse X", 0f);
+                Input.SetAxis("Mouse Y", 0f);
+                game.Frames(2);
+
+                Assert.True(turned);
+                Assert.Equal(at.z + 4f, machine.position.z, 3);
+
+                Input.SetKey(KeyCode.LeftShift, true);
+                game.Frames(2);
+                Input.SetKey(KeyCode.LeftShift, false);
+                Assert.Equal(at.z + 10f, machine.position.z, 3);
+            }
+        }
     }
 }
