@@ -1,6 +1,7 @@
 // The app-manager prefab the boot scene's AppLaunchControl instantiates, and the prefabs it points at (the game
 // status, the debug-settings holder), as their serialized data would have them: the game's real classes, with the
 // references between them set. References inside a prefab are remapped to the clone by Instantiate.
+using System.Collections.Generic;
 using brivatia;
 using UnityEngine;
 using UnityEngine.UI;
@@ -43,15 +44,25 @@ namespace Host
             return app;
         }
 
-        /// <summary>The game-session prefab: the managers a game needs, all on one object.</summary>
+        /// <summary>The game-session prefab: the managers a game needs, all on one object (with the manager the
+        /// characters' interaction controllers query for interactions).</summary>
         static MasterGameStatus NewMasterGameStatus()
         {
             GameObject root = PrefabAssets.Create("MasterGameStatus");
             MasterGameStatus status = root.AddComponent<MasterGameStatus>();
             status.cameraManager = root.AddComponent<CameraManager>();
             status.currentPlayerStatus = root.AddComponent<PlayerStatus>();
+            status.currentPlayerStatus.allowedActions = new List<PlayerStatus.ePlayerAction>
+            {
+                PlayerStatus.ePlayerAction.MoveAround,
+                PlayerStatus.ePlayerAction.PlayerInput,
+                PlayerStatus.ePlayerAction.RunWhenOutside,
+                PlayerStatus.ePlayerAction.CrouchOrCrawl,
+                PlayerStatus.ePlayerAction.Jump,
+            };
             status.entityManager = root.AddComponent<EntityManager>();
             status.gameItemManager = root.AddComponent<GameItemManager>();
+            root.AddComponent<CharacterItemInteractionManager>();
             return status;
         }
 

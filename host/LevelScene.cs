@@ -45,18 +45,11 @@ namespace Host
             }
         }
 
-        /// <summary>The player: an EntityPlayer that flies (EntityComponentFlyMovement on its own object, as the
-        /// game's entity components sit), driven by the input controller. Built inactive, moved into the scene, then
-        /// woken there.</summary>
+        /// <summary>The player character (PlayerCharacter), built inactive, moved into the scene, then woken there.</summary>
         static EntityPlayer PlacePlayer(Scene scene)
         {
-            GameObject go = new GameObject("Player");
-            go.SetActive(false);
-            go.tag = "Player";
-            EntityPlayer player = go.AddComponent<EntityPlayer>();
-            player.disableCharacterController = true;
-            player.useDebugDialog = false;
-            BootAssets.Child(go, "EntityComponentFlyMovement").AddComponent<EntityComponentFlyMovement>();
+            EntityPlayer player = PlayerCharacter.Build("Player");
+            GameObject go = player.gameObject;
             go.transform.position = new Vector3(0f, 1f, 0f);
             SceneManager.MoveGameObjectToScene(go, scene);
             go.SetActive(true);

@@ -176,7 +176,14 @@ namespace Host
             if (p != null)
             {
                 Vector3 pos = p.WorldPosition;
-                Console.WriteLine("[status] player " + p.name + " at (" + Format(pos.x) + ", " + Format(pos.y) + ", " + Format(pos.z) + ")");
+                Console.WriteLine("[status] player " + p.name + " at (" + Format(pos.x) + ", " + Format(pos.y) + ", " + Format(pos.z) + "), facing yaw " + Format(p.WorldRotation.eulerAngles.y));
+                StateDrivenCharacterBase c = AppManagerSomerville.Helper_PlayerStateDrivenCharacterBase;
+                if (c != null && c.currentState != null)
+                {
+                    StateDrivenCharacterAnimatorVars v = c.currentState.animatorVars;
+                    Console.WriteLine("[status] character " + c.CurrentHighLevelAction + ", state " + c.currentState.name + ", forward intent " + Format(c.currentForwardIntent)
+                        + (v.intend_run ? ", intends run" : v.intend_walk ? ", intends walk" : v.intend_pivot ? ", intends pivot" : ", intends idle"));
+                }
             }
             InputControllerSomerville controller = CurrentController();
             if (controller == null)

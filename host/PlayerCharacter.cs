@@ -1,0 +1,203 @@
+// The game's player character, composed in code as its prefab would hold it: an EntityPlayer whose model (an
+// Animator over a biped skeleton) is spawned from an fbx prefab, driven by EntityComponentMasterPlayerController ->
+// StateDrivenCharacterBase with its state-controller prefab, the IK manager, the interaction controller, the feature
+// detector and the sediment coat the character reads every frame. Fields are set as a designer sets them in the
+// inspector; the state-driven character's tuning is a plain walk/run set.
+using System.Collections.Generic;
+using brivatia;
+using RootMotion.FinalIK;
+using UnityEngine;
+
+namespace Host
+{
+    public static class PlayerCharacter
+    {
+        /// <summary>The bones of the model's skeleton, by the skeleton definition's default names (prefix and postfix
+        /// added), each under its parent.</summary>
+        static readonly string[,] s_Bones =
+        {
+            { "ROOT", null },
+            { "hips", "ROOT" },
+            { "spine_1", "hips" },
+            { "spine_3", "spine_1" },
+            { "spine_4", "spine_3" },
+            { "spine_5", "spine_4" },
+            { "head", "spine_5" },
+            { "L_shoulder", "spine_4" },
+            { "L_arm", "L_shoulder" },
+            { "L_elbow", "L_arm" },
+            { "L_hand", "L_elbow" },
+            { "R_shoulder", "spine_4" },
+            { "R_arm", "R_shoulder" },
+            { "R_elbow", "R_arm" },
+            { "R_hand", "R_elbow" },
+            { "R_hand_prop", "R_hand" },
+            { "L_leg", "hips" },
+            { "L_knee", "L_leg" },
+            { "L_foot", "L_knee" },
+            { "L_ball", "L_foot" },
+            { "R_leg", "hips" },
+            { "R_knee", "R_leg" },
+            { "R_foot", "R_knee" },
+            { "R_ball", "R_foot" },
+            { "attach", "ROOT" },
+            { "M_back_prop", "spine_4" },
+            { "L_hip_prop", "hips" },
+        };
+
+        /// <summary>The player, built inactive under no scene; the caller places it and wakes it.</summary>
+        public static EntityPlayer Build(string name)
+        {
+            GameObject go = new GameObject(name);
+            go.SetActive(false);
+            go.tag = "Player";
+            EntityPlayer player = go.AddComponent<EntityPlayer>();
+            player.useDebugDialog = false;
+            player.assetTagID = PrefabAssets.Create("PlayerAssetTag").AddComponent<AssetTagID>();
+
+            GameObject ik = BootAssets.Child(go, "EntityComponentIKManagerBiped");
+            EntityComponentIKManagerBiped ikManager = ik.AddComponent<EntityComponentIKManagerBiped>();
+            ikManager.ignoredLayers = new List<string>();
+            ikManager.lookIKBoneHierarchy = new List<BipedSkeletonDefinition.eBone>();
+            ikManager.bipedSkeletonInstance = NewSkeleton(ik);
+            player.spawnFromFbxPrefab = NewModelPrefab(ikManager.bipedSkeletonInstance.definition);
+            ikManager.bipedIKManager = NewBipedIK(ik);
+
+            EntityComponentInteractionControllerPlayer interaction = BootAssets.Child(go, "EntityComponentInteractionController").AddComponent<EntityComponentInteractionControllerPlayer>();
+            EntityComponentFeatureDetector featureDetector = BootAssets.Child(go, "EntityComponentFeatureDetector").AddComponent<EntityComponentFeatureDetector>();
+            featureDetector.featureDetectionParameters = BootAssets.Child(featureDetector.gameObject, "FeatureDetectionParameters").AddComponent<FeatureDetectionParameters>();
+            EntityComponentSedimentCoat coat = BootAssets.Child(go, "EntityComponentSedimentCoat").AddComponent<EntityComponentSedimentCoat>();
+
+            StateDrivenCharacterBase character = BootAssets.Child(go, "StateDrivenCharacter").AddComponent<StateDrivenCharacterBase>();
+            character.owningEntity = player;
+            character.owningTransform = go.transform;
+            character.stateControllerPrefab = NewStateControllerPrefab();
+            character.ikManager = ikManager;
+            character.interactionController = interaction;
+            character.featureDetector = featureDetector;
+            character.sedimentCoat = coat;
+            Tune(character);
+
+            EntityComponentMasterPlayerController controller = BootAssets.Child(go, "EntityComponentMasterPlayerController").AddComponent<EntityComponentMasterPlayerController>();
+            controller.stateDrivenCharacter = character;
+            return player;
+        }
+
+        /// <summary>The model the entity spawns: an Animator over the biped skeleton.</summary>
+        static Animator NewModelPrefab(BipedSkeletonDefinition names)
+        {
+            GameObject root = PrefabAssets.Create("PlayerModel");
+            Animator animator = root.AddComponent<Animator>();
+            Dictionary<string, GameObject> bones = new Dictionary<string, GameObject>();
+            for (int i = 0; i < s_Bones.GetLength(0); i++)
+            {
+                string bone = s_Bones[i, 0];
+                string parent = s_Bones[i, 1];
+                bones[bone] = BootAssets.Child(parent == null ? root : bones[parent], names.prefix + bone + names.postfix);
+            }
+            return animator;
+        }
+
+        /// <summary>The skeleton definition and its runtime instance, on the IK manager's object.</summary>
+        static BipedSkeletonRuntimeInstance NewSkeleton(GameObject ik)
+        {
+            GameObject go = BootAssets.Child(ik, "BipedSkeleton");
+            BipedSkeletonRuntimeInstance skeleton = go.AddComponent<BipedSkeletonRuntimeInstance>();
+            skeleton.definition = go.AddComponent<BipedSkeletonDefinition>();
+            skeleton.boneReferences = new List<BipedSkeletonRuntimeInstance.BoneReference>();
+            return skeleton;
+        }
+
+        /// <summary>The biped IK manager with its full-body and aim solvers and no IK limbs.</summary>
+        static BipedIKManager NewBipedIK(GameObject ik)
+        {
+            GameObject go = BootAssets.Child(ik, "BipedIKManager");
+            go.SetActive(false);
+            BipedIKManager biped = go.AddComponent<BipedIKManager>();
+            biped.limbs = new List<BipedIKManager.LimbData>();
+            biped.fullBodyBipedIK = go.AddComponent<FullBodyBipedIK>();
+            biped.aimIK = go.AddComponent<AimIK>();
+            go.SetActive(true);
+            return biped;
+        }
+
+        /// <summary>The state-controller prefab: one on-foot blended-movement state, with the animator variables it
+        /// sends.</summary>
+        static StateControllerCharacter NewStateControllerPrefab()
+        {
+            GameObject root = PrefabAssets.Create("PlayerStateController");
+            StateControllerCharacter controller = root.AddComponent<StateControllerCharacter>();
+            GameObject onFoot = BootAssets.Child(root, "OnFoot");
+            StateCharacterBlendedMovement state = onFoot.AddComponent<StateCharacterBlendedMovement>();
+            onFoot.AddComponent<StateDrivenCharacterAnimatorVars>();
+            controller.initialState = state;
+            return controller;
+        }
+
+        /// <summary>The inspector values of the state-driven character: direct control with root motion applied in its
+        /// update, floor rays, stick thresholds, walk and run speeds, turn rates and damp times.</summary>
+        static void Tune(StateDrivenCharacterBase c)
+        {
+            c.controlMode = StateDrivenCharacterBase.eControlMode.DirectControl;
+            c.rootMotionUpdateMode = StateDrivenCharacterBase.eRootMotionUpdateMode.OnUpdate;
+            c.groundCheckLayerMask = ~0;
+            c.collisionCheckLayerMask = ~0;
+            c.groundRayCastOffsets = new List<Vector3> { Vector3.zero };
+            c.groundRayCastOffsetsWhenCrawling = new List<Vector3> { Vector3.zero };
+            c.standUpRayCastOffsets = new List<Vector3> { Vector3.zero };
+            c.standUpRayCastLength = 1.8f;
+            c.defaultSphereCastRadius = 0.2f;
+            c.maxFloorSearchDistance = 4f;
+            c.standingCapsuleRadius = 0.2f;
+            c.standingCapsuleHeight = 1.78f;
+            c.crouchCapsuleRadius = 0.2f;
+            c.crouchCapsuleHeight = 1.2f;
+            c.crawlingCapsuleRadius = 0.2f;
+            c.crawlingCapsuleHeight = 0.6f;
+
+            c.inputRequiredForIdle = 0.1f;
+            c.inputRequiredForWalk = 0.2f;
+            c.inputRequiredForRun = 0.8f;
+            c.inputRequiredForIdleWhenCrouched = 0.1f;
+            c.inputRequiredForWalkWhenCrouched = 0.2f;
+            c.inputRequiredForRunWhenCrouched = 0.8f;
+            c.walk = 1f;
+            c.fastWalk = 1.5f;
+            c.jog = 2.5f;
+            c.run = 3.5f;
+            c.sprint = 5f;
+            c._walkTargetSpeed = 1.2f;
+            c._runTargetSpeed = 3.5f;
+            c.minSpeedForRun = 2f;
+            c._limitInputWhenWalkingEnforced = 1.2f;
+            c.runThreshold = 0.8f;
+            c.locoAcceleration = 4f;
+            c.locoDeceleration = 6f;
+            c.locoDecelerationWhenTurning = 8f;
+            c.currentForwardIntentUnrestrictedRate = 4f;
+            c.crouchAnimVariableMax = 0.5f;
+            c.crouchSmoothDampTimeInOut = new Vector2(0.2f, 0.2f);
+            c.stumbleLerp = new Vector2(1f, 1f);
+
+            c.turn180ThresholdAngle = 150f;
+            c.turn90ThresholdAngle = 80f;
+            c.turnRateRange0To180 = new Vector2(180f, 540f);
+            c.walkTurnRateRange0To180 = new Vector2(180f, 540f);
+            c.sprintTurnRateRange0To180 = new Vector2(90f, 270f);
+            c.walkTurnRateDampTime = 0.1f;
+            c.fastWalkTurnRateDampTime = 0.1f;
+            c.jogTurnRateDampTime = 0.1f;
+            c.runTurnRateDampTime = 0.15f;
+            c.sprintTurnRateDampTime = 0.2f;
+            c.currentVerticalSpeedDampTime = 0.1f;
+            c.currentHorizontalSpeedDampTime = 0.1f;
+            c.dampedCurrentVerticalAccelerationDampTime = 0.1f;
+            c.distanceFromFloorDampTimeFall = 0.1f;
+            c.distanceFromFloorDampTimeLand = 0.05f;
+            c.accelerationSmoothDampTimeWhenIncreasing = 0.2f;
+            c.accelerationSmoothDampTimeWhenDecreasing = 0.2f;
+            c.becomeExhaustedWhenAboveSpeed = 4f;
+            c.disableAimAboveSpeed = 3f;
+        }
+    }
+}
