@@ -44,8 +44,8 @@ namespace Host
             return app;
         }
 
-        /// <summary>The game-session prefab: the managers a game needs, all on one object (with the manager the
-        /// characters' interaction controllers query for interactions).</summary>
+        /// <summary>The game-session prefab: the managers a game needs, all on one object (with the managers the
+        /// characters query every frame: interactions, and the tagged zone shapes).</summary>
         static MasterGameStatus NewMasterGameStatus()
         {
             GameObject root = PrefabAssets.Create("MasterGameStatus");
@@ -63,6 +63,7 @@ namespace Host
             status.entityManager = root.AddComponent<EntityManager>();
             status.gameItemManager = root.AddComponent<GameItemManager>();
             root.AddComponent<CharacterItemInteractionManager>();
+            root.AddComponent<ShapeManager>();
             return status;
         }
 

@@ -180,6 +180,9 @@ namespace Host
             c.stumbleLerp = new Vector2(1f, 1f);
 
             c.turn180ThresholdAngle = 150f;
+            c.startPivotIntentThesholdAngle = 60f;
+            c.endPivotIntentThesholdAngle = 20f;
+            c.yawIntentSmoothTime = 0.1f;
             c.turn90ThresholdAngle = 80f;
             c.turnRateRange0To180 = new Vector2(180f, 540f);
             c.walkTurnRateRange0To180 = new Vector2(180f, 540f);
