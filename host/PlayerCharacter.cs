@@ -1,7 +1,7 @@
 // The game's player character, composed in code as its prefab would hold it: an EntityPlayer whose model (an
 // Animator over a biped skeleton) is spawned from an fbx prefab, driven by EntityComponentMasterPlayerController ->
 // StateDrivenCharacterBase with its state-controller prefab, the IK manager, the interaction controller, the feature
-// detector and the sediment coat the character reads every frame. Fields are set as a designer sets them in the
+// detector, the ladder climber and the sediment coat the character reads every frame. Fields are set as a designer sets them in the
 // inspector; the state-driven character's tuning is a plain walk/run set.
 using System.Collections.Generic;
 using brivatia;
@@ -77,6 +77,10 @@ namespace Host
             character.featureDetector = featureDetector;
             character.sedimentCoat = coat;
             Tune(character);
+
+            EntityComponentLadderClimber ladderClimber = BootAssets.Child(go, "EntityComponentLadderClimber").AddComponent<EntityComponentLadderClimber>();
+            ladderClimber.stateDrivenCharacterBase = character;
+            character.ladderClimber = ladderClimber;
 
             EntityComponentMasterPlayerController controller = BootAssets.Child(go, "EntityComponentMasterPlayerController").AddComponent<EntityComponentMasterPlayerController>();
             controller.stateDrivenCharacter = character;

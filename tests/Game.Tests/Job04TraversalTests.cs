@@ -1,0 +1,110 @@
+// Job 4: traversal moves (a ladder zone mounted with the action button, teleport zones) on the player character.
+using System.Reflection;
+using brivatia;
+using UnityEngine;
+using Xunit;
+using Action = brivatia.StateDrivenCharacterBase.eHighLevelAction;
+
+namespace Game.Tests
+{
+    [Collection("Player loop")]
+    public class Job04TraversalTests
+    {
+        static StateDrivenCharacterBase Character
+        {
+            get { return AppManagerSomerville.Helper_PlayerStateDrivenCharacterBase; }
+        }
+
+        /// <summary>A ladder as a level places it: a "ladder_zone" box in front of the ladder, facing along +z, whose
+        /// height is the ladder's.</summary>
+        static ShapeCuboid PlaceLadder(Vector3 centre, float yaw)
+        {
+            GameObject go = new GameObject("Ladder");
+            go.SetActive(false);
+            go.transform.position = centre;
+            go.transform.rotation = Quaternion.Euler(0f, yaw, 0f);
+            go.transform.localScale = new Vector3(1f, 4f, 2f);
+            ShapeCuboid shape = go.AddComponent<ShapeCuboid>();
+            shape.tags.Add("ladder_zone");
+            go.SetActive(true);
+            return shape;
+        }
+
+        [Fact]
+        public void TheActionButtonInALadderZoneMountsTheLadderAndPlacesThePlayerOnIt()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                EntityComponentLadderClimber climber = game.Player.GetEntityComponent<EntityComponentLadderClimber>();
+                ShapeCuboid ladder = PlaceLadder(new Vector3(0f, 2f, 0.5f), 0f);
+                game.Frames(2);
+                Assert.False(climber.IsClimbing);
+
+                Input.SetKey(KeyCode.LeftControl, true);
+                game.Frames(3);
+                Assert.True(climber.IsClimbing);
+                Assert.Equal(Action.ClimbingLadder, Character.CurrentHighLevelAction);
+                Animator animator = Character.animator;
+                Assert.True(animator.GetBool(climber.animTriggerLadderActionStart));
+                Assert.Equal(climber.animContextMountBottom, animator.GetInteger(climber.animContextIntLadderMount));
+
+                game.Frames(15);
+                Vector3 onLadder = EntityComponentLadderClimber.CalcIdealUserBasePosition(ladder, climber.distanceFromZoneFrontWhenOnLadder);
+                Assert.Equal(onLadder.z, game.Player.WorldPosition.z, 3);
+                Assert.Equal(1f, game.Player.WorldPosition.y, 3);
+            }
+        }
+
+        [Theory]
+        [InlineData(0f, false)]
+        [InlineData(180f, true)]
+        public void TheLadderIsMountedOnlyWithTheButtonAndWhileFacingIt(float ladderYaw, bool button)
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                PlaceLadder(new Vector3(0f, 2f, 0.5f), ladderYaw);
+                Input.SetKey(KeyCode.LeftControl, button);
+                game.Frames(10);
+
+                Assert.False(game.Player.GetEntityComponent<EntityComponentLadderClimber>().IsClimbing);
+                Assert.Equal(Action.OnFoot, Character.CurrentHighLevelAction);
+                Assert.Equal(0f, game.Player.WorldPosition.z, 3);
+            }
+        }
+
+        [Theory]
+        [InlineData(0f, true)]
+        [InlineData(180f, false)]
+        public void ATeleportZoneSendsOnlyAPlayerFacingAlongIt(float playerYaw, bool teleported)
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                game.Player.MoveToNewRotation(Quaternion.Euler(0f, playerYaw, 0f));
+                GameObject destination = new GameObject("Destination");
+                destination.transform.position = new Vector3(10f, 1f, 20f);
+
+                GameObject go = new GameObject("TeleportZone");
+                go.SetActive(false);
+                go.transform.position = game.Player.WorldPosition;
+                go.transform.localScale = new Vector3(2f, 2f, 2f);
+                ShapeCollection shapes = go.AddComponent<ShapeCollection>();
+                shapes.shapes = new System.Collections.Generic.List<ShapePrimitive> { go.AddComponent<ShapeCuboid>() };
+                ZoneBase zone = go.AddComponent<ZoneBase>();
+                TeleportZone teleport = go.AddComponent<TeleportZone>();
+                SetSerialized(teleport, "zone", zone);
+                SetSerialized(teleport, "destination", destination.transform);
+                go.SetActive(true);
+                game.Frames(2);
+
+                Vector3 expected = teleported ? destination.transform.position : Vector3.up;
+                Assert.Equal(expected, game.Player.WorldPosition);
+            }
+        }
+
+        /// <summary>A private [SerializeField] as the inspector sets it.</summary>
+        static void SetSerialized(object target, string field, object value)
+        {
+            target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
+        }
+    }
+}
