@@ -1,0 +1,139 @@
+// Job 6: entity framework, spawning and the player entity (EntitySpawner -> EntityManager: new -> active -> destroyed; styles, range delay, the player slot).
+using System.Collections.Generic;
+using brivatia;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    [Collection("Player loop")]
+    public class Job06EntitySpawningTests
+    {
+        /// <summary>The game's entity bank with a crate entity prefab (and the stand-in for missing entities, at
+        /// missingEntityId), as the game definition's data holds it.</summary>
+        sealed class CrateBank
+        {
+            public readonly AssetTagID crateTag;
+            public readonly EntityBase cratePrefab;
+
+            public CrateBank()
+            {
+                crateTag = PrefabAssets.Create("CrateTag").AddComponent<AssetTagID>();
+                cratePrefab = NewEntityPrefab("Crate", crateTag);
+                VersionedEntities bank = ScriptableObject.CreateInstance<VersionedEntities>();
+                bank.entitiesInUse = new List<EntityBase> { NewEntityPrefab("MissingEntity", PrefabAssets.Create("MissingTag").AddComponent<AssetTagID>()), cratePrefab };
+                bank.missingEntityId = 0;
+                AppManagerSomerville.MasterGameDefinition.versionedEntities = bank;
+            }
+
+            static EntityBase NewEntityPrefab(string name, AssetTagID tag)
+            {
+                EntityBase entity = PrefabAssets.Create(name).AddComponent<EntityBase>();
+                entity.assetTagID = tag;
+                entity.useDebugDialog = false;
+                return entity;
+            }
+
+            /// <summary>A spawner for the crate as a level places it.</summary>
+            public EntitySpawner PlaceSpawner(Vector3 position, EntitySpawner.eStyle style)
+            {
+                GameObject go = new GameObject("CrateSpawner");
+                go.SetActive(false);
+                go.transform.position = position;
+                EntitySpawner spawner = go.AddComponent<EntitySpawner>();
+                spawner.entityToSpawn = crateTag;
+                spawner.style = style;
+                go.SetActive(true);
+                return spawner;
+            }
+        }
+
+        static EntityManager Entities
+        {
+            get { return AppManagerSomerville.singleton.gameStatus.entityManager; }
+        }
+
+        [Fact]
+        public void ASpawnerInTheLevelSpawnsItsEntityWhichTheManagerActivatesUpdatesAndDestroys()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                CrateBank bank = new CrateBank();
+                EntitySpawner spawner = bank.PlaceSpawner(new Vector3(3f, 0f, 4f), EntitySpawner.eStyle.Spawn);
+                game.Frames(3);
+
+                EntityBase crate = spawner.lastEntitySpawned;
+                Assert.NotNull(crate);
+                Assert.NotSame(bank.cratePrefab, crate);
+                Assert.Equal(new Vector3(3f, 0f, 4f), crate.WorldPosition);
+                Assert.Same(crate, AppManagerSomerville.Helper_FindEntity(bank.crateTag));
+                Assert.Contains(crate, Entities.GetAll());
+                Assert.True(crate.currentStationaryTimer > 0f);
+
+                Entities.RequestDestroyEntity(crate);
+                game.Frames(2);
+                Assert.True(crate == null);
+                Assert.Null(AppManagerSomerville.Helper_FindEntity(bank.crateTag));
+                Assert.Single(Entities.GetAll());
+            }
+        }
+
+        [Theory]
+        [InlineData(EntitySpawner.eStyle.Spawn, 2, false)]
+        [InlineData(EntitySpawner.eStyle.OnlySpawnIfNotAlreadyPresent, 1, false)]
+        [InlineData(EntitySpawner.eStyle.IfAlreadyPresentTeleportExistingToSpawnLocation, 1, true)]
+        public void AnEntityAlreadyPresentIsSpawnedAgainLeftOrBroughtToTheSpawnerByStyle(EntitySpawner.eStyle style, int crates, bool broughtOver)
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                CrateBank bank = new CrateBank();
+                EntityBase existing = AppManagerSomerville.Helper_SpawnEntity(bank.cratePrefab, new Vector3(-5f, 0f, 0f), Quaternion.identity);
+                game.Frames(1);
+
+                bank.PlaceSpawner(new Vector3(5f, 0f, 0f), style);
+                game.Frames(3);
+
+                Assert.Equal(crates, Entities.FindEntities(bank.crateTag).Count);
+                Assert.Equal(broughtOver ? 5f : -5f, existing.WorldPosition.x);
+            }
+        }
+
+        [Theory]
+        [InlineData(40f, false)]
+        [InlineData(10f, true)]
+        public void ASpawnerDelayedByRangeWaitsForThePlayerToComeWithinIt(float distance, bool spawned)
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                CrateBank bank = new CrateBank();
+                EntitySpawner spawner = bank.PlaceSpawner(game.Player.WorldPosition + new Vector3(distance, 5f, 0f), EntitySpawner.eStyle.Spawn);
+                spawner.delay = BaseSpawner.eDelay.DelaySpawningTillPlayerWithinHorizontalRange;
+                spawner.delayRange = 32f;
+                game.Frames(5);
+
+                Assert.Equal(spawned, spawner.lastEntitySpawned != null);
+                Assert.Equal(spawned, AppManagerSomerville.Helper_FindEntity(bank.crateTag) != null);
+            }
+        }
+
+        [Fact]
+        public void ASecondPlayerEntityOfAnotherAssetDoesNotTakeThePlayerSlot()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                EntityPlayer other = PrefabAssets.Create("OtherPlayer").AddComponent<EntityPlayer>();
+                other.assetTagID = PrefabAssets.Create("OtherPlayerTag").AddComponent<AssetTagID>();
+                other.useDebugDialog = false;
+                other.disableCharacterController = true;
+                Host.BootAssets.Child(other.gameObject, "EntityComponentFlyMovement").AddComponent<EntityComponentFlyMovement>();
+
+                EntityBase spawned = AppManagerSomerville.Helper_SpawnEntity(other, new Vector3(2f, 0f, 0f), Quaternion.identity);
+                game.Frames(3);
+
+                Assert.Contains(spawned, Entities.GetAll());
+                Assert.Same(game.Player, AppManagerSomerville.Helper_PlayerEntity);
+                Assert.True(AppManagerSomerville.singleton.gameStatus.currentPlayerStatus.IsThePlayerControlledAsset(game.Player.assetTagID));
+            }
+        }
+    }
+}
