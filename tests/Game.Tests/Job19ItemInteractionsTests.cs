@@ -9,13 +9,15 @@ namespace Game.Tests
     [Collection("Player loop")]
     public class Job19ItemInteractionsTests
     {
-        /// <summary>The player, at the origin facing +z, gets its hands: the player interaction controller, added as the
-        /// game adds an entity component at run time. The level holds the interaction registry.</summary>
+        /// <summary>The player, at the origin facing +z, and its hands: the player interaction controller the character
+        /// holds (added as the game adds an entity component at run time where it has none). The level holds the
+        /// interaction registry.</summary>
         static EntityComponentInteractionControllerPlayer Hands(BootedGame game)
         {
             Level.Manager<CharacterItemInteractionManager>();
             Level.Teleport(game.Player, new Vector3(0f, 1f, 0f));
-            return game.Player.AddNewEntityComponent<EntityComponentInteractionControllerPlayer>();
+            EntityComponentInteractionControllerPlayer hands = game.Player.GetEntityComponent<EntityComponentInteractionControllerPlayer>();
+            return hands ? hands : game.Player.AddNewEntityComponent<EntityComponentInteractionControllerPlayer>();
         }
 
         static T Interaction<T>(string name, Vector3 position) where T : CharacterItemInteractionBase
