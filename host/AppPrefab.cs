@@ -1,8 +1,10 @@
-// The app-manager prefab the boot scene's AppLaunchControl instantiates, and the prefabs it points at (the game
-// status, the debug-settings holder), as their serialized data would have them: the game's real classes, with the
-// references between them set. References inside a prefab are remapped to the clone by Instantiate.
+// The app-manager prefab the boot scene's AppLaunchControl instantiates, and the prefabs and assets it points at (the
+// game status, the debug-settings holder, the player settings), as their serialized data would have them: the game's
+// real classes, with the references between them set. References inside a prefab are remapped to the clone by
+// Instantiate.
 using System.Collections.Generic;
 using brivatia;
+using Cinemachine;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -18,6 +20,7 @@ namespace Host
             app.masterGameDefinition = assets.gameDefinition;
             app.buildHelperEditorSettings = NewHelperEditorSettings();
             app.masterGameStatusPrefab = NewMasterGameStatus();
+            app.globalPlayerSettings = NewPlayerSettings();
 
             app.gameSettings = root.AddComponent<SomervilleGameSettings>();
             app.platformSettings = root.AddComponent<PlatformSettings>();
@@ -41,11 +44,13 @@ namespace Host
             GameObject gameCamera = BootAssets.Child(root, "InGameCamera");
             gameCamera.tag = "MainCamera";
             app.inGameCamera = gameCamera.AddComponent<Camera>();
+            gameCamera.AddComponent<CinemachineBrain>();
             return app;
         }
 
         /// <summary>The game-session prefab: the managers a game needs, all on one object (with the managers the
-        /// characters query every frame: interactions, and the tagged zone shapes).</summary>
+        /// characters and the level's content query: interactions, the tagged zone shapes, physics props, paths and
+        /// ropes).</summary>
         static MasterGameStatus NewMasterGameStatus()
         {
             GameObject root = PrefabAssets.Create("MasterGameStatus");
@@ -62,9 +67,28 @@ namespace Host
             };
             status.entityManager = root.AddComponent<EntityManager>();
             status.gameItemManager = root.AddComponent<GameItemManager>();
+            status.rigidBodyManager = root.AddComponent<RigidBodyManager>();
             root.AddComponent<CharacterItemInteractionManager>();
             root.AddComponent<ShapeManager>();
+            root.AddComponent<PathManager>();
+            root.AddComponent<JSObiManager>();
             return status;
+        }
+
+        /// <summary>The player settings asset, at its defaults, with what the game indexes unguarded: the look
+        /// settings per POI priority (POISettings on a prefab, one per POIBase.ePriority, by its value), at their
+        /// defaults (their lookSettings keep the data class's defaults, the same ranges).</summary>
+        static GlobalPlayerSettings NewPlayerSettings()
+        {
+            GlobalPlayerSettings settings = ScriptableObject.CreateInstance<GlobalPlayerSettings>();
+            settings.name = "GlobalPlayerSettings";
+            GameObject root = PrefabAssets.Create("POISettings");
+            for (int i = 0; i < settings.poiSettingsArray.Length; i++)
+            {
+                string priority = ((POIBase.ePriority)i).ToString();
+                settings.poiSettingsArray[i] = BootAssets.Child(root, priority).AddComponent<POISettings>();
+            }
+            return settings;
         }
 
         /// <summary>The debug-settings holder the build reads (HelperEditorSettings.UserSettings): its defaults.</summary>
@@ -106,15 +130,19 @@ namespace Host
             return manager;
         }
 
-        /// <summary>The game's audio manager and the four sub-managers it finds on its own object.</summary>
+        /// <summary>The game's audio manager and, below it, the four sub-managers it finds on its own object. The
+        /// stand-in engine destroys an object's scripts in component order (Unity leaves it open), so with the audio
+        /// manager first it unregisters its sound object while the object pool still stands; else each player start
+        /// in one process leaves one registered, and after the pool's 256 the audio manager's Start fails.</summary>
         static GameAudioManager NewAudioManager(GameObject root)
         {
             GameObject go = BootAssets.Child(root, "GameAudioManager");
+            GameAudioManager manager = go.AddComponent<GameAudioManager>();
             go.AddComponent<AudioObjectManager>();
             go.AddComponent<AudioEnvironmentManager>();
             go.AddComponent<AudioRoomManager>();
             go.AddComponent<AudioGameSyncManager>();
-            return go.AddComponent<GameAudioManager>();
+            return manager;
         }
     }
 }

@@ -1,8 +1,9 @@
 // The game's player character, composed in code as its prefab would hold it: an EntityPlayer whose model (an
 // Animator over a biped skeleton) is spawned from an fbx prefab, driven by EntityComponentMasterPlayerController ->
 // StateDrivenCharacterBase with its state-controller prefab, the IK manager, the interaction controller, the feature
-// detector, the ladder climber and the sediment coat the character reads every frame. Fields are set as a designer sets them in the
-// inspector; the state-driven character's tuning is a plain walk/run set.
+// detector, the ladder climber and the sediment coat the character reads every frame, and the collider parents it
+// switches per posture. Fields are set as a designer sets them in the inspector; the state-driven character's tuning
+// is a plain walk/run set.
 using System.Collections.Generic;
 using brivatia;
 using RootMotion.FinalIK;
@@ -76,6 +77,7 @@ namespace Host
             character.interactionController = interaction;
             character.featureDetector = featureDetector;
             character.sedimentCoat = coat;
+            ColliderParents(go, character);
             Tune(character);
 
             EntityComponentLadderClimber ladderClimber = BootAssets.Child(go, "EntityComponentLadderClimber").AddComponent<EntityComponentLadderClimber>();
@@ -85,6 +87,17 @@ namespace Host
             EntityComponentMasterPlayerController controller = BootAssets.Child(go, "EntityComponentMasterPlayerController").AddComponent<EntityComponentMasterPlayerController>();
             controller.stateDrivenCharacter = character;
             return player;
+        }
+
+        /// <summary>The collider parents the character switches on and off as its posture changes (and tilts to the
+        /// floor when crawling), under the player's root. The colliders they would hold are left out: the stand-in
+        /// physics solves nothing and the game reads only the parents.</summary>
+        static void ColliderParents(GameObject root, StateDrivenCharacterBase character)
+        {
+            character.walkingCollider = BootAssets.Child(root, "WalkingCollider");
+            character.runningCollider = BootAssets.Child(root, "RunningCollider");
+            character.crouchingCollider = BootAssets.Child(root, "CrouchingCollider");
+            character.crawlingCollider = BootAssets.Child(root, "CrawlingCollider");
         }
 
         /// <summary>The model the entity spawns: an Animator over the biped skeleton.</summary>

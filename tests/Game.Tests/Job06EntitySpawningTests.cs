@@ -1,5 +1,4 @@
 // Job 6: entity framework, spawning and the player entity (EntitySpawner -> EntityManager: new -> active -> destroyed; styles, range delay, the player slot).
-using System.Collections.Generic;
 using brivatia;
 using UnityEngine;
 using Xunit;
@@ -9,8 +8,8 @@ namespace Game.Tests
     [Collection("Player loop")]
     public class Job06EntitySpawningTests
     {
-        /// <summary>The game's entity bank with a crate entity prefab (and the stand-in for missing entities, at
-        /// missingEntityId), as the game definition's data holds it.</summary>
+        /// <summary>The game's entity bank (the game definition's, with the stand-in for missing entities at
+        /// missingEntityId) holding a crate entity prefab, as the game's data holds it.</summary>
         sealed class CrateBank
         {
             public readonly AssetTagID crateTag;
@@ -20,10 +19,7 @@ namespace Game.Tests
             {
                 crateTag = PrefabAssets.Create("CrateTag").AddComponent<AssetTagID>();
                 cratePrefab = NewEntityPrefab("Crate", crateTag);
-                VersionedEntities bank = ScriptableObject.CreateInstance<VersionedEntities>();
-                bank.entitiesInUse = new List<EntityBase> { NewEntityPrefab("MissingEntity", PrefabAssets.Create("MissingTag").AddComponent<AssetTagID>()), cratePrefab };
-                bank.missingEntityId = 0;
-                AppManagerSomerville.MasterGameDefinition.versionedEntities = bank;
+                AppManagerSomerville.MasterGameDefinition.versionedEntities.entitiesInUse.Add(cratePrefab);
             }
 
             static EntityBase NewEntityPrefab(string name, AssetTagID tag)

@@ -10,11 +10,9 @@ namespace Game.Tests
     public class Job19ItemInteractionsTests
     {
         /// <summary>The player, at the origin facing +z, and its hands: the player interaction controller the character
-        /// holds (added as the game adds an entity component at run time where it has none). The level holds the
-        /// interaction registry.</summary>
+        /// holds (added as the game adds an entity component at run time where it has none).</summary>
         static EntityComponentInteractionControllerPlayer Hands(BootedGame game)
         {
-            Level.Manager<CharacterItemInteractionManager>();
             Level.Teleport(game.Player, new Vector3(0f, 1f, 0f));
             EntityComponentInteractionControllerPlayer hands = game.Player.GetEntityComponent<EntityComponentInteractionControllerPlayer>();
             return hands ? hands : game.Player.AddNewEntityComponent<EntityComponentInteractionControllerPlayer>();
@@ -183,7 +181,6 @@ namespace Game.Tests
         {
             using (BootedGame game = new BootedGame())
             {
-                Level.Manager<CharacterItemInteractionManager>();
                 Level.Manager<SceneCommunicatorManager>();
                 Vector3 wall = new Vector3(-4f, 1f, -4f);
                 CharacterItemInteractionSlider slider = Interaction<CharacterItemInteractionSlider>("Shutter", wall + new Vector3(0f, 0f, 0.6f));
@@ -229,7 +226,6 @@ namespace Game.Tests
             {
                 Level.Manager<PlacementGoalManager>();
                 Level.Manager<SceneCommunicatorManager>();
-                Level.Manager<CharacterItemInteractionManager>();
                 Vector3 shelf = new Vector3(5f, 1f, 5f);
                 GameObject goalObject = Level.Object("Shelf", shelf);
                 PlacementGoal goal = goalObject.AddComponent<PlacementGoal>();

@@ -14,13 +14,6 @@ namespace Game.Tests
         /// lasts `length` seconds, and the sequence controller on the same object.</summary>
         static BrivatiaSequenceController Sequence(string name, double length)
         {
-            // The game definition's list of entity prefabs, which the controller looks track names up in (the
-            // start's definition has none).
-            MasterGameDefinition definition = AppManagerSomerville.MasterGameDefinition;
-            if (definition.versionedEntities == null)
-            {
-                definition.versionedEntities = ScriptableObject.CreateInstance<VersionedEntities>();
-            }
             TimelineAsset timeline = ScriptableObject.CreateInstance<TimelineAsset>();
             timeline.name = name + "_Timeline";
             timeline.CreateTrack<AnimationTrack>(null, "Gate").CreateDefaultClip().duration = length;

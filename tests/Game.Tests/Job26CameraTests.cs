@@ -23,7 +23,7 @@ namespace Game.Tests
         {
             Rig rig = new Rig();
             rig.manager = AppManagerSomerville.singleton.gameStatus.cameraManager;
-            rig.brain = AppManagerSomerville.singleton.inGameCamera.gameObject.AddComponent<CinemachineBrain>();
+            rig.brain = AppManagerSomerville.singleton.inGameCamera.GetComponent<CinemachineBrain>();
             rig.sideOn = VirtualCamera("vCam SideOn");
 
             GameObject go = new GameObject("CameraDetails_SideOn");
@@ -99,7 +99,6 @@ namespace Game.Tests
             using (BootedGame game = new BootedGame())
             {
                 Rig rig = BuildRig();
-                new GameObject("ShapeManager").AddComponent<ShapeManager>();
                 GameObject zone = new GameObject("CameraSettingsZone");
                 zone.SetActive(false);
                 zone.transform.position = PlayerPosition + (inZone ? Vector3.zero : new Vector3(30f, 0f, 0f));

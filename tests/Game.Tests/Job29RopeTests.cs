@@ -10,12 +10,6 @@ namespace Game.Tests
     [Collection("Player loop")]
     public class Job29RopeTests
     {
-        /// <summary>The level's rope manager (one per game) for the rope creators to take turns with.</summary>
-        static void RopeManager()
-        {
-            new GameObject("JSObiManager").AddComponent<JSObiManager>();
-        }
-
         /// <summary>A rope creator as a level holds it: a definition asset, attach points A and B as children at
         /// `a` and `b` (B left out when `b` is null), spawning as soon as it can.</summary>
         static RuntimeRopeCreator RopeCreator(string name, Vector3 a, Vector3? b)
@@ -52,7 +46,6 @@ namespace Game.Tests
         {
             using (BootedGame game = new BootedGame())
             {
-                RopeManager();
                 Vector3 start = game.Player.transform.position + new Vector3(0f, 3f, 0f);
                 RuntimeRopeCreator creator = RopeCreator("Rope_Well", start, start + new Vector3(4f, 0f, 0f));
                 game.Frames(3);
@@ -76,7 +69,6 @@ namespace Game.Tests
         {
             using (BootedGame game = new BootedGame())
             {
-                RopeManager();
                 Vector3 start = game.Player.transform.position + new Vector3(0f, 3f, 0f);
                 GameObject node = new GameObject("node_locked");
                 node.transform.position = start + new Vector3(2f, 0f, 0f);
@@ -108,7 +100,6 @@ namespace Game.Tests
         {
             using (BootedGame game = new BootedGame())
             {
-                RopeManager();
                 Vector3 player = game.Player.transform.position;
                 GameObject zoneObject = new GameObject("RopeZone");
                 zoneObject.SetActive(false);
@@ -137,7 +128,6 @@ namespace Game.Tests
         {
             using (BootedGame game = new BootedGame())
             {
-                RopeManager();
                 Vector3 start = game.Player.transform.position + new Vector3(0f, 3f, 0f);
                 RuntimeRopeCreator broken = RopeCreator("Rope_Broken", start, null);
                 game.Frames(2);

@@ -9,11 +9,9 @@ namespace Game.Tests
     [Collection("Player loop")]
     public class Job30PathTests
     {
-        /// <summary>A designer path along +x from `start`, `length` long, with a node every 5 m, and the level's
-        /// path manager.</summary>
+        /// <summary>A designer path along +x from `start`, `length` long, with a node every 5 m.</summary>
         static PathBase StraightPath(Vector3 start, float length)
         {
-            new GameObject("PathManager").AddComponent<PathManager>();
             GameObject go = new GameObject("Path_Ledge");
             go.SetActive(false);
             PathBase path = go.AddComponent<PathBase>();

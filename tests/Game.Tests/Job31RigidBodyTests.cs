@@ -9,16 +9,10 @@ namespace Game.Tests
     [Collection("Player loop")]
     public class Job31RigidBodyTests
     {
-        /// <summary>The game session's rigid-body manager, on the game-status object as the session prefab holds it
-        /// (the start's prefab has none).</summary>
+        /// <summary>The game session's rigid-body manager, on the game-status object as the session prefab holds it.</summary>
         static RigidBodyManager Manager()
         {
-            MasterGameStatus status = AppManagerSomerville.singleton.gameStatus;
-            if (status.rigidBodyManager == null)
-            {
-                status.rigidBodyManager = status.gameObject.AddComponent<RigidBodyManager>();
-            }
-            return status.rigidBodyManager;
+            return AppManagerSomerville.singleton.gameStatus.rigidBodyManager;
         }
 
         /// <summary>A physics prop of the level: a rigid body of mass 2 with the game's RigidBodyBase.</summary>

@@ -12,19 +12,11 @@ namespace Game.Tests
     public class Job36PointsOfInterestTests
     {
         /// <summary>
-        /// A character placed in the level at the origin facing +z, with its POI manager on its own object. The app's
-        /// player settings carry the look settings per POI priority, as the app prefab's settings asset does.
+        /// A character placed in the level at the origin facing +z, with its POI manager on its own object (the app's
+        /// player settings carry the look settings per POI priority).
         /// </summary>
         static EntityComponentPOIManager PlaceCharacter(POIBase.eCharacter character)
         {
-            GlobalPlayerSettings settings = ScriptableObject.CreateInstance<GlobalPlayerSettings>();
-            GameObject lookSettings = PrefabAssets.Create("POISettings");
-            for (int i = 0; i < settings.poiSettingsArray.Length; i++)
-            {
-                settings.poiSettingsArray[i] = BootAssets.Child(lookSettings, ((POIBase.ePriority)i).ToString()).AddComponent<POISettings>();
-            }
-            AppManagerSomerville.singleton.globalPlayerSettings = settings;
-
             GameObject root = new GameObject("Bento");
             root.SetActive(false);
             EntityBase entity = root.AddComponent<EntityBase>();

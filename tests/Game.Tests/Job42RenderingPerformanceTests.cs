@@ -138,7 +138,6 @@ namespace Game.Tests
             {
                 MasterGameStatus status = AppManagerSomerville.singleton.gameStatus;
                 status.occlusionManager = status.gameObject.AddComponent<GameOcclusionManager>();
-                AppManager.MainCamera.gameObject.AddComponent<CinemachineBrain>();
                 GameObject room = new GameObject("Room");
                 GameObject corridor = new GameObject("Corridor");
                 GameObject vista = new GameObject("Vista");
