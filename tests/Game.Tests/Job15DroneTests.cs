@@ -1,0 +1,209 @@
+// Job 15: drones - cleaner drones in their group (brain, group control, formation, cleaner targets), searchlight APCs.
+using Brivatia;
+using brivatia;
+using Host;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    [Collection("Player loop")]
+    public class Job15DroneTests
+    {
+        /// <summary>A cleaner drone as its prefab holds it: the AI manager with the brain and the navigation behaviours under
+        /// it, the rolling mover they drive, the group user, and the drone core with its visuals and communication parts.</summary>
+        static EntityComponentAICleanerDroneBrain PlaceDrone(string name, Vector3 position, out GameObject drone)
+        {
+            EntityComponentAICleanerDroneBrain brain = null;
+            drone = AIScene.Entity<EntityBase>(name, position, go =>
+            {
+                GameObject visuals = BootAssets.Child(go, "Visuals");
+                Animator animator = visuals.AddComponent<Animator>();
+                DroneRenderer renderer = visuals.AddComponent<DroneRenderer>();
+                EntityComponentRollingMover mover = AIScene.Part<EntityComponentRollingMover>(go);
+                EntityComponentDroneCommunicationAnimation comms = AIScene.Part<EntityComponentDroneCommunicationAnimation>(go);
+                comms.visualsAnimator = animator;
+                comms.droneRenderer = renderer;
+                EntityComponentDroneCore core = AIScene.Part<EntityComponentDroneCore>(go);
+                core.rollingMover = mover;
+                core.communicationAnimation = comms;
+                core.droneRenderer = renderer;
+                core.visualsAnimator = animator;
+                core.cleaningSedimentVisuals = BootAssets.Child(visuals, "CleaningVisuals");
+                core.cleaningSedimentVisuals.SetActive(false);
+                EntityComponentAIGroupControlUserCleaner user = AIScene.Part<EntityComponentAIGroupControlUserCleaner>(go);
+
+                GameObject manager = AIScene.Part<EntityComponentAIManager>(go).gameObject;
+                EntityComponentAINavigationInteractionBehaviours nav = AIScene.Part<EntityComponentAINavigationInteractionBehaviours>(manager);
+                nav.navAgentType = EntityComponentAINavigationInteractionBehaviours.eAgentType.Drone;
+                nav.simpleMover = mover;
+                brain = AIScene.Part<EntityComponentAICleanerDroneBrain>(manager);
+                brain.navigationInteractionBehaviours = nav;
+                brain.userCleaner = user;
+                brain.scalingTransform = visuals.transform;
+            }).gameObject;
+            return brain;
+        }
+
+        /// <summary>A drone group as a level holds it: its members, its cleaner targets, its formation data.</summary>
+        static AIGroupControlCleanerDrones PlaceGroup(AIGroupControlCleanerDrones.eMode startingMode, GameObject[] members, params GameObject[] targets)
+        {
+            AIGroupControlCleanerDrones group = null;
+            AIScene.Place("DroneGroup", Vector3.zero, go =>
+            {
+                group = go.AddComponent<AIGroupControlCleanerDrones>();
+                group.startingMode = startingMode;
+                group.members = new System.Collections.Generic.List<Object>(members);
+                group.cleanerTargets = new System.Collections.Generic.List<Object>(targets);
+                group.formationManager = BootAssets.Child(go, "Formation").AddComponent<DroneFormationManager>();
+            });
+            return group;
+        }
+
+        /// <summary>A liquid sediment puddle and the cleaner target that marks it for the drones.</summary>
+        static SedimentPuddle PlacePuddleTarget(Vector3 position, out AICleanerTarget target)
+        {
+            SedimentPuddle puddle = null;
+            AICleanerTarget cleaner = null;
+            AIScene.Place("PuddleTarget", position, go =>
+            {
+                GameObject puddleGo = BootAssets.Child(go, "Puddle");
+                puddle = puddleGo.AddComponent<SedimentPuddle>();
+                puddle.localBounds = new Bounds(Vector3.zero, new Vector3(1f, 0.1f, 1f));
+                puddle.minDistanceBetweenPoints = 0.5f;
+                cleaner = go.AddComponent<AICleanerTarget>();
+                cleaner.liquidSedimentPuddle = puddle;
+                cleaner.liquidSedimentRange = 5f;
+            });
+            target = cleaner;
+            return puddle;
+        }
+
+        [Fact]
+        public void CleanerDroneCleansThePuddleItsGroupGivesIt()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                AICleanerTarget target;
+                SedimentPuddle puddle = PlacePuddleTarget(new Vector3(0f, 0f, 10f), out target);
+                EntityComponentAICleanerDroneBrain drone = PlaceDrone("CleanerDrone", new Vector3(-1.5f, 0f, 10.3f), out GameObject droneObject);
+                PlaceGroup(AIGroupControlCleanerDrones.eMode.StartInCleaningMode, new[] { droneObject }, target.gameObject);
+                float startFill = puddle.totalFill;
+                Assert.True(startFill > 0f);
+
+                game.Frames(10);
+                Assert.Equal(EntityComponentAICleanerDroneBrain.eMasterMode.CleanTarget, drone.CurrentMode);
+                Assert.Same(drone.userCleaner, target.InUseBy);
+                Assert.True(puddle.totalFill < startFill);
+
+                Assert.True(game.host.RunUntil(() => target.Level == 0f, 60 * 30));
+                game.Frames(2);
+                Assert.Equal(EntityComponentAICleanerDroneBrain.eMasterMode.FindTargetToClean, drone.CurrentMode);
+                Assert.Null(target.InUseBy);
+                Assert.True(drone.SedimentConsumed > 0f);
+            }
+        }
+
+        /// <summary>A cleaner target is held by one drone at a time: a second drone of the group finds nothing left to clean.</summary>
+        [Fact]
+        public void ClaimedTargetIsNotGivenToASecondDrone()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                AICleanerTarget target;
+                PlacePuddleTarget(new Vector3(0f, 0f, 10f), out target);
+                EntityComponentAICleanerDroneBrain first = PlaceDrone("First", new Vector3(-1.5f, 0f, 10.3f), out GameObject firstObject);
+                EntityComponentAICleanerDroneBrain second = PlaceDrone("Second", new Vector3(1.5f, 0f, 10.3f), out GameObject secondObject);
+                PlaceGroup(AIGroupControlCleanerDrones.eMode.StartInCleaningMode, new[] { firstObject, secondObject }, target.gameObject);
+
+                game.Frames(10);
+
+                Assert.Same(first.userCleaner, target.InUseBy);
+                Assert.Equal(EntityComponentAICleanerDroneBrain.eMasterMode.CleanTarget, first.CurrentMode);
+                Assert.Equal(EntityComponentAICleanerDroneBrain.eMasterMode.FindTargetToClean, second.CurrentMode);
+                Assert.Null(second.userCleaner.ActiveTarget);
+            }
+        }
+
+        /// <summary>A Freeze command stops the drone (its core shows Frozen) for the commanded defrost period, after which
+        /// it thaws into following the player.</summary>
+        [Fact]
+        public void FreezeCommandHoldsTheDroneForItsDefrostPeriod()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                EntityComponentAICleanerDroneBrain drone = PlaceDrone("Drone", new Vector3(0f, 0f, 6f), out GameObject droneObject);
+                PlaceGroup(AIGroupControlCleanerDrones.eMode.StartWithBrainsDisabled, new[] { droneObject });
+                EntityBase entity = droneObject.GetComponent<EntityBase>();
+                AIScene.ControlBox("FreezeBox", entity, AIControlBox.TriggerType.OnEnable, AIControlBox.PreviousActionImpact.WaitUntilDone,
+                    AIScene.Command<EntityAICommandSetCleanerDroneCommand>(c =>
+                    {
+                        c.command = EntityAICommandSetCleanerDroneCommand.eCommand.Freeze;
+                        c.overrideDefrostPeriod = 1f;
+                    }));
+                EntityComponentDroneCore core = droneObject.GetComponentInChildren<EntityComponentDroneCore>();
+
+                game.Frames(30);
+                Assert.Equal(EntityComponentAICleanerDroneBrain.eMasterMode.Frozen, drone.CurrentMode);
+                Assert.Equal(EntityComponentDroneCore.eMode.Frozen, core.MasterMode);
+
+                game.Frames(40);
+                Assert.Equal(EntityComponentAICleanerDroneBrain.eMasterMode.CuriousFollowingTarget, drone.CurrentMode);
+            }
+        }
+
+        /// <summary>Drones curiously following the player are given formation slots by the group's DroneFormationManager: on
+        /// an arc followDistance from the player, centred on followBehindWorldAngle, spacing apart along it.</summary>
+        [Fact]
+        public void FollowingDronesTakeFormationSlotsBehindThePlayer()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                EntityComponentAICleanerDroneBrain first = PlaceDrone("First", new Vector3(2f, 0f, 4f), out GameObject firstObject);
+                EntityComponentAICleanerDroneBrain second = PlaceDrone("Second", new Vector3(4f, 0f, 2f), out GameObject secondObject);
+                AIGroupControlCleanerDrones group = PlaceGroup(AIGroupControlCleanerDrones.eMode.StartCuriouslyFollowingPlayer, new[] { firstObject, secondObject });
+
+                game.Frames(10);
+
+                Assert.Equal(AIGroupControlCleanerDrones.eMasterMode.FollowingBehindPlayer, group.CurrentMasterMode);
+                Vector3 player = game.Player.WorldPosition;
+                float step = 1f / 3.5f * Mathf.Rad2Deg;
+                Assert.Equal(Slot(player, 50f - step * 0.5f), FinalTarget(first), new VectorNear(0.01f));
+                Assert.Equal(Slot(player, 50f + step * 0.5f), FinalTarget(second), new VectorNear(0.01f));
+            }
+        }
+
+        static Vector3 Slot(Vector3 centre, float yaw)
+        {
+            return centre + Quaternion.AngleAxis(yaw, Vector3.up) * Vector3.forward * 3.5f;
+        }
+
+        static Vector3 FinalTarget(EntityComponentAICleanerDroneBrain drone)
+        {
+            Vector3 sub, final, reachable;
+            drone.navigationInteractionBehaviours.GetCurrentNavData(out sub, out final, out reachable);
+            return final;
+        }
+    }
+
+    /// <summary>Vectors equal within a distance.</summary>
+    sealed class VectorNear : System.Collections.Generic.IEqualityComparer<Vector3>
+    {
+        readonly float m_Tolerance;
+
+        public VectorNear(float tolerance)
+        {
+            m_Tolerance = tolerance;
+        }
+
+        public bool Equals(Vector3 a, Vector3 b)
+        {
+            return (a - b).magnitude <= m_Tolerance;
+        }
+
+        public int GetHashCode(Vector3 v)
+        {
+            return 0;
+        }
+    }
+}
