@@ -173,6 +173,113 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>A searchlight APC as its prefab holds it: the AI manager with the APC brain and navigation behaviours, a
+        /// beam-facing transform carrying the line-of-sight detector and its cone.</summary>
+        static EntityComponentAIAPCBrain PlaceApc(Vector3 position, out EntityBase apc)
+        {
+            EntityComponentAIAPCBrain brain = null;
+            apc = AIScene.Entity<EntityBase>("SearchlightAPC", position, go =>
+            {
+                GameObject manager = AIScene.Part<EntityComponentAIManager>(go).gameObject;
+                EntityComponentAINavigationInteractionBehaviours nav = AIScene.Part<EntityComponentAINavigationInteractionBehaviours>(manager);
+                brain = AIScene.Part<EntityComponentAIAPCBrain>(manager);
+                brain.navigationInteractionBehaviours = nav;
+                brain.eyeTwitchEnabled = false;
+                brain.beamScaleTransforms = new System.Collections.Generic.List<Transform>();
+                brain.lightsToUpdateFromBeam = new System.Collections.Generic.List<Light>();
+                brain.beamSizeAnimationCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+                GameObject facing = BootAssets.Child(go, "BeamFacing");
+                brain.beamFacingTransform = facing.transform;
+                GameObject beam = BootAssets.Child(facing, "Beam");
+                brain.myLOSDetector = beam.AddComponent<LOSDetector>();
+                brain.myLOSDetector.beam = beam.AddComponent<ShapeCone>();
+            });
+            return brain;
+        }
+
+        /// <summary>The searchlight's route: one beam point, where the beam stares; the player in the beam loses input after
+        /// 1 s and is killed after 2 s.</summary>
+        static APCTargetData PlaceBeamRoute(Vector3 point)
+        {
+            APCTargetData data = null;
+            AIScene.Place("BeamRoute", point, go =>
+            {
+                data = go.AddComponent<APCTargetData>();
+                data.targets = new System.Collections.Generic.List<Transform> { go.transform };
+                data.timeToSpendAtTargets = new System.Collections.Generic.List<float> { 30f };
+                data.speedToApproachTargets = new System.Collections.Generic.List<float>();
+                data.timeInBeamTillPlayerLosesInput = 1f;
+                data.timeInBeamTillPlayerKilled = 2f;
+            });
+            return data;
+        }
+
+        static EntityAICommand BeamSearch(APCTargetData route)
+        {
+            return AIScene.Command<EntityAICommandSetAPCCommand>(c =>
+            {
+                c.command = EntityAICommandSetAPCCommand.eCommand.DoBeamSearch;
+                c.targetData = route;
+            });
+        }
+
+        [Fact]
+        public void SearchlightBeamOnThePlayerTakesInputThenKills()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                PlayerStatus status = AppManagerSomerville.singleton.gameStatus.currentPlayerStatus;
+                // The player's allowed actions, as the game status prefab lists them.
+                status.SetActionAllowed(PlayerStatus.ePlayerAction.PlayerInput, true);
+                int deathWarnings = 0;
+                EventManager.AddEventListener("John_PreBeamDeath", () => deathWarnings++);
+                EntityBase apc;
+                PlaceApc(new Vector3(0f, 10f, -4f), out apc);
+                AIScene.ControlBox("SearchBox", apc, AIControlBox.TriggerType.OnEnable, AIControlBox.PreviousActionImpact.WaitUntilDone,
+                    BeamSearch(PlaceBeamRoute(game.Player.WorldPosition + Vector3.up)));
+
+                game.Frames(30);
+                Assert.Contains(PlayerStatus.ePlayerAction.PlayerInput, status.allowedActions);
+                Assert.False(status.PlayerDeathHasBeenTriggered);
+
+                game.Frames(45);
+                Assert.DoesNotContain(PlayerStatus.ePlayerAction.PlayerInput, status.allowedActions);
+                Assert.False(status.PlayerDeathHasBeenTriggered);
+                Assert.Equal(0, deathWarnings);
+
+                game.Frames(60);
+                Assert.True(status.PlayerDeathHasBeenTriggered);
+                Assert.Equal(PlayerStatus.ePlayerDeathAnimation.APCLight, status.playerDeathAnimation);
+                Assert.Equal(1, deathWarnings);
+            }
+        }
+
+        /// <summary>The beam's time limits need one unbroken stay: stepping out of the beam starts the count again.</summary>
+        [Fact]
+        public void LeavingTheBeamRestartsItsCount()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                PlayerStatus status = AppManagerSomerville.singleton.gameStatus.currentPlayerStatus;
+                status.SetActionAllowed(PlayerStatus.ePlayerAction.PlayerInput, true);
+                EntityBase apc;
+                PlaceApc(new Vector3(0f, 10f, -4f), out apc);
+                Vector3 inBeam = game.Player.transform.position;
+                AIScene.ControlBox("SearchBox", apc, AIControlBox.TriggerType.OnEnable, AIControlBox.PreviousActionImpact.WaitUntilDone,
+                    BeamSearch(PlaceBeamRoute(game.Player.WorldPosition + Vector3.up)));
+
+                game.Frames(45);
+                game.Player.transform.position = inBeam + new Vector3(20f, 0f, 0f);
+                game.Frames(5);
+                game.Player.transform.position = inBeam;
+                game.Frames(45);
+                Assert.Contains(PlayerStatus.ePlayerAction.PlayerInput, status.allowedActions);
+
+                game.Frames(20);
+                Assert.DoesNotContain(PlayerStatus.ePlayerAction.PlayerInput, status.allowedActions);
+            }
+        }
+
         static Vector3 Slot(Vector3 centre, float yaw)
         {
             return centre + Quaternion.AngleAxis(yaw, Vector3.up) * Vector3.forward * 3.5f;
