@@ -110,6 +110,36 @@ namespace Game.Tests
         }
     }
 
+    /// <summary>The exceptions the game's scripts log while it runs (the player loop logs them and goes on, as Unity
+    /// does), from construction on.</summary>
+    sealed class LoggedExceptions : IDisposable
+    {
+        readonly List<string> m_Logged = new List<string>();
+
+        public LoggedExceptions()
+        {
+            Debug.logged += OnLogged;
+        }
+
+        void OnLogged(string text, LogType type)
+        {
+            if (type == LogType.Exception)
+            {
+                m_Logged.Add(text);
+            }
+        }
+
+        public void AssertNone()
+        {
+            Assert.Empty(m_Logged);
+        }
+
+        public void Dispose()
+        {
+            Debug.logged -= OnLogged;
+        }
+    }
+
     [Collection("Player loop")]
     public class Job14AICommandTests
     {
@@ -122,6 +152,7 @@ namespace Game.Tests
         public void ControlBoxRunsItsCommandsOnTheEntityAndReportsCompletion()
         {
             using (BootedGame game = new BootedGame())
+            using (LoggedExceptions errors = new LoggedExceptions())
             {
                 EntityBase npc = PlaceNpc();
                 GameObject gate = AIScene.Place("Gate", Vector3.zero, go => { });
@@ -146,6 +177,7 @@ namespace Game.Tests
                 Assert.Equal(1, eventsHeard);
                 Assert.Equal(1, completions);
                 Assert.True(box.IsAIControlBoxFinished());
+                errors.AssertNone();
             }
         }
 
@@ -163,6 +195,7 @@ namespace Game.Tests
         public void SecondBoxFollowsItsPreviousActionRule(AIControlBox.PreviousActionImpact rule, bool secondRunsNow, int queued)
         {
             using (BootedGame game = new BootedGame())
+            using (LoggedExceptions errors = new LoggedExceptions())
             {
                 EntityBase npc = PlaceNpc();
                 EntityComponentAIManager ai = npc.GetComponentInChildren<EntityComponentAIManager>();
@@ -190,6 +223,7 @@ namespace Game.Tests
                         Assert.Equal(2, ai.m_ControlBoxQueue[0].CommandExecutedIndex);
                         break;
                 }
+                errors.AssertNone();
             }
         }
 
@@ -198,6 +232,7 @@ namespace Game.Tests
         public void CommandNoBehaviourTakesIsSkipped()
         {
             using (BootedGame game = new BootedGame())
+            using (LoggedExceptions errors = new LoggedExceptions())
             {
                 EntityBase npc = PlaceNpc();
                 GameObject gate = AIScene.Place("Gate", Vector3.zero, go => { });
@@ -209,6 +244,7 @@ namespace Game.Tests
 
                 Assert.False(gate.activeSelf);
                 Assert.True(box.IsAIControlBoxFinished());
+                errors.AssertNone();
             }
         }
 
@@ -218,6 +254,7 @@ namespace Game.Tests
         public void PlayerZoneBoxFiresOnEntryAndRetiresOnExit()
         {
             using (BootedGame game = new BootedGame())
+            using (LoggedExceptions errors = new LoggedExceptions())
             {
                 EntityBase npc = PlaceNpc();
                 ZoneBase zone = AIScene.Zone("Zone", new Vector3(10f, 0f, 0f), 2f);
@@ -236,6 +273,7 @@ namespace Game.Tests
                 game.Player.transform.position = new Vector3(0f, 1f, 0f);
                 game.Frames(2);
                 Assert.False(box.gameObject.activeSelf);
+                errors.AssertNone();
             }
         }
     }

@@ -83,6 +83,7 @@ namespace Game.Tests
         public void CleanerDroneCleansThePuddleItsGroupGivesIt()
         {
             using (BootedGame game = new BootedGame())
+            using (LoggedExceptions errors = new LoggedExceptions())
             {
                 AICleanerTarget target;
                 SedimentPuddle puddle = PlacePuddleTarget(new Vector3(0f, 0f, 10f), out target);
@@ -101,6 +102,7 @@ namespace Game.Tests
                 Assert.Equal(EntityComponentAICleanerDroneBrain.eMasterMode.FindTargetToClean, drone.CurrentMode);
                 Assert.Null(target.InUseBy);
                 Assert.True(drone.SedimentConsumed > 0f);
+                errors.AssertNone();
             }
         }
 
@@ -109,6 +111,7 @@ namespace Game.Tests
         public void ClaimedTargetIsNotGivenToASecondDrone()
         {
             using (BootedGame game = new BootedGame())
+            using (LoggedExceptions errors = new LoggedExceptions())
             {
                 AICleanerTarget target;
                 PlacePuddleTarget(new Vector3(0f, 0f, 10f), out target);
@@ -122,6 +125,7 @@ namespace Game.Tests
                 Assert.Equal(EntityComponentAICleanerDroneBrain.eMasterMode.CleanTarget, first.CurrentMode);
                 Assert.Equal(EntityComponentAICleanerDroneBrain.eMasterMode.FindTargetToClean, second.CurrentMode);
                 Assert.Null(second.userCleaner.ActiveTarget);
+                errors.AssertNone();
             }
         }
 
@@ -131,6 +135,7 @@ namespace Game.Tests
         public void FreezeCommandHoldsTheDroneForItsDefrostPeriod()
         {
             using (BootedGame game = new BootedGame())
+            using (LoggedExceptions errors = new LoggedExceptions())
             {
                 EntityComponentAICleanerDroneBrain drone = PlaceDrone("Drone", new Vector3(0f, 0f, 6f), out GameObject droneObject);
                 PlaceGroup(AIGroupControlCleanerDrones.eMode.StartWithBrainsDisabled, new[] { droneObject });
@@ -149,6 +154,7 @@ namespace Game.Tests
 
                 game.Frames(40);
                 Assert.Equal(EntityComponentAICleanerDroneBrain.eMasterMode.CuriousFollowingTarget, drone.CurrentMode);
+                errors.AssertNone();
             }
         }
 
@@ -158,6 +164,7 @@ namespace Game.Tests
         public void FollowingDronesTakeFormationSlotsBehindThePlayer()
         {
             using (BootedGame game = new BootedGame())
+            using (LoggedExceptions errors = new LoggedExceptions())
             {
                 EntityComponentAICleanerDroneBrain first = PlaceDrone("First", new Vector3(2f, 0f, 4f), out GameObject firstObject);
                 EntityComponentAICleanerDroneBrain second = PlaceDrone("Second", new Vector3(4f, 0f, 2f), out GameObject secondObject);
@@ -170,6 +177,7 @@ namespace Game.Tests
                 float step = 1f / 3.5f * Mathf.Rad2Deg;
                 Assert.Equal(Slot(player, 50f - step * 0.5f), FinalTarget(first), new VectorNear(0.01f));
                 Assert.Equal(Slot(player, 50f + step * 0.5f), FinalTarget(second), new VectorNear(0.01f));
+                errors.AssertNone();
             }
         }
 
@@ -227,6 +235,7 @@ namespace Game.Tests
         public void SearchlightBeamOnThePlayerTakesInputThenKills()
         {
             using (BootedGame game = new BootedGame())
+            using (LoggedExceptions errors = new LoggedExceptions())
             {
                 PlayerStatus status = AppManagerSomerville.singleton.gameStatus.currentPlayerStatus;
                 // The player's allowed actions, as the game status prefab lists them.
@@ -251,6 +260,7 @@ namespace Game.Tests
                 Assert.True(status.PlayerDeathHasBeenTriggered);
                 Assert.Equal(PlayerStatus.ePlayerDeathAnimation.APCLight, status.playerDeathAnimation);
                 Assert.Equal(1, deathWarnings);
+                errors.AssertNone();
             }
         }
 
@@ -259,6 +269,7 @@ namespace Game.Tests
         public void LeavingTheBeamRestartsItsCount()
         {
             using (BootedGame game = new BootedGame())
+            using (LoggedExceptions errors = new LoggedExceptions())
             {
                 PlayerStatus status = AppManagerSomerville.singleton.gameStatus.currentPlayerStatus;
                 status.SetActionAllowed(PlayerStatus.ePlayerAction.PlayerInput, true);
@@ -277,6 +288,7 @@ namespace Game.Tests
 
                 game.Frames(20);
                 Assert.DoesNotContain(PlayerStatus.ePlayerAction.PlayerInput, status.allowedActions);
+                errors.AssertNone();
             }
         }
 

@@ -64,6 +64,7 @@ namespace Game.Tests
         public void StalkerToldToJumpAttackLungesAtTheTargetItSees()
         {
             using (BootedGame game = new BootedGame())
+            using (LoggedExceptions errors = new LoggedExceptions())
             {
                 EntityComponentStalkerAttackTarget victim = PlaceVictim(new Vector3(0f, 0f, 10f), out EntityBase victimEntity);
                 EntityBase stalker;
@@ -78,6 +79,7 @@ namespace Game.Tests
                 Assert.Equal(new Vector3(0f, 0f, 5.4f), stalker.WorldPosition, new VectorNear(0.01f));
                 // The target has been turned to face its attacker.
                 Assert.Equal(Vector3.back, victimEntity.transform.forward, new VectorNear(0.01f));
+                errors.AssertNone();
             }
         }
 
@@ -89,6 +91,7 @@ namespace Game.Tests
         public void NoLungeAtATargetOutOfSightOrOutOfRange(float targetZ)
         {
             using (BootedGame game = new BootedGame())
+            using (LoggedExceptions errors = new LoggedExceptions())
             {
                 EntityComponentStalkerAttackTarget victim = PlaceVictim(new Vector3(0f, 0f, targetZ), out EntityBase victimEntity);
                 EntityBase stalker;
@@ -100,6 +103,7 @@ namespace Game.Tests
 
                 Assert.False(victim.IsAttackInProgress);
                 Assert.Equal(Vector3.zero, stalker.WorldPosition, new VectorNear(0.01f));
+                errors.AssertNone();
             }
         }
 
@@ -108,6 +112,7 @@ namespace Game.Tests
         public void FrozenStalkerHoldsOffUntilUnfrozen()
         {
             using (BootedGame game = new BootedGame())
+            using (LoggedExceptions errors = new LoggedExceptions())
             {
                 EntityComponentStalkerAttackTarget victim = PlaceVictim(new Vector3(0f, 0f, 10f), out EntityBase victimEntity);
                 EntityBase stalker;
@@ -126,6 +131,7 @@ namespace Game.Tests
                 game.Frames(60);
                 Assert.False(brain.stalkerComponent.freeze);
                 Assert.True(victim.IsAttackInProgress);
+                errors.AssertNone();
             }
         }
 
@@ -137,6 +143,7 @@ namespace Game.Tests
         public void LegsStepByDistanceWhenSlowAndInRhythmWhenFast(float speed, StalkerLegMode expected)
         {
             using (BootedGame game = new BootedGame())
+            using (LoggedExceptions errors = new LoggedExceptions())
             {
                 StalkerLegs2 legs = null;
                 GameObject body = AIScene.Place("StalkerLegs", Vector3.zero, go =>
@@ -157,6 +164,7 @@ namespace Game.Tests
                 }
 
                 Assert.Equal(expected, legs.mode);
+                errors.AssertNone();
             }
         }
     }
