@@ -57,6 +57,24 @@ namespace Game.Tests
             });
         }
 
+        /// <summary>A walking NPC as its prefab holds it: the AI manager with the navigation-interaction behaviours under it,
+        /// driving a floating mover (the mover that needs no floor under it here, physics answering an empty world).</summary>
+        public static EntityComponentAINavigationInteractionBehaviours Walker(string name, Vector3 position, out EntityBase entity)
+        {
+            EntityComponentAINavigationInteractionBehaviours nav = null;
+            entity = Entity<EntityBase>(name, position, go =>
+            {
+                EntityComponentFloatingMover mover = Part<EntityComponentFloatingMover>(go);
+                mover.maxSpeed = 2f;
+                mover.acceleration = 4f;
+                mover.faceDirectionOfTravel = true;
+                GameObject manager = Part<EntityComponentAIManager>(go).gameObject;
+                nav = Part<EntityComponentAINavigationInteractionBehaviours>(manager);
+                nav.simpleMover = mover;
+            });
+            return nav;
+        }
+
         /// <summary>A private serialized field set as the inspector would.</summary>
         public static void Set(object target, string field, object value)
         {
@@ -273,6 +291,41 @@ namespace Game.Tests
                 game.Player.transform.position = new Vector3(0f, 1f, 0f);
                 game.Frames(2);
                 Assert.False(box.gameObject.activeSelf);
+                errors.AssertNone();
+            }
+        }
+
+        /// <summary>A patrol follows the player's zone: the owner is sent to the patrol point whose zone holds the player, and
+        /// to the next one when the player moves into its zone.</summary>
+        [Fact]
+        public void PatrolSendsItsOwnerToThePointOfThePlayersZone()
+        {
+            using (BootedGame game = new BootedGame())
+            using (LoggedExceptions errors = new LoggedExceptions())
+            {
+                EntityBase guard;
+                AIScene.Walker("Guard", new Vector3(0f, 0f, 6f), out guard);
+                ZoneBase nearZone = AIScene.Zone("NearZone", Vector3.zero, 3f);
+                ZoneBase farZone = AIScene.Zone("FarZone", new Vector3(12f, 0f, 0f), 3f);
+                GameObject near = null;
+                GameObject far = null;
+                AIScene.Place("Patrol", Vector3.zero, go =>
+                {
+                    go.AddComponent<EntityPatrolBase>().owner = guard.gameObject;
+                    near = BootAssets.Child(go, "NearPoint");
+                    near.transform.position = new Vector3(-3f, 0f, 6f);
+                    near.AddComponent<EntityPatrolPoint>().activeWhenInZone = nearZone;
+                    far = BootAssets.Child(go, "FarPoint");
+                    far.transform.position = new Vector3(9f, 0f, 6f);
+                    far.AddComponent<EntityPatrolPoint>().activeWhenInZone = farZone;
+                });
+
+                game.Frames(240);
+                Assert.True(Vector3.Distance(guard.WorldPosition, near.transform.position) <= 1.1f);
+
+                game.Player.transform.position = new Vector3(12f, 1f, 0f);
+                game.Frames(600);
+                Assert.True(Vector3.Distance(guard.WorldPosition, far.transform.position) <= 1.1f);
                 errors.AssertNone();
             }
         }

@@ -95,13 +95,15 @@ namespace Game.Tests
                 game.Frames(10);
                 Assert.Equal(EntityComponentAICleanerDroneBrain.eMasterMode.CleanTarget, drone.CurrentMode);
                 Assert.Same(drone.userCleaner, target.InUseBy);
+                Assert.True(droneObject.GetComponentInChildren<EntityComponentDroneCore>().cleaningSedimentVisuals.activeSelf);
                 Assert.True(puddle.totalFill < startFill);
 
                 Assert.True(game.host.RunUntil(() => target.Level == 0f, 60 * 30));
                 game.Frames(2);
                 Assert.Equal(EntityComponentAICleanerDroneBrain.eMasterMode.FindTargetToClean, drone.CurrentMode);
                 Assert.Null(target.InUseBy);
-                Assert.True(drone.SedimentConsumed > 0f);
+                // The drone has grown with the sediment it took in.
+                Assert.True(drone.scalingTransform.localScale.x > 1f);
                 errors.AssertNone();
             }
         }

@@ -9,24 +9,6 @@ namespace Game.Tests
     [Collection("Player loop")]
     public class Job17CompanionTests
     {
-        /// <summary>A companion as its prefab holds it: the AI manager with the navigation-interaction behaviours under it,
-        /// driving a floating mover (the mover that needs no floor under it here, physics answering an empty world).</summary>
-        static EntityComponentAINavigationInteractionBehaviours PlaceCompanion(string name, Vector3 position, out EntityBase entity)
-        {
-            EntityComponentAINavigationInteractionBehaviours nav = null;
-            entity = AIScene.Entity<EntityBase>(name, position, go =>
-            {
-                EntityComponentFloatingMover mover = AIScene.Part<EntityComponentFloatingMover>(go);
-                mover.maxSpeed = 2f;
-                mover.acceleration = 4f;
-                mover.faceDirectionOfTravel = true;
-                GameObject manager = AIScene.Part<EntityComponentAIManager>(go).gameObject;
-                nav = AIScene.Part<EntityComponentAINavigationInteractionBehaviours>(manager);
-                nav.simpleMover = mover;
-            });
-            return nav;
-        }
-
         [Fact]
         public void CompanionWalksToItsGotoTargetBeforeTheBoxGoesOn()
         {
@@ -34,7 +16,7 @@ namespace Game.Tests
             using (LoggedExceptions errors = new LoggedExceptions())
             {
                 EntityBase npc;
-                PlaceCompanion("Companion", new Vector3(0f, 0f, 4f), out npc);
+                AIScene.Walker("Companion", new Vector3(0f, 0f, 4f), out npc);
                 GameObject spot = AIScene.Place("MeetingSpot", new Vector3(0f, 0f, 10f), go => { });
                 GameObject gate = AIScene.Place("Gate", new Vector3(5f, 0f, 5f), go => { });
                 AIControlBox box = AIScene.ControlBox("GotoBox", npc, AIControlBox.TriggerType.OnEnable, AIControlBox.PreviousActionImpact.WaitUntilDone,
