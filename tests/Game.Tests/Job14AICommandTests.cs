@@ -44,7 +44,8 @@ namespace Game.Tests
             return entity;
         }
 
-        /// <summary>An AI-driven entity: an EntityAIManager whose behaviours sit under it (it gathers them from its children).</summary>
+        /// <summary>An AI-driven entity: its EntityComponentAIManager with the given behaviours under it (it gathers them from
+        /// its children).</summary>
         public static EntityBase Npc(string name, Vector3 position, params Type[] behaviours)
         {
             return Entity<EntityBase>(name, position, go =>
@@ -155,6 +156,27 @@ namespace Game.Tests
         public void Dispose()
         {
             Debug.logged -= OnLogged;
+        }
+    }
+
+    /// <summary>Vectors equal within a distance.</summary>
+    sealed class VectorNear : IEqualityComparer<Vector3>
+    {
+        readonly float m_Tolerance;
+
+        public VectorNear(float tolerance)
+        {
+            m_Tolerance = tolerance;
+        }
+
+        public bool Equals(Vector3 a, Vector3 b)
+        {
+            return (a - b).magnitude <= m_Tolerance;
+        }
+
+        public int GetHashCode(Vector3 v)
+        {
+            return 0;
         }
     }
 

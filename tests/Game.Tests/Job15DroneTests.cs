@@ -1,4 +1,5 @@
 // Job 15: drones - cleaner drones in their group (brain, group control, formation, cleaner targets), searchlight APCs.
+using System.Collections.Generic;
 using Brivatia;
 using brivatia;
 using Host;
@@ -53,8 +54,8 @@ namespace Game.Tests
             {
                 group = go.AddComponent<AIGroupControlCleanerDrones>();
                 group.startingMode = startingMode;
-                group.members = new System.Collections.Generic.List<Object>(members);
-                group.cleanerTargets = new System.Collections.Generic.List<Object>(targets);
+                group.members = new List<Object>(members);
+                group.cleanerTargets = new List<Object>(targets);
                 group.formationManager = BootAssets.Child(go, "Formation").AddComponent<DroneFormationManager>();
             });
             return group;
@@ -195,8 +196,8 @@ namespace Game.Tests
                 brain = AIScene.Part<EntityComponentAIAPCBrain>(manager);
                 brain.navigationInteractionBehaviours = nav;
                 brain.eyeTwitchEnabled = false;
-                brain.beamScaleTransforms = new System.Collections.Generic.List<Transform>();
-                brain.lightsToUpdateFromBeam = new System.Collections.Generic.List<Light>();
+                brain.beamScaleTransforms = new List<Transform>();
+                brain.lightsToUpdateFromBeam = new List<Light>();
                 brain.beamSizeAnimationCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
                 GameObject facing = BootAssets.Child(go, "BeamFacing");
                 brain.beamFacingTransform = facing.transform;
@@ -215,9 +216,9 @@ namespace Game.Tests
             AIScene.Place("BeamRoute", point, go =>
             {
                 data = go.AddComponent<APCTargetData>();
-                data.targets = new System.Collections.Generic.List<Transform> { go.transform };
-                data.timeToSpendAtTargets = new System.Collections.Generic.List<float> { 30f };
-                data.speedToApproachTargets = new System.Collections.Generic.List<float>();
+                data.targets = new List<Transform> { go.transform };
+                data.timeToSpendAtTargets = new List<float> { 30f };
+                data.speedToApproachTargets = new List<float>();
                 data.timeInBeamTillPlayerLosesInput = 1f;
                 data.timeInBeamTillPlayerKilled = 2f;
             });
@@ -294,6 +295,43 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>A searchlight told to beam up tagged drones lifts the drone its full-size beam catches up to its beam-up
+        /// point, then the drone is gone.</summary>
+        [Fact]
+        public void SearchlightBeamsUpTheTaggedDroneItCatches()
+        {
+            using (BootedGame game = new BootedGame())
+            using (LoggedExceptions errors = new LoggedExceptions())
+            {
+                AssetTagID droneTag = PrefabAssets.Create("DroneTag").AddComponent<AssetTagID>();
+                Vector3 dronePosition = new Vector3(8f, 0f, 8f);
+                EntityComponentBeamUpTargetDrone beamable = null;
+                EntityBase drone = AIScene.Entity<EntityBase>("StrayDrone", dronePosition, go =>
+                {
+                    go.GetComponent<EntityBase>().assetTagID = droneTag;
+                    beamable = AIScene.Part<EntityComponentBeamUpTargetDrone>(go);
+                });
+                EntityBase apc;
+                EntityComponentAIAPCBrain brain = PlaceApc(new Vector3(0f, 10f, -4f), out apc);
+                brain.beamUpTargetLocation = apc.transform;
+                APCTargetData route = PlaceBeamRoute(dronePosition);
+                route.beamUpEntitiesWeComeAcross = true;
+                route.beamUpEntities = droneTag;
+                AIScene.ControlBox("SearchBox", apc, AIControlBox.TriggerType.OnEnable, AIControlBox.PreviousActionImpact.WaitUntilDone,
+                    BeamSearch(route));
+
+                game.Frames(150);
+                Assert.True(beamable.IsBeingBeamedUp);
+
+                game.Frames(60);
+                Assert.True(drone.WorldPosition.y > 1f);
+
+                game.Frames(240);
+                Assert.False(drone);
+                errors.AssertNone();
+            }
+        }
+
         static Vector3 Slot(Vector3 centre, float yaw)
         {
             return centre + Quaternion.AngleAxis(yaw, Vector3.up) * Vector3.forward * 3.5f;
@@ -304,27 +342,6 @@ namespace Game.Tests
             Vector3 sub, final, reachable;
             drone.navigationInteractionBehaviours.GetCurrentNavData(out sub, out final, out reachable);
             return final;
-        }
-    }
-
-    /// <summary>Vectors equal within a distance.</summary>
-    sealed class VectorNear : System.Collections.Generic.IEqualityComparer<Vector3>
-    {
-        readonly float m_Tolerance;
-
-        public VectorNear(float tolerance)
-        {
-            m_Tolerance = tolerance;
-        }
-
-        public bool Equals(Vector3 a, Vector3 b)
-        {
-            return (a - b).magnitude <= m_Tolerance;
-        }
-
-        public int GetHashCode(Vector3 v)
-        {
-            return 0;
         }
     }
 }

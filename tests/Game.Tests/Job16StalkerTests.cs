@@ -1,4 +1,5 @@
 // Job 16: stalkers (EntityComponentAIStalkerBrain, its animator's lunge, freezing) and the procedural legs' gait.
+using System.Collections.Generic;
 using Brivatia;
 using brivatia;
 using Host;
@@ -41,7 +42,7 @@ namespace Game.Tests
                 brain.stalkerAnimator = stalkerAnimator;
                 brain.stalkerComponent = stalkerBody;
                 brain.losDetector = los;
-                brain.targetLOSOffsets = new System.Collections.Generic.List<Vector3> { Vector3.up };
+                brain.targetLOSOffsets = new List<Vector3> { Vector3.up };
                 brain.optionalTarget = target;
             });
             return brain;
