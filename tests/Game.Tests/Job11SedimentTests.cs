@@ -1,0 +1,177 @@
+// Job 11: world sediment, chunks and puddles that the game's light casters freeze and melt, and the listeners of their events.
+using Brivatia;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    [Collection("Player loop")]
+    public class Job11SedimentTests
+    {
+        [Fact]
+        public void FreezingLampLocksTheCrateStandingInThePuddle()
+        {
+            using (var game = new BootedGame())
+            {
+                SedimentPuddle puddle = Puddle(new Vector3(4f, 0f, 0f), 0.5f);
+                Rigidbody crate = Crate(new Vector3(4f, 0.25f, 0f));
+                game.Frames(1);
+
+                Lamp(new Vector3(4f, 1f, 0f), EnvironmentalSedimentSystem.Action.Freeze);
+                game.Frames(2);
+
+                var freezer = crate.GetComponent<RigidbodySedimentPuddleFreezer>();
+                Assert.Same(puddle, freezer.sedimentPuddleFrozenInto);
+                Assert.True(crate.isKinematic);
+                Assert.False(crate.detectCollisions);
+                Assert.True(puddle.collider.enabled);
+                Assert.True(Assert.Single(puddle.islandDescriptions).isFrozen);
+            }
+        }
+
+        [Fact]
+        public void MeltingLightReleasesTheFrozenCrate()
+        {
+            using (var game = new BootedGame())
+            {
+                SedimentPuddle puddle = Puddle(new Vector3(4f, 0f, 0f), 0.5f);
+                Rigidbody crate = Crate(new Vector3(4f, 0.25f, 0f));
+                game.Frames(1);
+                SedimentLightCaster lamp = Lamp(new Vector3(4f, 1f, 0f), EnvironmentalSedimentSystem.Action.Freeze);
+                game.Frames(2);
+                Assert.True(crate.isKinematic);
+
+                lamp.action = EnvironmentalSedimentSystem.Action.Melt;
+                game.Frames(2);
+
+                Assert.False(crate.GetComponent<RigidbodySedimentPuddleFreezer>().isFrozenIntoSedimentPuddle);
+                Assert.False(crate.isKinematic);
+                Assert.True(crate.detectCollisions);
+                Assert.False(puddle.collider.enabled);
+            }
+        }
+
+        /// <summary>Every action but Freeze melts a chunk; only Melt and Wash run the molten sediment into the puddle below.</summary>
+        [Theory]
+        [InlineData(EnvironmentalSedimentSystem.Action.Freeze, false, false)]
+        [InlineData(EnvironmentalSedimentSystem.Action.MeltOnlyNo3rdPhase, true, false)]
+        [InlineData(EnvironmentalSedimentSystem.Action.Melt, true, true)]
+        public void LightOnAChunkMeltsItAndMayFillThePuddleBelow(EnvironmentalSedimentSystem.Action action, bool melts, bool fillsPuddle)
+        {
+            using (var game = new BootedGame())
+            {
+                SedimentPuddle puddle = Puddle(new Vector3(0f, 0f, 6f), 0.25f);
+                brivatia.SedimentChunk chunk = Chunk(new Vector3(0f, 1.5f, 6f));
+                int fillEvents = 0;
+                System.Action<brivatia.SedimentChunk> counter = c => fillEvents += c == chunk ? 1 : 0;
+                EnvironmentalSedimentSystem.sedimentChunkFillChanged += counter;
+                try
+                {
+                    float puddleFill = puddle.totalFill;
+                    Lamp(new Vector3(0f, 1.5f, 6f), action);
+                    game.Frames(3);
+
+                    Assert.Equal(melts, chunk.fillChangesList.Length > 0);
+                    Assert.Equal(melts, fillEvents > 0);
+                    Assert.Equal(fillsPuddle, puddle.totalFill > puddleFill + 0.01f);
+                }
+                finally
+                {
+                    EnvironmentalSedimentSystem.sedimentChunkFillChanged -= counter;
+                }
+            }
+        }
+
+        [Fact]
+        public void ASpotLampFreezesOnlyWhatLiesInItsCone()
+        {
+            using (var game = new BootedGame())
+            {
+                SedimentPuddle puddle = Puddle(new Vector3(-4f, 0f, 0f), 0.5f);
+                SedimentLightCaster lamp = Lamp(new Vector3(-4f, 1f, 0f), EnvironmentalSedimentSystem.Action.Freeze, false);
+                lamp.lightType = LightType.Spot;
+                lamp.coneAngle = 30f;
+                lamp.transform.rotation = Quaternion.LookRotation(Vector3.down);
+                lamp.gameObject.SetActive(true);
+                game.Frames(2);
+
+                int frozen = 0;
+                for (int i = 0; i < puddle.simulationNodeCount; i++)
+                {
+                    puddle.GetNodeDynamicState(i, out var state);
+                    frozen += state.isFrozen ? 1 : 0;
+                }
+                Assert.InRange(frozen, 1, puddle.simulationNodeCount - 1);
+            }
+        }
+
+        [Fact]
+        public void AMeltedChunkRegrowsOnlyAfterItsDelayInTheDark()
+        {
+            using (var game = new BootedGame())
+            {
+                brivatia.SedimentChunk chunk = Chunk(new Vector3(0f, 1.5f, -6f));
+                chunk.canRegrow = true;
+                chunk.regrowDelay = 0.5f;
+                chunk.doesSelfQueryDuringUpdate = true;
+                SedimentLightCaster lamp = Lamp(new Vector3(0f, 1.5f, -6f), EnvironmentalSedimentSystem.Action.MeltOnlyNo3rdPhase);
+                game.Frames(40);
+                Assert.Equal(0f, chunk.selfQueryResult.nodesWithAnyFillProportion);
+
+                lamp.gameObject.SetActive(false);
+                game.Frames(20);
+                Assert.Equal(0f, chunk.selfQueryResult.nodesWithAnyFillProportion);
+
+                game.Frames(20);
+                Assert.Equal(1f, chunk.selfQueryResult.nodesWithAnyFillProportion);
+            }
+        }
+
+        /// <summary>A flat puddle of liquid sediment (2 x 2 m, nodes every 0.5 m) with its frozen-sediment collider.</summary>
+        internal static SedimentPuddle Puddle(Vector3 position, float fill)
+        {
+            GameObject go = Scene.NewObject("Sediment puddle", position);
+            SedimentPuddle puddle = go.AddComponent<SedimentPuddle>();
+            puddle.localBounds = new Bounds(Vector3.zero, new Vector3(2f, 0.1f, 2f));
+            puddle.minDistanceBetweenPoints = 0.5f;
+            puddle.dependeeSnapshot.fill = fill;
+            puddle.collider = go.AddComponent<MeshCollider>();
+            go.SetActive(true);
+            return puddle;
+        }
+
+        /// <summary>A block of solid sediment (1 m cube, nodes every 0.5 m).</summary>
+        internal static brivatia.SedimentChunk Chunk(Vector3 position)
+        {
+            GameObject go = Scene.NewObject("Sediment chunk", position);
+            brivatia.SedimentChunk chunk = go.AddComponent<brivatia.SedimentChunk>();
+            chunk.localBounds = new Bounds(Vector3.zero, Vector3.one);
+            chunk.minDistanceBetweenPoints = 0.5f;
+            go.SetActive(true);
+            return chunk;
+        }
+
+        /// <summary>A crate that sediment can freeze in place.</summary>
+        static Rigidbody Crate(Vector3 position)
+        {
+            GameObject go = Scene.NewObject("Crate", position);
+            Rigidbody body = go.AddComponent<Rigidbody>();
+            go.AddComponent<BoxCollider>().size = new Vector3(0.5f, 0.5f, 0.5f);
+            go.AddComponent<RigidbodySedimentPuddleFreezer>();
+            go.SetActive(true);
+            return body;
+        }
+
+        /// <summary>A point lamp that casts its action on the sediment every frame.</summary>
+        internal static SedimentLightCaster Lamp(Vector3 position, EnvironmentalSedimentSystem.Action action, bool activate = true)
+        {
+            GameObject go = Scene.NewObject("Sediment lamp", position);
+            SedimentLightCaster lamp = go.AddComponent<SedimentLightCaster>();
+            lamp.mode = SedimentLightCaster.Mode.Continuous;
+            lamp.radius = 3f;
+            lamp.action = action;
+            go.SetActive(activate);
+            return lamp;
+        }
+    }
+}
