@@ -9,6 +9,190 @@ namespace Game.Tests
     [Collection("Player loop")]
     public class Job07ChargePowerTests
     {
+        [Fact]
+        public void HoldingTheBlueChargeButtonCastsBlueLightThatDiesOnRelease()
+        {
+            using (var game = new BootedGame())
+            {
+                ChargePlayer john = ChargePlayer.Place(game, true, false, false);
+
+                Input.SetKey(KeyCode.LeftAlt, true);
+                game.Frames(60);
+                Assert.Equal(EntityComponentChargePower.Power.Blue, john.power.currentPower);
+                Assert.Equal(EntityComponentChargePower.State.BlueCharge, john.power.CurrentState);
+                Assert.Equal(1f, john.power.currentIntensity);
+                Assert.Equal(new Color(0f, 0.345f, 0.75f, 1f), john.light.color);
+                Assert.Equal(5f, john.light.intensity);
+                Assert.Equal(10f, john.light.range);
+
+                Input.SetKey(KeyCode.LeftAlt, false);
+                game.Frames(30);
+                Assert.Equal(EntityComponentChargePower.Power.None, john.power.currentPower);
+                Assert.Equal(0f, john.light.intensity);
+                Assert.Equal(0f, john.light.range);
+            }
+        }
+
+        /// <summary>Both buttons make purple only once purple is unlocked; a power not unlocked does nothing.</summary>
+        [Theory]
+        [InlineData(true, true, true, true, true, EntityComponentChargePower.Power.Purple)]
+        [InlineData(true, true, false, true, true, EntityComponentChargePower.Power.Blue)]
+        [InlineData(false, true, false, true, false, EntityComponentChargePower.Power.None)]
+        public void TheUnlockedPowersAndHeldButtonsPickThePower(bool blue, bool red, bool purple, bool holdBlue, bool holdRed, EntityComponentChargePower.Power expected)
+        {
+            using (var game = new BootedGame())
+            {
+                ChargePlayer john = ChargePlayer.Place(game, blue, red, purple);
+                Input.SetKey(KeyCode.LeftAlt, holdBlue);
+                Input.SetKey(KeyCode.LeftShift, holdRed);
+                game.Frames(20);
+
+                Assert.Equal(expected, john.power.currentPower);
+            }
+        }
+
+        /// <summary>Red builds up while held; only a release after a full charge (burstChargeTime, 1.5 s) bursts red,
+        /// and the burst ends by itself after burst_Duration.</summary>
+        [Theory]
+        [InlineData(60, false)]
+        [InlineData(100, true)]
+        public void ReleasingRedBurstsOnlyAfterAFullCharge(int heldFrames, bool bursts)
+        {
+            using (var game = new BootedGame())
+            {
+                ChargePlayer john = ChargePlayer.Place(game, true, true, false);
+                Input.SetKey(KeyCode.LeftShift, true);
+                game.Frames(heldFrames);
+                Assert.Equal(bursts ? EntityComponentChargePower.State.RedFullyCharged : EntityComponentChargePower.State.RedChargePoweringUp, john.power.CurrentState);
+
+                Input.SetKey(KeyCode.LeftShift, false);
+                game.Frames(2);
+                Assert.Equal(bursts ? EntityComponentChargePower.Power.Red : EntityComponentChargePower.Power.None, john.power.currentPower);
+                Assert.Equal(bursts, john.light.intensity > 0f);
+
+                game.Frames(30);
+                Assert.Equal(EntityComponentChargePower.Power.None, john.power.currentPower);
+            }
+        }
+
+        [Fact]
+        public void NoPowerWhileSomeSystemHoldsThePlayersInput()
+        {
+            using (var game = new BootedGame())
+            {
+                ChargePlayer john = ChargePlayer.Place(game, true, true, true);
+                AppManagerSomerville.singleton.gameStatus.currentPlayerStatus.externalSystemsRestricting_PlayerInput = 1;
+                Input.SetKey(KeyCode.LeftAlt, true);
+                game.Frames(20);
+
+                Assert.Equal(EntityComponentChargePower.Power.None, john.power.currentPower);
+                Assert.Equal(0f, john.light.intensity);
+            }
+        }
+
+        /// <summary>With a limited charge, an emptied gauge cuts the power while the button is still held.</summary>
+        [Fact]
+        public void AnEmptiedGaugeCutsThePowerWhileHeld()
+        {
+            using (var game = new BootedGame())
+            {
+                ChargePlayer john = ChargePlayer.Place(game, true, false, false);
+                john.power.maxChargeDuration = 0.5f;
+                Input.SetKey(KeyCode.LeftAlt, true);
+                game.Frames(15);
+                Assert.Equal(EntityComponentChargePower.Power.Blue, john.power.currentPower);
+
+                game.Frames(30);
+                Assert.Equal(EntityComponentChargePower.Power.None, john.power.currentPower);
+            }
+        }
+    }
+
+    /// <summary>The player character with its charge power, as the player prefab holds it: the entity with its asset
+    /// tag, fly movement, a skeleton with the right arm the gauges hang on, the IK manager, and the charge power with its
+    /// light and effects. The level's power items are set on the item manager; the unlocked ones are in its inventory.</summary>
+    internal sealed class ChargePlayer
+    {
+        public EntityPlayer entity;
+        public EntityComponentChargePower power;
+        public Light light;
+
+        public static ChargePlayer Place(BootedGame game, bool blue, bool red, bool purple)
+        {
+            ChargePlayer p = new ChargePlayer();
+            GameObject root = Scene.NewObject("John", new Vector3(0f, 0f, 0f));
+            root.tag = "Player";
+            p.entity = root.AddComponent<EntityPlayer>();
+            p.entity.disableCharacterController = true;
+            p.entity.useDebugDialog = false;
+            p.entity.assetTagID = UnityEngine.PrefabAssets.Create("John").AddComponent<AssetTagID>();
+            Scene.Child(root, "EntityComponentFlyMovement", Vector3.zero).AddComponent<EntityComponentFlyMovement>();
+
+            GameObject rig = Scene.Child(root, "Rig", Vector3.zero);
+            Animator animator = rig.AddComponent<Animator>();
+            BipedSkeletonDefinition definition = rig.AddComponent<BipedSkeletonDefinition>();
+            BipedSkeletonRuntimeInstance skeleton = rig.AddComponent<BipedSkeletonRuntimeInstance>();
+            skeleton.definition = definition;
+            foreach (System.Reflection.FieldInfo bone in typeof(BipedSkeletonDefinition).GetFields())
+            {
+                string boneName = bone.FieldType == typeof(string) ? (string)bone.GetValue(definition) : null;
+                if (!string.IsNullOrEmpty(boneName) && bone.Name != "prefix" && bone.Name != "postfix" && !bone.Name.StartsWith("AnimDriven"))
+                {
+                    Scene.Child(rig, definition.prefix + boneName + definition.postfix, new Vector3(0f, 1f, 0f));
+                }
+            }
+
+            GameObject ik = Scene.Child(root, "EntityComponentIKManagerBiped", Vector3.zero);
+            EntityComponentIKManagerBiped ikManager = ik.AddComponent<EntityComponentIKManagerBiped>();
+            ikManager.owningAnimator = animator;
+            ikManager.bipedSkeletonInstance = skeleton;
+            ikManager.bipedIKManager = ik.AddComponent<BipedIKManager>();
+            ikManager.bipedIKManager.fullBodyBipedIK = ik.AddComponent<RootMotion.FinalIK.FullBodyBipedIK>();
+
+            GameObject chargeGo = Scene.Child(root, "EntityComponentChargePower", Vector3.zero);
+            p.power = chargeGo.AddComponent<EntityComponentChargePower>();
+            p.light = Scene.Child(chargeGo, "ChargeLight", new Vector3(0f, 1.2f, 0.3f)).AddComponent<Light>();
+            p.power.chargeLight = p.light;
+            Designer.Set(p.power, "ikManager", ikManager);
+            Designer.Set(p.power, "gauge", Scene.Child(chargeGo, "Gauge", Vector3.zero).transform);
+            Designer.Set(p.power, "UpperArmGauge", Scene.Child(chargeGo, "UpperArmGauge", Vector3.zero).transform);
+            Designer.Set(p.power, "BluePowerFX", Scene.Child(chargeGo, "BluePowerFX", Vector3.zero).AddComponent<ParticleSystem>());
+            Designer.Set(p.power, "RedPowerFX", Scene.Child(chargeGo, "RedPowerFX", Vector3.zero).AddComponent<ParticleSystem>());
+            Designer.Set(p.power, "PurplePowerFX", Scene.Child(chargeGo, "PurplePowerFX", Vector3.zero).AddComponent<ParticleSystem>());
+
+            GameItemManager items = AppManagerSomerville.singleton.gameItemManager;
+            items.primaryPowerItem = UnityEngine.PrefabAssets.Create("BluePower").AddComponent<GameItemDefinition>();
+            items.secondaryPowerItem = UnityEngine.PrefabAssets.Create("RedPower").AddComponent<GameItemDefinition>();
+            items.comboPowerItem = UnityEngine.PrefabAssets.Create("PurplePower").AddComponent<GameItemDefinition>();
+            AppManagerSomerville.singleton.gameStatus.currentPlayerStatus.SetActionAllowed(PlayerStatus.ePlayerAction.PlayerInput, true);
+
+            root.SetActive(true);
+            Assert.True(game.host.RunUntil(() => AppManagerSomerville.Helper_PlayerEntity == p.entity, 10));
+            p.power.UnlockedBlue = blue;
+            p.power.UnlockedRed = red;
+            p.power.UnlockedPurple = purple;
+            return p;
+        }
+    }
+
+    /// <summary>Sets a field the inspector shows (a [SerializeField] that the class keeps private).</summary>
+    internal static class Designer
+    {
+        public static void Set(object target, string field, object value)
+        {
+            System.Type type = target.GetType();
+            while (type != null)
+            {
+                System.Reflection.FieldInfo info = type.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public);
+                if (info != null)
+                {
+                    info.SetValue(target, value);
+                    return;
+                }
+                type = type.BaseType;
+            }
+            throw new System.MissingFieldException(target.GetType().Name, field);
+        }
     }
 
     /// <summary>Level content for the tests of jobs 7 to 13, made in the loaded level scene as its scene file would hold it.</summary>
