@@ -208,6 +208,19 @@ namespace Game.Tests
             return go;
         }
 
+        /// <summary>A zone of one sphere (its radius the sphere's scale), as the level's zones are made of shape primitives.</summary>
+        public static ZoneBase Zone(string name, Vector3 position, float radius)
+        {
+            GameObject go = NewObject(name, position);
+            go.AddComponent<ShapeCollection>();
+            ZoneBase zone = go.AddComponent<ZoneBase>();
+            GameObject sphere = Child(go, "ShapeSphere", Vector3.zero);
+            sphere.transform.localScale = Vector3.one * radius;
+            sphere.AddComponent<ShapeSphere>();
+            go.SetActive(true);
+            return zone;
+        }
+
         /// <summary>A child object of parent.</summary>
         public static GameObject Child(GameObject parent, string name, Vector3 localPosition)
         {
