@@ -1,5 +1,6 @@
 // Job 11: world sediment, chunks and puddles that the game's light casters freeze and melt, and the listeners of their events.
 using Brivatia;
+using brivatia;
 using UnityEngine;
 using Xunit;
 
@@ -26,6 +27,29 @@ namespace Game.Tests
                 Assert.False(crate.detectCollisions);
                 Assert.True(puddle.collider.enabled);
                 Assert.True(Assert.Single(puddle.islandDescriptions).isFrozen);
+            }
+        }
+
+        /// <summary>The player's own blue, relayed by a zone lamp (ChargeLight), freezes the puddle around the crate.</summary>
+        [Fact]
+        public void ThePlayersBlueThroughAZoneLampFreezesThePuddleAroundTheCrate()
+        {
+            using (var game = new BootedGame())
+            {
+                ChargePlayer john = ChargePlayer.Place(game, true, false, false);
+                ZoneBase zone = Scene.Zone("Lamp zone", Vector3.zero, 2f);
+                Job10LightReceiverTests.ZoneLamp(zone, new Vector3(0f, 1f, 3f));
+                SedimentPuddle puddle = Puddle(new Vector3(0f, 0f, 3f), 0.5f);
+                Rigidbody crate = Crate(new Vector3(0f, 0.25f, 3f));
+                game.Frames(10);
+                Assert.False(crate.isKinematic);
+
+                Input.SetKey(KeyCode.LeftAlt, true);
+                game.Frames(10);
+
+                Assert.Same(puddle, crate.GetComponent<RigidbodySedimentPuddleFreezer>().sedimentPuddleFrozenInto);
+                Assert.True(crate.isKinematic);
+                Assert.True(puddle.collider.enabled);
             }
         }
 
