@@ -1,0 +1,112 @@
+// Job 13: voxel fluid, water in a grid of cells that falls, levels out and is fed by inlets.
+using brivatia;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    [Collection("Player loop")]
+    public class Job13VoxelFluidTests
+    {
+        static readonly Vector3 TankCentre = new Vector3(0f, 2f, 20f);
+
+        [Fact]
+        public void RaisedWaterFallsToTheTankFloorWhereSwimmersFindIt()
+        {
+            using (var game = new BootedGame())
+            {
+                Tank tank = Tank.Place(true, false, false);
+                game.Frames(2);
+                Vector3 bottom = TankCentre + new Vector3(0.5f, -1.75f, 0.5f);
+                Assert.True(tank.fluid.FindFluidColumn(bottom, out float floorY, out float depth));
+                Assert.Equal(0f, depth);
+
+                game.Frames(120);
+                Assert.True(VoxelFluidsManager.IsInside(bottom, out VoxelFluid found));
+                Assert.Same(tank.fluid, found);
+                Assert.True(found.FindFluidColumn(bottom, out floorY, out depth));
+                Assert.Equal(TankCentre.y - 2f, floorY, 3);
+                Assert.Equal(1f, depth, 3);
+            }
+        }
+
+        [Fact]
+        public void ASolidFloorHoldsTheWaterAboveIt()
+        {
+            using (var game = new BootedGame())
+            {
+                Tank tank = Tank.Place(true, true, false);
+                game.Frames(120);
+
+                Vector3 bottom = TankCentre + new Vector3(0.5f, -1.25f, 0.5f);
+                Assert.True(tank.fluid.FindFluidColumn(bottom, out float floorY, out float depth));
+                Assert.Equal(TankCentre.y - 1.5f, floorY, 3);
+                Assert.Equal(1f, depth, 3);
+            }
+        }
+
+        /// <summary>An inlet pours only during the on part of its on/off cycle.</summary>
+        [Theory]
+        [InlineData(4f, true)]
+        [InlineData(0f, false)]
+        public void AnInletFillsTheTankOnlyWhileItsCycleIsOn(float onPeriod, bool fills)
+        {
+            using (var game = new BootedGame())
+            {
+                Tank tank = Tank.Place(false, false, true);
+                tank.fluid.fluidOnPeriod = onPeriod;
+                game.Frames(120);
+
+                Vector3 bottom = TankCentre + new Vector3(0.5f, -1.75f, 0.5f);
+                Assert.True(tank.fluid.FindFluidColumn(bottom, out float floorY, out float depth));
+                Assert.Equal(fills, depth > 0f);
+            }
+        }
+
+        /// <summary>A 4 m water tank (VoxelFluid, cells of half a metre) with the level's fluid manager; optionally a
+        /// 1 m layer of water marked along its top, a half-metre solid floor, and an inlet along its top.</summary>
+        sealed class Tank
+        {
+            public VoxelFluid fluid;
+
+            public static Tank Place(bool raisedWater, bool solidFloor, bool inlet)
+            {
+                Tank t = new Tank();
+                GameObject managerGo = Scene.NewObject("VoxelFluidsManager", Vector3.zero);
+                managerGo.AddComponent<VoxelFluidsManager>();
+                managerGo.SetActive(true);
+
+                GameObject go = Scene.NewObject("Water tank", TankCentre);
+                t.fluid = go.AddComponent<VoxelFluid>();
+                t.fluid.voxelFluidPhysicsOptions = go.AddComponent<VoxelFluidPhysicsOptions>();
+                t.fluid.voxelFluidVisuals = go.AddComponent<VoxelFluidVisuals>();
+                GameObject volume = Scene.Child(go, "Volume", Vector3.zero);
+                volume.transform.localScale = new Vector3(4f, 4f, 4f);
+                t.fluid.volume = volume.AddComponent<ShapeCuboid>();
+                if (raisedWater)
+                {
+                    t.fluid.fluidGeometry = Marker(go, "Fluid", new Vector3(0f, 1.5f, 0f), new Vector3(4f, 1f, 4f));
+                }
+                if (solidFloor)
+                {
+                    t.fluid.solidGeometry = Marker(go, "Solid", new Vector3(0f, -1.75f, 0f), new Vector3(4f, 0.5f, 4f));
+                }
+                if (inlet)
+                {
+                    t.fluid.fluidInletsGeometry = Marker(go, "Inlets", new Vector3(0f, 1.75f, 0f), new Vector3(4f, 0.5f, 4f));
+                }
+                go.SetActive(true);
+                return t;
+            }
+
+            /// <summary>A marker group: one box (its scale the box size) under a parent, as the tank's designer lays them.</summary>
+            static GameObject Marker(GameObject tank, string name, Vector3 localPosition, Vector3 size)
+            {
+                GameObject group = Scene.Child(tank, name, Vector3.zero);
+                GameObject box = Scene.Child(group, name + " box", localPosition);
+                box.transform.localScale = size;
+                return group;
+            }
+        }
+    }
+}
