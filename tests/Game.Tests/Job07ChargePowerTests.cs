@@ -120,15 +120,15 @@ namespace Game.Tests
         public static ChargePlayer Place(BootedGame game, bool blue, bool red, bool purple)
         {
             ChargePlayer p = new ChargePlayer();
-            GameObject root = Scene.NewObject("John", new Vector3(0f, 0f, 0f));
+            GameObject root = LevelContent.NewObject("John", new Vector3(0f, 0f, 0f));
             root.tag = "Player";
             p.entity = root.AddComponent<EntityPlayer>();
             p.entity.disableCharacterController = true;
             p.entity.useDebugDialog = false;
             p.entity.assetTagID = UnityEngine.PrefabAssets.Create("John").AddComponent<AssetTagID>();
-            Scene.Child(root, "EntityComponentFlyMovement", Vector3.zero).AddComponent<EntityComponentFlyMovement>();
+            LevelContent.Child(root, "EntityComponentFlyMovement", Vector3.zero).AddComponent<EntityComponentFlyMovement>();
 
-            GameObject rig = Scene.Child(root, "Rig", Vector3.zero);
+            GameObject rig = LevelContent.Child(root, "Rig", Vector3.zero);
             Animator animator = rig.AddComponent<Animator>();
             BipedSkeletonDefinition definition = rig.AddComponent<BipedSkeletonDefinition>();
             BipedSkeletonRuntimeInstance skeleton = rig.AddComponent<BipedSkeletonRuntimeInstance>();
@@ -138,27 +138,27 @@ namespace Game.Tests
                 string boneName = bone.FieldType == typeof(string) ? (string)bone.GetValue(definition) : null;
                 if (!string.IsNullOrEmpty(boneName) && bone.Name != "prefix" && bone.Name != "postfix" && !bone.Name.StartsWith("AnimDriven"))
                 {
-                    Scene.Child(rig, definition.prefix + boneName + definition.postfix, new Vector3(0f, 1f, 0f));
+                    LevelContent.Child(rig, definition.prefix + boneName + definition.postfix, new Vector3(0f, 1f, 0f));
                 }
             }
 
-            GameObject ik = Scene.Child(root, "EntityComponentIKManagerBiped", Vector3.zero);
+            GameObject ik = LevelContent.Child(root, "EntityComponentIKManagerBiped", Vector3.zero);
             EntityComponentIKManagerBiped ikManager = ik.AddComponent<EntityComponentIKManagerBiped>();
             ikManager.owningAnimator = animator;
             ikManager.bipedSkeletonInstance = skeleton;
             ikManager.bipedIKManager = ik.AddComponent<BipedIKManager>();
             ikManager.bipedIKManager.fullBodyBipedIK = ik.AddComponent<RootMotion.FinalIK.FullBodyBipedIK>();
 
-            GameObject chargeGo = Scene.Child(root, "EntityComponentChargePower", Vector3.zero);
+            GameObject chargeGo = LevelContent.Child(root, "EntityComponentChargePower", Vector3.zero);
             p.power = chargeGo.AddComponent<EntityComponentChargePower>();
-            p.light = Scene.Child(chargeGo, "ChargeLight", new Vector3(0f, 1.2f, 0.3f)).AddComponent<Light>();
+            p.light = LevelContent.Child(chargeGo, "ChargeLight", new Vector3(0f, 1.2f, 0.3f)).AddComponent<Light>();
             p.power.chargeLight = p.light;
             Designer.Set(p.power, "ikManager", ikManager);
-            Designer.Set(p.power, "gauge", Scene.Child(chargeGo, "Gauge", Vector3.zero).transform);
-            Designer.Set(p.power, "UpperArmGauge", Scene.Child(chargeGo, "UpperArmGauge", Vector3.zero).transform);
-            Designer.Set(p.power, "BluePowerFX", Scene.Child(chargeGo, "BluePowerFX", Vector3.zero).AddComponent<ParticleSystem>());
-            Designer.Set(p.power, "RedPowerFX", Scene.Child(chargeGo, "RedPowerFX", Vector3.zero).AddComponent<ParticleSystem>());
-            Designer.Set(p.power, "PurplePowerFX", Scene.Child(chargeGo, "PurplePowerFX", Vector3.zero).AddComponent<ParticleSystem>());
+            Designer.Set(p.power, "gauge", LevelContent.Child(chargeGo, "Gauge", Vector3.zero).transform);
+            Designer.Set(p.power, "UpperArmGauge", LevelContent.Child(chargeGo, "UpperArmGauge", Vector3.zero).transform);
+            Designer.Set(p.power, "BluePowerFX", LevelContent.Child(chargeGo, "BluePowerFX", Vector3.zero).AddComponent<ParticleSystem>());
+            Designer.Set(p.power, "RedPowerFX", LevelContent.Child(chargeGo, "RedPowerFX", Vector3.zero).AddComponent<ParticleSystem>());
+            Designer.Set(p.power, "PurplePowerFX", LevelContent.Child(chargeGo, "PurplePowerFX", Vector3.zero).AddComponent<ParticleSystem>());
 
             GameItemManager items = AppManagerSomerville.singleton.gameItemManager;
             items.primaryPowerItem = UnityEngine.PrefabAssets.Create("BluePower").AddComponent<GameItemDefinition>();
@@ -196,7 +196,7 @@ namespace Game.Tests
     }
 
     /// <summary>Level content for the tests of jobs 7 to 13, made in the loaded level scene as its scene file would hold it.</summary>
-    internal static class Scene
+    internal static class LevelContent
     {
         /// <summary>An inactive object in the level scene: add its components, set their fields, then activate it.</summary>
         public static GameObject NewObject(string name, Vector3 position)

@@ -106,13 +106,13 @@ namespace Game.Tests
             public static Gate Place(Vector3 position)
             {
                 Gate g = new Gate();
-                ZoneBase zone = Scene.Zone("Gate zone", position, 1f);
-                GameObject go = Scene.NewObject("Gate", position);
-                g.glow = Scene.Child(go, "Glow", Vector3.zero);
+                ZoneBase zone = LevelContent.Zone("Gate zone", position, 1f);
+                GameObject go = LevelContent.NewObject("Gate", position);
+                g.glow = LevelContent.Child(go, "Glow", Vector3.zero);
                 g.glow.SetActive(false);
-                g.opened = Scene.Child(go, "Open gate", Vector3.zero);
+                g.opened = LevelContent.Child(go, "Open gate", Vector3.zero);
                 g.opened.SetActive(false);
-                g.wall = Scene.Child(go, "Wall", Vector3.zero);
+                g.wall = LevelContent.Child(go, "Wall", Vector3.zero);
                 g.target = go.AddComponent<ChargeTargetEnableObjects>();
                 g.target.zone = zone;
                 Designer.Set(g.target, "timeToCharge", 1f);
@@ -139,17 +139,17 @@ namespace Game.Tests
             ProtoPowers p = new ProtoPowers();
             NamedReference hand = ScriptableObject.CreateInstance<NamedReference>();
             hand.name = "JohnHand";
-            GameObject handBone = Scene.Child(game.Player.gameObject, "Hand", new Vector3(0.3f, 0.2f, 0f));
+            GameObject handBone = LevelContent.Child(game.Player.gameObject, "Hand", new Vector3(0.3f, 0.2f, 0f));
             handBone.AddComponent<NamedReferenceInstance>().namedReference = hand;
 
-            p.conduction = Scene.Zone("Conduction zone", new Vector3(50f, 0f, 50f), 1f);
-            GameObject go = Scene.NewObject("ProtoChargePower", Vector3.zero);
+            p.conduction = LevelContent.Zone("Conduction zone", new Vector3(50f, 0f, 50f), 1f);
+            GameObject go = LevelContent.NewObject("ProtoChargePower", Vector3.zero);
             p.power = go.AddComponent<ProtoChargePower>();
             Designer.Set(p.power, "namedRef", hand);
-            Designer.Set(p.power, "blueFXTransform", Scene.Child(go, "BlueFX", Vector3.zero).transform);
-            Designer.Set(p.power, "blueChargeLight", Scene.Child(go, "BlueLight", Vector3.zero).AddComponent<Light>());
-            Designer.Set(p.power, "redFXTransform", Scene.Child(go, "RedFX", Vector3.zero).transform);
-            Designer.Set(p.power, "redChargeLight", Scene.Child(go, "RedLight", Vector3.zero).AddComponent<Light>());
+            Designer.Set(p.power, "blueFXTransform", LevelContent.Child(go, "BlueFX", Vector3.zero).transform);
+            Designer.Set(p.power, "blueChargeLight", LevelContent.Child(go, "BlueLight", Vector3.zero).AddComponent<Light>());
+            Designer.Set(p.power, "redFXTransform", LevelContent.Child(go, "RedFX", Vector3.zero).transform);
+            Designer.Set(p.power, "redChargeLight", LevelContent.Child(go, "RedLight", Vector3.zero).AddComponent<Light>());
             Designer.Set(p.power, "_conductionZone", p.conduction);
             Designer.Set(p.power, "_UnlockedRedOnStart", true);
             go.SetActive(true);

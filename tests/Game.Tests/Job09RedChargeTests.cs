@@ -96,8 +96,8 @@ namespace Game.Tests
         /// the player's spot.</summary>
         static Rigidbody VentPipe(float frequency)
         {
-            ZoneBase zone = Scene.Zone("Vent pipe zone", new Vector3(0f, 1f, 0.5f), 1f);
-            GameObject go = Scene.NewObject("Vent pipe", new Vector3(0f, 2.5f, 1f));
+            ZoneBase zone = LevelContent.Zone("Vent pipe zone", new Vector3(0f, 1f, 0.5f), 1f);
+            GameObject go = LevelContent.NewObject("Vent pipe", new Vector3(0f, 2.5f, 1f));
             Rigidbody body = go.AddComponent<Rigidbody>();
             body.isKinematic = true;
             ChargeTargetVentPipe pipe = go.AddComponent<ChargeTargetVentPipe>();
@@ -121,31 +121,31 @@ namespace Game.Tests
             public static Network Place(ElectricalConduit.ActivationStyle style, bool stayOnForever)
             {
                 Network n = new Network();
-                GameObject socketGo = Scene.NewObject("Mains socket", new Vector3(8f, 0f, 0f));
+                GameObject socketGo = LevelContent.NewObject("Mains socket", new Vector3(8f, 0f, 0f));
                 ElectricalConduit socket = socketGo.AddComponent<ElectricalConduit>();
                 socket.isPowerSource = true;
                 socket.activationStyle = style;
                 socket.onceTurnedOnStayOnForever = stayOnForever;
-                SceneCommunicatorReceiverElectricalConduit receiver = Scene.Child(socketGo, "Receiver", Vector3.zero).AddComponent<SceneCommunicatorReceiverElectricalConduit>();
+                SceneCommunicatorReceiverElectricalConduit receiver = LevelContent.Child(socketGo, "Receiver", Vector3.zero).AddComponent<SceneCommunicatorReceiverElectricalConduit>();
                 receiver.item = socket;
                 socket.receiver = receiver;
 
-                GameObject cableGo = Scene.NewObject("Cable", new Vector3(10f, 0f, 0f));
+                GameObject cableGo = LevelContent.NewObject("Cable", new Vector3(10f, 0f, 0f));
                 ElectricalConduit cable = cableGo.AddComponent<ElectricalConduit>();
-                GameObject farGo = Scene.NewObject("Far conduit", new Vector3(12f, 0f, 0f));
+                GameObject farGo = LevelContent.NewObject("Far conduit", new Vector3(12f, 0f, 0f));
                 n.farEnd = farGo.AddComponent<ElectricalConduit>();
                 socket.duplexConnections = new System.Collections.Generic.List<ElectricalConduit> { cable };
                 cable.duplexConnections = new System.Collections.Generic.List<ElectricalConduit> { socket, n.farEnd };
                 n.farEnd.duplexConnections = new System.Collections.Generic.List<ElectricalConduit> { cable };
 
                 ElectricalConduitEnabler enabler = farGo.AddComponent<ElectricalConduitEnabler>();
-                n.lamp = Scene.Child(farGo, "Lamp", Vector3.zero);
+                n.lamp = LevelContent.Child(farGo, "Lamp", Vector3.zero);
                 n.lamp.SetActive(false);
-                n.darkSign = Scene.Child(farGo, "No power sign", Vector3.zero);
+                n.darkSign = LevelContent.Child(farGo, "No power sign", Vector3.zero);
                 enabler.itemToEnable = n.lamp;
                 enabler.itemToDisable = n.darkSign;
 
-                GameObject switchGo = Scene.NewObject("Wall switch", new Vector3(7f, 1f, 0f));
+                GameObject switchGo = LevelContent.NewObject("Wall switch", new Vector3(7f, 1f, 0f));
                 n.switchTransmitter = switchGo.AddComponent<SceneCommunicatorTransmitter>();
                 n.switchTransmitter.localReceivers = new SceneCommunicatorReceiver[] { receiver };
 

@@ -55,8 +55,8 @@ namespace Game.Tests
             using (var game = new BootedGame())
             {
                 BeamMeshGenerator beam = Beam(new Vector3(20f, 5f, 0f), Vector3.down);
-                GameObject lit = Scene.NewObject("Beam switch", new Vector3(20f, 0f, 0f));
-                GameObject bridge = Scene.Child(lit, "Light bridge", Vector3.zero);
+                GameObject lit = LevelContent.NewObject("Beam switch", new Vector3(20f, 0f, 0f));
+                GameObject bridge = LevelContent.Child(lit, "Light bridge", Vector3.zero);
                 BeamGameObjectToggler toggler = lit.AddComponent<BeamGameObjectToggler>();
                 toggler.beamGenerator = beam;
                 toggler.beamEffectThreshold = 0.5f;
@@ -77,7 +77,7 @@ namespace Game.Tests
             using (var game = new BootedGame())
             {
                 ChargePlayer john = ChargePlayer.Place(game, true, false, false);
-                ZoneBase zone = Scene.Zone("Lamp zone", Vector3.zero, 2f);
+                ZoneBase zone = LevelContent.Zone("Lamp zone", Vector3.zero, 2f);
                 ChargeLight lamp = ZoneLamp(zone, new Vector3(0f, 1f, 2f));
                 LightReceiver pillar = Pillar(new Vector3(0f, 1f, 2f), out Light glow);
                 game.Frames(10);
@@ -99,7 +99,7 @@ namespace Game.Tests
         /// style): a 4 m point light.</summary>
         internal static ChargeLight ZoneLamp(ZoneBase zone, Vector3 position)
         {
-            GameObject go = Scene.NewObject("Zone lamp", position);
+            GameObject go = LevelContent.NewObject("Zone lamp", position);
             Light light = go.AddComponent<Light>();
             light.type = LightType.Point;
             light.range = 4f;
@@ -116,9 +116,9 @@ namespace Game.Tests
         /// <summary>A solid pillar around the lamp (a 1 m box collider) whose solidity drives its own glow light.</summary>
         static LightReceiver Pillar(Vector3 position, out Light glow)
         {
-            GameObject go = Scene.NewObject("Sediment pillar", position);
+            GameObject go = LevelContent.NewObject("Sediment pillar", position);
             BoxCollider box = go.AddComponent<BoxCollider>();
-            GameObject glowGo = Scene.Child(go, "Glow", Vector3.zero);
+            GameObject glowGo = LevelContent.Child(go, "Glow", Vector3.zero);
             glow = glowGo.AddComponent<Light>();
             LightDataReceiver data = glowGo.AddComponent<LightDataReceiver>();
             Designer.Set(data, "light", glow);
@@ -134,10 +134,10 @@ namespace Game.Tests
         /// player's input after half a second in the light and kills after one.</summary>
         static LOSDetectorKiller Searchlight(Vector3 position, Vector3 aimAt)
         {
-            GameObject go = Scene.NewObject("Searchlight", position);
+            GameObject go = LevelContent.NewObject("Searchlight", position);
             go.transform.rotation = Quaternion.LookRotation(aimAt - position);
             LOSDetector detector = go.AddComponent<LOSDetector>();
-            detector.beam = Scene.Child(go, "Cone", Vector3.zero).AddComponent<ShapeCone>();
+            detector.beam = LevelContent.Child(go, "Cone", Vector3.zero).AddComponent<ShapeCone>();
             detector.beam.beamAngle = 30f;
             detector.beam.beamDistance = 10f;
             LOSDetectorKiller killer = go.AddComponent<LOSDetectorKiller>();
@@ -150,7 +150,7 @@ namespace Game.Tests
         /// <summary>A beam of light (30 degrees) with its mesh, pointing along direction.</summary>
         static BeamMeshGenerator Beam(Vector3 position, Vector3 direction)
         {
-            GameObject go = Scene.NewObject("Beam", position);
+            GameObject go = LevelContent.NewObject("Beam", position);
             go.transform.rotation = Quaternion.LookRotation(direction);
             go.AddComponent<MeshFilter>();
             go.AddComponent<MeshRenderer>();

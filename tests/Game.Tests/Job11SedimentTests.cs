@@ -37,7 +37,7 @@ namespace Game.Tests
             using (var game = new BootedGame())
             {
                 ChargePlayer john = ChargePlayer.Place(game, true, false, false);
-                ZoneBase zone = Scene.Zone("Lamp zone", Vector3.zero, 2f);
+                ZoneBase zone = LevelContent.Zone("Lamp zone", Vector3.zero, 2f);
                 Job10LightReceiverTests.ZoneLamp(zone, new Vector3(0f, 1f, 3f));
                 SedimentPuddle puddle = Puddle(new Vector3(0f, 0f, 3f), 0.5f);
                 Rigidbody crate = Crate(new Vector3(0f, 0.25f, 3f));
@@ -154,7 +154,7 @@ namespace Game.Tests
         /// <summary>A flat puddle of liquid sediment (2 x 2 m, nodes every 0.5 m) with its frozen-sediment collider.</summary>
         internal static SedimentPuddle Puddle(Vector3 position, float fill)
         {
-            GameObject go = Scene.NewObject("Sediment puddle", position);
+            GameObject go = LevelContent.NewObject("Sediment puddle", position);
             SedimentPuddle puddle = go.AddComponent<SedimentPuddle>();
             puddle.localBounds = new Bounds(Vector3.zero, new Vector3(2f, 0.1f, 2f));
             puddle.minDistanceBetweenPoints = 0.5f;
@@ -167,7 +167,7 @@ namespace Game.Tests
         /// <summary>A block of solid sediment (1 m cube, nodes every 0.5 m).</summary>
         internal static brivatia.SedimentChunk Chunk(Vector3 position)
         {
-            GameObject go = Scene.NewObject("Sediment chunk", position);
+            GameObject go = LevelContent.NewObject("Sediment chunk", position);
             brivatia.SedimentChunk chunk = go.AddComponent<brivatia.SedimentChunk>();
             chunk.localBounds = new Bounds(Vector3.zero, Vector3.one);
             chunk.minDistanceBetweenPoints = 0.5f;
@@ -178,7 +178,7 @@ namespace Game.Tests
         /// <summary>A crate that sediment can freeze in place.</summary>
         static Rigidbody Crate(Vector3 position)
         {
-            GameObject go = Scene.NewObject("Crate", position);
+            GameObject go = LevelContent.NewObject("Crate", position);
             Rigidbody body = go.AddComponent<Rigidbody>();
             go.AddComponent<BoxCollider>().size = new Vector3(0.5f, 0.5f, 0.5f);
             go.AddComponent<RigidbodySedimentPuddleFreezer>();
@@ -189,7 +189,7 @@ namespace Game.Tests
         /// <summary>A point lamp that casts its action on the sediment every frame.</summary>
         internal static SedimentLightCaster Lamp(Vector3 position, EnvironmentalSedimentSystem.Action action, bool activate = true)
         {
-            GameObject go = Scene.NewObject("Sediment lamp", position);
+            GameObject go = LevelContent.NewObject("Sediment lamp", position);
             SedimentLightCaster lamp = go.AddComponent<SedimentLightCaster>();
             lamp.mode = SedimentLightCaster.Mode.Continuous;
             lamp.radius = 3f;

@@ -65,13 +65,13 @@ namespace Game.Tests
                 body.transform.SetParent(model.transform, false);
                 body.AddComponent<SkinnedMeshRenderer>().material = new Material(Shader.Find("HDRP/Lit"));
 
-                GameObject go = Scene.NewObject("Villager", position);
+                GameObject go = LevelContent.NewObject("Villager", position);
                 v.entity = go.AddComponent<EntityAnimated>();
                 v.entity.spawnFromFbxPrefab = animator;
                 v.entity.useDebugDialog = false;
-                GameObject coatGo = Scene.Child(go, "EntityComponentSedimentCoat", Vector3.zero);
+                GameObject coatGo = LevelContent.Child(go, "EntityComponentSedimentCoat", Vector3.zero);
                 v.coat = coatGo.AddComponent<EntityComponentSedimentCoat>();
-                v.coat.sedimentPuddleQueryVolume = Scene.Child(coatGo, "PuddleQuery", new Vector3(0f, 0.5f, 0f)).AddComponent<SedimentPuddleQueryVolume>();
+                v.coat.sedimentPuddleQueryVolume = LevelContent.Child(coatGo, "PuddleQuery", new Vector3(0f, 0.5f, 0f)).AddComponent<SedimentPuddleQueryVolume>();
                 go.SetActive(true);
                 return v;
             }

@@ -72,15 +72,15 @@ namespace Game.Tests
             public static Tank Place(bool raisedWater, bool solidFloor, bool inlet)
             {
                 Tank t = new Tank();
-                GameObject managerGo = Scene.NewObject("VoxelFluidsManager", Vector3.zero);
+                GameObject managerGo = LevelContent.NewObject("VoxelFluidsManager", Vector3.zero);
                 managerGo.AddComponent<VoxelFluidsManager>();
                 managerGo.SetActive(true);
 
-                GameObject go = Scene.NewObject("Water tank", TankCentre);
+                GameObject go = LevelContent.NewObject("Water tank", TankCentre);
                 t.fluid = go.AddComponent<VoxelFluid>();
                 t.fluid.voxelFluidPhysicsOptions = go.AddComponent<VoxelFluidPhysicsOptions>();
                 t.fluid.voxelFluidVisuals = go.AddComponent<VoxelFluidVisuals>();
-                GameObject volume = Scene.Child(go, "Volume", Vector3.zero);
+                GameObject volume = LevelContent.Child(go, "Volume", Vector3.zero);
                 volume.transform.localScale = new Vector3(4f, 4f, 4f);
                 t.fluid.volume = volume.AddComponent<ShapeCuboid>();
                 if (raisedWater)
@@ -102,8 +102,8 @@ namespace Game.Tests
             /// <summary>A marker group: one box (its scale the box size) under a parent, as the tank's designer lays them.</summary>
             static GameObject Marker(GameObject tank, string name, Vector3 localPosition, Vector3 size)
             {
-                GameObject group = Scene.Child(tank, name, Vector3.zero);
-                GameObject box = Scene.Child(group, name + " box", localPosition);
+                GameObject group = LevelContent.Child(tank, name, Vector3.zero);
+                GameObject box = LevelContent.Child(group, name + " box", localPosition);
                 box.transform.localScale = size;
                 return group;
             }
