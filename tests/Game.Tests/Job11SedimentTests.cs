@@ -53,6 +53,44 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>The sediment audio manager hears the puddle near its listener: the liquid loop plays, and the lamp's
+        /// freezing sounds the solidify one-shot on the puddle's audio object.</summary>
+        [Fact]
+        public void FreezingAPuddleNearTheListenerSoundsTheSolidifyOneShot()
+        {
+            // The liquid loop is a loop: in the sound-engine stand-in it plays on while the stand-in's duration lasts.
+            AkSoundEngine.StandInEventDuration = 1000f;
+            try
+            {
+                using (var game = new BootedGame())
+                {
+                    SedimentPuddle puddle = Puddle(new Vector3(-4f, 0f, 4f), 0.5f);
+                    AudioListenerAsset ears = ScriptableObject.CreateInstance<AudioListenerAsset>();
+                    GameObject listenerGo = LevelContent.NewObject("Player ears", new Vector3(-4f, 1.5f, 2f));
+                    Designer.Set(listenerGo.AddComponent<AudioListenerBase>(), "_listenerAsset", ears);
+                    listenerGo.SetActive(true);
+                    GameObject audioGo = LevelContent.NewObject("SedimentAudioManager", Vector3.zero);
+                    SedimentAudioManager audio = audioGo.AddComponent<SedimentAudioManager>();
+                    audio.listener = ears;
+                    audio.liquidStateLoopEvent = Wwise<AK.Wwise.Event>("Play_Sediment_Liquid_Loop");
+                    audio.solidifyLiquidOneShotEvent = Wwise<AK.Wwise.Event>("Play_Sediment_Solidify");
+                    audioGo.SetActive(true);
+                    game.Frames(3);
+                    GameObject puddleAudio = puddle.transform.Find("Sediment puddle Audio Object").gameObject;
+                    Assert.Contains(AkSoundEngine.PostedEvents, p => p.EventName == "Play_Sediment_Liquid_Loop" && p.GameObject == puddleAudio);
+                    Assert.DoesNotContain(AkSoundEngine.PostedEvents, p => p.EventName == "Play_Sediment_Solidify");
+
+                    Lamp(new Vector3(-4f, 1f, 4f), EnvironmentalSedimentSystem.Action.Freeze);
+                    game.Frames(3);
+                    Assert.Single(AkSoundEngine.PostedEvents, p => p.EventName == "Play_Sediment_Solidify" && p.GameObject == puddleAudio);
+                }
+            }
+            finally
+            {
+                AkSoundEngine.StandInEventDuration = 0f;
+            }
+        }
+
         [Fact]
         public void MeltingLightReleasesTheFrozenCrate()
         {
@@ -149,6 +187,14 @@ namespace Game.Tests
                 game.Frames(20);
                 Assert.Equal(1f, chunk.selfQueryResult.nodesWithAnyFillProportion);
             }
+        }
+
+        /// <summary>A sound-engine reference as the scene data holds it: the integration's serialized object name.</summary>
+        static T Wwise<T>(string name) where T : AK.Wwise.BaseType, new()
+        {
+            T reference = new T();
+            Designer.Set(reference, "objectName", name);
+            return reference;
         }
 
         /// <summary>A flat puddle of liquid sediment (2 x 2 m, nodes every 0.5 m) with its frozen-sediment collider.</summary>
