@@ -49,12 +49,38 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>A puddle freezing around the villager's legs holds its movement, unless the puddle is not one that
+        /// holds, or the freeze is elsewhere in the puddle.</summary>
+        [Theory]
+        [InlineData(true, false, true)]
+        [InlineData(false, false, false)]
+        [InlineData(true, true, false)]
+        public void APuddleFreezingAroundTheLegsHoldsTheVillager(bool puddleHolds, bool freezeElsewhere, bool held)
+        {
+            using (var game = new BootedGame())
+            {
+                SedimentPuddle puddle = Job11SedimentTests.Puddle(new Vector3(6f, 0.1f, -6f), 0.5f);
+                puddle.inhibitsMovementWhenFrozen = puddleHolds;
+                Villager villager = Villager.Place(new Vector3(6f, 0f, -6f));
+                game.Frames(3);
+                Assert.False(villager.inhibitor.shouldMovementBeInhibited);
+
+                SedimentLightCaster lamp = Job11SedimentTests.Lamp(freezeElsewhere ? new Vector3(7f, 0.6f, -5f) : new Vector3(6f, 1f, -6f), EnvironmentalSedimentSystem.Action.Freeze, false);
+                lamp.radius = freezeElsewhere ? 0.6f : 3f;
+                lamp.gameObject.SetActive(true);
+                game.Frames(3);
+
+                Assert.Equal(held, villager.inhibitor.shouldMovementBeInhibited);
+            }
+        }
+
         /// <summary>A villager: an animated entity spawned from its model (an animator with a skinned body), whose
-        /// sediment coat measures the puddles around its feet with a 1 m query box.</summary>
+        /// sediment coat measures the puddles around its feet with a 1 m query box, and whose movement frozen sediment can hold.</summary>
         sealed class Villager
         {
             public EntityAnimated entity;
             public EntityComponentSedimentCoat coat;
+            public EntityComponentSedimentMovementInhibitor inhibitor;
 
             public static Villager Place(Vector3 position)
             {
@@ -72,6 +98,7 @@ namespace Game.Tests
                 GameObject coatGo = LevelContent.Child(go, "EntityComponentSedimentCoat", Vector3.zero);
                 v.coat = coatGo.AddComponent<EntityComponentSedimentCoat>();
                 v.coat.sedimentPuddleQueryVolume = LevelContent.Child(coatGo, "PuddleQuery", new Vector3(0f, 0.5f, 0f)).AddComponent<SedimentPuddleQueryVolume>();
+                v.inhibitor = LevelContent.Child(go, "EntityComponentSedimentMovementInhibitor", Vector3.zero).AddComponent<EntityComponentSedimentMovementInhibitor>();
                 go.SetActive(true);
                 return v;
             }
