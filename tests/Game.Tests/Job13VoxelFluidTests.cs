@@ -1,4 +1,4 @@
-// Job 13: voxel fluid, water in a grid of cells that falls, levels out and is fed by inlets.
+// Job 13: voxel fluid (water in a grid of cells that falls, levels out and is fed by inlets) and the sticky-goo wall.
 using brivatia;
 using UnityEngine;
 using Xunit;
@@ -60,6 +60,40 @@ namespace Game.Tests
                 Vector3 bottom = TankCentre + new Vector3(0.5f, -1.75f, 0.5f);
                 Assert.True(tank.fluid.FindFluidColumn(bottom, out float floorY, out float depth));
                 Assert.Equal(fills, depth > 0f);
+            }
+        }
+
+        /// <summary>The sticky-goo wall grows from its layout image: a ball for every dark pixel, balls within reach of each
+        /// other linked, and each linked cluster one group.</summary>
+        [Fact]
+        public void TheGooWallGrowsFromItsImageIntoLinkedClusters()
+        {
+            using (var game = new BootedGame())
+            {
+                Texture2D layout = new Texture2D(5, 2);
+                for (int y = 0; y < 2; y++)
+                {
+                    for (int x = 0; x < 5; x++)
+                    {
+                        layout.SetPixel(x, y, x < 2 || x == 4 ? Color.black : Color.white);
+                    }
+                }
+                GameObject go = LevelContent.NewObject("Sticky ball wall", new Vector3(30f, 0f, 0f));
+                StickyBallManager wall = go.AddComponent<StickyBallManager>();
+                wall.initialLayout = layout;
+                go.SetActive(true);
+                game.Frames(2);
+
+                Assert.Same(wall, StickyBallManager.singleton);
+                Assert.Null(wall.GetBallAtIndex(6));
+                StickyBall corner = wall.GetBallAtIndex(0);
+                Assert.Equal(new Vector3(28f, 0f, 0f), corner.Position);
+                for (int i = 0; i < 6; i++)
+                {
+                    StickyBall ball = wall.GetBallAtIndex(i);
+                    Assert.Equal(ball.Position.x < 30f ? corner.ourGroupIndex : 1 - corner.ourGroupIndex, ball.ourGroupIndex);
+                }
+                Assert.Equal(2, corner.AllConnections.Count);
             }
         }
 
