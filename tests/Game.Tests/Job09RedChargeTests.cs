@@ -92,6 +92,32 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>A lamp's conduit plugged into the live network is powered; unplugging cuts a temporary link (as a
+        /// placed item makes) but leaves a permanent one.</summary>
+        [Theory]
+        [InlineData(false, false)]
+        [InlineData(true, true)]
+        public void UnpluggingCutsOnlyATemporaryLink(bool permanent, bool poweredAfter)
+        {
+            using (var game = new BootedGame())
+            {
+                Network net = Network.Place(ElectricalConduit.ActivationStyle.DisabledByDefault, false);
+                net.switchTransmitter.OnTransmit(1f);
+                GameObject plugGo = LevelContent.NewObject("Lamp plug", new Vector3(13f, 0f, 0f));
+                ElectricalConduit plug = plugGo.AddComponent<ElectricalConduit>();
+                plugGo.SetActive(true);
+                game.Frames(1);
+                Assert.False(plug.isConnectedToLivePowerSource);
+
+                plug.SetConnection(true, net.farEnd, permanent);
+                Assert.True(plug.isConnectedToLivePowerSource);
+
+                plug.SetConnection(false, net.farEnd);
+                Assert.Equal(poweredAfter, plug.isConnectedToLivePowerSource);
+                Assert.Equal(poweredAfter, net.farEnd.IsConnectedTo(plug));
+            }
+        }
+
         /// <summary>A vent pipe held up kinematic, which resonates loose (ChargeTargetVentPipe) from a 1 m zone around
         /// the player's spot.</summary>
         static Rigidbody VentPipe(float frequency)
