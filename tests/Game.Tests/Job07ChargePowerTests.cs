@@ -106,6 +106,29 @@ namespace Game.Tests
                 Assert.Equal(EntityComponentChargePower.Power.None, john.power.currentPower);
             }
         }
+
+        /// <summary>A zone lamp shows the player's power only while the player is inside its zone, and only once the
+        /// power has held for the lamp's delay.</summary>
+        [Theory]
+        [InlineData(true, 0f, EntityComponentChargePower.Power.Blue)]
+        [InlineData(false, 0f, EntityComponentChargePower.Power.None)]
+        [InlineData(true, 1f, EntityComponentChargePower.Power.None)]
+        public void AZoneLampTakesThePlayersPowerInItsZoneAfterItsDelay(bool playerInZone, float delay, EntityComponentChargePower.Power shown)
+        {
+            using (var game = new BootedGame())
+            {
+                ChargePlayer john = ChargePlayer.Place(game, true, false, false);
+                ZoneBase zone = LevelContent.Zone("Lamp zone", playerInZone ? Vector3.zero : new Vector3(0f, 0f, 10f), 2f);
+                ChargeLight lamp = Job10LightReceiverTests.ZoneLamp(zone, new Vector3(0f, 1f, 2f));
+                lamp.optionalDelayBeforeCharging = delay;
+                game.Frames(5);
+
+                Input.SetKey(KeyCode.LeftAlt, true);
+                game.Frames(30);
+                Assert.Equal(EntityComponentChargePower.Power.Blue, john.power.currentPower);
+                Assert.Equal(shown, lamp.currentCharge);
+            }
+        }
     }
 
     /// <summary>The player character with its charge power, as the player prefab holds it: the entity with its asset
