@@ -133,7 +133,8 @@ namespace Game.Tests
 
     /// <summary>The player character with its charge power, as the player prefab holds it: the entity with its asset
     /// tag, fly movement, a skeleton with the right arm the gauges hang on, the IK manager, and the charge power with its
-    /// light and effects. The level's power items are set on the item manager; the unlocked ones are in its inventory.</summary>
+    /// light and effects. The level's switch of player (MainPlayerSwitch) hands it the control. The level's power items
+    /// are set on the item manager; the unlocked ones are in its inventory.</summary>
     internal sealed class ChargePlayer
     {
         public EntityPlayer entity;
@@ -187,9 +188,11 @@ namespace Game.Tests
             items.primaryPowerItem = UnityEngine.PrefabAssets.Create("BluePower").AddComponent<GameItemDefinition>();
             items.secondaryPowerItem = UnityEngine.PrefabAssets.Create("RedPower").AddComponent<GameItemDefinition>();
             items.comboPowerItem = UnityEngine.PrefabAssets.Create("PurplePower").AddComponent<GameItemDefinition>();
-            AppManagerSomerville.singleton.gameStatus.currentPlayerStatus.SetActionAllowed(PlayerStatus.ePlayerAction.PlayerInput, true);
 
             root.SetActive(true);
+            GameObject handOver = LevelContent.NewObject("MainPlayerSwitch", Vector3.zero);
+            handOver.AddComponent<MainPlayerSwitch>().playerUnderControl = p.entity;
+            handOver.SetActive(true);
             Assert.True(game.host.RunUntil(() => AppManagerSomerville.Helper_PlayerEntity == p.entity, 10));
             p.power.UnlockedBlue = blue;
             p.power.UnlockedRed = red;
