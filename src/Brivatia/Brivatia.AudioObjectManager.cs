@@ -126,7 +126,8 @@ namespace Brivatia
         }
 
         /// <summary>
-        /// Calls the action once for each registered handle, however many times its object was registered.
+        /// Calls the action once for each registered handle whose object still exists, however many times it was
+        /// registered.
         /// </summary>
         public static void ForEachRegisteredAudioObject(Action<AudioObjectHandle> action)
         {
@@ -137,7 +138,8 @@ namespace Brivatia
 
             foreach (AudioObjectHandle handle in new List<AudioObjectHandle>(entries.Keys))
             {
-                if (entries.ContainsKey(handle))
+                Entry entry;
+                if (entries.TryGetValue(handle, out entry) && entry.gameObject)
                 {
                     action(handle);
                 }
