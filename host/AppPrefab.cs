@@ -72,6 +72,7 @@ namespace Host
             root.AddComponent<ShapeManager>();
             root.AddComponent<PathManager>();
             root.AddComponent<JSObiManager>();
+            root.AddComponent<IKTouchableManager>();
             return status;
         }
 

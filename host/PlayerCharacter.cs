@@ -125,13 +125,23 @@ namespace Host
             return skeleton;
         }
 
-        /// <summary>The biped IK manager with its full-body and aim solvers and no IK limbs.</summary>
+        /// <summary>The biped IK manager with its full-body and aim solvers and one IK limb per part, each with the eased
+        /// weight its goal moves by (in and out at 4 a second: a chosen value).</summary>
         static BipedIKManager NewBipedIK(GameObject ik)
         {
             GameObject go = BootAssets.Child(ik, "BipedIKManager");
             go.SetActive(false);
             BipedIKManager biped = go.AddComponent<BipedIKManager>();
             biped.limbs = new List<BipedIKManager.LimbData>();
+            for (int part = 0; part < (int)BipedIKLerp.eIKPart.Total; part++)
+            {
+                BipedIKManager.LimbData limb = new BipedIKManager.LimbData();
+                limb.part = (BipedIKLerp.eIKPart)part;
+                limb.target = BootAssets.Child(go, "Goal_" + limb.part).AddComponent<LerpableValue>();
+                limb.target.changeUpRate = 4f;
+                limb.target.changeDownRate = 4f;
+                biped.limbs.Add(limb);
+            }
             biped.fullBodyBipedIK = go.AddComponent<FullBodyBipedIK>();
             biped.aimIK = go.AddComponent<AimIK>();
             go.SetActive(true);

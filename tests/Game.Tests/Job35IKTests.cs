@@ -190,6 +190,30 @@ namespace Game.Tests
             }
         }
 
+        [Theory]
+        [InlineData(0.5f, true)]
+        [InlineData(3f, false)]
+        public void ABarWithinReachOfTheStandingPlayerTakesItsHands(float distanceAhead, bool touched)
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                Vector3 feet = game.Player.transform.position;
+                GameObject barObject = new GameObject("Bar");
+                barObject.transform.position = feet + new Vector3(-1f, 1.1f, distanceAhead);
+                IKTouchableCylinder bar = barObject.AddComponent<IKTouchableCylinder>();
+                bar.endOffset = new Vector3(2f, 0f, 0f);
+                game.Frames(40);
+
+                IKEffector hand = game.Player.GetComponentInChildren<FullBodyBipedIK>().solver.rightHandEffector;
+                Assert.Equal(touched ? 1f : 0f, hand.positionWeight);
+                if (touched)
+                {
+                    Assert.Equal(feet.y + 1.1f, hand.target.position.y, 3);
+                    Assert.Equal(feet.z + distanceAhead, hand.target.position.z, 3);
+                }
+            }
+        }
+
         [Fact]
         public void AimWeightMovesTowardTheDesiredAimAtTheAimRate()
         {
