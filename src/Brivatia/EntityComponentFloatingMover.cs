@@ -237,7 +237,7 @@ namespace brivatia
             var worldPosition = owner.WorldPosition + horizontalMovement;
 
             {
-                owner.MoveToNewPosition(worldPosition + horizontalMovement);
+                owner.MoveToNewPosition(worldPosition);
             }
         }
 

@@ -175,5 +175,27 @@ namespace Game.Tests
                 AssertNear(centres[2] + new Vector3(2.5f, 0f, 0f), agentObject.transform.position, 0.05f);
             }
         }
+
+        /// <summary>A floating mover heading for a far target covers its max speed, in metres, each second.</summary>
+        [Fact]
+        public void AFloatingMoverTravelsAtItsMaxSpeed()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                EntityComponentFloatingMover mover = null;
+                EntityBase floater = AIScene.Entity<EntityBase>("Floater", new Vector3(0f, 0f, 20f), go =>
+                {
+                    mover = AIScene.Part<EntityComponentFloatingMover>(go);
+                    mover.maxSpeed = 1f;
+                    mover.acceleration = 1000f;
+                });
+                game.Frames(2);
+                Vector3 target = new Vector3(0f, 0f, 40f);
+                mover.SetTargetAndSubTarget(true, target, target, target);
+                game.Frames(60);
+
+                Assert.Equal(21f, floater.WorldPosition.z, 1);
+            }
+        }
     }
 }
