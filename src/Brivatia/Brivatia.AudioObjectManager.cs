@@ -209,18 +209,7 @@ namespace Brivatia
         /// </summary>
         public static void SetMultiplePositionModePositions(AudioObjectHandle handle, IList<Vector3> positions)
         {
-            Entry entry = MultiplePositionEntry(handle, positions != null);
-            if (entry == null)
-            {
-                return;
-            }
-
-            int count = Mathf.Min(positions.Count, entry.maxPositions);
-            for (int i = 0; i < count; ++i)
-            {
-                entry.positions.Add(positions[i], entry.forward, entry.up);
-            }
-            SendMultiplePositions(entry, count);
+            SetMultiplePositions(handle, positions != null ? positions.Count : 0, positions != null, i => positions[i]);
         }
 
         /// <summary>
@@ -228,16 +217,21 @@ namespace Brivatia
         /// </summary>
         public static void SetMultiplePositionModePositions(AudioObjectHandle handle, IList<float3> positions)
         {
-            Entry entry = MultiplePositionEntry(handle, positions != null);
+            SetMultiplePositions(handle, positions != null ? positions.Count : 0, positions != null, i => positions[i]);
+        }
+
+        private static void SetMultiplePositions(AudioObjectHandle handle, int positionCount, bool hasPositions, Func<int, Vector3> position)
+        {
+            Entry entry = MultiplePositionEntry(handle, hasPositions);
             if (entry == null)
             {
                 return;
             }
 
-            int count = Mathf.Min(positions.Count, entry.maxPositions);
+            int count = Mathf.Min(positionCount, entry.maxPositions);
             for (int i = 0; i < count; ++i)
             {
-                entry.positions.Add(positions[i], entry.forward, entry.up);
+                entry.positions.Add(position(i), entry.forward, entry.up);
             }
             SendMultiplePositions(entry, count);
         }
