@@ -56,6 +56,7 @@ namespace Host
             GameObject root = PrefabAssets.Create("MasterGameStatus");
             MasterGameStatus status = root.AddComponent<MasterGameStatus>();
             status.cameraManager = root.AddComponent<CameraManager>();
+            status.cameraManager.cameras.Add(NewSideOnCamera(root, status.cameraManager));
             status.currentPlayerStatus = root.AddComponent<PlayerStatus>();
             status.currentPlayerStatus.allowedActions = new List<PlayerStatus.ePlayerAction>
             {
@@ -73,7 +74,50 @@ namespace Host
             root.AddComponent<PathManager>();
             root.AddComponent<JSObiManager>();
             root.AddComponent<IKTouchableManager>();
+            AddLevelContentManagers(root, status);
             return status;
+        }
+
+        /// <summary>The side-on camera the camera manager follows the player with: its CameraDetails (the side-on
+        /// path-following mode and style, at the manager's side-on offset) with the follow and look-at points it moves
+        /// to the player each frame, and its virtual camera, which sits on the follow point (a transposer body, in
+        /// world space with no offset) and turns to the look-at point (a composer aim).</summary>
+        static CameraDetails NewSideOnCamera(GameObject root, CameraManager manager)
+        {
+            GameObject go = BootAssets.Child(root, "CameraDetails_SideOn");
+            CameraDetails details = go.AddComponent<CameraDetails>();
+            details.mode = CameraManager.eMode.SideOnPathFollowingMode;
+            details.style = CameraManager.eStyle.SideOn;
+            details.followOffset = manager.cameraOffsetSideOnPath;
+            details.cinemachineFollowTransform = BootAssets.Child(go, "SideOn_Follow").transform;
+            details.cinemachineLookAtTransform = BootAssets.Child(go, "SideOn_LookAt").transform;
+
+            CinemachineVirtualCamera camera = BootAssets.Child(go, "vCam SideOn").AddComponent<CinemachineVirtualCamera>();
+            camera.Follow = details.cinemachineFollowTransform;
+            camera.LookAt = details.cinemachineLookAtTransform;
+            CinemachineTransposer body = camera.AddCinemachineComponent<CinemachineTransposer>();
+            body.m_BindingMode = CinemachineTransposer.BindingMode.WorldSpace;
+            body.m_FollowOffset = Vector3.zero;
+            camera.AddCinemachineComponent<CinemachineComposer>();
+            details.cinemachineCamera = camera;
+            return details;
+        }
+
+        /// <summary>The registries and monitors the level's content joins or asks, at their defaults: fire spread,
+        /// id signals, placement goals, stalker surfaces, zones, targets, timeline signals, in-game prompts, camera
+        /// occlusion and the HiveMind group monitor.</summary>
+        static void AddLevelContentManagers(GameObject root, MasterGameStatus status)
+        {
+            root.AddComponent<CombustableManager>();
+            root.AddComponent<SceneCommunicatorManager>();
+            root.AddComponent<PlacementGoalManager>();
+            root.AddComponent<StalkerSurfaceManager>();
+            status.zoneManager = root.AddComponent<ZoneManager>();
+            status.targetManager = root.AddComponent<TargetManager>();
+            status.timelineSignalManager = root.AddComponent<TimelineSignalManager>();
+            status.promptManager = root.AddComponent<InGamePromptManager>();
+            status.occlusionManager = root.AddComponent<GameOcclusionManager>();
+            status.hiveMindGroupMonitor = root.AddComponent<HiveMindGroupMonitor>();
         }
 
         /// <summary>The player settings asset, at its defaults, with what the game indexes unguarded: the look

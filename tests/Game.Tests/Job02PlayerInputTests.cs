@@ -25,7 +25,17 @@ namespace Game.Tests
         {
             using (BootedGame game = new BootedGame())
             {
-                AppManagerSomerville.singleton.inGameCamera.transform.rotation = Quaternion.Euler(20f, 90f, 0f);
+                // A camera-settings zone round the player turns the side-on camera to face +x (yaw 90).
+                GameObject zone = new GameObject("CameraSettingsZone");
+                zone.SetActive(false);
+                zone.transform.position = game.Player.transform.position;
+                zone.transform.localScale = new Vector3(6f, 6f, 6f);
+                zone.AddComponent<ShapeCuboid>().tags.Add("is_camera_zone");
+                CameraSettings settings = zone.AddComponent<CameraSettings>();
+                settings.cameraStyle = CameraSettings.eCameraStyle.StaticSideOnUsingBespokeYaw;
+                settings.bespokeCameraYaw = 180f;
+                zone.SetActive(true);
+                game.Frames(2);
                 Input.SetKey(KeyCode.W, true);
                 game.Frames(2);
 

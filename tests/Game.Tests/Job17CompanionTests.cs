@@ -120,5 +120,21 @@ namespace Game.Tests
                 errors.AssertNone();
             }
         }
+
+        /// <summary>A HiveMind placed in the level registers with the game status's group monitor, which starts the
+        /// one wanted (no zone) as the main hive mind.</summary>
+        [Fact]
+        public void APlacedHiveMindRegistersAndTakesControl()
+        {
+            using (BootedGame game = new BootedGame())
+            using (LoggedExceptions errors = new LoggedExceptions())
+            {
+                HiveMind hiveMind = new GameObject("HiveMind").AddComponent<HiveMind>();
+                game.Frames(3);
+
+                Assert.True(hiveMind.IsActive);
+                errors.AssertNone();
+            }
+        }
     }
 }

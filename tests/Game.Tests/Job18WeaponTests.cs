@@ -244,7 +244,6 @@ namespace Game.Tests
             using (BootedGame game = new BootedGame())
             using (LoggedExceptions errors = new LoggedExceptions())
             {
-                AIScene.Place("Combustables", Vector3.zero, go => go.AddComponent<CombustableManager>());
                 CombustableSimple campfire = PlaceCombustable("Campfire", Vector3.zero, true, 3f);
                 CombustableSimple haystack = PlaceCombustable("Haystack", new Vector3(1.5f, 0f, 0f), false, 10f);
                 CombustableSimple barn = PlaceCombustable("Barn", new Vector3(6f, 0f, 0f), false, 10f);

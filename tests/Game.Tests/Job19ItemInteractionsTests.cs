@@ -37,7 +37,6 @@ namespace Game.Tests
             using (BootedGame game = new BootedGame())
             {
                 Hands(game);
-                Level.Manager<SceneCommunicatorManager>();
                 GameObject lamp = Level.Object("PorchLamp", Vector3.zero);
                 GameObject wiring = Level.Object("Wiring", Vector3.zero);
                 SceneCommunicatorReceiverActivator activator = wiring.AddComponent<SceneCommunicatorReceiverActivator>();
@@ -181,7 +180,6 @@ namespace Game.Tests
         {
             using (BootedGame game = new BootedGame())
             {
-                Level.Manager<SceneCommunicatorManager>();
                 Vector3 wall = new Vector3(-4f, 1f, -4f);
                 CharacterItemInteractionSlider slider = Interaction<CharacterItemInteractionSlider>("Shutter", wall + new Vector3(0f, 0f, 0.6f));
                 slider.pickUpPose = Level.Object("Pose", slider.transform.position, slider.gameObject).AddComponent<IKPoseBase>();
@@ -224,8 +222,6 @@ namespace Game.Tests
         {
             using (BootedGame game = new BootedGame())
             {
-                Level.Manager<PlacementGoalManager>();
-                Level.Manager<SceneCommunicatorManager>();
                 Vector3 shelf = new Vector3(5f, 1f, 5f);
                 GameObject goalObject = Level.Object("Shelf", shelf);
                 PlacementGoal goal = goalObject.AddComponent<PlacementGoal>();

@@ -26,7 +26,6 @@ namespace Game.Tests
         {
             using (BootedGame game = new BootedGame())
             {
-                Level.Manager<SceneCommunicatorManager>();
                 Transform platform = Level.Wake(Level.Object("Platform", Vector3.zero).transform);
                 Level.Wake(Lift("lift_a", platform, 0f));
                 Level.Wake(Lift("lift_b", Level.Wake(Level.Object("Other", Vector3.zero).transform), 0f));
@@ -52,7 +51,6 @@ namespace Game.Tests
         {
             using (BootedGame game = new BootedGame())
             {
-                Level.Manager<SceneCommunicatorManager>();
                 Transform door = Level.Wake(Level.Object("Door", Vector3.zero).transform);
                 AnimationDriverPosition slow = Level.Wake(Lift("gate", door, 0.5f));
                 GameObject sender = Level.Object("Sender", Vector3.zero);
@@ -82,7 +80,6 @@ namespace Game.Tests
         {
             using (BootedGame game = new BootedGame())
             {
-                Level.Manager<SceneCommunicatorManager>();
                 AnimationDriverPosition driver = Lift("hatch", Level.Wake(Level.Object("Hatch", Vector3.zero).transform), 1f);
                 driver.mode = AnimationDriverBase.eMode.Digital;
                 driver.stopIfInbetween = latched;
@@ -102,7 +99,6 @@ namespace Game.Tests
         {
             using (BootedGame game = new BootedGame())
             {
-                Level.Manager<SceneCommunicatorManager>();
                 GameObject go = Level.Object("Relay", Vector3.zero);
                 SceneCommunicatorRetransmitter relay = go.AddComponent<SceneCommunicatorRetransmitter>();
                 relay.id = "crank";
@@ -127,7 +123,6 @@ namespace Game.Tests
         {
             using (BootedGame game = new BootedGame())
             {
-                Level.Manager<SceneCommunicatorManager>();
                 GameObject go = Level.Object("Alarm", Vector3.zero);
                 SceneCommunicatorReceiverThresholdEvent alarm = go.AddComponent<SceneCommunicatorReceiverThresholdEvent>();
                 alarm.id = "pressure";

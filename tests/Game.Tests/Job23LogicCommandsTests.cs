@@ -43,7 +43,6 @@ namespace Game.Tests
         {
             using (BootedGame game = new BootedGame())
             {
-                Level.Manager<SceneCommunicatorManager>();
                 ZoneBase zone = Level.Wake(Level.Zone("Yard", ZoneCentre, Vector3.one * 3f));
                 GameObject door = Level.Object("Door", ZoneCentre);
                 Transform gate = Level.Wake(Level.Object("Gate", Vector3.zero).transform);

@@ -9,8 +9,8 @@ namespace Game.Tests
     [Collection("Player loop")]
     public class Job26CameraTests
     {
-        /// <summary>The game camera's rig: the camera-rig brain on the in-game camera, and the side-on camera the
-        /// camera manager follows the player with (its CameraDetails, with look and follow targets).</summary>
+        /// <summary>The game camera's rig, as the start holds it: the camera-rig brain on the in-game camera, and the
+        /// side-on camera of the game status's camera manager (its CameraDetails, with look and follow targets).</summary>
         sealed class Rig
         {
             public CameraManager manager;
@@ -19,22 +19,13 @@ namespace Game.Tests
             public CameraDetails details;
         }
 
-        static Rig BuildRig()
+        static Rig GameRig()
         {
             Rig rig = new Rig();
             rig.manager = AppManagerSomerville.singleton.gameStatus.cameraManager;
             rig.brain = AppManagerSomerville.singleton.inGameCamera.GetComponent<CinemachineBrain>();
-            rig.sideOn = VirtualCamera("vCam SideOn");
-
-            GameObject go = new GameObject("CameraDetails_SideOn");
-            rig.details = go.AddComponent<CameraDetails>();
-            rig.details.mode = CameraManager.eMode.SideOnPathFollowingMode;
-            rig.details.style = CameraManager.eStyle.SideOn;
-            rig.details.followOffset = new Vector3(10f, 2f, 0f);
-            rig.details.cinemachineCamera = rig.sideOn;
-            rig.details.cinemachineLookAtTransform = new GameObject("SideOn_LookAt").transform;
-            rig.details.cinemachineFollowTransform = new GameObject("SideOn_Follow").transform;
-            rig.manager.cameras.Add(rig.details);
+            rig.details = rig.manager.GetSideOnCameraDetails();
+            rig.sideOn = rig.details.cinemachineCamera;
             return rig;
         }
 
@@ -65,12 +56,32 @@ namespace Game.Tests
             return zone;
         }
 
+        /// <summary>The in-game camera follows the player side on, at the camera manager's side-on offset, looking at
+        /// the player; it keeps following when the player is moved.</summary>
+        [Fact]
+        public void TheInGameCameraFollowsThePlayerSideOn()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                Rig rig = GameRig();
+                Transform camera = AppManagerSomerville.singleton.inGameCamera.transform;
+                game.Frames(2);
+                Assert.Same(rig.sideOn, rig.brain.ActiveVirtualCamera);
+
+                game.Player.transform.position += new Vector3(5f, 0f, 2f);
+                game.Frames(2);
+                Vector3 offset = Quaternion.AngleAxis(90f, Vector3.up) * rig.manager.cameraOffsetSideOnPath;
+                Assert.True(Vector3.Distance(PlayerPosition + offset, camera.position) < 0.01f);
+                Assert.True(Vector3.Angle(PlayerPosition - camera.position, camera.forward) < 0.1f);
+            }
+        }
+
         [Fact]
         public void EnteringACameraZoneMakesItsCameraLive()
         {
             using (BootedGame game = new BootedGame())
             {
-                Rig rig = BuildRig();
+                Rig rig = GameRig();
                 game.Frames(2);
                 Assert.Same(rig.sideOn, rig.brain.ActiveVirtualCamera);
 
@@ -98,7 +109,7 @@ namespace Game.Tests
         {
             using (BootedGame game = new BootedGame())
             {
-                Rig rig = BuildRig();
+                Rig rig = GameRig();
                 GameObject zone = new GameObject("CameraSettingsZone");
                 zone.SetActive(false);
                 zone.transform.position = PlayerPosition + (inZone ? Vector3.zero : new Vector3(30f, 0f, 0f));
@@ -123,7 +134,7 @@ namespace Game.Tests
         {
             using (BootedGame game = new BootedGame())
             {
-                Rig rig = BuildRig();
+                Rig rig = GameRig();
                 game.Frames(2);
                 CinemachineVirtualCamera timeline = VirtualCamera("vCam Timeline");
                 CinemachineVirtualCamera other = VirtualCamera("vCam Other");
@@ -153,7 +164,7 @@ namespace Game.Tests
             {
                 try
                 {
-                    Rig rig = BuildRig();
+                    Rig rig = GameRig();
                     rig.brain.m_CustomBlends = ScriptableObject.CreateInstance<CinemachineBlenderSettings>();
                     GameObject mixerObject = new GameObject("GlobalCameraMixer");
                     mixerObject.SetActive(false);
@@ -199,7 +210,7 @@ namespace Game.Tests
         {
             using (BootedGame game = new BootedGame())
             {
-                Rig rig = BuildRig();
+                Rig rig = GameRig();
                 game.Frames(2);
                 CinemachineVirtualCamera a = VirtualCamera("vCam A");
                 CinemachineVirtualCamera b = VirtualCamera("vCam B");

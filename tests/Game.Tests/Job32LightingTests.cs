@@ -244,13 +244,12 @@ namespace Game.Tests
         {
             using (BootedGame game = new BootedGame())
             {
-                Camera camera = Camera.main;
-                camera.transform.position = Vector3.zero;
-                camera.transform.rotation = Quaternion.identity;
+                game.Frames(1);
+                Transform camera = Camera.main.transform;
                 new GameObject("BakedGI").AddComponent<BakedGIShapeVolumeManager>();
-                BakedGIShapeVolume ahead = Volume("Ahead", new Vector3(0f, 0f, 10f));
-                Volume("Behind", new Vector3(0f, 0f, -10f));
-                BakedGIShapeVolume off = Volume("Off", new Vector3(0f, 0f, 12f));
+                BakedGIShapeVolume ahead = Volume("Ahead", camera.position + camera.forward * 10f);
+                Volume("Behind", camera.position - camera.forward * 10f);
+                BakedGIShapeVolume off = Volume("Off", camera.position + camera.forward * 12f);
                 off.enabled = false;
 
                 game.Frames(2);

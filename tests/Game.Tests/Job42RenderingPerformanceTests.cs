@@ -136,8 +136,6 @@ namespace Game.Tests
         {
             using (BootedGame game = new BootedGame())
             {
-                MasterGameStatus status = AppManagerSomerville.singleton.gameStatus;
-                status.occlusionManager = status.gameObject.AddComponent<GameOcclusionManager>();
                 GameObject room = new GameObject("Room");
                 GameObject corridor = new GameObject("Corridor");
                 GameObject vista = new GameObject("Vista");
