@@ -73,6 +73,8 @@ namespace Host
             root.AddComponent<PathManager>();
             root.AddComponent<JSObiManager>();
             root.AddComponent<IKTouchableManager>();
+            root.AddComponent<VoxelFluidsManager>();
+            root.AddComponent<StickyCubeManager>();
             return status;
         }
 

@@ -42,11 +42,11 @@ namespace Host
                 case "axis":
                 {
                     float value;
-                    if (w.Length != 3 || !Number(w[2], out value))
+                    if (w.Length < 3 || !Number(w[w.Length - 1], out value))
                     {
-                        return "usage: axis <name> <value> (e.g. axis Horizontal 1)";
+                        return "usage: axis <name> <value> (e.g. axis Horizontal 1, axis Mouse Y 1)";
                     }
-                    Input.SetAxis(w[1], value);
+                    Input.SetAxis(string.Join(" ", w, 1, w.Length - 2), value);
                     return null;
                 }
                 case "mouse":

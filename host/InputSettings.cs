@@ -1,5 +1,5 @@
 // The two input tables the game reads and that Unity keeps as data, built in their plainest working form:
-// the project's Input Manager (key -> button/axis name; Unity's defaults for a new project, keyboard part) and the
+// the project's Input Manager (input -> button/axis name; Unity's defaults for a new project, keyboard and mouse part) and the
 // game's input controller prefab (InputControllerSomerville.AvailableControls: game control -> button/axis name).
 using System.Collections.Generic;
 using brivatia;
@@ -22,6 +22,8 @@ namespace Host
             Input.DefineButton("Jump", KeyCode.Space);
             Input.DefineButton("Submit", KeyCode.Return);
             Input.DefineButton("Cancel", KeyCode.Escape);
+            Input.DefineMouseAxis("Mouse X", 0, 0.1f);
+            Input.DefineMouseAxis("Mouse Y", 1, 0.1f);
         }
 
         /// <summary>The controller's table: each game control reads one button or axis name.</summary>

@@ -1,5 +1,6 @@
-// dotnet run --project host [-- --data DIR]: boots the game, reports when it is ready and when the player is held,
-// then runs about 60 frames a second while commands come in on stdin (see the README's "Start" section).
+// dotnet run --project host [-- --data DIR] [switches]: boots the game, reports when it is ready and when the player is
+// held, then runs about 60 frames a second while commands come in on stdin (see the README's "Start" section). The other
+// switches stay on the command line the game reads (Environment.GetCommandLineArgs), as the Unity player's do.
 using System;
 using System.IO;
 
@@ -15,11 +16,6 @@ namespace Host
                 if (args[i] == "--data" && i + 1 < args.Length)
                 {
                     dataPath = Path.GetFullPath(args[++i]);
-                }
-                else
-                {
-                    Console.Error.WriteLine("usage: Host [--data DIR]");
-                    return 2;
                 }
             }
 

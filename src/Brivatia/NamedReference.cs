@@ -11,18 +11,12 @@ namespace brivatia
 	public class NamedReference : ScriptableObject
 	{
 		/// <summary>
-		/// The object registered under this reference, or null. With includeInactive false an object
-		/// that is registered but inactive in the hierarchy counts as missing.
+		/// The object registered under this reference, or null, whatever its active state: callers
+		/// pass false to find an object they are about to enable, or their own error flag.
 		/// </summary>
 		public GameObject GetInstanceObject(bool includeInactive = true)
 		{
-			GameObject instance = NamedReferenceManager.Find(this);
-			if (instance && !includeInactive && !instance.activeInHierarchy)
-			{
-				return null;
-			}
-
-			return instance;
+			return NamedReferenceManager.Find(this);
 		}
 
 		/// <summary>

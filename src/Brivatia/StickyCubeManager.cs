@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace brivatia
@@ -7,7 +8,8 @@ namespace brivatia
     /// transform's local x/y plane, starting at its origin and growing along +x and +y. The bottom
     /// initialLiquidRows rows start as liquid. Characters float in liquid cells and stand on solid
     /// ones; a sculpting tool aimed at the wall solidifies liquid cells (Sculpting), liquefies solid
-    /// ones (Melting) or logs the cell it points at (Debug).
+    /// ones (Melting) or logs the cell it points at (Debug). Solid cells hold to the wall through
+    /// liquid: a solid region that a stroke leaves reaching no liquid breaks away and falls.
     /// </summary>
     public class StickyCubeManager : MonoBehaviour
     {
@@ -40,6 +42,7 @@ namespace brivatia
         private StickyCube[] cells;
         private CharacterItemSculptingTool interactingTool;
         private eMode interactionMode;
+        private readonly List<StickyCubeDynamic> fallingCubes = new List<StickyCubeDynamic>();
 
         void Awake()
         {
@@ -54,6 +57,15 @@ namespace brivatia
                     cells[y * cellsX + x] = cube;
                 }
             }
+        }
+
+        void Update()
+        {
+            foreach (var cube in fallingCubes)
+            {
+                cube.OnUpdate(Time.deltaTime);
+            }
+            fallingCubes.RemoveAll(cube => cube.ToBeRemoved);
         }
 
         void OnDestroy()
@@ -142,6 +154,8 @@ namespace brivatia
             }
 
             var reach = Mathf.CeilToInt(brushRadius);
+            var subType = interactionMode == eMode.Sculpting ? StickyCube.eSubType.Solid : StickyCube.eSubType.Liquid;
+            var solidified = new List<int>();
             for (int y = centreY - reach; y <= centreY + reach; y++)
             {
                 for (int x = centreX - reach; x <= centreX + reach; x++)
@@ -152,8 +166,48 @@ namespace brivatia
                     {
                         continue;
                     }
-                    cube.subType = interactionMode == eMode.Sculpting ? StickyCube.eSubType.Solid : StickyCube.eSubType.Liquid;
+                    if (cube.subType != subType && subType == StickyCube.eSubType.Solid)
+                    {
+                        solidified.Add(y * cellsX + x);
+                    }
+                    cube.subType = subType;
                 }
+            }
+            foreach (var offset in solidified)
+            {
+                BreakAwayIfCutOff(offset % cellsX, offset / cellsX);
+            }
+        }
+
+        /// <summary>
+        /// Searches the solid region of a cell; when it reaches no liquid, its cubes leave the grid
+        /// and fall from where they were.
+        /// </summary>
+        private void BreakAwayIfCutOff(int x, int y)
+        {
+            if (TryGetCell(x, y) == null)
+            {
+                return;
+            }
+            var search = new StickyCubeFloodFill();
+            search.StartSearch(this, x, y, StickyCube.eType.Full, StickyCube.eSubType.Solid);
+            search.UpdateLoop(cells.Length);
+            if (search.IsConnectedToLiquid())
+            {
+                return;
+            }
+            int[] found;
+            int pending;
+            int total = search.GetProgress(out found, out pending);
+            for (int i = 0; i < total; i++)
+            {
+                int cellX, cellY;
+                search.XYFromOffset(found[i], out cellX, out cellY);
+                var falling = new StickyCubeDynamic();
+                falling.Create(StickyCube.eType.Full, StickyCube.eSubType.Solid);
+                falling.position = transform.TransformPoint(new Vector3((cellX + 0.5f) * cellSize, (cellY + 0.5f) * cellSize, 0f));
+                fallingCubes.Add(falling);
+                cells[found[i]] = null;
             }
         }
 

@@ -1,4 +1,5 @@
 // Job 13: voxel fluid (water in a grid of cells that falls, levels out and is fed by inlets) and the sticky-goo wall.
+using System.Collections.Generic;
 using brivatia;
 using UnityEngine;
 using Xunit;
@@ -97,7 +98,43 @@ namespace Game.Tests
             }
         }
 
-        /// <summary>A 4 m water tank (VoxelFluid, cells of half a metre) with the level's fluid manager; optionally a
+        /// <summary>The game's sticky-cube wall (liquid bottom rows): a sculpting tool, aimed and held, turns its liquid
+        /// solid stroke by stroke. The solid holds while liquid is left beside it; once none is, it breaks away and falls
+        /// until it is dropped below the kill floor.</summary>
+        [Fact]
+        public void SculptedCubesCutOffFromTheLiquidFallAway()
+        {
+            using (var game = new BootedGame())
+            {
+                StickyCubeManager wall = StickyCubeManager.singleton;
+                var falling = Level.Get<List<StickyCubeDynamic>>(wall, "fallingCubes");
+                GameObject go = LevelContent.NewObject("Sculpting tool", Vector3.zero);
+                var tool = go.AddComponent<CharacterItemSculptingTool>();
+                go.SetActive(true);
+                tool.OnAimStart();
+                Input.SetKey(KeyCode.LeftAlt, true);
+                for (int row = 1; row < wall.initialLiquidRows; row += 2)
+                {
+                    for (int column = 1; column < wall.cellsX + 1; column += 3)
+                    {
+                        Assert.Empty(falling);
+                        Vector3 cell = new Vector3(column + 0.5f, row + 0.5f, -4f) * wall.cellSize;
+                        go.transform.SetPositionAndRotation(wall.transform.TransformPoint(cell), wall.transform.rotation);
+                        game.Frames(2);
+                    }
+                }
+
+                Assert.Null(wall.TryGetCell(0, 0));
+                Assert.Equal(wall.cellsX * wall.initialLiquidRows, falling.Count);
+                float top = falling[0].position.y;
+                game.Frames(30);
+                Assert.True(falling[0].position.y < top - 1f);
+                game.Frames(150);
+                Assert.Empty(falling);
+            }
+        }
+
+        /// <summary>A 4 m water tank (VoxelFluid, cells of half a metre), for the game's fluid manager; optionally a
         /// 1 m layer of water marked along its top, a half-metre solid floor, and an inlet along its top.</summary>
         sealed class Tank
         {
@@ -106,10 +143,6 @@ namespace Game.Tests
             public static Tank Place(bool raisedWater, bool solidFloor, bool inlet)
             {
                 Tank t = new Tank();
-                GameObject managerGo = LevelContent.NewObject("VoxelFluidsManager", Vector3.zero);
-                managerGo.AddComponent<VoxelFluidsManager>();
-                managerGo.SetActive(true);
-
                 GameObject go = LevelContent.NewObject("Water tank", TankCentre);
                 t.fluid = go.AddComponent<VoxelFluid>();
                 t.fluid.voxelFluidPhysicsOptions = go.AddComponent<VoxelFluidPhysicsOptions>();

@@ -1,6 +1,8 @@
 // Job 20: zone grab-interactibles, openables, buttons and receivers (BaseInteractible, OpenableBase and kinds, SimpleButton, BaseReceiver and kinds).
 using System.Collections.Generic;
+using System.Globalization;
 using brivatia;
+using Host;
 using UnityEngine;
 using Xunit;
 
@@ -33,14 +35,20 @@ namespace Game.Tests
             return Level.Get<float>(openable, "openness");
         }
 
+        /// <summary>An Input Manager axis set as the start's command sets it (`axis Mouse Y 1`).</summary>
+        static void Axis(string axis, float value)
+        {
+            Assert.Null(Commands.Apply(("axis " + axis + " " + value.ToString(CultureInfo.InvariantCulture)).Split(' '), null));
+        }
+
         /// <summary>Grab (held) inside the zone, then the right stick pushed for the given frames.</summary>
         static void GrabAndPush(BootedGame game, string axis, float value, int frames)
         {
             Input.SetKey(KeyCode.Space, true);
             game.Frames(2);
-            Input.SetAxis(axis, value);
+            Axis(axis, value);
             game.Frames(frames);
-            Input.SetAxis(axis, 0f);
+            Axis(axis, 0f);
         }
 
         [Fact]
@@ -57,7 +65,7 @@ namespace Game.Tests
                 GrabAndPush(game, "Mouse Y", 1f, 30);
                 Assert.InRange(Openness(door), 0.2f, 0.4f);
                 game.Frames(60);
-                Input.SetAxis("Mouse Y", 1f);
+                Axis("Mouse Y", 1f);
                 game.Frames(60);
                 Assert.Equal(1f, Openness(door));
                 Assert.Equal(270f, hinge.localEulerAngles.y, 2);
@@ -80,10 +88,10 @@ namespace Game.Tests
                 GrabAndPush(game, "Mouse Y", 1f, 24);
                 if (!breakThePush)
                 {
-                    Input.SetAxis("Mouse Y", 1f);
+                    Axis("Mouse Y", 1f);
                 }
                 game.Frames(1);
-                Input.SetAxis("Mouse Y", 1f);
+                Axis("Mouse Y", 1f);
                 game.Frames(24);
                 Assert.Equal(opened, Openness(door) > 0f);
             }
@@ -102,7 +110,7 @@ namespace Game.Tests
 
                 GrabAndPush(game, "Mouse Y", 1f, 30);
                 float half = Openness(door);
-                Input.SetAxis("Mouse Y", -1f);
+                Axis("Mouse Y", -1f);
                 game.Frames(15);
                 Assert.InRange(Openness(door), half - 0.3f, half - 0.2f);
                 game.Frames(60);
@@ -124,7 +132,7 @@ namespace Game.Tests
                 Level.Set(door, "allowPreemptiveGrab", preemptive);
                 Level.Wake(door);
                 Input.SetKey(KeyCode.Space, true);
-                Input.SetAxis("Mouse Y", 1f);
+                Axis("Mouse Y", 1f);
                 game.Frames(3);
 
                 Level.Teleport(game.Player, Spot);

@@ -156,6 +156,25 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>Enable through a named reference: the object registered under it, switched off since, comes on.</summary>
+        [Fact]
+        public void EnableThroughANamedReferenceSwitchesTheRegisteredObjectOn()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                NamedReference lampName = ScriptableObject.CreateInstance<NamedReference>();
+                GameObject lamp = Level.Object("Lamp", Vector3.zero);
+                lamp.AddComponent<NamedReferenceInstance>().namedReference = lampName;
+                Level.Wake(lamp.transform);
+                lamp.SetActive(false);
+                LogicCommand_ObjectActivation enable = Activation(LogicCommand_ObjectActivation.ActivationMode.Enable);
+                enable.targets = new Object[] { lampName };
+                Logic("LampLogic", enable);
+                game.Frames(2);
+                Assert.True(lamp.activeSelf);
+            }
+        }
+
         static ZoneBasedLinearGameplayLogic ZoneLogic(ZoneBasedLinearGameplayLogic.eExecutionPeriod period, LogicCommand[] onEnter, LogicCommand[] inside, LogicCommand[] onExit)
         {
             ZoneBase zone = Level.Zone("Porch", ZoneCentre, Vector3.one * 3f);

@@ -4,7 +4,8 @@
 // (or up) since the previous frame reads GetKeyDown (or ...Up) true for exactly that frame.
 // Unknown axes read 0 (Unity throws for an axis name not in its input settings); there is no joystick.
 // The start program may give the project's Input Manager entries (DefineButton, DefineAxis: Unity reads them from
-// the project settings): a button or axis name then also answers from its keys, with no smoothing (the raw value).
+// the project settings): a button or axis name then also answers from its keys, with no smoothing (the raw value),
+// and a mouse movement axis (DefineMouseAxis) from how far the mouse moved since the previous frame.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -17,7 +18,10 @@ namespace UnityEngine
         private static readonly Edges<int> s_MouseButtons = new Edges<int>();
         private static readonly Dictionary<string, float> s_Axes = new Dictionary<string, float>();
         private static Vector3 s_MousePosition;
+        private static Vector3 s_MousePositionLastFrame;
+        private static Vector3 s_MouseDelta;
         private static readonly List<VirtualAxis> s_VirtualAxes = new List<VirtualAxis>();
+        private static readonly List<MouseAxis> s_MouseAxes = new List<MouseAxis>();
 
         // ---- fed by the start program ----
 
@@ -62,6 +66,13 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>Start program only: an Input Manager mouse movement axis (0 x, 1 y), the mouse's movement since the
+        /// previous frame, in pixels, times the sensitivity.</summary>
+        public static void DefineMouseAxis(string axisName, int axis, float sensitivity)
+        {
+            lock (s_Lock) { s_MouseAxes.Add(new MouseAxis(axisName, axis, sensitivity)); }
+        }
+
         /// <summary>EngineLoop.Reset: a fresh player, nothing held, no Input Manager entries.</summary>
         internal static void Reset()
         {
@@ -72,7 +83,10 @@ namespace UnityEngine
                 s_MouseButtons.Clear();
                 s_Axes.Clear();
                 s_VirtualAxes.Clear();
+                s_MouseAxes.Clear();
                 s_MousePosition = Vector3.zero;
+                s_MousePositionLastFrame = Vector3.zero;
+                s_MouseDelta = Vector3.zero;
             }
         }
 
@@ -84,6 +98,8 @@ namespace UnityEngine
                 s_Keys.NextFrame();
                 s_Buttons.NextFrame();
                 s_MouseButtons.NextFrame();
+                s_MouseDelta = s_MousePosition - s_MousePositionLastFrame;
+                s_MousePositionLastFrame = s_MousePosition;
             }
         }
 
@@ -120,7 +136,13 @@ namespace UnityEngine
                 }
                 // Several entries of one name: the largest reading wins, as in Unity.
                 float keys = (AnyKey(axisName, true, false) ? 1f : 0f) - (AnyKey(axisName, false, false) ? 1f : 0f);
-                return Mathf.Abs(keys) > Mathf.Abs(value) ? keys : value;
+                value = Mathf.Abs(keys) > Mathf.Abs(value) ? keys : value;
+                foreach (MouseAxis axis in s_MouseAxes)
+                {
+                    float moved = axis.name == axisName ? s_MouseDelta[axis.axis] * axis.sensitivity : 0f;
+                    value = Mathf.Abs(moved) > Mathf.Abs(value) ? moved : value;
+                }
+                return value;
             }
         }
 
@@ -180,6 +202,20 @@ namespace UnityEngine
                 this.name = name;
                 this.negative = negative;
                 this.positive = positive;
+            }
+        }
+
+        private sealed class MouseAxis
+        {
+            public readonly string name;
+            public readonly int axis;
+            public readonly float sensitivity;
+
+            public MouseAxis(string name, int axis, float sensitivity)
+            {
+                this.name = name;
+                this.axis = axis;
+                this.sensitivity = sensitivity;
             }
         }
 
