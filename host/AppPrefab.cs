@@ -74,6 +74,8 @@ namespace Host
             root.AddComponent<PathManager>();
             root.AddComponent<JSObiManager>();
             root.AddComponent<IKTouchableManager>();
+            root.AddComponent<VoxelFluidsManager>();
+            root.AddComponent<StickyCubeManager>();
             AddLevelContentManagers(root, status);
             return status;
         }
