@@ -20,6 +20,7 @@ namespace Host
             app.masterGameDefinition = assets.gameDefinition;
             app.buildHelperEditorSettings = NewHelperEditorSettings();
             app.masterGameStatusPrefab = NewMasterGameStatus();
+            app.masterGameStatusPrefab.entityManager.versionedEntities = assets.gameDefinition.versionedEntities;
             app.globalPlayerSettings = NewPlayerSettings();
 
             app.gameSettings = root.AddComponent<SomervilleGameSettings>();

@@ -21,7 +21,7 @@ namespace Host
             m_Assets = assets;
         }
 
-        /// <summary>The player entity the level scene holds, once that scene is loaded.</summary>
+        /// <summary>The player entity the level scene's spawner spawned, once that scene is loaded and the game ready.</summary>
         public EntityPlayer ScenePlayer
         {
             get { return m_Assets.level.Player; }

@@ -5,6 +5,7 @@
 // switches per posture. Fields are set as a designer sets them in the inspector; the state-driven character's tuning
 // is a plain walk/run set.
 using System.Collections.Generic;
+using System.Reflection;
 using brivatia;
 using RootMotion.FinalIK;
 using UnityEngine;
@@ -46,15 +47,15 @@ namespace Host
             { "L_hip_prop", "hips" },
         };
 
-        /// <summary>The player, built inactive under no scene; the caller places it and wakes it.</summary>
+        /// <summary>The player prefab, as the entity bank holds it under its asset tag; the game spawns it.</summary>
         public static EntityPlayer Build(string name)
         {
-            GameObject go = new GameObject(name);
-            go.SetActive(false);
+            GameObject go = PrefabAssets.Create(name);
             go.tag = "Player";
             EntityPlayer player = go.AddComponent<EntityPlayer>();
             player.useDebugDialog = false;
             player.assetTagID = PrefabAssets.Create("PlayerAssetTag").AddComponent<AssetTagID>();
+            player.runtimeAnimatorController = NewAnimatorController();
 
             GameObject ik = BootAssets.Child(go, "EntityComponentIKManagerBiped");
             EntityComponentIKManagerBiped ikManager = ik.AddComponent<EntityComponentIKManagerBiped>();
@@ -113,6 +114,33 @@ namespace Host
                 bones[bone] = BootAssets.Child(parent == null ? root : bones[parent], names.prefix + bone + names.postfix);
             }
             return animator;
+        }
+
+        /// <summary>The model's animator controller in its plainest form: no states or clips, only the parameters the
+        /// player's components send. The state's animator variables send each of their floats and bools under its own
+        /// name (StateDrivenCharacterAnimatorVars.ApplyToAnimator; disableAll is a setting, not sent); the player status
+        /// sends the impact and death ones, the interaction animation the interaction direction.</summary>
+        static RuntimeAnimatorController NewAnimatorController()
+        {
+            RuntimeAnimatorController controller = new RuntimeAnimatorController();
+            controller.name = "PlayerAnimatorController";
+            foreach (FieldInfo f in typeof(StateDrivenCharacterAnimatorVars).GetFields(BindingFlags.Instance | BindingFlags.Public))
+            {
+                if (f.FieldType == typeof(float))
+                {
+                    controller.AddParameter(f.Name, AnimatorControllerParameterType.Float);
+                }
+                else if (f.FieldType == typeof(bool) && f.Name != nameof(StateDrivenCharacterAnimatorVars.disableAll))
+                {
+                    controller.AddParameter(f.Name, AnimatorControllerParameterType.Bool);
+                }
+            }
+            controller.AddParameter("impact_side", AnimatorControllerParameterType.Float);
+            controller.AddParameter("impact_front", AnimatorControllerParameterType.Float);
+            controller.AddParameter("death_anim_index", AnimatorControllerParameterType.Int);
+            controller.AddParameter("trigger_death", AnimatorControllerParameterType.Trigger);
+            controller.AddParameter("interaction_direction", AnimatorControllerParameterType.Float);
+            return controller;
         }
 
         /// <summary>The skeleton definition and its runtime instance, on the IK manager's object.</summary>

@@ -46,6 +46,9 @@ namespace Game.Tests
                 Assert.True(Vars.intend_run);
                 Assert.True(Vars.forward_intent > 1f);
                 Assert.True(Vars.forward_speed > 1f);
+                Animator animator = game.Player.SpawnedAnimatorInstance;
+                Assert.True(animator.GetBool("intend_run"));
+                Assert.True(animator.GetFloat("forward_intent") > 1f);
 
                 Input.SetKey(KeyCode.D, false);
                 game.Frames(60);

@@ -29,19 +29,19 @@ namespace Game.Tests
                 entity.useDebugDialog = false;
                 return entity;
             }
+        }
 
-            /// <summary>A spawner for the crate as a level places it.</summary>
-            public EntitySpawner PlaceSpawner(Vector3 position, EntitySpawner.eStyle style)
-            {
-                GameObject go = new GameObject("CrateSpawner");
-                go.SetActive(false);
-                go.transform.position = position;
-                EntitySpawner spawner = go.AddComponent<EntitySpawner>();
-                spawner.entityToSpawn = crateTag;
-                spawner.style = style;
-                go.SetActive(true);
-                return spawner;
-            }
+        /// <summary>A spawner for the entity of that tag, as a level places it.</summary>
+        static T PlaceSpawner<T>(AssetTagID entity, Vector3 position, EntitySpawner.eStyle style) where T : EntitySpawner
+        {
+            GameObject go = new GameObject("Spawner");
+            go.SetActive(false);
+            go.transform.position = position;
+            T spawner = go.AddComponent<T>();
+            spawner.entityToSpawn = entity;
+            spawner.style = style;
+            go.SetActive(true);
+            return spawner;
         }
 
         static EntityManager Entities
@@ -55,7 +55,7 @@ namespace Game.Tests
             using (BootedGame game = new BootedGame())
             {
                 CrateBank bank = new CrateBank();
-                EntitySpawner spawner = bank.PlaceSpawner(new Vector3(3f, 0f, 4f), EntitySpawner.eStyle.Spawn);
+                EntitySpawner spawner = PlaceSpawner<EntitySpawner>(bank.crateTag, new Vector3(3f, 0f, 4f), EntitySpawner.eStyle.Spawn);
                 game.Frames(3);
 
                 EntityBase crate = spawner.lastEntitySpawned;
@@ -86,7 +86,7 @@ namespace Game.Tests
                 EntityBase existing = AppManagerSomerville.Helper_SpawnEntity(bank.cratePrefab, new Vector3(-5f, 0f, 0f), Quaternion.identity);
                 game.Frames(1);
 
-                bank.PlaceSpawner(new Vector3(5f, 0f, 0f), style);
+                PlaceSpawner<EntitySpawner>(bank.crateTag, new Vector3(5f, 0f, 0f), style);
                 game.Frames(3);
 
                 Assert.Equal(crates, Entities.FindEntities(bank.crateTag).Count);
@@ -102,7 +102,7 @@ namespace Game.Tests
             using (BootedGame game = new BootedGame())
             {
                 CrateBank bank = new CrateBank();
-                EntitySpawner spawner = bank.PlaceSpawner(game.Player.WorldPosition + new Vector3(distance, 5f, 0f), EntitySpawner.eStyle.Spawn);
+                EntitySpawner spawner = PlaceSpawner<EntitySpawner>(bank.crateTag, game.Player.WorldPosition + new Vector3(distance, 5f, 0f), EntitySpawner.eStyle.Spawn);
                 spawner.delay = BaseSpawner.eDelay.DelaySpawningTillPlayerWithinHorizontalRange;
                 spawner.delayRange = 32f;
                 game.Frames(5);
@@ -113,20 +113,33 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheLevelsPlayerSpawnerSpawnsThePlayerFromTheBankAndASpawnerForItsTagBringsItOver()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                EntityPlayer player = game.Player;
+                Assert.NotSame(AppManagerSomerville.MasterGameDefinition.versionedEntities.FindEntityPrefab(player.assetTagID), player);
+                Assert.Same(player, AppManagerSomerville.Helper_PlayerEntity);
+
+                PlaceSpawner<PlayerMasterSpawner>(player.assetTagID, new Vector3(5f, 1f, 5f), EntitySpawner.eStyle.SpawnOrPositionHereWhenReloadingAtThisPoint);
+                game.Frames(3);
+
+                Assert.Equal(new Vector3(5f, 1f, 5f), player.WorldPosition);
+                Assert.Single(Entities.FindEntities(player.assetTagID));
+                Assert.Same(player, AppManagerSomerville.Helper_PlayerEntity);
+            }
+        }
+
+        [Fact]
         public void ASecondPlayerEntityOfAnotherAssetDoesNotTakeThePlayerSlot()
         {
             using (BootedGame game = new BootedGame())
             {
-                EntityPlayer other = PrefabAssets.Create("OtherPlayer").AddComponent<EntityPlayer>();
-                other.assetTagID = PrefabAssets.Create("OtherPlayerTag").AddComponent<AssetTagID>();
-                other.useDebugDialog = false;
-                other.disableCharacterController = true;
-                Host.BootAssets.Child(other.gameObject, "EntityComponentFlyMovement").AddComponent<EntityComponentFlyMovement>();
-
-                EntityBase spawned = AppManagerSomerville.Helper_SpawnEntity(other, new Vector3(2f, 0f, 0f), Quaternion.identity);
+                EntitySpawner spawner = PlaceSpawner<EntitySpawner>(game.Player.assetTagID, new Vector3(2f, 1f, 0f), EntitySpawner.eStyle.Spawn);
+                spawner.overwriteAssetTagID = PrefabAssets.Create("OtherPlayerTag").AddComponent<AssetTagID>();
                 game.Frames(3);
 
-                Assert.Contains(spawned, Entities.GetAll());
+                Assert.Contains(spawner.lastEntitySpawned, Entities.GetAll());
                 Assert.Same(game.Player, AppManagerSomerville.Helper_PlayerEntity);
                 Assert.True(AppManagerSomerville.singleton.gameStatus.currentPlayerStatus.IsThePlayerControlledAsset(game.Player.assetTagID));
             }

@@ -1,7 +1,8 @@
-// Stands in for the Unity engine (UnityEngine.Animator, AnimatorUpdateMode): parameters, layer weights, the state last
-// played per layer and the IK goals are kept and read back; no state machine, blending or pose solving runs. A played
-// state's normalized time (every state lasts one second) advances with Update(deltaTime) and, while the animator is
-// active and enabled, with the game time that passed, read when the state is asked for.
+// Stands in for the Unity engine (UnityEngine.Animator, AnimatorUpdateMode): parameters (those its controller declares,
+// and any set), layer weights, the state last played per layer and the IK goals are kept and read back; no state
+// machine, blending or pose solving runs. A played state's normalized time (every state lasts one second) advances with
+// Update(deltaTime) and, while the animator is active and enabled, with the game time that passed, read when the state
+// is asked for.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -41,6 +42,7 @@ namespace UnityEngine
         readonly AnimatorParameters m_Parameters = new AnimatorParameters();
         readonly List<LayerState> m_Layers = new List<LayerState> { new LayerState { name = "Base Layer", weight = 1f } };
         readonly Dictionary<AvatarIKGoal, Goal> m_Goals = new Dictionary<AvatarIKGoal, Goal>();
+        RuntimeAnimatorController m_Controller;
         float m_Clock;
 
         public static int StringToHash(string name)
@@ -108,7 +110,18 @@ namespace UnityEngine
         public float speed { get; set; } = 1f;
         public bool applyRootMotion { get; set; }
         public AnimatorUpdateMode updateMode { get; set; }
-        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
+        public RuntimeAnimatorController runtimeAnimatorController
+        {
+            get { return m_Controller; }
+            set
+            {
+                m_Controller = value;
+                if (value != null)
+                {
+                    m_Parameters.Declare(value.m_Parameters);
+                }
+            }
+        }
         public Avatar avatar { get; set; }
 
         // Root motion: no motion is produced.

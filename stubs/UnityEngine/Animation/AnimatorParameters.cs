@@ -52,6 +52,15 @@ namespace UnityEngine
             return e;
         }
 
+        // The parameters a controller declares, added where missing, at their defaults.
+        internal void Declare(List<AnimatorControllerParameter> declared)
+        {
+            foreach (AnimatorControllerParameter p in declared)
+            {
+                FindOrAdd(p.nameHash, p.type);
+            }
+        }
+
         internal float GetFloat(int hash)
         {
             Entry e = Find(hash);

@@ -1,5 +1,7 @@
 // Stands in for the Unity engine (UnityEngine.RuntimeAnimatorController, AnimatorOverrideController): the clips a
-// controller uses and the overrides set on it, by clip or by clip name, are kept and read back.
+// controller uses and the overrides set on it, by clip or by clip name, are kept and read back. A controller's
+// parameters, which Unity loads from the controller asset, are declared by the start program (AddParameter, as the
+// editor's AnimatorController.AddParameter builds the asset); an Animator given the controller has them.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -7,8 +9,15 @@ namespace UnityEngine
     public class RuntimeAnimatorController : Object
     {
         internal readonly List<AnimationClip> m_Clips = new List<AnimationClip>();
+        internal readonly List<AnimatorControllerParameter> m_Parameters = new List<AnimatorControllerParameter>();
 
         public virtual AnimationClip[] animationClips { get { return m_Clips.ToArray(); } }
+
+        // Start program only: a parameter of the controller asset.
+        public void AddParameter(string name, AnimatorControllerParameterType type)
+        {
+            m_Parameters.Add(new AnimatorControllerParameter { name = name, type = type });
+        }
     }
 
     public class AnimatorOverrideController : RuntimeAnimatorController
