@@ -66,7 +66,7 @@ namespace Host
                 PlayerStatus.ePlayerAction.Jump,
             };
             status.entityManager = root.AddComponent<EntityManager>();
-            status.gameItemManager = root.AddComponent<GameItemManager>();
+            status.gameItemManager = NewItemManager(root);
             status.rigidBodyManager = root.AddComponent<RigidBodyManager>();
             root.AddComponent<CharacterItemInteractionManager>();
             root.AddComponent<ShapeManager>();
@@ -74,6 +74,18 @@ namespace Host
             root.AddComponent<JSObiManager>();
             root.AddComponent<IKTouchableManager>();
             return status;
+        }
+
+        /// <summary>The item manager, its catalogue holding the three items that give the player its powers (blue, red,
+        /// and purple from both), item definitions as prefab assets whose names are their item IDs.</summary>
+        static GameItemManager NewItemManager(GameObject root)
+        {
+            GameItemManager items = root.AddComponent<GameItemManager>();
+            items.primaryPowerItem = PrefabAssets.Create("BluePower").AddComponent<GameItemDefinition>();
+            items.secondaryPowerItem = PrefabAssets.Create("RedPower").AddComponent<GameItemDefinition>();
+            items.comboPowerItem = PrefabAssets.Create("PurplePower").AddComponent<GameItemDefinition>();
+            items.itemCatalogue.AddRange(new[] { items.primaryPowerItem, items.secondaryPowerItem, items.comboPowerItem });
+            return items;
         }
 
         /// <summary>The player settings asset, at its defaults, with what the game indexes unguarded: the look

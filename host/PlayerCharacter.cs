@@ -2,9 +2,13 @@
 // Animator over a biped skeleton) is spawned from an fbx prefab, driven by EntityComponentMasterPlayerController ->
 // StateDrivenCharacterBase with its state-controller prefab, the IK manager, the interaction controller, the feature
 // detector, the ladder climber and the sediment coat the character reads every frame, and the collider parents it
-// switches per posture. Fields are set as a designer sets them in the inspector; the state-driven character's tuning
-// is a plain walk/run set.
+// switches per posture, and what the game's other components read on the player (charge power, traversal and movement
+// components, item controller, points of interest, stalker target, footsteps and biped audio). Fields are set as a
+// designer sets them in the inspector; the state-driven character's tuning is a plain walk/run set.
+using System;
 using System.Collections.Generic;
+using System.Reflection;
+using Brivatia;
 using brivatia;
 using RootMotion.FinalIK;
 using UnityEngine;
@@ -68,6 +72,7 @@ namespace Host
             EntityComponentFeatureDetector featureDetector = BootAssets.Child(go, "EntityComponentFeatureDetector").AddComponent<EntityComponentFeatureDetector>();
             featureDetector.featureDetectionParameters = BootAssets.Child(featureDetector.gameObject, "FeatureDetectionParameters").AddComponent<FeatureDetectionParameters>();
             EntityComponentSedimentCoat coat = BootAssets.Child(go, "EntityComponentSedimentCoat").AddComponent<EntityComponentSedimentCoat>();
+            coat.sedimentPuddleQueryVolume = NewPuddleQuery(coat.gameObject);
 
             StateDrivenCharacterBase character = BootAssets.Child(go, "StateDrivenCharacter").AddComponent<StateDrivenCharacterBase>();
             character.owningEntity = player;
@@ -86,7 +91,137 @@ namespace Host
 
             EntityComponentMasterPlayerController controller = BootAssets.Child(go, "EntityComponentMasterPlayerController").AddComponent<EntityComponentMasterPlayerController>();
             controller.stateDrivenCharacter = character;
+
+            AddChargePower(go, character, ikManager, interaction);
+            AddMovers(go, character);
+            AddItemController(go, character, ikManager);
+            AddSensesAndSounds(go, character, ikManager, interaction);
             return player;
+        }
+
+        /// <summary>The sediment coat's query box: 1 m, its centre half a metre above the feet.</summary>
+        static SedimentPuddleQueryVolume NewPuddleQuery(GameObject coat)
+        {
+            GameObject go = BootAssets.Child(coat, "SedimentPuddleQueryVolume");
+            go.transform.localPosition = new Vector3(0f, 0.5f, 0f);
+            return go.AddComponent<SedimentPuddleQueryVolume>();
+        }
+
+        /// <summary>The charge power, as its inspector holds it: the light it casts (a child, at chest height), the IK
+        /// manager whose skeleton carries the arm gauges, the gauges and the blue, red and purple effects, and its
+        /// communication asset (no words: those are the levels' data). The character and the interaction controller
+        /// point at it.</summary>
+        static void AddChargePower(GameObject root, StateDrivenCharacterBase character, EntityComponentIKManagerBiped ikManager, EntityComponentInteractionControllerPlayer interaction)
+        {
+            GameObject go = BootAssets.Child(root, "EntityComponentChargePower");
+            EntityComponentChargePower power = go.AddComponent<EntityComponentChargePower>();
+            GameObject light = BootAssets.Child(go, "ChargeLight");
+            light.transform.localPosition = new Vector3(0f, 1.2f, 0.3f);
+            power.chargeLight = light.AddComponent<Light>();
+            SetSerialized(power, "ikManager", ikManager);
+            SetSerialized(power, "gauge", BootAssets.Child(go, "Gauge").transform);
+            SetSerialized(power, "UpperArmGauge", BootAssets.Child(go, "UpperArmGauge").transform);
+            foreach (string fx in new[] { "BluePowerFX", "RedPowerFX", "PurplePowerFX" })
+            {
+                SetSerialized(power, fx, BootAssets.Child(go, fx).AddComponent<ParticleSystem>());
+            }
+            CommunicationSequenceManager talk = ScriptableObject.CreateInstance<CommunicationSequenceManager>();
+            talk.name = "PlayerCommunicationSequenceManager";
+            SetSerialized(power, "communicationSequenceManager", talk);
+            character.chargePower = power;
+            SetSerialized(interaction, "chargePower", power);
+        }
+
+        /// <summary>The traversal and movement components the character reads: timeline user, sidling, slip-slide,
+        /// swimming (turning a yaw and a pitch pivot under the player's root, the pitch one standing for the model's
+        /// facing), sediment climbing (its animator hashes, which the editor bakes from the names), river movement,
+        /// path following and exhaustion. Their ground masks take every layer.</summary>
+        static void AddMovers(GameObject root, StateDrivenCharacterBase character)
+        {
+            character.timelineUser = BootAssets.Child(root, "EntityComponentTimelineUser").AddComponent<EntityComponentTimelineUser>();
+            character.sidler = BootAssets.Child(root, "EntityComponentSidling").AddComponent<EntityComponentSidling>();
+            character.slipSlide = BootAssets.Child(root, "EntityComponentSlipSlide").AddComponent<EntityComponentSlipSlide>();
+            character.slipSlide.stateDrivenCharacterBase = character;
+            character.slipSlide.detectFloorMask = ~0;
+
+            EntityComponentFluidSwimmer swimmer = BootAssets.Child(root, "EntityComponentFluidSwimmer").AddComponent<EntityComponentFluidSwimmer>();
+            swimmer.stateDrivenCharacterBase = character;
+            swimmer.swimmingYawTransform = BootAssets.Child(root, "SwimmingYaw").transform;
+            swimmer.swimmingPitchTransform = BootAssets.Child(swimmer.swimmingYawTransform.gameObject, "SwimmingPitch").transform;
+            swimmer.playerModelTransform = swimmer.swimmingPitchTransform;
+            swimmer.waterDepthGroundMask = ~0;
+            character.fluidSwimmer = swimmer;
+
+            EntityComponentSedimentClimber climber = BootAssets.Child(root, "EntityComponentSedimentClimber").AddComponent<EntityComponentSedimentClimber>();
+            SetSerialized(climber, "animTriggerLadderActionStartHash", Animator.StringToHash(climber.animTriggerLadderActionStart));
+            SetSerialized(climber, "animTriggerLadderActionEndHash", Animator.StringToHash(climber.animTriggerLadderActionEnd));
+            SetSerialized(climber, "animTriggerLadderUpHash", Animator.StringToHash(climber.animTriggerLadderUp));
+            SetSerialized(climber, "animTriggerLadderDownHash", Animator.StringToHash(climber.animTriggerLadderDown));
+            SetSerialized(climber, "animBoolShouldEndSedimentLadderClimbHash", Animator.StringToHash(climber.animBoolShouldEndSedimentLadderClimb));
+            SetSerialized(climber, "animContextIntLadderMountHash", Animator.StringToHash(climber.animContextIntLadderMount));
+            character.sedimentClimber = climber;
+
+            BootAssets.Child(root, "EntityComponentRiverMovement").AddComponent<EntityComponentRiverMovement>();
+            character.pathFollower = BootAssets.Child(root, "EntityComponentPathFollower").AddComponent<EntityComponentPathFollower>();
+            EntityComponentExhaustionControl exhaustion = BootAssets.Child(root, "EntityComponentExhaustionControl").AddComponent<EntityComponentExhaustionControl>();
+            exhaustion.stateDrivenCharacterBase = character;
+            exhaustion.enableAutoExhaustion = true;
+        }
+
+        /// <summary>The item controller with its item-manager prefab (no carried items), aiming from chest height
+        /// toward a target a metre ahead.</summary>
+        static void AddItemController(GameObject root, StateDrivenCharacterBase character, EntityComponentIKManagerBiped ikManager)
+        {
+            GameObject go = BootAssets.Child(root, "EntityComponentItemController");
+            EntityComponentItemController items = go.AddComponent<EntityComponentItemController>();
+            items.characterItemManagerPrefab = PrefabAssets.Create("PlayerItems").AddComponent<CharacterItemManager>();
+            items.stateDrivenCharacterBase = character;
+            items.ikManager = ikManager;
+            items.aimCentre = BootAssets.Child(go, "AimCentre").transform;
+            items.aimCentre.localPosition = new Vector3(0f, 1.4f, 0f);
+            items.aimTarget = BootAssets.Child(items.aimCentre.gameObject, "AimTarget");
+            items.aimTarget.transform.localPosition = Vector3.forward;
+            character.itemController = items;
+        }
+
+        /// <summary>The player's points-of-interest manager, the target a stalker attacks, the footstep detector on the
+        /// skeleton's feet, and the biped audio with its footstep event.</summary>
+        static void AddSensesAndSounds(GameObject root, StateDrivenCharacterBase character, EntityComponentIKManagerBiped ikManager, EntityComponentInteractionControllerPlayer interaction)
+        {
+            EntityComponentPOIManager poi = BootAssets.Child(root, "EntityComponentPOIManager").AddComponent<EntityComponentPOIManager>();
+            poi.character = POIBase.eCharacter.Player;
+            poi.interactionController = interaction;
+            character.poiManager = poi;
+
+            EntityComponentStalkerAttackTargetPlayer target = BootAssets.Child(root, "EntityComponentStalkerAttackTargetPlayer").AddComponent<EntityComponentStalkerAttackTargetPlayer>();
+            target.stateDrivenCharacterBase = character;
+            character.attackTargetPlayer = target;
+
+            EntityComponentFootstepDetector feet = BootAssets.Child(root, "EntityComponentFootstepDetector").AddComponent<EntityComponentFootstepDetector>();
+            feet.bipedSkeletonRuntimeInstance = ikManager.bipedSkeletonInstance;
+            feet.layersToCheck = ~0;
+
+            EntityComponentBipedAudio audio = BootAssets.Child(root, "EntityComponentBipedAudio").AddComponent<EntityComponentBipedAudio>();
+            AK.Wwise.Event footstep = new AK.Wwise.Event();
+            SetSerialized(footstep, "objectName", "Play_Footsteps");
+            SetSerialized(audio, "footstepEvent", footstep);
+            SetSerialized(audio, "bipedSkeletonRuntimeInstance", ikManager.bipedSkeletonInstance);
+        }
+
+        /// <summary>Sets a field the inspector shows that the class keeps private ([SerializeField]), as the prefab's
+        /// serialized data holds it.</summary>
+        static void SetSerialized(object target, string field, object value)
+        {
+            for (Type type = target.GetType(); type != null; type = type.BaseType)
+            {
+                FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+                if (info != null)
+                {
+                    info.SetValue(target, value);
+                    return;
+                }
+            }
+            throw new MissingFieldException(target.GetType().Name, field);
         }
 
         /// <summary>The collider parents the character switches on and off as its posture changes (and tilts to the
@@ -144,6 +279,7 @@ namespace Host
             }
             biped.fullBodyBipedIK = go.AddComponent<FullBodyBipedIK>();
             biped.aimIK = go.AddComponent<AimIK>();
+            biped.allowDebug = false;
             go.SetActive(true);
             return biped;
         }

@@ -183,6 +183,7 @@ namespace Host
                     StateDrivenCharacterAnimatorVars v = c.currentState.animatorVars;
                     Console.WriteLine("[status] character " + c.CurrentHighLevelAction + ", state " + c.currentState.name + ", forward intent " + Format(c.currentForwardIntent)
                         + (v.intend_run ? ", intends run" : v.intend_walk ? ", intends walk" : v.intend_pivot ? ", intends pivot" : ", intends idle"));
+                    Console.WriteLine("[status] charge power " + c.chargePower.currentPower + ", state " + c.chargePower.CurrentState);
                 }
             }
             InputControllerSomerville controller = CurrentController();

@@ -61,6 +61,7 @@ namespace brivatia
         {
             base.OnOwnerInitialised(_owner);
             pathFollower = owner.GetEntityComponent<EntityComponentPathFollower>();
+            stateDrivenCharacterBase = owner.GetComponentInChildren<StateDrivenCharacterBase>();
             DoReset();
         }
 

@@ -1,4 +1,5 @@
 // Job 7: charge powers, the player's blue, red and purple light cast from the held charge buttons.
+using System.Collections.Generic;
 using brivatia;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -14,7 +15,7 @@ namespace Game.Tests
         {
             using (var game = new BootedGame())
             {
-                ChargePlayer john = ChargePlayer.Place(game, true, false, false);
+                ChargePlayer john = ChargePlayer.Owning(game, true, false, false);
 
                 Input.SetKey(KeyCode.LeftAlt, true);
                 game.Frames(60);
@@ -42,7 +43,7 @@ namespace Game.Tests
         {
             using (var game = new BootedGame())
             {
-                ChargePlayer john = ChargePlayer.Place(game, blue, red, purple);
+                ChargePlayer john = ChargePlayer.Owning(game, blue, red, purple);
                 Input.SetKey(KeyCode.LeftAlt, holdBlue);
                 Input.SetKey(KeyCode.LeftShift, holdRed);
                 game.Frames(20);
@@ -60,7 +61,7 @@ namespace Game.Tests
         {
             using (var game = new BootedGame())
             {
-                ChargePlayer john = ChargePlayer.Place(game, true, true, false);
+                ChargePlayer john = ChargePlayer.Owning(game, true, true, false);
                 Input.SetKey(KeyCode.LeftShift, true);
                 game.Frames(heldFrames);
                 Assert.Equal(bursts ? EntityComponentChargePower.State.RedFullyCharged : EntityComponentChargePower.State.RedChargePoweringUp, john.power.CurrentState);
@@ -80,7 +81,7 @@ namespace Game.Tests
         {
             using (var game = new BootedGame())
             {
-                ChargePlayer john = ChargePlayer.Place(game, true, true, true);
+                ChargePlayer john = ChargePlayer.Owning(game, true, true, true);
                 AppManagerSomerville.singleton.gameStatus.currentPlayerStatus.externalSystemsRestricting_PlayerInput = 1;
                 Input.SetKey(KeyCode.LeftAlt, true);
                 game.Frames(20);
@@ -96,7 +97,7 @@ namespace Game.Tests
         {
             using (var game = new BootedGame())
             {
-                ChargePlayer john = ChargePlayer.Place(game, true, false, false);
+                ChargePlayer john = ChargePlayer.Owning(game, true, false, false);
                 john.power.maxChargeDuration = 0.5f;
                 Input.SetKey(KeyCode.LeftAlt, true);
                 game.Frames(15);
@@ -117,7 +118,7 @@ namespace Game.Tests
         {
             using (var game = new BootedGame())
             {
-                ChargePlayer john = ChargePlayer.Place(game, true, false, false);
+                ChargePlayer john = ChargePlayer.Owning(game, true, false, false);
                 ZoneBase zone = LevelContent.Zone("Lamp zone", playerInZone ? Vector3.zero : new Vector3(0f, 0f, 10f), 2f);
                 ChargeLight lamp = Job10LightReceiverTests.ZoneLamp(zone, new Vector3(0f, 1f, 2f));
                 lamp.optionalDelayBeforeCharging = delay;
@@ -131,72 +132,28 @@ namespace Game.Tests
         }
     }
 
-    /// <summary>The player character with its charge power, as the player prefab holds it: the entity with its asset
-    /// tag, fly movement, a skeleton with the right arm the gauges hang on, the IK manager, and the charge power with its
-    /// light and effects. The level's switch of player (MainPlayerSwitch) hands it the control. The level's power items
-    /// are set on the item manager; the unlocked ones are in its inventory.</summary>
+    /// <summary>The start's player, with its charge power and the light that casts, owning the chosen powers: a
+    /// SetPlayerInventory placed in the level gives the player the item manager's power items once the game is ready.</summary>
     internal sealed class ChargePlayer
     {
-        public EntityPlayer entity;
         public EntityComponentChargePower power;
         public Light light;
 
-        public static ChargePlayer Place(BootedGame game, bool blue, bool red, bool purple)
+        public static ChargePlayer Owning(BootedGame game, bool blue, bool red, bool purple)
         {
             ChargePlayer p = new ChargePlayer();
-            GameObject root = LevelContent.NewObject("John", new Vector3(0f, 0f, 0f));
-            root.tag = "Player";
-            p.entity = root.AddComponent<EntityPlayer>();
-            p.entity.disableCharacterController = true;
-            p.entity.useDebugDialog = false;
-            p.entity.assetTagID = UnityEngine.PrefabAssets.Create("John").AddComponent<AssetTagID>();
-            LevelContent.Child(root, "EntityComponentFlyMovement", Vector3.zero).AddComponent<EntityComponentFlyMovement>();
-
-            GameObject rig = LevelContent.Child(root, "Rig", Vector3.zero);
-            Animator animator = rig.AddComponent<Animator>();
-            BipedSkeletonDefinition definition = rig.AddComponent<BipedSkeletonDefinition>();
-            BipedSkeletonRuntimeInstance skeleton = rig.AddComponent<BipedSkeletonRuntimeInstance>();
-            skeleton.definition = definition;
-            foreach (System.Reflection.FieldInfo bone in typeof(BipedSkeletonDefinition).GetFields())
-            {
-                string boneName = bone.FieldType == typeof(string) ? (string)bone.GetValue(definition) : null;
-                if (!string.IsNullOrEmpty(boneName) && bone.Name != "prefix" && bone.Name != "postfix" && !bone.Name.StartsWith("AnimDriven"))
-                {
-                    LevelContent.Child(rig, definition.prefix + boneName + definition.postfix, new Vector3(0f, 1f, 0f));
-                }
-            }
-
-            GameObject ik = LevelContent.Child(root, "EntityComponentIKManagerBiped", Vector3.zero);
-            EntityComponentIKManagerBiped ikManager = ik.AddComponent<EntityComponentIKManagerBiped>();
-            ikManager.owningAnimator = animator;
-            ikManager.bipedSkeletonInstance = skeleton;
-            ikManager.bipedIKManager = ik.AddComponent<BipedIKManager>();
-            ikManager.bipedIKManager.fullBodyBipedIK = ik.AddComponent<RootMotion.FinalIK.FullBodyBipedIK>();
-
-            GameObject chargeGo = LevelContent.Child(root, "EntityComponentChargePower", Vector3.zero);
-            p.power = chargeGo.AddComponent<EntityComponentChargePower>();
-            p.light = LevelContent.Child(chargeGo, "ChargeLight", new Vector3(0f, 1.2f, 0.3f)).AddComponent<Light>();
-            p.power.chargeLight = p.light;
-            Designer.Set(p.power, "ikManager", ikManager);
-            Designer.Set(p.power, "gauge", LevelContent.Child(chargeGo, "Gauge", Vector3.zero).transform);
-            Designer.Set(p.power, "UpperArmGauge", LevelContent.Child(chargeGo, "UpperArmGauge", Vector3.zero).transform);
-            Designer.Set(p.power, "BluePowerFX", LevelContent.Child(chargeGo, "BluePowerFX", Vector3.zero).AddComponent<ParticleSystem>());
-            Designer.Set(p.power, "RedPowerFX", LevelContent.Child(chargeGo, "RedPowerFX", Vector3.zero).AddComponent<ParticleSystem>());
-            Designer.Set(p.power, "PurplePowerFX", LevelContent.Child(chargeGo, "PurplePowerFX", Vector3.zero).AddComponent<ParticleSystem>());
+            p.power = game.Player.GetEntityComponent<EntityComponentChargePower>();
+            p.light = p.power.chargeLight;
 
             GameItemManager items = AppManagerSomerville.singleton.gameItemManager;
-            items.primaryPowerItem = UnityEngine.PrefabAssets.Create("BluePower").AddComponent<GameItemDefinition>();
-            items.secondaryPowerItem = UnityEngine.PrefabAssets.Create("RedPower").AddComponent<GameItemDefinition>();
-            items.comboPowerItem = UnityEngine.PrefabAssets.Create("PurplePower").AddComponent<GameItemDefinition>();
-
-            root.SetActive(true);
-            GameObject handOver = LevelContent.NewObject("MainPlayerSwitch", Vector3.zero);
-            handOver.AddComponent<MainPlayerSwitch>().playerUnderControl = p.entity;
-            handOver.SetActive(true);
-            Assert.True(game.host.RunUntil(() => AppManagerSomerville.Helper_PlayerEntity == p.entity, 10));
-            p.power.UnlockedBlue = blue;
-            p.power.UnlockedRed = red;
-            p.power.UnlockedPurple = purple;
+            List<GameItemDefinition> powers = new List<GameItemDefinition>();
+            if (blue) powers.Add(items.primaryPowerItem);
+            if (red) powers.Add(items.secondaryPowerItem);
+            if (purple) powers.Add(items.comboPowerItem);
+            GameObject go = LevelContent.NewObject("SetPlayerInventory", Vector3.zero);
+            Designer.Set(go.AddComponent<SetPlayerInventory>(), "toGive", powers.ToArray());
+            go.SetActive(true);
+            game.Frames(1);
             return p;
         }
     }

@@ -76,7 +76,7 @@ namespace Game.Tests
         {
             using (var game = new BootedGame())
             {
-                ChargePlayer john = ChargePlayer.Place(game, true, false, false);
+                ChargePlayer john = ChargePlayer.Owning(game, true, false, false);
                 ZoneBase zone = LevelContent.Zone("Lamp zone", Vector3.zero, 2f);
                 ChargeLight lamp = ZoneLamp(zone, new Vector3(0f, 1f, 2f));
                 LightReceiver pillar = Pillar(new Vector3(0f, 1f, 2f), out Light glow);

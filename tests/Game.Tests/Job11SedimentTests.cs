@@ -36,7 +36,7 @@ namespace Game.Tests
         {
             using (var game = new BootedGame())
             {
-                ChargePlayer john = ChargePlayer.Place(game, true, false, false);
+                ChargePlayer john = ChargePlayer.Owning(game, true, false, false);
                 ZoneBase zone = LevelContent.Zone("Lamp zone", Vector3.zero, 2f);
                 Job10LightReceiverTests.ZoneLamp(zone, new Vector3(0f, 1f, 3f));
                 SedimentPuddle puddle = Puddle(new Vector3(0f, 0f, 3f), 0.5f);

@@ -33,7 +33,7 @@ namespace Game.Tests
             }
         }
 
-        /// <summary>A nearly empty puddle (fill 0.1 or less) never coats anyone.</summary>
+        /// <summary>A nearly empty puddle (fill 0.1 or less) never coats anyone: here the player standing in it.</summary>
         [Theory]
         [InlineData(0.08f, false)]
         [InlineData(0.3f, true)]
@@ -41,11 +41,10 @@ namespace Game.Tests
         {
             using (var game = new BootedGame())
             {
-                Job11SedimentTests.Puddle(new Vector3(6f, 0f, -6f), fill);
-                Villager villager = Villager.Place(new Vector3(6f, 0f, -6f));
+                Job11SedimentTests.Puddle(game.Player.transform.position, fill);
                 game.Frames(10);
 
-                Assert.Equal(coats, villager.coat.SedimentAmount > 0f);
+                Assert.Equal(coats, game.Player.GetEntityComponent<EntityComponentSedimentCoat>().SedimentAmount > 0f);
             }
         }
 

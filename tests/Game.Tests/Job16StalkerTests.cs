@@ -84,6 +84,25 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>A stalker with no target of its own hunts the player, whose stalker attack target takes the lunge.</summary>
+        [Fact]
+        public void StalkerWithNoTargetOfItsOwnLungesAtThePlayer()
+        {
+            using (BootedGame game = new BootedGame())
+            using (LoggedExceptions errors = new LoggedExceptions())
+            {
+                EntityBase stalker;
+                PlaceStalker(game.Player.transform.position + new Vector3(0f, 0f, -10f), null, out stalker);
+                AIScene.ControlBox("HuntBox", stalker, AIControlBox.TriggerType.OnEnable, AIControlBox.PreviousActionImpact.WaitUntilDone,
+                    StalkerCommand(EntityAICommandSetStalkerCommand.eCommand.UseShortRangeJumpAttack));
+
+                game.Frames(60);
+
+                Assert.True(game.Player.GetEntityComponent<EntityComponentStalkerAttackTargetPlayer>().IsAttackInProgress);
+                errors.AssertNone();
+            }
+        }
+
         /// <summary>No lunge at a target the stalker cannot see (behind it, outside its sight cone), nor at one it sees beyond
         /// its jump-attack range (14).</summary>
         [Theory]

@@ -65,7 +65,6 @@ namespace Game.Tests
                 aim = ikObject.AddComponent<AimIK>();
                 manager.fullBodyBipedIK = fullBody;
                 manager.aimIK = aim;
-                manager.allowDebug = false;
                 for (int part = 0; part < (int)BipedIKLerp.eIKPart.Total; part++)
                 {
                     BipedIKManager.LimbData limb = new BipedIKManager.LimbData();
@@ -162,28 +161,28 @@ namespace Game.Tests
         {
             using (BootedGame game = new BootedGame())
             {
-                Biped villager = Biped.Place("Villager", new Vector3(0f, 0f, 10f), true);
-                game.Frames(3);
+                BipedIKManager manager = game.Player.GetEntityComponent<EntityComponentIKManagerBiped>().bipedIKManager;
+                FullBodyBipedIK fullBody = game.Player.GetComponentInChildren<FullBodyBipedIK>();
                 GameObject railing = new GameObject("Railing");
-                Vector3 grip = new Vector3(0.6f, 1.1f, 10.4f);
-                IKEffector hand = villager.fullBody.solver.rightHandEffector;
+                Vector3 grip = game.Player.transform.position + new Vector3(0.6f, 1.1f, 0.4f);
+                IKEffector hand = fullBody.solver.rightHandEffector;
 
                 for (int i = 0; i < 8; i++)
                 {
-                    villager.ik.bipedIKManager.SetPositionalIK(BipedIKLerp.eIKPart.RightHand, 1f, grip, railing);
+                    manager.SetPositionalIK(BipedIKLerp.eIKPart.RightHand, 1f, grip, railing);
                     game.Frames(1);
                 }
                 Assert.InRange(hand.positionWeight, 0.3f, 0.7f);
 
                 for (int i = 0; i < 20; i++)
                 {
-                    villager.ik.bipedIKManager.SetPositionalIK(BipedIKLerp.eIKPart.RightHand, 1f, grip, railing);
+                    manager.SetPositionalIK(BipedIKLerp.eIKPart.RightHand, 1f, grip, railing);
                     game.Frames(1);
                 }
                 Assert.Equal(1f, hand.positionWeight);
-                Assert.Same(villager.limbs[(int)BipedIKLerp.eIKPart.RightHand].target.transform, hand.target);
+                Assert.Same(manager.limbs[(int)BipedIKLerp.eIKPart.RightHand].target.transform, hand.target);
                 Assert.True(Vector3.Distance(grip, hand.target.position) < 0.001f);
-                Assert.Equal(0f, villager.fullBody.solver.leftHandEffector.positionWeight);
+                Assert.Equal(0f, fullBody.solver.leftHandEffector.positionWeight);
 
                 game.Frames(20);
                 Assert.Equal(0f, hand.positionWeight);

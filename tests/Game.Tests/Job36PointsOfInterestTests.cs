@@ -37,21 +37,23 @@ namespace Game.Tests
             return poi;
         }
 
+        /// <summary>The player, facing +z, looks at a point of interest for the player, up and to the right of its head.</summary>
         [Fact]
-        public void CharacterLooksAtTheNearbyPointOfInterestWithItsYawAndPitch()
+        public void PlayerLooksAtTheNearbyPointOfInterestWithItsYawAndPitch()
         {
             using (BootedGame game = new BootedGame())
             {
-                EntityComponentPOIManager bento = PlaceCharacter(POIBase.eCharacter.Bento);
-                POIBase poster = PlacePOI("Poster", new Vector3(1f, 2.6f, 1f), POIBase.eCharacter.Bento);
+                EntityComponentPOIManager player = game.Player.GetEntityComponent<EntityComponentPOIManager>();
+                Vector3 head = game.Player.GetEntityComponent<EntityComponentIKManagerBiped>().bipedSkeletonInstance.GetBone(BipedSkeletonDefinition.eBone.Head).transform.position;
+                POIBase poster = PlacePOI("Poster", head + Vector3.one, POIBase.eCharacter.Player);
                 game.Frames(4);
 
-                Assert.Same(poster, bento.lookTargetPOI);
+                Assert.Same(poster, player.lookTargetPOI);
                 Transform target;
-                Assert.True(bento.GetCurrentPOILook(out target));
+                Assert.True(player.GetCurrentPOILook(out target));
                 Assert.Same(poster.transform, target);
-                Assert.Equal(45f, bento.currentPOIYaw, 2);
-                Assert.Equal(35.264f, bento.currentPOIPitch, 2);
+                Assert.Equal(45f, player.currentPOIYaw, 2);
+                Assert.Equal(35.264f, player.currentPOIPitch, 2);
             }
         }
 
