@@ -141,7 +141,6 @@ namespace Host
             character.timelineUser = BootAssets.Child(root, "EntityComponentTimelineUser").AddComponent<EntityComponentTimelineUser>();
             character.sidler = BootAssets.Child(root, "EntityComponentSidling").AddComponent<EntityComponentSidling>();
             character.slipSlide = BootAssets.Child(root, "EntityComponentSlipSlide").AddComponent<EntityComponentSlipSlide>();
-            character.slipSlide.stateDrivenCharacterBase = character;
             character.slipSlide.detectFloorMask = ~0;
 
             EntityComponentFluidSwimmer swimmer = BootAssets.Child(root, "EntityComponentFluidSwimmer").AddComponent<EntityComponentFluidSwimmer>();

@@ -125,6 +125,7 @@ namespace brivatia
         public override void OnOwnerInitialised(EntityBase _owner)
         {
             base.OnOwnerInitialised(_owner);
+            stateDrivenCharacterBase = owner.GetComponentInChildren<StateDrivenCharacterBase>();
 
             DoReset();
         }
