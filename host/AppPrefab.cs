@@ -31,7 +31,8 @@ namespace Host
             app.platformManager._gameAchievementSet.name = "AchievementSet";
             app.screenFadeManager = NewScreenFade(root);
             app.streamManager = BootAssets.Child(root, "StreamManager").AddComponent<StreamManager>();
-            app.unityMenuManager = NewMenuManager(root);
+            app.unityMenuManager = Menus.NewMenuManager(root);
+            app.appFrontEndPrefab = Menus.NewFrontEnd();
             app.inputControllerManager = NewInputManager(root);
             app.audioManager = NewAudioManager(root);
 
@@ -110,15 +111,6 @@ namespace Host
             fade.alphaCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
             fade.alphaCurveFadeOut = AnimationCurve.Linear(0f, 0f, 1f, 1f);
             return fade;
-        }
-
-        /// <summary>No menu pages: the pause control and the back control are the game's, the menus are engine data.</summary>
-        static UnityMenuManager NewMenuManager(GameObject root)
-        {
-            UnityMenuManager menu = BootAssets.Child(root, "UnityMenuManager").AddComponent<UnityMenuManager>();
-            menu._pauseGameControl = InputControllerSomerville.eControlType.PauseGame;
-            menu._menuBackControl = InputControllerSomerville.eControlType.MenuCancel;
-            return menu;
         }
 
         /// <summary>The input manager and its one control scheme: the keyboard controller with the host's table.</summary>

@@ -16,6 +16,9 @@ namespace Host
         readonly BootAssets m_Assets;
         int m_Frames;
 
+        /// <summary>Set by RequestQuit, until the main menu's Exit is clicked.</summary>
+        static bool s_QuitWanted;
+
         GameHost(BootAssets assets)
         {
             m_Assets = assets;
@@ -54,6 +57,7 @@ namespace Host
         public static GameHost Boot(string dataPath)
         {
             EngineLoop.Reset();
+            s_QuitWanted = false;
             System.IO.Directory.CreateDirectory(dataPath);
             Application.persistentDataPath = dataPath;
             SceneManager.SetBuildScenes(BootAssets.BootSceneName, BootAssets.LevelSceneName);
@@ -75,6 +79,10 @@ namespace Host
         {
             EngineLoop.Frame(FrameTime);
             m_Frames++;
+            if (s_QuitWanted)
+            {
+                QuitThroughMainMenu();
+            }
             GameLogWindow.Drain(GameLog);
         }
 
@@ -96,21 +104,32 @@ namespace Host
             return condition();
         }
 
-        /// <summary>Asks the game to quit through its own path: the current game ends back to the front end, which then
-        /// exits the application behind a fade (AppManager.RequestEndGame, RequestExitApplication).</summary>
+        /// <summary>Asks the game to quit through its own path: the game under way ends back to the front end
+        /// (AppManager.RequestEndGame), whose main menu's Exit then exits the application behind a fade.</summary>
         public static void RequestQuit()
         {
-            AppManagerSomerville app = AppManagerSomerville.singleton;
-            if (app == null)
+            if (AppManagerSomerville.singleton == null)
             {
                 Application.Quit();
                 return;
             }
-            if (app.gameStatus != null)
+            s_QuitWanted = true;
+        }
+
+        /// <summary>One frame's step of a quit: a game under way is ended to the front end as the pause menu's quit
+        /// does (its menus closed, so it is no longer paused), and once the main menu takes input, Exit is clicked.</summary>
+        static void QuitThroughMainMenu()
+        {
+            AppManagerSomerville app = AppManagerSomerville.singleton;
+            if (app.gameStatus != null && !app.IsCurrentGameEnding)
             {
+                app.unityMenuManager.CloseAllMenus();
                 app.RequestEndGame(true);
             }
-            app.RequestExitApplication();
+            else if (Menus.Click(Menus.MainMenu, "Exit"))
+            {
+                s_QuitWanted = false;
+            }
         }
     }
 }

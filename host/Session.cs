@@ -70,7 +70,7 @@ namespace Host
                 m_WaitFrames--;
                 return;
             }
-            if (!GameHost.IsPlayerHeld && m_Host.FrameCount < MaxBootFrames)
+            if (!m_ReportedPlayer && m_Host.FrameCount < MaxBootFrames)
             {
                 return;
             }
@@ -172,6 +172,10 @@ namespace Host
             Console.WriteLine("[status] frame " + m_Host.FrameCount + ", IsGameReady " + GameHost.IsGameReady
                 + ", IsGameAndMainPlayerReady " + GameHost.IsPlayerHeld
                 + (app != null ? ", paused " + app.IsGamePlayPaused + ", player control allowed " + app.inputControllerManager.IsPlayerControlAllowed : ""));
+            if (app != null)
+            {
+                Console.WriteLine("[status] " + Menus.Status());
+            }
             EntityPlayer p = AppManagerSomerville.Helper_PlayerEntity;
             if (p != null)
             {

@@ -507,6 +507,8 @@ namespace brivatia
                     // quit back to it.
                     if (autoSkipFrontEndMenu && !quitToFrontEnd)
                     {
+                        if (appFrontEndInstance)
+                            appFrontEndInstance.RequestActive(false);
                         nextState = eState.LoadGame;
                     }
                     else

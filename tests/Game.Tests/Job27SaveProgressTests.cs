@@ -7,6 +7,7 @@ using System.Runtime.Serialization.Formatters.Binary;
 using brivatia;
 using Host;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Game.Tests
@@ -14,8 +15,8 @@ namespace Game.Tests
     [Collection("Player loop")]
     public class Job27SaveProgressTests
     {
-        /// <summary>The level's progression data as the game-progression prefab holds it: the start's section gets a
-        /// second reload point (the bridge, with a marker it presets) and a marker the level sets.</summary>
+        /// <summary>The level's progression data as the game-progression prefab holds it: the start's two reload points,
+        /// the second (the bridge) with a marker it presets, and a marker the level sets.</summary>
         sealed class Progression
         {
             public GameProgressionDefinitionMaster master;
@@ -41,9 +42,7 @@ namespace Game.Tests
             p.gateOpened = BootAssets.Child(master.gameObject, "Act1_GateOpened").AddComponent<GameProgressionMarker>();
             master.addToEditorList.Add(p.gateOpened);
             p.bridgeLowered = BootAssets.Child(master.gameObject, "Act1_BridgeLowered").AddComponent<GameProgressionMarker>();
-            p.bridge = BootAssets.Child(act.gameObject, "Level01_Bridge").AddComponent<GameProgressionReloadPoint>();
-            p.bridge.developerName = "Level01_Bridge";
-            p.bridge.mainScene = p.start.mainScene;
+            p.bridge = act.transform.Find(BootAssets.SecondReloadPoint).GetComponent<GameProgressionReloadPoint>();
             p.bridge.markersAlreadySet.Add(p.bridgeLowered);
 
             Assert.True(host.RunUntil(() => AppManagerSomerville.IsGameAndMainPlayerReady, 600));
@@ -65,6 +64,14 @@ namespace Game.Tests
                 EngineLoop.Frame(GameHost.FrameTime);
             }
             return condition();
+        }
+
+        static void Press(KeyCode key)
+        {
+            Input.SetKey(key, true);
+            Frames(1);
+            Input.SetKey(key, false);
+            Frames(1);
         }
 
         static PlatformSaveManager SaveManager
@@ -121,6 +128,37 @@ namespace Game.Tests
                 Assert.Contains("Act1_GateOpened", save.progress);
                 Assert.True(SaveManager.IsUnlockedReloadPoint("Level01_Bridge"));
                 Assert.True(GameStatus.CheckGameProgress(second.gateOpened));
+            }
+            finally
+            {
+                Cleanup(data);
+            }
+        }
+
+        /// <summary>The next start begins a new game; ended to the front end, its main menu offers Continue once the
+        /// photosensitivity warning is dismissed (Return), and Continue (Return) starts the game at the saved point.</summary>
+        [Fact]
+        public void TheMainMenuContinuesTheNextStartFromTheSavedReloadPoint()
+        {
+            string data = NewDataPath();
+            try
+            {
+                Progression first = Boot(data);
+                Checkpoint(first.bridge, GameReloadControl.eStyle.SetActiveReloadPointAndSaveCurrentGameProgress);
+                Frames(2);
+
+                Boot(data);
+                Assert.Null(AppManagerSomerville.singleton.GetActiveReloadPointName());
+                AppManagerSomerville.singleton.RequestEndGame(true);
+                Assert.True(RunUntil(() => Menus.OpenMenu() != null && AppManagerSomerville.singleton.unityMenuManager.ActiveMenuInteractive(), 600));
+                Assert.Equal(Menus.MainMenu, Menus.OpenMenu()._name);
+                Press(KeyCode.Return);
+                Assert.Equal("Continue", EventSystem.current.currentSelectedGameObject.transform.parent.name);
+
+                Press(KeyCode.Return);
+                Assert.True(RunUntil(() => AppManagerSomerville.IsGameAndMainPlayerReady, 600));
+                Assert.Equal("Level01_Bridge", AppManagerSomerville.singleton.ReloadPointGameStartedFrom);
+                Assert.Null(Menus.OpenMenu());
             }
             finally
             {

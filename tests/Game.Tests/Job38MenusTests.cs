@@ -1,8 +1,10 @@
-// Job 38, menus, options screens and on-screen UI: the pause menu, menu stacking, the volume slider and the screen fade.
+// Job 38, menus, options screens and on-screen UI: the start's pause menu, menu stacking and volume slider, the screen
+// fade, and the credits read from the game's Resources.
 using System.Collections.Generic;
 using System.Reflection;
 using brivatia;
 using Host;
+using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -12,42 +14,10 @@ namespace Game.Tests
     [Collection("Player loop")]
     public class Job38MenusTests
     {
-        /// <summary>A menu page as the game's menu prefabs hold one: a fading canvas group with a menu collection.</summary>
-        static MenuManager_Menu NewMenu(string name, bool pausesGame)
+        /// <summary>A page of the start's menu manager.</summary>
+        static MenuManager_Menu Page(string name)
         {
-            GameObject go = new GameObject(name);
-            go.SetActive(false);
-            go.AddComponent<CanvasGroup>();
-            CanvasGroupFader fader = go.AddComponent<CanvasGroupFader>();
-            fader._fadeCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
-            fader._fadeTime = 0.25f;
-            MenuManager_Menu menu = go.AddComponent<MenuManager_Menu>();
-            menu._pauseGameWhenActive = pausesGame;
-            menu._allowBack = true;
-            go.AddComponent<UnityMenuCollection>();
-
-            UnityMenuManager menus = AppManagerSomerville.singleton.unityMenuManager;
-            menus._menuTypes.Add(new MenuType { _name = name, _menuManager = menu });
-            if (menus._frontEndBG == null)
-            {
-                menus._frontEndBG = new GameObject("FrontEndBackground");
-                menus._pauseMenuBG = new GameObject("PauseBackground");
-            }
-            return menu;
-        }
-
-        /// <summary>A menu entry: the item object with its action, and its button below it.</summary>
-        static UnityMenuItemActionOnClickGameCommand AddButton(MenuManager_Menu menu, string name, float y, UnityMenuItemActionOnClickGameCommand.eCommand command, string thisMenu, string otherMenu)
-        {
-            GameObject item = BootAssets.Child(menu.gameObject, name);
-            item.transform.localPosition = new Vector3(0f, y, 0f);
-            UnityMenuItemActionOnClickGameCommand action = item.AddComponent<UnityMenuItemActionOnClickGameCommand>();
-            action.command = command;
-            action.thisMenu = thisMenu;
-            action.otherMenu = otherMenu;
-            MenuButton button = BootAssets.Child(item, "Button").AddComponent<MenuButton>();
-            action.button = button;
-            return action;
+            return AppManagerSomerville.singleton.unityMenuManager.FindMenuType(name)._menuManager;
         }
 
         static void Press(BootedGame game, KeyCode key)
@@ -88,9 +58,7 @@ namespace Game.Tests
             using (BootedGame game = FadedInGame())
             {
                 SetField(AppManagerSomerville.singleton.audioManager, "PauseGameEvent", Wwise<AK.Wwise.Event>("Pause_All"));
-                MenuManager_Menu pause = NewMenu("Pause", true);
-                AddButton(pause, "Resume", 0f, UnityMenuItemActionOnClickGameCommand.eCommand.CloseThisMenu, "Pause", "");
-                AppManagerSomerville.singleton.unityMenuManager._pauseMenuName = "Pause";
+                MenuManager_Menu pause = Page(Menus.PauseMenu);
 
                 Press(game, KeyCode.Escape);
                 game.Frames(20);
@@ -113,14 +81,13 @@ namespace Game.Tests
         {
             using (BootedGame game = FadedInGame())
             {
-                MenuManager_Menu pause = NewMenu("Pause", true);
-                AddButton(pause, "Options", 0f, UnityMenuItemActionOnClickGameCommand.eCommand.PushThisMenuAndOpenOtherMenu, "Pause", "Options");
-                MenuManager_Menu options = NewMenu("Options", true);
-                AddButton(options, "Done", 0f, UnityMenuItemActionOnClickGameCommand.eCommand.None, "", "");
-                AppManagerSomerville.singleton.unityMenuManager._pauseMenuName = "Pause";
+                MenuManager_Menu pause = Page(Menus.PauseMenu);
+                MenuManager_Menu options = Page(Menus.OptionsMenu);
                 Press(game, KeyCode.Escape);
                 game.Frames(20);
 
+                Press(game, KeyCode.DownArrow);
+                Press(game, KeyCode.DownArrow);
                 Press(game, KeyCode.LeftControl);
                 Assert.True(pause.gameObject.activeSelf);
                 Assert.False(options.gameObject.activeSelf);
@@ -146,19 +113,11 @@ namespace Game.Tests
                 PlatformSaveManager save = AppManagerSomerville.singleton.platformManager.GetSaveManager();
                 save.GetSaveData().masterVolume = 0.5f;
 
-                MenuManager_Menu options = NewMenu("Options", false);
-                AddButton(options, "Back", 0f, UnityMenuItemActionOnClickGameCommand.eCommand.CloseThisMenu, "Options", "");
-                GameObject item = BootAssets.Child(options.gameObject, "MasterVolume");
-                item.transform.localPosition = new Vector3(0f, -1f, 0f);
-                UnityMenuItemActionOnSliderGameValue volume = item.AddComponent<UnityMenuItemActionOnSliderGameValue>();
-                volume.type = UnityMenuItemActionOnSliderGameValue.eType.MasterVolume;
-                MenuSlider slider = BootAssets.Child(item, "Slider").AddComponent<MenuSlider>();
-                volume.button = slider;
-                new GameObject("OpenOptions").AddComponent<UnityMenuControl>().menu = "Options";
+                MenuSlider slider = Page(Menus.OptionsMenu).transform.Find("MasterVolume").GetComponentInChildren<MenuSlider>(true);
+                new GameObject("OpenOptions").AddComponent<UnityMenuControl>().menu = Menus.OptionsMenu;
                 game.Frames(20);
                 Assert.Equal(0.5f, slider.value);
 
-                Press(game, KeyCode.S);
                 Press(game, KeyCode.D);
                 game.Frames(2);
 
@@ -219,14 +178,17 @@ namespace Game.Tests
                 credits.m_CreditsGroupObj = group;
                 credits.m_HeaderTemplate = BootAssets.Child(root, "HeaderTemplate");
                 credits.m_HeaderTemplate.AddComponent<RectTransform>();
+                credits.m_HeaderTemplate.AddComponent<TextMeshProUGUI>();
                 credits.m_NameTemplate = BootAssets.Child(root, "NameTemplate");
                 credits.m_NameTemplate.AddComponent<RectTransform>();
+                credits.m_NameTemplate.AddComponent<TextMeshProUGUI>();
                 credits.m_TextFadeAppearDuration = 0.5f;
                 credits.m_TextFadeDisappearDuration = 0.25f;
                 credits.m_BackgroundFadeToBlackDuration = 0.5f;
                 credits.m_BackgroundFadeToGameDuration = 0.25f;
                 root.SetActive(true);
                 game.Frames(2);
+                Assert.NotEmpty(group.GetComponentsInChildren<TMP_Text>());
                 List<PlayerStatus.ePlayerAction> allowed = new List<PlayerStatus.ePlayerAction> { PlayerStatus.ePlayerAction.PlayerInput, PlayerStatus.ePlayerAction.MoveAround };
                 AppManagerSomerville.singleton.gameStatus.currentPlayerStatus.SetActionsAllowed(allowed);
 

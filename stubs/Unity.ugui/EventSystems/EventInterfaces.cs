@@ -20,4 +20,9 @@ namespace UnityEngine.EventSystems
     {
         void OnMove(AxisEventData eventData);
     }
+
+    public interface ISubmitHandler : IEventSystemHandler
+    {
+        void OnSubmit(BaseEventData eventData);
+    }
 }

@@ -1,7 +1,7 @@
 // Stands in for the Unity UI package (UnityEngine.EventSystems.EventSystem): the first enabled event system is
 // the current one; it keeps the selected object and, as Unity does, sends OnDeselect to the old selection's
-// IDeselectHandler components and OnSelect to the new one's ISelectHandler components. No input is read, so no
-// pointer or navigation events are sent.
+// IDeselectHandler components and OnSelect to the new one's ISelectHandler components. Each frame its enabled
+// input module processes the input (InputModules.cs).
 using System;
 using System.Collections.Generic;
 
@@ -41,6 +41,15 @@ namespace UnityEngine.EventSystems
             base.OnDisable();
         }
 
+        protected virtual void Update()
+        {
+            BaseInputModule module = GetComponent<BaseInputModule>();
+            if (module != null && module.isActiveAndEnabled)
+            {
+                module.Process();
+            }
+        }
+
         public void SetSelectedGameObject(GameObject selected)
         {
             if (alreadySelecting)
@@ -68,7 +77,7 @@ namespace UnityEngine.EventSystems
         }
 
         // As Unity's ExecuteEvents.Execute: every enabled handler component of an active object gets the event.
-        private static void Send<T>(GameObject target, Action<T> call) where T : class, IEventSystemHandler
+        internal static void Send<T>(GameObject target, Action<T> call) where T : class, IEventSystemHandler
         {
             if (target == null || !target.activeInHierarchy)
             {

@@ -1,11 +1,12 @@
 // Stands in for the Unity UI package (UnityEngine.UI.Button): a selectable with an onClick event whose Invoke runs
-// its listeners. No input is read, so nothing clicks it.
+// its listeners. A submit sent to it while it is active and interactable clicks it.
 using System;
 using UnityEngine.Events;
+using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public class Button : Selectable
+    public class Button : Selectable, ISubmitHandler
     {
         [Serializable]
         public class ButtonClickedEvent : UnityEvent
@@ -13,5 +14,13 @@ namespace UnityEngine.UI
         }
 
         public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
+
+        public virtual void OnSubmit(BaseEventData eventData)
+        {
+            if (isActiveAndEnabled && IsInteractable())
+            {
+                onClick.Invoke();
+            }
+        }
     }
 }
