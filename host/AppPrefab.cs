@@ -107,11 +107,13 @@ namespace Host
             return details;
         }
 
-        /// <summary>The registries and monitors the level's content joins or asks, at their defaults: fire spread,
+        /// <summary>The registries and monitors the level's content joins or asks, at their defaults: the spawn records
+        /// (which run the spawners' loadouts and let references resolve a spawner to what it spawned), fire spread,
         /// id signals, placement goals, stalker surfaces, zones, targets, timeline signals, in-game prompts, camera
         /// occlusion and the HiveMind group monitor.</summary>
         static void AddLevelContentManagers(GameObject root, MasterGameStatus status)
         {
+            root.AddComponent<SpawnDatabase>();
             root.AddComponent<CombustableManager>();
             root.AddComponent<SceneCommunicatorManager>();
             root.AddComponent<PlacementGoalManager>();

@@ -74,6 +74,30 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>The session's spawn records run the spawner's loadouts on what it spawns, and a reference to the
+        /// spawner resolves to that entity.</summary>
+        [Fact]
+        public void ASpawnersLoadoutRunsOnItsEntityAndAReferenceToTheSpawnerFindsIt()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                CrateBank bank = new CrateBank();
+                GameObject lamp = new GameObject("Lamp");
+                lamp.SetActive(false);
+                GameObject go = new GameObject("Spawner");
+                go.SetActive(false);
+                EntitySpawner spawner = go.AddComponent<EntitySpawner>();
+                spawner.entityToSpawn = bank.crateTag;
+                go.AddComponent<SpawnerLoadoutEnabler>().localItem = lamp;
+                go.SetActive(true);
+                game.Frames(3);
+
+                Assert.True(lamp.activeSelf);
+                Assert.NotNull(spawner.lastEntitySpawned);
+                Assert.Same(spawner.lastEntitySpawned, ReferencingUtils.ResolveGameObjectFromReferenceOrDirectLink<EntityBase>(go));
+            }
+        }
+
         [Theory]
         [InlineData(EntitySpawner.eStyle.Spawn, 2, false)]
         [InlineData(EntitySpawner.eStyle.OnlySpawnIfNotAlreadyPresent, 1, false)]
