@@ -3,10 +3,13 @@
 // real classes, with the references between them set. References inside a prefab are remapped to the clone by
 // Instantiate.
 using System.Collections.Generic;
+using System.Reflection;
 using brivatia;
 using Cinemachine;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using Command = brivatia.RuntimeDebugScriptDoGameCommand.eCommand;
 
 namespace Host
 {
@@ -23,12 +26,19 @@ namespace Host
             app.globalPlayerSettings = NewPlayerSettings();
 
             app.gameSettings = root.AddComponent<SomervilleGameSettings>();
+            app.gameSettings.defaultDroneFormationData = PrefabAssets.Create("DroneFormationManager").AddComponent<DroneFormationManager>();
             app.platformSettings = root.AddComponent<PlatformSettings>();
             app.graphicsManager = root.AddComponent<GraphicsManager>();
+            app.curveManagerPrefab = NewCurveManager();
+            GameProgressionReloadPoint start = System.Array.Find(assets.gameDefinition.gameProgressionDefinitionMaster.GetComponentsInChildren<GameProgressionReloadPoint>(),
+                p => p.developerName == BootAssets.StartReloadPoint);
+            app.autoPlayManagerPrefab = NewAutoPlayManager(start);
+            app.soakTestManager = NewSoakTestManager(start);
+            NewDebugManager(root);
+            BootAssets.Child(root, "EventSystem").AddComponent<EventSystem>();
 
             app.platformManager = BootAssets.Child(root, "PlatformManager").AddComponent<PlatformManager>();
-            app.platformManager._gameAchievementSet = ScriptableObject.CreateInstance<AchievementSet>();
-            app.platformManager._gameAchievementSet.name = "AchievementSet";
+            app.platformManager._gameAchievementSet = NewAchievementSet();
             app.screenFadeManager = NewScreenFade(root);
             app.streamManager = BootAssets.Child(root, "StreamManager").AddComponent<StreamManager>();
             app.unityMenuManager = NewMenuManager(root);
@@ -45,7 +55,155 @@ namespace Host
             gameCamera.tag = "MainCamera";
             app.inGameCamera = gameCamera.AddComponent<Camera>();
             gameCamera.AddComponent<CinemachineBrain>();
+            Brivatia.AudioListenerAsset ears = ScriptableObject.CreateInstance<Brivatia.AudioListenerAsset>();
+            ears.name = "CameraListener";
+            SetSerialized(ears, "_isDefaultListener", true);
+            SetSerialized(gameCamera.AddComponent<CameraAudioListener>(), "_listenerAsset", ears);
             return app;
+        }
+
+        /// <summary>The curve manager prefab: a CurveAnimation per CurveBase.eType, on a child named for the type (as
+        /// CurveManager.OnStart finds them), each the curve its name says.</summary>
+        static CurveManager NewCurveManager()
+        {
+            GameObject root = PrefabAssets.Create("CurveManager");
+            CurveManager manager = root.AddComponent<CurveManager>();
+            AnimationCurve[] curves =
+            {
+                AnimationCurve.Linear(0f, 0f, 1f, 1f),
+                new AnimationCurve(new Keyframe(0f, 0f, 0f, 0f), new Keyframe(1f, 1f, Mathf.PI / 2f, Mathf.PI / 2f)),
+                new AnimationCurve(new Keyframe(0f, 0f, Mathf.PI / 2f, Mathf.PI / 2f), new Keyframe(1f, 1f, 0f, 0f)),
+                AnimationCurve.EaseInOut(0f, 0f, 1f, 1f),
+            };
+            for (int i = 0; i < curves.Length; i++)
+            {
+                BootAssets.Child(root, ((CurveBase.eType)i).ToString()).AddComponent<CurveAnimation>().curve = curves[i];
+            }
+            return manager;
+        }
+
+        /// <summary>The auto-play manager prefab (made when the debug settings force auto-play): one content, whose one
+        /// section starts at the new game's reload point with one step, a wait.</summary>
+        static AutoPlayManager NewAutoPlayManager(GameProgressionReloadPoint start)
+        {
+            AutoPlayContent content = PrefabAssets.Create("AutoPlayContent").AddComponent<AutoPlayContent>();
+            GameObject section = BootAssets.Child(content.gameObject, start.developerName);
+            section.AddComponent<AutoPlaySection>().reloadPoint = start;
+            BootAssets.Child(section, "AutoPlay_Delay").AddComponent<AutoPlayCommand>().action = AutoPlayCommand.eAction.Delay;
+
+            AutoPlayManager manager = PrefabAssets.Create("AutoPlayManager").AddComponent<AutoPlayManager>();
+            manager.contents = new List<AutoPlayContent> { content };
+            return manager;
+        }
+
+        /// <summary>The soak-test manager prefab, off until the debug menu turns it on, with its data: reloads of the new
+        /// game's reload point.</summary>
+        static SoakTestManager NewSoakTestManager(GameProgressionReloadPoint start)
+        {
+            GameObject root = PrefabAssets.Create("SoakTestManager");
+            SoakTestManager manager = root.AddComponent<SoakTestManager>();
+            manager.soakTestData = BootAssets.Child(root, "SoakTestData").AddComponent<SoakTestData>();
+            manager.soakTestData.reloadPointsToUse = new List<GameProgressionReloadPoint> { start };
+            return manager;
+        }
+
+        /// <summary>The commands of the debug menu's scripts that need a running game (the player, its status or the
+        /// level): left out of the list offered before the game is ready.</summary>
+        static readonly Command[] s_GameOnlyCommands =
+        {
+            Command.GivePlayerThePowers, Command.ExitCurrentGame, Command.ToggleBreathingUnderwater, Command.KillPlayer,
+            Command.ShowStalkers, Command.HideStalkers, Command.TeleportToNextReloadPoint, Command.SlideToNextReloadPoint,
+            Command.TeleportToLastReloadPoint,
+        };
+
+        /// <summary>The app manager's DebugManager child (AppManager.SetupDebugManager): the fps and temporary-text UI, the
+        /// parent of its dialogs, the message-dialog and entity-panel prefabs, one log window, and the script menus it
+        /// opens: one script per game command (RuntimeDebugScriptDoGameCommand.eCommand, in its order), those that need no
+        /// game also in the list offered before the game is ready.</summary>
+        static void NewDebugManager(GameObject root)
+        {
+            GameObject go = BootAssets.Child(root, "DebugManager");
+            DebugManager debug = go.AddComponent<DebugManager>();
+            debug.fpsUI = BootAssets.Child(go, "FPS");
+            debug.fpsUI.SetActive(false);
+            debug.debugTempTextParent = BootAssets.Child(go, "TempText");
+            debug.debugTempText = debug.debugTempTextParent.AddComponent<Text>();
+            debug.DebugMessagesParent = BootAssets.Child(go, "Messages").transform;
+            debug.plainWhiteTexture = new Texture2D(1, 1);
+            debug.generalMessageDialogPrefab = NewDialogPrefab();
+            debug.debugDialogPrefab = NewEntityDialogPrefab();
+            DebugLogWindow log = PrefabAssets.Create("DebugLogWindow").AddComponent<DebugLogWindow>();
+            log.textUI = BootAssets.Child(log.gameObject, "Text").AddComponent<Text>();
+            debug.debugLogWindows = new List<DebugLogWindow> { log };
+
+            debug.runtimeDebugScripts = BootAssets.Child(go, "RuntimeDebugScripts").AddComponent<RuntimeDebugScripts>();
+            debug.runtimeDebugScripts.items = new List<RuntimeDebugScriptBase>();
+            debug.runtimeDebugScriptsNoGame = BootAssets.Child(go, "RuntimeDebugScriptsNoGame").AddComponent<RuntimeDebugScripts>();
+            debug.runtimeDebugScriptsNoGame.items = new List<RuntimeDebugScriptBase>();
+            foreach (Command command in System.Enum.GetValues(typeof(Command)))
+            {
+                if (command == Command.None)
+                {
+                    continue;
+                }
+                RuntimeDebugScriptDoGameCommand script = BootAssets.Child(debug.runtimeDebugScripts.gameObject, command.ToString()).AddComponent<RuntimeDebugScriptDoGameCommand>();
+                script.command = command;
+                script.DoValidate();
+                debug.runtimeDebugScripts.items.Add(script);
+                if (System.Array.IndexOf(s_GameOnlyCommands, command) < 0)
+                {
+                    debug.runtimeDebugScriptsNoGame.items.Add(script);
+                }
+            }
+        }
+
+        /// <summary>The debug message dialog prefab: title, body and ok texts; the whole prefab goes when it closes.</summary>
+        static DebugMessageDialog NewDialogPrefab()
+        {
+            GameObject root = PrefabAssets.Create("DebugMessageDialog");
+            DebugMessageDialog dialog = root.AddComponent<DebugMessageDialog>();
+            dialog.parent = root;
+            dialog.titleTextUI = BootAssets.Child(root, "Title").AddComponent<Text>();
+            dialog.bodyTextUI = BootAssets.Child(root, "Body").AddComponent<Text>();
+            dialog.okButtonTextUI = BootAssets.Child(root, "Ok").AddComponent<Text>();
+            return dialog;
+        }
+
+        /// <summary>The debug panel each spawned entity gets (EntityBase.useDebugDialog): shown with the entity debug, its
+        /// details while its toggle is on.</summary>
+        static DebugDialog NewEntityDialogPrefab()
+        {
+            GameObject root = PrefabAssets.Create("DebugDialog");
+            DebugDialog dialog = root.AddComponent<DebugDialog>();
+            dialog.visualParent = BootAssets.Child(root, "Visual");
+            dialog.toggleButton = dialog.visualParent.AddComponent<Toggle>();
+            dialog.toggleParent = BootAssets.Child(dialog.visualParent, "Details");
+            dialog.textUI = dialog.toggleParent.AddComponent<Text>();
+            return dialog;
+        }
+
+        /// <summary>The achievement set, in its plainest form: one accumulated stat, and one achievement unlocked once the
+        /// stat reaches 1.</summary>
+        static AchievementSet NewAchievementSet()
+        {
+            AchievementSet set = ScriptableObject.CreateInstance<AchievementSet>();
+            set.name = "AchievementSet";
+            Stat stat = new Stat();
+            stat._name = "Stat1";
+            stat._id = "STAT_1";
+            stat._statType = Stat.StatType.eAccumulate;
+            AchievementCondition condition = new AchievementCondition();
+            condition._statName = stat._name;
+            condition._achievementConditionType = AchievementCondition.AchievementConditionType.eGreaterThanEqual;
+            condition._conditionTarget = 1f;
+            Achievement achievement = new Achievement();
+            achievement._name = "Achievement1";
+            achievement._id = "ACH_1";
+            achievement._gdkID = "1";
+            achievement._conditions = new List<AchievementCondition> { condition };
+            set._stats = new List<Stat> { stat };
+            set._achievements = new List<Achievement> { achievement };
+            return set;
         }
 
         /// <summary>The game-session prefab: the managers a game needs, all on one object (with the managers the
@@ -143,7 +301,74 @@ namespace Host
             go.AddComponent<AudioEnvironmentManager>();
             go.AddComponent<AudioRoomManager>();
             go.AddComponent<AudioGameSyncManager>();
+            NameAudio(manager);
             return manager;
+        }
+
+        /// <summary>The audio manager's sound-engine objects, named as the fields that hold them (a state in the group
+        /// its header or tooltip names); the menu's selection change is the game's menu cursor sound
+        /// (MenuManager.menuAudioEvent's default).</summary>
+        static void NameAudio(GameAudioManager manager)
+        {
+            SetSerialized(manager, "MasterVolume", Wwise<AK.Wwise.RTPC>("MasterVolume"));
+            SetSerialized(manager, "soundEffectsVolume", Wwise<AK.Wwise.RTPC>("SoundEffectsVolume"));
+            SetSerialized(manager, "musicVolume", Wwise<AK.Wwise.RTPC>("MusicVolume"));
+            manager.padRumbleEnabledState = Wwise<AK.Wwise.State>("Enabled", "PadRumble");
+            manager.padRumbleDisabledState = Wwise<AK.Wwise.State>("Disabled", "PadRumble");
+            SetSerialized(manager, "PauseGameEvent", Wwise<AK.Wwise.Event>("PauseGame"));
+            SetSerialized(manager, "ResumeGameEvent", Wwise<AK.Wwise.Event>("ResumeGame"));
+            manager.fadeOutState = Wwise<AK.Wwise.State>("FadeOut", "Fade");
+            manager.fadeInState = Wwise<AK.Wwise.State>("FadeIn", "Fade");
+            manager.fadeOutStartEvent = Wwise<AK.Wwise.Event>("FadeOutStart");
+            manager.fadeInStartedEvent = Wwise<AK.Wwise.Event>("FadeInStarted");
+            manager.fadeAmountParameter = Wwise<AK.Wwise.RTPC>("FadeAmount");
+            manager.frontEndMixState = Wwise<AK.Wwise.State>("FrontEnd", "GlobalMix");
+            SetSerialized(manager, "StartMusicEvent", Wwise<AK.Wwise.Event>("StartMusic"));
+            manager.frontEndMusicState = Wwise<AK.Wwise.State>("FrontEnd", "Music");
+
+            SetSerialized(manager, "underWaterState", Wwise<AK.Wwise.State>("UnderWater", "Underwater"));
+            SetSerialized(manager, "aboveWaterState", Wwise<AK.Wwise.State>("AboveWater", "Underwater"));
+            SetSerialized(manager, "airRushStartEvent", Wwise<AK.Wwise.Event>("AirRushStart"));
+            SetSerialized(manager, "airRushStopEvent", Wwise<AK.Wwise.Event>("AirRushStop"));
+            manager.cameraFieldOfView = Wwise<AK.Wwise.RTPC>("CameraFieldOfView");
+            manager.playerNormalisedHeightOnScreen = Wwise<AK.Wwise.RTPC>("PlayerNormalisedHeightOnScreen");
+            manager.playerDiedEvent = Wwise<AK.Wwise.Event>("PlayerDied");
+            manager.playerRespawnedEvent = Wwise<AK.Wwise.Event>("PlayerRespawned");
+            manager.playerIsDeadState = Wwise<AK.Wwise.State>("PlayerIsDead", "Death");
+            manager.playerIsAliveState = Wwise<AK.Wwise.State>("PlayerIsAlive", "Death");
+            manager.menuSelectionChangeEvent = Wwise<AK.Wwise.Event>("Play_UICursorMoved");
+            manager.menuConfirmEvent = Wwise<AK.Wwise.Event>("MenuConfirm");
+            manager.menuCancelEvent = Wwise<AK.Wwise.Event>("MenuCancel");
+            manager.menuSliderMoveEvent = Wwise<AK.Wwise.Event>("MenuSliderMove");
+        }
+
+        /// <summary>A Wwise reference as the sound-engine integration serializes it: the object's name, and a state's
+        /// group.</summary>
+        static T Wwise<T>(string name, string group = null) where T : AK.Wwise.BaseType, new()
+        {
+            T reference = new T();
+            SetSerialized(reference, "objectName", name);
+            if (group != null)
+            {
+                SetSerialized(reference, "groupName", group);
+            }
+            return reference;
+        }
+
+        /// <summary>Sets a serialized field that the class keeps private (its own or a base class's), as the asset's data
+        /// would.</summary>
+        static void SetSerialized(object target, string field, object value)
+        {
+            for (System.Type type = target.GetType(); type != null; type = type.BaseType)
+            {
+                FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                if (info != null)
+                {
+                    info.SetValue(target, value);
+                    return;
+                }
+            }
+            throw new System.MissingFieldException(target.GetType().Name, field);
         }
     }
 }

@@ -67,15 +67,18 @@ namespace Host
         }
 
         /// <summary>Where the game's debug-log lines go (DebugManager.PostMessage, shown on screen in the game's log
-        /// windows): the console unless set otherwise.</summary>
+        /// windows), and the sound engine's events: the console unless set otherwise.</summary>
         public Action<string> GameLog = Console.WriteLine;
 
-        /// <summary>One frame of the player loop, then the game's debug-log lines of that frame.</summary>
+        /// <summary>One frame of the player loop, then the game's debug-log lines, what its debug manager shows, and
+        /// the sound events of that frame.</summary>
         public void Frame()
         {
             EngineLoop.Frame(FrameTime);
             m_Frames++;
             GameLogWindow.Drain(GameLog);
+            DebugScreen.Show(GameLog);
+            SoundEngineLog.Drain(GameLog);
         }
 
         /// <summary>Runs frames until the condition holds (true) or maxFrames have run or the game quit (false).</summary>

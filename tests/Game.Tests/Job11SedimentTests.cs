@@ -53,8 +53,8 @@ namespace Game.Tests
             }
         }
 
-        /// <summary>The sediment audio manager hears the puddle near its listener: the liquid loop plays, and the lamp's
-        /// freezing sounds the solidify one-shot on the puddle's audio object.</summary>
+        /// <summary>The sediment audio manager hears the puddle near its listener (the start's, on the in-game camera): the
+        /// liquid loop plays, and the lamp's freezing sounds the solidify one-shot on the puddle's audio object.</summary>
         [Fact]
         public void FreezingAPuddleNearTheListenerSoundsTheSolidifyOneShot()
         {
@@ -65,10 +65,9 @@ namespace Game.Tests
                 using (var game = new BootedGame())
                 {
                     SedimentPuddle puddle = Puddle(new Vector3(-4f, 0f, 4f), 0.5f);
-                    AudioListenerAsset ears = ScriptableObject.CreateInstance<AudioListenerAsset>();
-                    GameObject listenerGo = LevelContent.NewObject("Player ears", new Vector3(-4f, 1.5f, 2f));
-                    Designer.Set(listenerGo.AddComponent<AudioListenerBase>(), "_listenerAsset", ears);
-                    listenerGo.SetActive(true);
+                    AudioListenerBase cameraListener = AppManagerSomerville.singleton.inGameCamera.GetComponent<AudioListenerBase>();
+                    AudioListenerAsset ears = (AudioListenerAsset)typeof(AudioListenerBase)
+                        .GetField("_listenerAsset", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(cameraListener);
                     GameObject audioGo = LevelContent.NewObject("SedimentAudioManager", Vector3.zero);
                     SedimentAudioManager audio = audioGo.AddComponent<SedimentAudioManager>();
                     audio.listener = ears;

@@ -25,6 +25,8 @@ namespace Game.Tests
                 EntityComponentDroneCommunicationAnimation comms = AIScene.Part<EntityComponentDroneCommunicationAnimation>(go);
                 comms.visualsAnimator = animator;
                 comms.droneRenderer = renderer;
+                comms.communicationModeBlendIn = comms.communicationModeBlendOut = AnimationCurve.Linear(0f, 0f, 0.25f, 1f);
+                comms.tickBlendIn = comms.tickBlendOut = AnimationCurve.Linear(0f, 0f, 0.25f, 1f);
                 EntityComponentDroneCore core = AIScene.Part<EntityComponentDroneCore>(go);
                 core.rollingMover = mover;
                 core.communicationAnimation = comms;
@@ -33,6 +35,7 @@ namespace Game.Tests
                 core.cleaningSedimentVisuals = BootAssets.Child(visuals, "CleaningVisuals");
                 core.cleaningSedimentVisuals.SetActive(false);
                 EntityComponentAIGroupControlUserCleaner user = AIScene.Part<EntityComponentAIGroupControlUserCleaner>(go);
+                AIScene.Part<DroneCommunicationStates>(go).visualsAnimator = animator;
 
                 GameObject manager = AIScene.Part<EntityComponentAIManager>(go).gameObject;
                 EntityComponentAINavigationInteractionBehaviours nav = AIScene.Part<EntityComponentAINavigationInteractionBehaviours>(manager);
@@ -56,7 +59,6 @@ namespace Game.Tests
                 group.startingMode = startingMode;
                 group.members = new List<Object>(members);
                 group.cleanerTargets = new List<Object>(targets);
-                group.formationManager = BootAssets.Child(go, "Formation").AddComponent<DroneFormationManager>();
             });
             return group;
         }

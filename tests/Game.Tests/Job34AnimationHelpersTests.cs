@@ -79,23 +79,17 @@ namespace Game.Tests
             }
         }
 
-        [Theory]
-        [InlineData(CurveBase.eType.EaseInOutSine, 0.25f, 0.1f)]
-        [InlineData(CurveBase.eType.EaseOutSine, 0.25f, 0.25f)]
-        public void CurveManagerEvaluatesTheCurveNamedForATypeAndFallsBackToLinear(CurveBase.eType type, float anim, float expected)
+        /// <summary>The start's curve manager eases along the curve named for each type: a quarter of the way in, the
+        /// sine easings are where their sines are (within the fit of their two-key curves).</summary>
+        [Fact]
+        public void CurveManagerEvaluatesTheCurveNamedForAType()
         {
             using (BootedGame game = new BootedGame())
             {
-                GameObject prefab = PrefabAssets.Create("CurveManager");
-                prefab.AddComponent<CurveManager>();
-                GameObject child = new GameObject("easeInOutSine");
-                child.transform.SetParent(prefab.transform, false);
-                child.AddComponent<CurveAnimation>().curve = AnimationCurve.Linear(0f, 0f, 0.25f, 0.1f);
-
-                CurveManager manager = Object.Instantiate(prefab.GetComponent<CurveManager>());
-                manager.OnStart();
-
-                Assert.Equal(expected, CurveManager.EvaluateCurve(type, anim), 4);
+                Assert.Equal(0.25f, CurveManager.EvaluateCurve(CurveBase.eType.Linear, 0.25f), 4);
+                Assert.Equal(0.0761f, CurveManager.EvaluateCurve(CurveBase.eType.EaseInSine, 0.25f), 0.015f);
+                Assert.Equal(0.3827f, CurveManager.EvaluateCurve(CurveBase.eType.EaseOutSine, 0.25f), 0.015f);
+                Assert.Equal(0.1464f, CurveManager.EvaluateCurve(CurveBase.eType.EaseInOutSine, 0.25f), 0.015f);
             }
         }
     }

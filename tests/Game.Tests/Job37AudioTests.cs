@@ -79,6 +79,31 @@ namespace Game.Tests
         const int OnPlayerZoneExit = 7;
         const int None = 8;
 
+        /// <summary>The start's audio manager starts the music as it starts, and posts the fades and the pause through
+        /// the game's audio layer, each on its own sound object.</summary>
+        [Fact]
+        public void TheAudioManagerStartsTheMusicAndSoundsTheFadesAndThePause()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                GameObject audio = GameAudioManager.instance.gameObject;
+                Assert.NotNull(LastPost("StartMusic", audio));
+                Assert.NotNull(LastPost("FadeInStarted", audio));
+
+                AppManagerSomerville.singleton.SetFrameTimeScale(0f);
+                game.Frames(2);
+                Assert.NotNull(LastPost("PauseGame", audio));
+                AppManagerSomerville.singleton.SetFrameTimeScale(1f);
+                game.Frames(2);
+                Assert.NotNull(LastPost("ResumeGame", audio));
+
+                Assert.True(game.host.RunUntil(() => AppManagerSomerville.singleton.screenFadeManager.IsCompletelyFadedIn(), 120));
+                Host.GameHost.RequestQuit();
+                game.Frames(2);
+                Assert.NotNull(LastPost("FadeOutStart", audio));
+            }
+        }
+
         [Fact]
         public void SoundsOfAnEntityAndALampReachTheSoundEngineWithTheirObjectsAndParameters()
         {

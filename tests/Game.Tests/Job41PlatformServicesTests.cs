@@ -12,19 +12,6 @@ namespace Game.Tests
     [Collection("Player loop")]
     public class Job41PlatformServicesTests
     {
-        /// <summary>A designer's achievement set: one stat and one achievement whose conditions all read it.</summary>
-        static AchievementSet NewSet(Stat stat, string achievementId, params AchievementCondition[] conditions)
-        {
-            AchievementSet set = ScriptableObject.CreateInstance<AchievementSet>();
-            set._stats = new List<Stat> { stat };
-            Achievement achievement = new Achievement();
-            achievement._name = achievementId;
-            achievement._id = achievementId;
-            achievement._conditions = new List<AchievementCondition>(conditions);
-            set._achievements = new List<Achievement> { achievement };
-            return set;
-        }
-
         static Stat NewStat(string name, Stat.StatType type)
         {
             Stat stat = new Stat();
@@ -43,19 +30,23 @@ namespace Game.Tests
             return condition;
         }
 
-        /// <summary>The game's achievement manager takes the set as PlatformManager hands it on, and Steam's
-        /// stats load (a callback pumped by PlatformManager.Update) arrives before play goes on.</summary>
-        static PlatformAchievementManager Initialise(BootedGame game, AchievementSet set)
+        /// <summary>The start's achievement set, which the game's achievement manager took at boot (its stats loaded from
+        /// Steam), its stat and achievement given IDs of their own: the Steamworks stand-in keeps one account for the whole
+        /// test run, so each test writes only its own.</summary>
+        static AchievementSet StartSet()
         {
-            PlatformAchievementManager manager = AppManagerSomerville.singleton.platformManager.GetAchievementManager();
-            manager.Initialise(set);
-            game.Frames(3);
-            return manager;
+            AchievementSet set = AppManagerSomerville.singleton.platformManager._gameAchievementSet;
+            string id = Guid.NewGuid().ToString("N");
+            set._stats[0]._id = "STAT_" + id;
+            set._achievements[0]._id = "ACH_" + id;
+            return set;
         }
 
-        static string NewId()
+        static bool AchievedOnSteam(Achievement achievement)
         {
-            return "ACH_" + Guid.NewGuid().ToString("N");
+            bool achieved;
+            SteamUserStats.GetAchievement(achievement._id, out achieved);
+            return achieved;
         }
 
         [Fact]
@@ -63,13 +54,12 @@ namespace Game.Tests
         {
             using (BootedGame game = new BootedGame())
             {
-                Stat gems = NewStat("Gems", Stat.StatType.eAccumulate);
-                string achievementId = NewId();
-                Initialise(game, NewSet(gems, achievementId, Condition("Gems", AchievementCondition.AchievementConditionType.eGreaterThanEqual, 3f)));
+                AchievementSet set = StartSet();
+                Stat stat = set._stats[0];
 
                 GameObject logicObject = new GameObject("StatLogic");
                 LinearGameplayLogic logic = logicObject.AddComponent<LinearGameplayLogic>();
-                logic.logicCommands = new LogicCommand[] { UpdateStat("Gems", 1f), UpdateStat("Gems", 2f) };
+                logic.logicCommands = new LogicCommand[] { UpdateStat(stat._name, 1f), UpdateStat(stat._name, 2f) };
 
                 GameObject nameObject = new GameObject("UserName");
                 nameObject.SetActive(false);
@@ -82,11 +72,9 @@ namespace Game.Tests
 
                 Assert.True(logic.Ended());
                 float stored;
-                SteamUserStats.GetStat(gems._id, out stored);
+                SteamUserStats.GetStat(stat._id, out stored);
                 Assert.Equal(3f, stored);
-                bool achieved;
-                SteamUserStats.GetAchievement(achievementId, out achieved);
-                Assert.True(achieved);
+                Assert.True(AchievedOnSteam(set._achievements[0]));
                 Assert.Equal(SteamFriends.GetPersonaName(), nameText.text);
                 Assert.True(icon.enabled);
                 Assert.NotNull(icon.texture);
@@ -105,26 +93,25 @@ namespace Game.Tests
         [InlineData(AchievementCondition.AchievementConditionType.eGreaterThan, 3f, false)]
         [InlineData(AchievementCondition.AchievementConditionType.eGreaterThanEqual, 3f, true)]
         [InlineData(AchievementCondition.AchievementConditionType.Equal, 3f, true)]
-        [InlineData(AchievementCondition.AchievementConditionType.eLessThan, 0f, false)]
-        [InlineData(AchievementCondition.AchievementConditionType.eLessThanEqual, 0f, true)]
+        [InlineData(AchievementCondition.AchievementConditionType.eLessThan, 1f, false)]
+        [InlineData(AchievementCondition.AchievementConditionType.eLessThanEqual, 1f, true)]
         public void EachConditionComparesTheStatWithItsTarget(AchievementCondition.AchievementConditionType type, float target, bool unlocks)
         {
             using (BootedGame game = new BootedGame())
             {
-                Stat stat = NewStat("Score", Stat.StatType.eAccumulate);
-                string achievementId = NewId();
-                AchievementSet set = NewSet(stat, achievementId, Condition("Score", type, target));
-                PlatformAchievementManager manager = Initialise(game, set);
+                AchievementSet set = StartSet();
+                AchievementCondition condition = set._achievements[0]._conditions[0];
+                condition._achievementConditionType = type;
+                condition._conditionTarget = target;
+                PlatformAchievementManager manager = AppManagerSomerville.singleton.platformManager.GetAchievementManager();
 
-                // The total is checked at every change: 0 when Steam's stored value loads, then 1, then 3.
-                manager.UpdateStat("Score", 1f);
-                manager.UpdateStat("Score", 2f);
+                // The total is checked at every change: 1, then 3.
+                manager.UpdateStat(set._stats[0]._name, 1f);
+                manager.UpdateStat(set._stats[0]._name, 2f);
 
-                Assert.Equal(3f, stat._value);
+                Assert.Equal(3f, set._stats[0]._value);
                 Assert.Equal(unlocks, set._achievements[0].Unlocked());
-                bool achieved;
-                SteamUserStats.GetAchievement(achievementId, out achieved);
-                Assert.Equal(unlocks, achieved);
+                Assert.Equal(unlocks, AchievedOnSteam(set._achievements[0]));
             }
         }
 
@@ -133,27 +120,27 @@ namespace Game.Tests
         {
             using (BootedGame game = new BootedGame())
             {
-                Stat best = NewStat("BestLap", Stat.StatType.eMax);
-                string achievementId = NewId();
-                AchievementSet set = NewSet(best, achievementId,
-                    Condition("BestLap", AchievementCondition.AchievementConditionType.eGreaterThan, 10f),
-                    Condition("BestLap", AchievementCondition.AchievementConditionType.eLessThan, 20f));
-                PlatformAchievementManager manager = Initialise(game, set);
-                bool achieved;
+                AchievementSet set = StartSet();
+                Stat stat = set._stats[0];
+                Achievement achievement = set._achievements[0];
+                achievement._conditions[0]._achievementConditionType = AchievementCondition.AchievementConditionType.eGreaterThan;
+                achievement._conditions[0]._conditionTarget = 10f;
+                AchievementCondition below = Condition(stat._name, AchievementCondition.AchievementConditionType.eLessThan, 20f);
+                below.SetStat(stat);
+                achievement._conditions.Add(below);
+                PlatformAchievementManager manager = AppManagerSomerville.singleton.platformManager.GetAchievementManager();
 
-                manager.UpdateStat("BestLap", 5f);
-                Assert.False(set._achievements[0].Unlocked());
-                SteamUserStats.GetAchievement(achievementId, out achieved);
-                Assert.False(achieved);
+                manager.UpdateStat(stat._name, 5f);
+                Assert.False(achievement.Unlocked());
+                Assert.False(AchievedOnSteam(achievement));
 
-                manager.UpdateStat("BestLap", 15f);
-                Assert.True(set._achievements[0].Unlocked());
-                SteamUserStats.GetAchievement(achievementId, out achieved);
-                Assert.True(achieved);
+                manager.UpdateStat(stat._name, 10f);
+                Assert.True(achievement.Unlocked());
+                Assert.True(AchievedOnSteam(achievement));
 
                 // Past the window: the condition fails now, but an unlocked achievement is never checked again.
-                manager.UpdateStat("BestLap", 25f);
-                Assert.True(set._achievements[0].Unlocked());
+                manager.UpdateStat(stat._name, 10f);
+                Assert.True(achievement.Unlocked());
             }
         }
 

@@ -2,7 +2,6 @@
 using System.Collections.Generic;
 using brivatia;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 using Command = brivatia.RuntimeDebugScriptDoGameCommand.eCommand;
@@ -12,61 +11,6 @@ namespace Game.Tests
     [Collection("Player loop")]
     public class Job43DebugToolsTests
     {
-        /// <summary>The app manager's DebugManager child as its prefab holds it (fps and temporary-text UI, the
-        /// message parent, the dialog and message prefabs as assets, the menu's script list), set up the way
-        /// AppManager.SetupDebugManager does; and the scene's EventSystem, which the menus deselect.</summary>
-        static DebugManager AddDebugManager(params Command[] commands)
-        {
-            AppManagerSomerville app = AppManagerSomerville.singleton;
-            app.appBuildSettings.allowDebugMenuAccessInBuild = true;
-            GameObject go = new GameObject("DebugManager");
-            go.SetActive(false);
-            go.transform.SetParent(app.transform, false);
-            DebugManager debug = go.AddComponent<DebugManager>();
-            debug.fpsUI = Child(go, "FPS");
-            debug.fpsUI.SetActive(false);
-            debug.debugTempTextParent = Child(go, "TempText");
-            debug.debugTempText = debug.debugTempTextParent.AddComponent<Text>();
-            debug.DebugMessagesParent = Child(go, "Messages").transform;
-            debug.plainWhiteTexture = new Texture2D(1, 1);
-            debug.debugLogWindows = new List<DebugLogWindow>();
-            debug.generalMessageDialogPrefab = NewDialogPrefab("MessageDialog");
-            debug.errorMessageDialogPrefab = NewDialogPrefab("ErrorDialog");
-            debug.runtimeDebugScripts = Child(go, "Scripts").AddComponent<RuntimeDebugScripts>();
-            debug.runtimeDebugScripts.items = new List<RuntimeDebugScriptBase>();
-            foreach (Command command in commands)
-            {
-                RuntimeDebugScriptDoGameCommand script = Child(debug.runtimeDebugScripts.gameObject, command.ToString()).AddComponent<RuntimeDebugScriptDoGameCommand>();
-                script.command = command;
-                script.shortDescription = command.ToString();
-                debug.runtimeDebugScripts.items.Add(script);
-            }
-            debug.runtimeDebugScriptsNoGame = debug.runtimeDebugScripts;
-            go.SetActive(true);
-            debug.Initialise();
-            debug.DebugOutputEnabled = true;
-            new GameObject("EventSystem").AddComponent<EventSystem>();
-            return debug;
-        }
-
-        static DebugMessageDialog NewDialogPrefab(string name)
-        {
-            GameObject root = PrefabAssets.Create(name);
-            DebugMessageDialog dialog = root.AddComponent<DebugMessageDialog>();
-            dialog.parent = root;
-            dialog.titleTextUI = Child(root, "Title").AddComponent<Text>();
-            dialog.bodyTextUI = Child(root, "Body").AddComponent<Text>();
-            dialog.okButtonTextUI = Child(root, "Ok").AddComponent<Text>();
-            return dialog;
-        }
-
-        static GameObject Child(GameObject parent, string name)
-        {
-            GameObject go = new GameObject(name);
-            go.transform.SetParent(parent.transform, false);
-            return go;
-        }
-
         static void Press(BootedGame game, KeyCode key)
         {
             Input.SetKey(key, true);
@@ -75,12 +19,26 @@ namespace Game.Tests
             game.Frames(1);
         }
 
+        /// <summary>The row of a command in the start's script menu, counted from the first script.</summary>
+        static int Row(DebugManager debug, Command command)
+        {
+            return debug.runtimeDebugScripts.items.FindIndex(s => ((RuntimeDebugScriptDoGameCommand)s).command == command);
+        }
+
+        static void PressDown(BootedGame game, int times)
+        {
+            for (int i = 0; i < times; i++)
+            {
+                Press(game, KeyCode.DownArrow);
+            }
+        }
+
         [Fact]
         public void TheScriptMenuOpensOnItsKeyAndRunsTheSelectedCommands()
         {
             using (BootedGame game = new BootedGame())
             {
-                DebugManager debug = AddDebugManager(Command.ShowFPS, Command.ToggleBreathingUnderwater);
+                DebugManager debug = DebugManager.singleton;
                 PlayerStatus status = AppManagerSomerville.singleton.gameStatus.currentPlayerStatus;
                 bool couldDrown = status.playerCannotDrown;
 
@@ -88,11 +46,12 @@ namespace Game.Tests
                 Assert.True(DebugManager.IsDebugRuntimeMenuActive);
                 game.Frames(2);
 
+                PressDown(game, Row(debug, Command.ShowFPS));
                 Press(game, KeyCode.Return);
                 Assert.True(debug.DebugShowFPS);
                 Assert.True(debug.fpsUI.activeSelf);
 
-                Press(game, KeyCode.DownArrow);
+                PressDown(game, Row(debug, Command.ToggleBreathingUnderwater) - Row(debug, Command.ShowFPS));
                 Press(game, KeyCode.Return);
                 Assert.NotEqual(couldDrown, status.playerCannotDrown);
 
@@ -112,7 +71,6 @@ namespace Game.Tests
         {
             using (BootedGame game = new BootedGame())
             {
-                AddDebugManager();
                 foreach (KeyCode key in keys)
                 {
                     Press(game, key);
@@ -128,7 +86,6 @@ namespace Game.Tests
         {
             using (BootedGame game = new BootedGame())
             {
-                AddDebugManager();
                 List<DebugMessageDialog> shown = new List<DebugMessageDialog>();
                 try
                 {

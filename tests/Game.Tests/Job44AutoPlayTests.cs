@@ -35,13 +35,10 @@ namespace Game.Tests
             return go;
         }
 
-        /// <summary>Turns auto-play on as the debug settings do, with the manager prefab holding the contents.</summary>
+        /// <summary>Turns auto-play on as the debug settings do, with the start's manager prefab holding the contents.</summary>
         static void StartAutoPlay(BootedGame game, params AutoPlayContent[] contents)
         {
-            GameObject root = PrefabAssets.Create("AutoPlayManager");
-            AutoPlayManager manager = root.AddComponent<AutoPlayManager>();
-            manager.contents = new List<AutoPlayContent>(contents);
-            AppManagerSomerville.singleton.autoPlayManagerPrefab = manager;
+            AppManagerSomerville.singleton.autoPlayManagerPrefab.contents = new List<AutoPlayContent>(contents);
             HelperEditorSettings.UserSettings._debugForceAutoPlayMode = true;
             Assert.True(game.host.RunUntil(() => AppManagerSomerville.singleton.screenFadeManager.IsCompletelyFadedIn(), 300));
         }
