@@ -7,7 +7,6 @@ using System.Reflection;
 using brivatia;
 using Cinemachine;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Command = brivatia.RuntimeDebugScriptDoGameCommand.eCommand;
 
@@ -36,7 +35,6 @@ namespace Host
             app.autoPlayManagerPrefab = NewAutoPlayManager(start);
             app.soakTestManager = NewSoakTestManager(start);
             NewDebugManager(root);
-            BootAssets.Child(root, "EventSystem").AddComponent<EventSystem>();
 
             app.platformManager = BootAssets.Child(root, "PlatformManager").AddComponent<PlatformManager>();
             app.platformManager._gameAchievementSet = NewAchievementSet();

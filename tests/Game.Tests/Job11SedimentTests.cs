@@ -64,8 +64,9 @@ namespace Game.Tests
             {
                 using (var game = new BootedGame())
                 {
-                    SedimentPuddle puddle = Puddle(new Vector3(-4f, 0f, 4f), 0.5f);
                     AudioListenerBase cameraListener = AppManagerSomerville.singleton.inGameCamera.GetComponent<AudioListenerBase>();
+                    Vector3 near = cameraListener.transform.position + new Vector3(-4f, 0f, 4f);
+                    SedimentPuddle puddle = Puddle(near, 0.5f);
                     AudioListenerAsset ears = (AudioListenerAsset)typeof(AudioListenerBase)
                         .GetField("_listenerAsset", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(cameraListener);
                     GameObject audioGo = LevelContent.NewObject("SedimentAudioManager", Vector3.zero);
@@ -79,7 +80,7 @@ namespace Game.Tests
                     Assert.Contains(AkSoundEngine.PostedEvents, p => p.EventName == "Play_Sediment_Liquid_Loop" && p.GameObject == puddleAudio);
                     Assert.DoesNotContain(AkSoundEngine.PostedEvents, p => p.EventName == "Play_Sediment_Solidify");
 
-                    Lamp(new Vector3(-4f, 1f, 4f), EnvironmentalSedimentSystem.Action.Freeze);
+                    Lamp(near + Vector3.up, EnvironmentalSedimentSystem.Action.Freeze);
                     game.Frames(3);
                     Assert.Single(AkSoundEngine.PostedEvents, p => p.EventName == "Play_Sediment_Solidify" && p.GameObject == puddleAudio);
                 }
