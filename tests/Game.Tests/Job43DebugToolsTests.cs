@@ -46,7 +46,12 @@ namespace Game.Tests
                 Assert.True(DebugManager.IsDebugRuntimeMenuActive);
                 game.Frames(2);
 
-                PressDown(game, Row(debug, Command.ShowFPS));
+                Assert.False(status.IsPrimaryPowerOwned);
+                PressDown(game, Row(debug, Command.GivePlayerThePowers));
+                Press(game, KeyCode.Return);
+                Assert.True(status.IsPrimaryPowerOwned && status.IsSecondaryPowerOwned && status.IsComboPowerOwned);
+
+                PressDown(game, Row(debug, Command.ShowFPS) - Row(debug, Command.GivePlayerThePowers));
                 Press(game, KeyCode.Return);
                 Assert.True(debug.DebugShowFPS);
                 Assert.True(debug.fpsUI.activeSelf);
