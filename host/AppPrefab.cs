@@ -3,7 +3,6 @@
 // real classes, with the references between them set. References inside a prefab are remapped to the clone by
 // Instantiate.
 using System.Collections.Generic;
-using System.Reflection;
 using brivatia;
 using Cinemachine;
 using UnityEngine;
@@ -57,8 +56,8 @@ namespace Host
             gameCamera.AddComponent<CinemachineBrain>();
             Brivatia.AudioListenerAsset ears = ScriptableObject.CreateInstance<Brivatia.AudioListenerAsset>();
             ears.name = "CameraListener";
-            SetSerialized(ears, "_isDefaultListener", true);
-            SetSerialized(gameCamera.AddComponent<CameraAudioListener>(), "_listenerAsset", ears);
+            BootAssets.SetSerialized(ears, "_isDefaultListener", true);
+            BootAssets.SetSerialized(gameCamera.AddComponent<CameraAudioListener>(), "_listenerAsset", ears);
             return app;
         }
 
@@ -361,26 +360,26 @@ namespace Host
         /// (MenuManager.menuAudioEvent's default).</summary>
         static void NameAudio(GameAudioManager manager)
         {
-            SetSerialized(manager, "MasterVolume", Wwise<AK.Wwise.RTPC>("MasterVolume"));
-            SetSerialized(manager, "soundEffectsVolume", Wwise<AK.Wwise.RTPC>("SoundEffectsVolume"));
-            SetSerialized(manager, "musicVolume", Wwise<AK.Wwise.RTPC>("MusicVolume"));
+            BootAssets.SetSerialized(manager, "MasterVolume", Wwise<AK.Wwise.RTPC>("MasterVolume"));
+            BootAssets.SetSerialized(manager, "soundEffectsVolume", Wwise<AK.Wwise.RTPC>("SoundEffectsVolume"));
+            BootAssets.SetSerialized(manager, "musicVolume", Wwise<AK.Wwise.RTPC>("MusicVolume"));
             manager.padRumbleEnabledState = Wwise<AK.Wwise.State>("Enabled", "PadRumble");
             manager.padRumbleDisabledState = Wwise<AK.Wwise.State>("Disabled", "PadRumble");
-            SetSerialized(manager, "PauseGameEvent", Wwise<AK.Wwise.Event>("PauseGame"));
-            SetSerialized(manager, "ResumeGameEvent", Wwise<AK.Wwise.Event>("ResumeGame"));
+            BootAssets.SetSerialized(manager, "PauseGameEvent", Wwise<AK.Wwise.Event>("PauseGame"));
+            BootAssets.SetSerialized(manager, "ResumeGameEvent", Wwise<AK.Wwise.Event>("ResumeGame"));
             manager.fadeOutState = Wwise<AK.Wwise.State>("FadeOut", "Fade");
             manager.fadeInState = Wwise<AK.Wwise.State>("FadeIn", "Fade");
             manager.fadeOutStartEvent = Wwise<AK.Wwise.Event>("FadeOutStart");
             manager.fadeInStartedEvent = Wwise<AK.Wwise.Event>("FadeInStarted");
             manager.fadeAmountParameter = Wwise<AK.Wwise.RTPC>("FadeAmount");
             manager.frontEndMixState = Wwise<AK.Wwise.State>("FrontEnd", "GlobalMix");
-            SetSerialized(manager, "StartMusicEvent", Wwise<AK.Wwise.Event>("StartMusic"));
+            BootAssets.SetSerialized(manager, "StartMusicEvent", Wwise<AK.Wwise.Event>("StartMusic"));
             manager.frontEndMusicState = Wwise<AK.Wwise.State>("FrontEnd", "Music");
 
-            SetSerialized(manager, "underWaterState", Wwise<AK.Wwise.State>("UnderWater", "Underwater"));
-            SetSerialized(manager, "aboveWaterState", Wwise<AK.Wwise.State>("AboveWater", "Underwater"));
-            SetSerialized(manager, "airRushStartEvent", Wwise<AK.Wwise.Event>("AirRushStart"));
-            SetSerialized(manager, "airRushStopEvent", Wwise<AK.Wwise.Event>("AirRushStop"));
+            BootAssets.SetSerialized(manager, "underWaterState", Wwise<AK.Wwise.State>("UnderWater", "Underwater"));
+            BootAssets.SetSerialized(manager, "aboveWaterState", Wwise<AK.Wwise.State>("AboveWater", "Underwater"));
+            BootAssets.SetSerialized(manager, "airRushStartEvent", Wwise<AK.Wwise.Event>("AirRushStart"));
+            BootAssets.SetSerialized(manager, "airRushStopEvent", Wwise<AK.Wwise.Event>("AirRushStop"));
             manager.cameraFieldOfView = Wwise<AK.Wwise.RTPC>("CameraFieldOfView");
             manager.playerNormalisedHeightOnScreen = Wwise<AK.Wwise.RTPC>("PlayerNormalisedHeightOnScreen");
             manager.playerDiedEvent = Wwise<AK.Wwise.Event>("PlayerDied");
@@ -398,28 +397,12 @@ namespace Host
         static T Wwise<T>(string name, string group = null) where T : AK.Wwise.BaseType, new()
         {
             T reference = new T();
-            SetSerialized(reference, "objectName", name);
+            BootAssets.SetSerialized(reference, "objectName", name);
             if (group != null)
             {
-                SetSerialized(reference, "groupName", group);
+                BootAssets.SetSerialized(reference, "groupName", group);
             }
             return reference;
-        }
-
-        /// <summary>Sets a serialized field that the class keeps private (its own or a base class's), as the asset's data
-        /// would.</summary>
-        static void SetSerialized(object target, string field, object value)
-        {
-            for (System.Type type = target.GetType(); type != null; type = type.BaseType)
-            {
-                FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (info != null)
-                {
-                    info.SetValue(target, value);
-                    return;
-                }
-            }
-            throw new System.MissingFieldException(target.GetType().Name, field);
         }
     }
 }

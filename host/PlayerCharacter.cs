@@ -5,7 +5,6 @@
 // switches per posture, and what the game's other components read on the player (charge power, traversal and movement
 // components, item controller, points of interest, stalker target, footsteps and biped audio). Fields are set as a
 // designer sets them in the inspector; the state-driven character's tuning is a plain walk/run set.
-using System;
 using System.Collections.Generic;
 using System.Reflection;
 using Brivatia;
@@ -118,18 +117,18 @@ namespace Host
             GameObject light = BootAssets.Child(go, "ChargeLight");
             light.transform.localPosition = new Vector3(0f, 1.2f, 0.3f);
             power.chargeLight = light.AddComponent<Light>();
-            SetSerialized(power, "ikManager", ikManager);
-            SetSerialized(power, "gauge", BootAssets.Child(go, "Gauge").transform);
-            SetSerialized(power, "UpperArmGauge", BootAssets.Child(go, "UpperArmGauge").transform);
+            BootAssets.SetSerialized(power, "ikManager", ikManager);
+            BootAssets.SetSerialized(power, "gauge", BootAssets.Child(go, "Gauge").transform);
+            BootAssets.SetSerialized(power, "UpperArmGauge", BootAssets.Child(go, "UpperArmGauge").transform);
             foreach (string fx in new[] { "BluePowerFX", "RedPowerFX", "PurplePowerFX" })
             {
-                SetSerialized(power, fx, BootAssets.Child(go, fx).AddComponent<ParticleSystem>());
+                BootAssets.SetSerialized(power, fx, BootAssets.Child(go, fx).AddComponent<ParticleSystem>());
             }
             CommunicationSequenceManager talk = ScriptableObject.CreateInstance<CommunicationSequenceManager>();
             talk.name = "PlayerCommunicationSequenceManager";
-            SetSerialized(power, "communicationSequenceManager", talk);
+            BootAssets.SetSerialized(power, "communicationSequenceManager", talk);
             character.chargePower = power;
-            SetSerialized(interaction, "chargePower", power);
+            BootAssets.SetSerialized(interaction, "chargePower", power);
         }
 
         /// <summary>The traversal and movement components the character reads: timeline user, sidling, slip-slide,
@@ -152,12 +151,12 @@ namespace Host
             character.fluidSwimmer = swimmer;
 
             EntityComponentSedimentClimber climber = BootAssets.Child(root, "EntityComponentSedimentClimber").AddComponent<EntityComponentSedimentClimber>();
-            SetSerialized(climber, "animTriggerLadderActionStartHash", Animator.StringToHash(climber.animTriggerLadderActionStart));
-            SetSerialized(climber, "animTriggerLadderActionEndHash", Animator.StringToHash(climber.animTriggerLadderActionEnd));
-            SetSerialized(climber, "animTriggerLadderUpHash", Animator.StringToHash(climber.animTriggerLadderUp));
-            SetSerialized(climber, "animTriggerLadderDownHash", Animator.StringToHash(climber.animTriggerLadderDown));
-            SetSerialized(climber, "animBoolShouldEndSedimentLadderClimbHash", Animator.StringToHash(climber.animBoolShouldEndSedimentLadderClimb));
-            SetSerialized(climber, "animContextIntLadderMountHash", Animator.StringToHash(climber.animContextIntLadderMount));
+            BootAssets.SetSerialized(climber, "animTriggerLadderActionStartHash", Animator.StringToHash(climber.animTriggerLadderActionStart));
+            BootAssets.SetSerialized(climber, "animTriggerLadderActionEndHash", Animator.StringToHash(climber.animTriggerLadderActionEnd));
+            BootAssets.SetSerialized(climber, "animTriggerLadderUpHash", Animator.StringToHash(climber.animTriggerLadderUp));
+            BootAssets.SetSerialized(climber, "animTriggerLadderDownHash", Animator.StringToHash(climber.animTriggerLadderDown));
+            BootAssets.SetSerialized(climber, "animBoolShouldEndSedimentLadderClimbHash", Animator.StringToHash(climber.animBoolShouldEndSedimentLadderClimb));
+            BootAssets.SetSerialized(climber, "animContextIntLadderMountHash", Animator.StringToHash(climber.animContextIntLadderMount));
             character.sedimentClimber = climber;
 
             BootAssets.Child(root, "EntityComponentRiverMovement").AddComponent<EntityComponentRiverMovement>();
@@ -202,25 +201,9 @@ namespace Host
 
             EntityComponentBipedAudio audio = BootAssets.Child(root, "EntityComponentBipedAudio").AddComponent<EntityComponentBipedAudio>();
             AK.Wwise.Event footstep = new AK.Wwise.Event();
-            SetSerialized(footstep, "objectName", "Play_Footsteps");
-            SetSerialized(audio, "footstepEvent", footstep);
-            SetSerialized(audio, "bipedSkeletonRuntimeInstance", ikManager.bipedSkeletonInstance);
-        }
-
-        /// <summary>Sets a field the inspector shows that the class keeps private ([SerializeField]), as the prefab's
-        /// serialized data holds it.</summary>
-        static void SetSerialized(object target, string field, object value)
-        {
-            for (Type type = target.GetType(); type != null; type = type.BaseType)
-            {
-                FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-                if (info != null)
-                {
-                    info.SetValue(target, value);
-                    return;
-                }
-            }
-            throw new MissingFieldException(target.GetType().Name, field);
+            BootAssets.SetSerialized(footstep, "objectName", "Play_Footsteps");
+            BootAssets.SetSerialized(audio, "footstepEvent", footstep);
+            BootAssets.SetSerialized(audio, "bipedSkeletonRuntimeInstance", ikManager.bipedSkeletonInstance);
         }
 
         /// <summary>The collider parents the character switches on and off as its posture changes (and tilts to the
