@@ -133,8 +133,9 @@ namespace Host
 
         /// <summary>The traversal and movement components the character reads: timeline user, sidling, slip-slide,
         /// swimming (turning a yaw and a pitch pivot under the player's root, the pitch one standing for the model's
-        /// facing), sediment climbing (its animator hashes, which the editor bakes from the names), river movement,
-        /// path following and exhaustion. Their ground masks take every layer.</summary>
+        /// facing), sediment climbing (its animator hashes, which the editor bakes from the names), the sediment movement
+        /// inhibitor (frozen sediment holding the player; both climbers read it), river movement, path following and
+        /// exhaustion. Their ground masks take every layer.</summary>
         static void AddMovers(GameObject root, StateDrivenCharacterBase character)
         {
             character.timelineUser = BootAssets.Child(root, "EntityComponentTimelineUser").AddComponent<EntityComponentTimelineUser>();
@@ -158,6 +159,7 @@ namespace Host
             BootAssets.SetSerialized(climber, "animBoolShouldEndSedimentLadderClimbHash", Animator.StringToHash(climber.animBoolShouldEndSedimentLadderClimb));
             BootAssets.SetSerialized(climber, "animContextIntLadderMountHash", Animator.StringToHash(climber.animContextIntLadderMount));
             character.sedimentClimber = climber;
+            character.sedimentMovementInhibitor = BootAssets.Child(root, "EntityComponentSedimentMovementInhibitor").AddComponent<EntityComponentSedimentMovementInhibitor>();
 
             BootAssets.Child(root, "EntityComponentRiverMovement").AddComponent<EntityComponentRiverMovement>();
             character.pathFollower = BootAssets.Child(root, "EntityComponentPathFollower").AddComponent<EntityComponentPathFollower>();

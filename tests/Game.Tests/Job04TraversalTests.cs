@@ -1,5 +1,7 @@
-// Job 4: traversal moves (a ladder zone mounted with the action button, teleport zones) on the player character.
+// Job 4: traversal moves (a ladder zone mounted with the action button, a frozen sediment wall climbed, teleport zones) on
+// the player character.
 using System.Reflection;
+using Brivatia;
 using brivatia;
 using UnityEngine;
 using Xunit;
@@ -52,6 +54,31 @@ namespace Game.Tests
                 Vector3 onLadder = EntityComponentLadderClimber.CalcIdealUserBasePosition(ladder, climber.distanceFromZoneFrontWhenOnLadder);
                 Assert.Equal(onLadder.z, game.Player.WorldPosition.z, 3);
                 Assert.Equal(1f, game.Player.WorldPosition.y, 3);
+            }
+        }
+
+        /// <summary>A wall of sediment (a puddle stood upright, facing the player) that a lamp freezes: the action button
+        /// beside it starts the sediment climb, which warps the player to the climber's offset from the wall.</summary>
+        [Fact]
+        public void TheActionButtonBesideAFrozenSedimentWallStartsASedimentClimb()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                EntityComponentSedimentClimber climber = game.Player.GetEntityComponent<EntityComponentSedimentClimber>();
+                SedimentPuddle wall = Job11SedimentTests.Puddle(new Vector3(0f, 1f, 0.9f), 0.5f);
+                wall.transform.rotation = Quaternion.Euler(-90f, 0f, 0f);
+                Job11SedimentTests.Lamp(new Vector3(0f, 1f, 1.5f), EnvironmentalSedimentSystem.Action.Freeze);
+                game.Frames(3);
+                Assert.False(climber.IsClimbing);
+
+                Input.SetKey(KeyCode.LeftControl, true);
+                game.Frames(3);
+                Assert.True(climber.IsClimbing);
+                Assert.Equal(Action.ClimbingLadder, Character.CurrentHighLevelAction);
+
+                game.Frames(15);
+                Assert.True(climber.IsClimbing);
+                Assert.Equal(0.3f, game.Player.WorldPosition.z, 3);
             }
         }
 
