@@ -93,6 +93,7 @@ namespace Host
 
             AddChargePower(go, character, ikManager, interaction);
             AddMovers(go, character);
+            AddTraversalParameters(player.runtimeAnimatorController, character);
             AddItemController(go, character, ikManager);
             AddSensesAndSounds(go, character, ikManager, interaction);
             return player;
@@ -237,7 +238,9 @@ namespace Host
         /// <summary>The model's animator controller in its plainest form: no states or clips, only the parameters the
         /// player's components send. The state's animator variables send each of their floats and bools under its own
         /// name (StateDrivenCharacterAnimatorVars.ApplyToAnimator; disableAll is a setting, not sent); the player status
-        /// sends the impact and death ones, the interaction animation the interaction direction.</summary>
+        /// sends the impact and death ones, the interaction animation the interaction direction, and the character the
+        /// start and end triggers of each high-level action it changes to and from (named as GetHighLevelActionTriggerName
+        /// names them; fired only where declared).</summary>
         static RuntimeAnimatorController NewAnimatorController()
         {
             RuntimeAnimatorController controller = new RuntimeAnimatorController();
@@ -258,7 +261,45 @@ namespace Host
             controller.AddParameter("death_anim_index", AnimatorControllerParameterType.Int);
             controller.AddParameter("trigger_death", AnimatorControllerParameterType.Trigger);
             controller.AddParameter("interaction_direction", AnimatorControllerParameterType.Float);
+            for (StateDrivenCharacterBase.eHighLevelAction action = StateDrivenCharacterBase.eHighLevelAction.OnFoot; action < StateDrivenCharacterBase.eHighLevelAction.Total; action++)
+            {
+                controller.AddParameter("trigger_" + action + "_start", AnimatorControllerParameterType.Trigger);
+                controller.AddParameter("trigger_" + action + "_end", AnimatorControllerParameterType.Trigger);
+            }
             return controller;
+        }
+
+        /// <summary>The parameters the ladder climber, sidling, slip-slide and sediment climber send, under the names
+        /// their own anim fields hold: their action triggers, the intent and end bools, the context ints. The two
+        /// climbers send the same names, and slip-slide ends with a fall under its end trigger: a name is declared
+        /// once.</summary>
+        static void AddTraversalParameters(RuntimeAnimatorController controller, StateDrivenCharacterBase c)
+        {
+            EntityComponentLadderClimber ladder = c.ladderClimber;
+            EntityComponentSedimentClimber sediment = c.sedimentClimber;
+            HashSet<string> declared = new HashSet<string>();
+            AddParameters(controller, declared, AnimatorControllerParameterType.Trigger,
+                ladder.animTriggerLadderActionStart, ladder.animTriggerLadderActionEnd,
+                sediment.animTriggerLadderActionStart, sediment.animTriggerLadderActionEnd,
+                c.sidler.animTriggerActionStart, c.sidler.animTriggerActionEnd,
+                c.slipSlide.animTriggerActionStart, c.slipSlide.animTriggerActionEnd, c.slipSlide.animTriggerActionEndsWithFall);
+            AddParameters(controller, declared, AnimatorControllerParameterType.Bool,
+                ladder.animTriggerLadderUp, ladder.animTriggerLadderDown,
+                sediment.animTriggerLadderUp, sediment.animTriggerLadderDown, sediment.animBoolShouldEndSedimentLadderClimb,
+                c.sidler.animTriggerActionLeft, c.sidler.animTriggerActionRight, c.slipSlide.animTriggerActionSlide180);
+            AddParameters(controller, declared, AnimatorControllerParameterType.Int,
+                ladder.animContextIntLadderMount, sediment.animContextIntLadderMount, c.sidler.animContextInt, c.slipSlide.animContextInt);
+        }
+
+        static void AddParameters(RuntimeAnimatorController controller, HashSet<string> declared, AnimatorControllerParameterType type, params string[] names)
+        {
+            foreach (string name in names)
+            {
+                if (declared.Add(name))
+                {
+                    controller.AddParameter(name, type);
+                }
+            }
         }
 
         /// <summary>The skeleton definition and its runtime instance, on the IK manager's object.</summary>

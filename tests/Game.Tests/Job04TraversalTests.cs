@@ -49,6 +49,8 @@ namespace Game.Tests
                 Animator animator = Character.animator;
                 Assert.True(animator.GetBool(climber.animTriggerLadderActionStart));
                 Assert.Equal(climber.animContextMountBottom, animator.GetInteger(climber.animContextIntLadderMount));
+                Assert.True(animator.GetBool("trigger_OnFoot_end"));
+                Assert.True(animator.GetBool("trigger_ClimbingLadder_start"));
 
                 game.Frames(15);
                 Vector3 onLadder = EntityComponentLadderClimber.CalcIdealUserBasePosition(ladder, climber.distanceFromZoneFrontWhenOnLadder);
