@@ -108,8 +108,8 @@ namespace Host
 
         /// <summary>The charge power, as its inspector holds it: the light it casts (a child, at chest height), the IK
         /// manager whose skeleton carries the arm gauges, the gauges and the blue, red and purple effects, and its
-        /// communication asset (no words: those are the levels' data). The character and the interaction controller
-        /// point at it.</summary>
+        /// communication asset with the words the player can say. The character and the interaction controller point
+        /// at it.</summary>
         static void AddChargePower(GameObject root, StateDrivenCharacterBase character, EntityComponentIKManagerBiped ikManager, EntityComponentInteractionControllerPlayer interaction)
         {
             GameObject go = BootAssets.Child(root, "EntityComponentChargePower");
@@ -126,9 +126,29 @@ namespace Host
             }
             CommunicationSequenceManager talk = ScriptableObject.CreateInstance<CommunicationSequenceManager>();
             talk.name = "PlayerCommunicationSequenceManager";
+            talk.sequences = NewVocabulary();
             BootAssets.SetSerialized(power, "communicationSequenceManager", talk);
             character.chargePower = power;
             BootAssets.SetSerialized(interaction, "chargePower", power);
+        }
+
+        /// <summary>The words of the communication asset: one per three-letter pattern of the letters the charge power
+        /// gives (blue, red, purple; a red burst is no letter), each named by its letters (`BRB`), each letter shown half
+        /// a second when a talker says the word.</summary>
+        static CommunicationSequence[] NewVocabulary()
+        {
+            CommunicationSequence.Power[] letters = { CommunicationSequence.Power.BlueCharge, CommunicationSequence.Power.RedCharge, CommunicationSequence.Power.PurpleCharge };
+            const string names = "BRP";
+            CommunicationSequence[] words = new CommunicationSequence[27];
+            for (int i = 0; i < words.Length; i++)
+            {
+                CommunicationSequence word = ScriptableObject.CreateInstance<CommunicationSequence>();
+                word.sequence = new[] { letters[i / 9], letters[i / 3 % 3], letters[i % 3] };
+                word.durations = new[] { 0.5f, 0.5f, 0.5f };
+                word.name = new string(new[] { names[i / 9], names[i / 3 % 3], names[i % 3] });
+                words[i] = word;
+            }
+            return words;
         }
 
         /// <summary>The traversal and movement components the character reads: timeline user, sidling, slip-slide,

@@ -1,10 +1,10 @@
-// Job 40: light-signal communication - held powers read as letters, words and sentences, and the council's replies.
+// Job 40: light-signal communication - the start's player says words with its held powers (LeftAlt blue, LeftShift
+// red, both purple), read as letters, words of its communication asset and sentences, and the council's replies.
 using System;
 using System.Collections.Generic;
 using brivatia;
 using UnityEngine;
 using Xunit;
-using Power = brivatia.CommunicationSequence.Power;
 using State = brivatia.CommunicationStatesBase.State;
 
 namespace Game.Tests
@@ -12,80 +12,43 @@ namespace Game.Tests
     [Collection("Player loop")]
     public class Job40CommunicationTests
     {
-        const float Frame = Host.GameHost.FrameTime;
-
-        static CommunicationSequence Word(string name, string letters)
+        /// <summary>A word of the player's communication asset, by its name (its letters), as level content refers to it.</summary>
+        static CommunicationSequence Word(BootedGame game, string name)
         {
-            CommunicationSequence word = ScriptableObject.CreateInstance<CommunicationSequence>();
-            word.name = name;
-            word.sequence = new Power[letters.Length];
-            word.durations = new float[letters.Length];
-            for (int i = 0; i < letters.Length; i++)
-            {
-                word.sequence[i] = Letter(letters[i]);
-                word.durations[i] = 0.5f;
-            }
+            CommunicationSequence[] words = game.Player.GetEntityComponent<EntityComponentChargePower>().CommunicationSequenceManager.sequences;
+            CommunicationSequence word = Array.Find(words, w => w.name == name);
+            Assert.NotNull(word);
             return word;
         }
 
-        static Power Letter(char c)
-        {
-            switch (c)
-            {
-                case 'B': return Power.BlueCharge;
-                case 'R': return Power.RedCharge;
-                case 'P': return Power.PurpleCharge;
-                default: return Power.None;
-            }
-        }
-
-        /// <summary>The player's communication asset (the charge power's), cleared as the charge power does when
-        /// its owner is set up.</summary>
-        static CommunicationSequenceManager NewManager(params CommunicationSequence[] words)
-        {
-            CommunicationSequenceManager manager = ScriptableObject.CreateInstance<CommunicationSequenceManager>();
-            manager.sequences = words;
-            manager.ClearInternalData();
-            return manager;
-        }
-
-        /// <summary>What the charge power hands the manager each frame: "R12 _6" holds red for 12 frames, then
-        /// nothing for 6. Runs the game's frames alongside when a game is given.</summary>
-        static void Feed(CommunicationSequenceManager manager, string script, BootedGame game = null)
+        /// <summary>The player's keys, frame by frame: "R12 _6" holds LeftShift (red) for 12 frames, then nothing for
+        /// 6; B is LeftAlt (blue), P both (purple).</summary>
+        static void Play(BootedGame game, string script)
         {
             foreach (string part in script.Split(' ', StringSplitOptions.RemoveEmptyEntries))
             {
-                Power power = Letter(part[0]);
-                int frames = int.Parse(part.Substring(1));
-                for (int i = 0; i < frames; i++)
-                {
-                    manager.AddToSequence(power, Frame);
-                    if (game != null)
-                    {
-                        game.Frames(1);
-                    }
-                }
+                Input.SetKey(KeyCode.LeftAlt, part[0] == 'B' || part[0] == 'P');
+                Input.SetKey(KeyCode.LeftShift, part[0] == 'R' || part[0] == 'P');
+                game.Frames(int.Parse(part.Substring(1)));
             }
         }
 
-        /// <summary>A word said letter by letter (each held a fifth of a second), then the silence that ends
-        /// the sentence.</summary>
-        static string Sentence(string letters)
+        /// <summary>Words said letter by letter (each held a fifth of a second), then the silence that ends the sentence.</summary>
+        static void Say(BootedGame game, string letters)
         {
             string script = "";
             foreach (char c in letters)
             {
                 script += c + "12 _6 ";
             }
-            return script + "_60";
+            Play(game, script + "_60");
         }
 
         /// <summary>The council as the level holds it: its visuals animator, the communication states (no light
         /// animation override, so its own lines are shown at once), the object it lights on minor confusion.</summary>
         static CouncilCommunicationStates NewCouncil()
         {
-            GameObject go = new GameObject("Council");
-            go.SetActive(false);
+            GameObject go = LevelContent.NewObject("Council", Vector3.forward * 3f);
             CouncilCommunicationStates council = go.AddComponent<CouncilCommunicationStates>();
             council.visualsAnimator = go.AddComponent<Animator>();
             council.m_SignalAttention = false;
@@ -122,29 +85,30 @@ namespace Game.Tests
         {
             using (BootedGame game = new BootedGame())
             {
-                CommunicationSequence hello = Word("Hello", "BBB");
-                CommunicationSequence yes = Word("Yes", "RBR");
-                CommunicationSequenceManager manager = NewManager(hello, yes);
+                ChargePlayer.Owning(game, true, true, false);
+                CommunicationSequence yes = Word(game, "RBR");
                 CouncilCommunicationStates council = NewCouncil();
                 List<string> fired;
                 EventData answered = NewEvent(out fired);
 
                 LogicCommand_SetCommunicationsCouncil start = ScriptableObject.CreateInstance<LogicCommand_SetCommunicationsCouncil>();
                 start.councilCommunicationStates = council.gameObject;
-                start.sequence = Question(hello, yes, answered);
+                start.sequence = Question(Word(game, "BBB"), yes, answered);
                 LogicCommand_CouncilState waiting = ScriptableObject.CreateInstance<LogicCommand_CouncilState>();
                 waiting.communicationStates = council;
                 waiting.stateList.Add(State.Waiting_For_Response);
                 LogicCommand_PlayerSequenceCheck heardYes = ScriptableObject.CreateInstance<LogicCommand_PlayerSequenceCheck>();
                 heardYes.sequence = yes;
                 heardYes.otherSeqeuncesToCheck = new List<CommunicationSequence>();
-                LinearGameplayLogic logic = new GameObject("CouncilLogic").AddComponent<LinearGameplayLogic>();
+                GameObject go = LevelContent.NewObject("CouncilLogic", Vector3.zero);
+                LinearGameplayLogic logic = go.AddComponent<LinearGameplayLogic>();
                 logic.logicCommands = new LogicCommand[] { start, waiting, heardYes };
+                go.SetActive(true);
 
                 Assert.True(game.host.RunUntil(() => logic.GetCurrentCommandIndex() == 2, 60));
                 Assert.Equal(State.Waiting_For_Response, council.CurrentState);
 
-                Feed(manager, Sentence("RBR"), game);
+                Say(game, "RBR");
                 Assert.True(logic.Ended());
                 Assert.True(game.host.RunUntil(() => council.CurrentState == State.Signalling_Major_Understanding, 60));
                 game.Frames(1);
@@ -154,60 +118,61 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>Each letter needs its power held a tenth of a second (purple, switched straight to another power, a
+        /// fifth); a word is three letters; a sentence ends after 0.7 s of silence, invalid if a word was left unfinished.</summary>
         [Theory]
-        [InlineData("R12 _6 B12 _6 R12 _60", 1, 1, 0)]
-        [InlineData("R12 _6 R12 _6 R12 _60", 0, 0, 1)]
-        [InlineData("R12 _6 B12 _60", 0, 0, 1)]
-        [InlineData("R4 _6 B4 _6 R4 _60", 0, 0, 0)]
-        [InlineData("P15 R2 _6 R12 _6 B12 _60", 1, 1, 0)]
-        [InlineData("R12 _6 B12 _6 R12 _6 R12 _6 B12 _6 R12 _60", 2, 1, 0)]
-        public void HeldPowersReadAsLettersWordsAndSentences(string script, int words, int validSentences, int invalidSentences)
-        {
-            CommunicationSequenceManager manager = NewManager(Word("Yes", "RBR"), Word("Look", "PRB"));
-            int wordCount = 0, valid = 0, invalid = 0;
-            CommunicationSequenceManager.PlayerWord onWord = () => wordCount++;
-            CommunicationSequenceManager.ValidPlayerSequence onValid = (sentence, complete) => valid++;
-            CommunicationSequenceManager.InvalidPlayerSequence onInvalid = () => invalid++;
-            CommunicationSequenceManager.OnPlayerWord += onWord;
-            CommunicationSequenceManager.OnValidPlayerSequence += onValid;
-            CommunicationSequenceManager.OnInvalidPlayerSequence += onInvalid;
-            try
-            {
-                Feed(manager, script);
-            }
-            finally
-            {
-                CommunicationSequenceManager.OnPlayerWord -= onWord;
-                CommunicationSequenceManager.OnValidPlayerSequence -= onValid;
-                CommunicationSequenceManager.OnInvalidPlayerSequence -= onInvalid;
-            }
-
-            Assert.Equal(words, wordCount);
-            Assert.Equal(validSentences, valid);
-            Assert.Equal(invalidSentences, invalid);
-        }
-
-        [Theory]
-        [InlineData("RRR", State.Signalling_Minor_Confusion, false)]
-        [InlineData("RBR", State.Signalling_Major_Understanding, true)]
-        public void TheCouncilUnderstandsOnlyTheAnswersItKnows(string reply, State reached, bool answered)
+        [InlineData("R12 _6 B12 _6 R12 _60", "RBR", 0)]
+        [InlineData("R12 _6 B12 _60", "", 1)]
+        [InlineData("R4 _6 B4 _6 R4 _60", "", 0)]
+        [InlineData("P15 R2 _6 R12 _6 B12 _60", "PRB", 0)]
+        [InlineData("R12 _6 B12 _6 R12 _6 P12 _6 B12 _6 R12 _60", "RBR+PBR", 0)]
+        public void HeldPowersReadAsLettersWordsAndSentences(string script, string heard, int invalidSentences)
         {
             using (BootedGame game = new BootedGame())
             {
-                CommunicationSequence hello = Word("Hello", "BBB");
-                CommunicationSequence yes = Word("Yes", "RBR");
-                CommunicationSequenceManager manager = NewManager(hello, yes, Word("No", "RRR"));
+                ChargePlayer.Owning(game, true, true, true);
+                List<string> sentences = new List<string>();
+                int words = 0, invalid = 0;
+                CommunicationSequenceManager.PlayerWord onWord = () => words++;
+                CommunicationSequenceManager.ValidPlayerSequence onValid = (sentence, complete) => sentences.Add(string.Join("+", sentence.ConvertAll(w => w.name)));
+                CommunicationSequenceManager.InvalidPlayerSequence onInvalid = () => invalid++;
+                CommunicationSequenceManager.OnPlayerWord += onWord;
+                CommunicationSequenceManager.OnValidPlayerSequence += onValid;
+                CommunicationSequenceManager.OnInvalidPlayerSequence += onInvalid;
+                try
+                {
+                    Play(game, script);
+                }
+                finally
+                {
+                    CommunicationSequenceManager.OnPlayerWord -= onWord;
+                    CommunicationSequenceManager.OnValidPlayerSequence -= onValid;
+                    CommunicationSequenceManager.OnInvalidPlayerSequence -= onInvalid;
+                }
+
+                Assert.Equal(heard == "" ? new string[0] : new[] { heard }, sentences);
+                Assert.Equal(heard == "" ? 0 : heard.Split('+').Length, words);
+                Assert.Equal(invalidSentences, invalid);
+            }
+        }
+
+        [Fact]
+        public void TheCouncilIsConfusedByAWordThatIsNotItsAnswer()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                ChargePlayer.Owning(game, true, true, false);
                 CouncilCommunicationStates council = NewCouncil();
                 List<string> fired;
-                council.ForceConversationStart(Question(hello, yes, NewEvent(out fired)));
+                council.ForceConversationStart(Question(Word(game, "BBB"), Word(game, "RBR"), NewEvent(out fired)));
                 Assert.True(game.host.RunUntil(() => council.CurrentState == State.Waiting_For_Response, 30));
 
-                Feed(manager, Sentence(reply), game);
-                Assert.True(game.host.RunUntil(() => council.CurrentState == reached, 60));
+                Say(game, "RRR");
+                Assert.True(game.host.RunUntil(() => council.CurrentState == State.Signalling_Minor_Confusion, 60));
                 game.Frames(1);
 
-                Assert.Equal(answered, fired.Count == 1);
-                Assert.Equal(!answered, council.m_EnableOnMinorConfusion.activeSelf);
+                Assert.Empty(fired);
+                Assert.True(council.m_EnableOnMinorConfusion.activeSelf);
             }
         }
 
@@ -216,19 +181,18 @@ namespace Game.Tests
         {
             using (BootedGame game = new BootedGame())
             {
-                CommunicationSequence help = Word("Help", "BRB");
-                CommunicationSequenceManager manager = NewManager(help);
+                ChargePlayer.Owning(game, true, true, false);
                 CouncilCommunicationStates council = NewCouncil();
                 DialogueSequence offer = ScriptableObject.CreateInstance<DialogueSequence>();
-                offer.playerTrigger = help;
+                offer.playerTrigger = Word(game, "BRB");
                 offer.singleUseSequence = true;
-                offer.speakerSequences = new[] { Word("Follow", "RRB") };
+                offer.speakerSequences = new[] { Word(game, "RRB") };
                 offer.answers = new DialogueSequence.Answer[0];
                 council.m_PlayerDriven_CommunicationSequences.Add(offer);
                 council.AwakeCommunicationSequence(true);
                 Assert.True(game.host.RunUntil(() => council.CurrentState == State.Waiting_For_Response, 30));
 
-                Feed(manager, Sentence("BRB"), game);
+                Say(game, "BRB");
                 Assert.True(game.host.RunUntil(() => council.CurrentState == State.Signalling_Major_Understanding, 60));
 
                 Assert.Same(offer, council.ActiveDialogSequence);
@@ -243,7 +207,7 @@ namespace Game.Tests
         {
             using (BootedGame game = new BootedGame())
             {
-                CommunicationSequenceManager manager = NewManager();
+                ChargePlayer.Owning(game, true, true, true);
                 CouncilCommunicationStates council = NewCouncil();
                 council.m_MinorPanicBuildUpTime = 0.5f;
                 council.m_MajorPanicBuildUpTime = 0.5f;
@@ -259,7 +223,7 @@ namespace Game.Tests
                 List<State> states = new List<State>();
                 for (int i = 0; i < 120; i++)
                 {
-                    Feed(manager, "P1", game);
+                    Play(game, "P1");
                     if (states.Count == 0 || states[states.Count - 1] != council.CurrentState)
                     {
                         states.Add(council.CurrentState);
