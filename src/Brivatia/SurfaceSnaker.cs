@@ -131,7 +131,7 @@ namespace brivatia
 		
 		public int segmentsWanted;
 		
-		List<SurfaceSnakerSegment> ourSegments;
+		List<SurfaceSnakerSegment> ourSegments = new List<SurfaceSnakerSegment>();
 		
 		bool disableUnityUpdate;
 

@@ -1,6 +1,6 @@
 // Stands in for the Timeline package's attributes (UnityEngine.Timeline.TrackClipTypeAttribute,
 // TrackBindingTypeAttribute, TrackColorAttribute, CustomStyleAttribute): they tell the editor what a track holds and
-// binds to and how to draw it; nothing reads them here.
+// binds to and how to draw it; CreateDefaultClip reads the clip type, nothing reads the others here.
 using System;
 
 namespace UnityEngine.Timeline
@@ -8,8 +8,11 @@ namespace UnityEngine.Timeline
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public class TrackClipTypeAttribute : Attribute
     {
+        public readonly Type inspectedType;
+
         public TrackClipTypeAttribute(Type clipClass)
         {
+            inspectedType = clipClass;
         }
     }
 

@@ -24,7 +24,7 @@ namespace UnityEngine.Timeline
         public double duration { get; set; }
         public double end { get { return start + duration; } }
         public string displayName { get; set; }
-        public Object asset { get; internal set; }
+        public Object asset { get; set; }
 
         // The length of the clip's asset, or the largest double when there is no asset or it has no set length.
         public double clipAssetDuration

@@ -1,6 +1,7 @@
 // Stands in for the Timeline package (UnityEngine.Timeline.TrackAsset, AnimationTrack, SignalTrack): a
 // track's clips, child tracks and markers are kept; its start and end come from its clips and markers.
-// CreateDefaultClip is the package's authoring call: a clip of the default length placed after the track's last clip.
+// CreateDefaultClip is the package's authoring call: a clip of the default length placed after the track's last clip,
+// holding a new asset of the track's clip type (its TrackClipType).
 using System.Collections.Generic;
 using UnityEngine.Playables;
 
@@ -20,6 +21,11 @@ namespace UnityEngine.Timeline
             clip.start = m_Clips.Count > 0 ? end : 0;
             clip.duration = k_DefaultClipDuration;
             clip.displayName = name;
+            foreach (TrackClipTypeAttribute clipType in GetType().GetCustomAttributes(typeof(TrackClipTypeAttribute), true))
+            {
+                clip.asset = ScriptableObject.CreateInstance(clipType.inspectedType);
+                break;
+            }
             m_Clips.Add(clip);
             return clip;
         }
@@ -127,6 +133,7 @@ namespace UnityEngine.Timeline
         }
     }
 
+    [TrackClipType(typeof(AnimationPlayableAsset))]
     public class AnimationTrack : TrackAsset
     {
     }

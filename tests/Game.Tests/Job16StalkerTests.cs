@@ -155,6 +155,32 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>An entity moved by a surface snaker: the snaker lays out its segments one diameter apart along its
+        /// forward, the head 1.5 diameters ahead, and the mover puts the entity at the head on its first update.</summary>
+        [Fact]
+        public void SurfaceSnakerMoverPutsTheEntityAtTheSnakersHead()
+        {
+            using (BootedGame game = new BootedGame())
+            using (LoggedExceptions errors = new LoggedExceptions())
+            {
+                SurfaceSnaker snaker = null;
+                EntityBase entity = AIScene.Entity<EntityBase>("Snaker", new Vector3(0f, 0f, 3f), go =>
+                {
+                    snaker = AIScene.Part<SurfaceSnaker>(go);
+                    snaker.segmentsWanted = 4;
+                    snaker.radius = 0.5f;
+                    snaker.speedScale = 1f;
+                    AIScene.Part<EntityComponentSurfaceSnakerMover>(go).surfaceHugger = snaker;
+                });
+
+                game.Frames(10);
+
+                Assert.Equal(new Vector3(0f, 0f, 4.5f), snaker.Centre, new VectorNear(0.01f));
+                Assert.Equal(new Vector3(0f, 0f, 4.5f), entity.WorldPosition, new VectorNear(0.01f));
+                errors.AssertNone();
+            }
+        }
+
         /// <summary>The stalker's legs step by distance while it moves slower than half its second gait's speed, and in rhythm
         /// when faster.</summary>
         [Theory]

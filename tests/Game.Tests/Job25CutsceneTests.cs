@@ -147,6 +147,34 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>A cutscene with the player's animation track (named after the player's prefab), authored on a preview
+        /// of the player's model placed where the cutscene starts: once it plays, the player's timeline user brings the
+        /// player to that place.</summary>
+        [Fact]
+        public void ACutsceneWithThePlayersTrackBringsThePlayerToWhereItWasAuthored()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                EntityAnimated prefab = (EntityAnimated)AppManagerSomerville.MasterGameDefinition.versionedEntities.FindEntityPrefab(game.Player.name);
+                Animator preview = Object.Instantiate(prefab.spawnFromFbxPrefab);
+                preview.name = prefab.spawnFromFbxPrefab.name;
+                Vector3 start = game.Player.transform.position + new Vector3(2f, 0f, 0f);
+                preview.transform.position = start;
+
+                BrivatiaSequenceController cutscene = Sequence("Cutscene_Walk", 2);
+                TimelineAsset timeline = (TimelineAsset)Director(cutscene).playableAsset;
+                TrackAsset track = timeline.CreateTrack<AnimationTrack>(null, game.Player.name);
+                track.CreateDefaultClip().duration = 2;
+                Director(cutscene).SetGenericBinding(track, preview);
+                cutscene.RequestStartPlaying();
+                game.Frames(30);
+
+                Assert.True(cutscene.IsPlaying);
+                Assert.True(game.Player.GetEntityComponent<EntityComponentTimelineUser>().IsInActiveTimeline);
+                Assert.True((game.Player.transform.position - start).magnitude < 0.01f, game.Player.transform.position.ToString());
+            }
+        }
+
         /// <summary>SetTimelineProgress acts only when the active reload point is at or past its own (or, for this
         /// point only, equal to it); Start plays the sequence, Stop skips it.</summary>
         [Theory]
