@@ -53,12 +53,31 @@ namespace Host
             GameObject gameCamera = BootAssets.Child(root, "InGameCamera");
             gameCamera.tag = "MainCamera";
             app.inGameCamera = gameCamera.AddComponent<Camera>();
-            gameCamera.AddComponent<CinemachineBrain>();
+            gameCamera.AddComponent<CinemachineBrain>().m_CustomBlends = NewCameraBlends();
             Brivatia.AudioListenerAsset ears = ScriptableObject.CreateInstance<Brivatia.AudioListenerAsset>();
             ears.name = "CameraListener";
             BootAssets.SetSerialized(ears, "_isDefaultListener", true);
             BootAssets.SetSerialized(gameCamera.AddComponent<CameraAudioListener>(), "_listenerAsset", ears);
             return app;
+        }
+
+        /// <summary>The name the game's code gives its default camera (GlobalCameraMixer's blends to and from it): the
+        /// side-on camera's.</summary>
+        const string DefaultCameraName = "CM_2dPathFollowingCamera";
+
+        /// <summary>The in-game brain's custom blends, both ways between the global camera mixer and the default camera,
+        /// at their defaults: GlobalCameraMixer sets their style and time itself, and again as the player enters and
+        /// leaves its zones.</summary>
+        static CinemachineBlenderSettings NewCameraBlends()
+        {
+            CinemachineBlenderSettings blends = ScriptableObject.CreateInstance<CinemachineBlenderSettings>();
+            blends.name = "CameraBlends";
+            blends.m_CustomBlends = new[]
+            {
+                new CinemachineBlenderSettings.CustomBlend { m_From = "GlobalCameraMixer", m_To = DefaultCameraName },
+                new CinemachineBlenderSettings.CustomBlend { m_From = DefaultCameraName, m_To = "GlobalCameraMixer" },
+            };
+            return blends;
         }
 
         /// <summary>The curve manager prefab: a CurveAnimation per CurveBase.eType, on a child named for the type (as
@@ -251,7 +270,7 @@ namespace Host
             details.cinemachineFollowTransform = BootAssets.Child(go, "SideOn_Follow").transform;
             details.cinemachineLookAtTransform = BootAssets.Child(go, "SideOn_LookAt").transform;
 
-            CinemachineVirtualCamera camera = BootAssets.Child(go, "vCam SideOn").AddComponent<CinemachineVirtualCamera>();
+            CinemachineVirtualCamera camera = BootAssets.Child(go, DefaultCameraName).AddComponent<CinemachineVirtualCamera>();
             camera.Follow = details.cinemachineFollowTransform;
             camera.LookAt = details.cinemachineLookAtTransform;
             CinemachineTransposer body = camera.AddCinemachineComponent<CinemachineTransposer>();

@@ -1,7 +1,7 @@
 // Stands in for Cinemachine 2 (Cinemachine.CinemachineBrain): on the output Camera, it picks the live virtual camera
 // (the enabled top-level camera of highest priority, ties going to the most recently activated), updates it, blends
-// from the previous camera over the blend time (custom blend, else the default, either of which
-// CinemachineCore.GetBlendOverride may replace), and puts the output camera at the resulting pose and lens. It
+// from the previous camera, unless it was destroyed, over the blend time (custom blend, else the default, either of
+// which CinemachineCore.GetBlendOverride may replace), and puts the output camera at the resulting pose and lens. It
 // updates in LateUpdate, or when ManualUpdate is called with the ManualUpdate method.
 using UnityEngine;
 using UnityEngine.Events;
@@ -91,6 +91,11 @@ namespace Cinemachine
             if (!ReferenceEquals(incoming, m_ActiveCamera))
             {
                 ICinemachineCamera outgoing = m_ActiveCamera;
+                if ((outgoing as Object) == null)
+                {
+                    // A destroyed camera (Unity's == null) counts as gone: no blend from it.
+                    outgoing = null;
+                }
                 m_ActiveCamera = incoming;
                 m_BlendFrom = null;
                 if (outgoing != null && incoming != null)

@@ -107,10 +107,13 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>The restart also hands the in-game camera to the new session's camera at once: the old session's
+        /// camera, destroyed, is no blend source.</summary>
         [Fact]
         public void RestartWithoutAReloadPointNameRestartsFromTheSavedReloadPoint()
         {
             using (LoggedBoot boot = new LoggedBoot())
+            using (LoggedExceptions errors = new LoggedExceptions())
             {
                 Assert.True(boot.host.RunUntil(() => AppManagerSomerville.IsGameAndMainPlayerReady, 600));
                 Assert.Null(AppManagerSomerville.singleton.ReloadPointGameStartedFrom);
@@ -120,6 +123,8 @@ namespace Game.Tests
                 Assert.True(boot.host.RunUntil(() => boot.Logged("[AppManager] GameLoading -> GameLoaded"), 600));
                 Assert.True(boot.Logged("[AppManager] UnloadingGame -> LoadGame"));
                 Assert.Equal(BootAssets.StartReloadPoint, AppManagerSomerville.singleton.ReloadPointGameStartedFrom);
+                Assert.False(AppManagerSomerville.singleton.inGameCamera.GetComponent<Cinemachine.CinemachineBrain>().IsBlending);
+                errors.AssertNone();
             }
         }
 

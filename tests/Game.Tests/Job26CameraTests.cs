@@ -156,7 +156,8 @@ namespace Game.Tests
         }
 
         /// <summary>The global mixer, on a mixing camera of the level, takes over the game camera while the player is
-        /// in one of its 3D camera zones, blending that zone's camera in; leaving the zone hands the camera back.</summary>
+        /// in one of its 3D camera zones, blending that zone's camera in; leaving the zone hands the camera back, in the
+        /// zone's own transition (here none: a cut), which the mixer sets in the brain's blend to the default camera.</summary>
         [Fact]
         public void TheGlobalMixerBlendsInTheCameraOfTheZoneThePlayerIsIn()
         {
@@ -165,7 +166,6 @@ namespace Game.Tests
                 try
                 {
                     Rig rig = GameRig();
-                    rig.brain.m_CustomBlends = ScriptableObject.CreateInstance<CinemachineBlenderSettings>();
                     GameObject mixerObject = new GameObject("GlobalCameraMixer");
                     mixerObject.SetActive(false);
                     CinemachineMixingCamera mixing = mixerObject.AddComponent<CinemachineMixingCamera>();
@@ -178,7 +178,9 @@ namespace Game.Tests
                     zoneObject.SetActive(false);
                     zoneObject.transform.position = PlayerPosition;
                     zoneObject.transform.localScale = new Vector3(6f, 6f, 6f);
-                    zoneObject.AddComponent<CameraZone3D>().m_Camera = hall;
+                    CameraZone3D zone = zoneObject.AddComponent<CameraZone3D>();
+                    zone.m_Camera = hall;
+                    zone.m_OverrideDefaultCameraTransition = true;
                     zoneObject.SetActive(true);
                     mixerObject.SetActive(true);
                     game.Frames(60);
@@ -190,6 +192,7 @@ namespace Game.Tests
                     game.Player.transform.position += new Vector3(30f, 0f, 0f);
                     game.Frames(3);
                     Assert.Same(rig.sideOn, rig.brain.ActiveVirtualCamera);
+                    Assert.False(rig.brain.IsBlending);
                     Assert.Equal(0f, mixing.GetWeight(hall));
                 }
                 finally
