@@ -22,6 +22,7 @@ namespace Host
             app.buildHelperEditorSettings = NewHelperEditorSettings();
             app.masterGameStatusPrefab = NewMasterGameStatus();
             app.masterGameStatusPrefab.entityManager.versionedEntities = assets.gameDefinition.versionedEntities;
+            AddCarriedItems(app.masterGameStatusPrefab.gameItemManager, assets.playerPrefab);
             app.globalPlayerSettings = NewPlayerSettings();
 
             app.gameSettings = root.AddComponent<SomervilleGameSettings>();
@@ -291,6 +292,16 @@ namespace Host
             items.comboPowerItem = PrefabAssets.Create("PurplePower").AddComponent<GameItemDefinition>();
             items.itemCatalogue.AddRange(new[] { items.primaryPowerItem, items.secondaryPowerItem, items.comboPowerItem });
             return items;
+        }
+
+        /// <summary>The catalogue also holds the definitions of the items the player's item manager carries; a new game
+        /// owns none of them.</summary>
+        static void AddCarriedItems(GameItemManager items, EntityPlayer player)
+        {
+            foreach (CharacterItemBase item in player.GetComponentInChildren<EntityComponentItemController>().characterItemManagerPrefab.itemPrefabs)
+            {
+                items.itemCatalogue.Add(item.itemDefinition);
+            }
         }
 
         /// <summary>The player settings asset, at its defaults, with what the game indexes unguarded: the look

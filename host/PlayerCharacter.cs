@@ -166,13 +166,14 @@ namespace Host
             exhaustion.enableAutoExhaustion = true;
         }
 
-        /// <summary>The item controller with its item-manager prefab (no carried items), aiming from chest height
+        /// <summary>The item controller with its item-manager prefab (the carried items), aiming from chest height
         /// toward a target a metre ahead.</summary>
         static void AddItemController(GameObject root, StateDrivenCharacterBase character, EntityComponentIKManagerBiped ikManager)
         {
             GameObject go = BootAssets.Child(root, "EntityComponentItemController");
             EntityComponentItemController items = go.AddComponent<EntityComponentItemController>();
             items.characterItemManagerPrefab = PrefabAssets.Create("PlayerItems").AddComponent<CharacterItemManager>();
+            AddCarriedItems(items.characterItemManagerPrefab);
             items.stateDrivenCharacterBase = character;
             items.ikManager = ikManager;
             items.aimCentre = BootAssets.Child(go, "AimCentre").transform;
@@ -180,6 +181,65 @@ namespace Host
             items.aimTarget = BootAssets.Child(items.aimCentre.gameObject, "AimTarget");
             items.aimTarget.transform.localPosition = Vector3.forward;
             character.itemController = items;
+        }
+
+        /// <summary>The items the player carries, in the item manager's cycle order, with the pieces their own code reads:
+        /// a torch with its light, an umbrella with its pivot and its right and wrong sides, an outfit of one garment on
+        /// the back, a coffee with its smoke (found by the coffee pickups and machines through its named reference
+        /// `Coffee`), a baby on its pivot, a lamp helmet on the head with its lamp and the point of interest it aims (off
+        /// until it aims it), and the sculpting tool, which aims from the hand.</summary>
+        static void AddCarriedItems(CharacterItemManager manager)
+        {
+            CharacterItemTorch torch = CarriedItem<CharacterItemTorch>(manager, "Torch", CharacterItemBase.eAimStyle.TorchStyleAim);
+            GameObject torchLight = BootAssets.Child(torch.visualParent.gameObject, "TorchLight");
+            torchLight.AddComponent<Light>();
+            BootAssets.SetSerialized(torch, "disableWhenInteracting", torchLight);
+
+            CharacterItemUmbrella umbrella = CarriedItem<CharacterItemUmbrella>(manager, "Umbrella", CharacterItemBase.eAimStyle.UmbrellaStyleAim);
+            umbrella.pivot = BootAssets.Child(umbrella.visualParent.gameObject, "Pivot").transform;
+            BootAssets.SetSerialized(umbrella, "umbrellaRightSide", BootAssets.Child(umbrella.pivot.gameObject, "RightSide"));
+            BootAssets.SetSerialized(umbrella, "umbrellaWrongSide", BootAssets.Child(umbrella.pivot.gameObject, "WrongSide"));
+
+            CharacterItemOutfit outfit = CarriedItem<CharacterItemOutfit>(manager, "Outfit", CharacterItemBase.eAimStyle.None);
+            CharacterItemOutfit.OutfitItem garment = new CharacterItemOutfit.OutfitItem();
+            garment.visuals = outfit.visualParent;
+            garment.visuals.gameObject.SetActive(false);
+            garment.attachedTo = BipedSkeletonDefinition.eBone.Spine4;
+            outfit.garments.Add(garment);
+            outfit.visualParent = null;
+
+            CharacterItemCoffee coffee = CarriedItem<CharacterItemCoffee>(manager, "Coffee", CharacterItemBase.eAimStyle.CoffeeStyleAim);
+            BootAssets.SetSerialized(coffee, "smoke", BootAssets.Child(coffee.visualParent.gameObject, "Smoke").AddComponent<ParticleSystem>().gameObject);
+            NamedReference coffeeName = ScriptableObject.CreateInstance<NamedReference>();
+            coffeeName.name = "Coffee";
+            coffee.gameObject.AddComponent<NamedReferenceInstance>().namedReference = coffeeName;
+
+            CharacterItemBaby baby = CarriedItem<CharacterItemBaby>(manager, "Baby", CharacterItemBase.eAimStyle.None);
+            BootAssets.SetSerialized(baby, "pivot", BootAssets.Child(baby.visualParent.gameObject, "Pivot").transform);
+
+            CharacterItemLampHelmet helmet = CarriedItem<CharacterItemLampHelmet>(manager, "LampHelmet", CharacterItemBase.eAimStyle.None);
+            helmet.attachedTo = BipedSkeletonDefinition.eBone.Head;
+            BootAssets.Child(helmet.visualParent.gameObject, "Lamp").AddComponent<Light>();
+            POIBase lampTarget = BootAssets.Child(helmet.gameObject, "LampTarget").AddComponent<POIBase>();
+            lampTarget.enabled = false;
+            BootAssets.SetSerialized(helmet, "aimTarget", lampTarget.transform);
+
+            CharacterItemSculptingTool tool = CarriedItem<CharacterItemSculptingTool>(manager, "SculptingTool", CharacterItemBase.eAimStyle.SculptingToolStyleAim);
+            tool.aimTransform = tool.visualParent;
+        }
+
+        /// <summary>A carried-item prefab, added to the item manager: its item definition (a prefab asset named by its item
+        /// ID, as the game-status item manager's catalogue holds it), its aim style, and its visuals, in the right hand
+        /// (shown while in use).</summary>
+        static T CarriedItem<T>(CharacterItemManager manager, string id, CharacterItemBase.eAimStyle aimStyle) where T : CharacterItemBase
+        {
+            GameObject go = PrefabAssets.Create(id + "Item");
+            T item = go.AddComponent<T>();
+            item.itemDefinition = PrefabAssets.Create(id).AddComponent<GameItemDefinition>();
+            item.aimStyle = aimStyle;
+            item.visualParent = BootAssets.Child(go, id + "Visual").transform;
+            manager.itemPrefabs.Add(item);
+            return item;
         }
 
         /// <summary>The player's points-of-interest manager, the target a stalker attacks, the footstep detector on the

@@ -246,6 +246,10 @@ namespace brivatia {
                         CurrentCharacterItem.OnUseStart();
                     }
                 }
+                else {
+                    // An item that can be aimed is aimed while the aim stick is pushed past the commitment.
+                    aimIsInProgress = CurrentCharacterItem && CurrentCharacterItem.aimStyle != CharacterItemBase.eAimStyle.None && OnGetUserInputs(out _, out _);
+                }
 
                 // The aim index is cleared only once the item is found as owned, so OnAimEnd is
                 // not sent twice.

@@ -98,9 +98,9 @@ namespace Game.Tests
             }
         }
 
-        /// <summary>The game's sticky-cube wall (liquid bottom rows): a sculpting tool, aimed and held, turns its liquid
-        /// solid stroke by stroke. The solid holds while liquid is left beside it; once none is, it breaks away and falls
-        /// until it is dropped below the kill floor.</summary>
+        /// <summary>The game's sticky-cube wall (liquid bottom rows): the player's sculpting tool, aimed with the aim stick
+        /// and held, turns its liquid solid stroke by stroke as the player stands before each part of it. The solid holds
+        /// while liquid is left beside it; once none is, it breaks away and falls until it is dropped below the kill floor.</summary>
         [Fact]
         public void SculptedCubesCutOffFromTheLiquidFallAway()
         {
@@ -108,10 +108,9 @@ namespace Game.Tests
             {
                 StickyCubeManager wall = StickyCubeManager.singleton;
                 var falling = Level.Get<List<StickyCubeDynamic>>(wall, "fallingCubes");
-                GameObject go = LevelContent.NewObject("Sculpting tool", Vector3.zero);
-                var tool = go.AddComponent<CharacterItemSculptingTool>();
-                go.SetActive(true);
-                tool.OnAimStart();
+                AppManager.CurrentPlayerCharactersInventory.AddItem("SculptingTool");
+                Input.SetAxis("Mouse Y", 1f);
+                game.Frames(10);
                 Input.SetKey(KeyCode.LeftAlt, true);
                 for (int row = 1; row < wall.initialLiquidRows; row += 2)
                 {
@@ -119,7 +118,7 @@ namespace Game.Tests
                     {
                         Assert.Empty(falling);
                         Vector3 cell = new Vector3(column + 0.5f, row + 0.5f, -4f) * wall.cellSize;
-                        go.transform.SetPositionAndRotation(wall.transform.TransformPoint(cell), wall.transform.rotation);
+                        game.Player.transform.SetPositionAndRotation(wall.transform.TransformPoint(cell), wall.transform.rotation);
                         game.Frames(2);
                     }
                 }

@@ -11,22 +11,15 @@ namespace Game.Tests
     {
         static readonly Vector3 Shelf = new Vector3(6f, 1f, -6f);
 
-        /// <summary>Inventories are kept per character asset tag: the player gets the tag its prefab would carry.</summary>
-        static GameItemInventory PlayerInventory(BootedGame game)
+        /// <summary>An item of the game-status item manager's catalogue.</summary>
+        static GameItemDefinition Item(string id)
         {
-            game.Player.assetTagID = PrefabAssets.Create("John").AddComponent<AssetTagID>();
-            game.Frames(1);
-            return AppManager.CurrentPlayerCharactersInventory;
+            return AppManagerSomerville.singleton.gameItemManager.FindItemDefinition(id);
         }
 
-        static GameItemDefinition Item(string name)
+        static T Pickup<T>(GameObject go, GameItemDefinition item, ZoneBase zone) where T : PickupItem
         {
-            return PrefabAssets.Create(name).AddComponent<GameItemDefinition>();
-        }
-
-        static PickupItem Pickup(GameObject go, GameItemDefinition item, ZoneBase zone)
-        {
-            PickupItem pickup = go.AddComponent<PickupItem>();
+            T pickup = go.AddComponent<T>();
             Level.Set(pickup, "item", item);
             Level.Set(pickup, "pickupZone", zone);
             return pickup;
@@ -40,14 +33,17 @@ namespace Game.Tests
             game.Frames(2);
         }
 
+        /// <summary>The torch picked up in its zone: the pickup goes, and the player's item controller takes the torch
+        /// into use, its light in the player's hand.</summary>
         [Fact]
-        public void PickingUpInItsZonePutsTheItemInTheInventoryAndRemovesThePickup()
+        public void PickingUpTheTorchInItsZoneGivesThePlayerTheTorchToCarry()
         {
             using (BootedGame game = new BootedGame())
             {
-                GameItemInventory inventory = PlayerInventory(game);
+                GameItemInventory inventory = AppManager.CurrentPlayerCharactersInventory;
+                Light torchLight = game.Player.GetComponentInChildren<CharacterItemTorch>().visualParent.GetComponentInChildren<Light>(true);
                 ZoneBase zone = Level.Wake(Level.Zone("TorchZone", Shelf, Vector3.one * 2f));
-                PickupItem pickup = Level.Wake(Pickup(Level.Object("TorchPickup", Shelf), Item("Torch"), zone));
+                PickupItem pickup = Level.Wake(Pickup<PickupItem>(Level.Object("TorchPickup", Shelf), Item("Torch"), zone));
                 game.Frames(3);
                 Press(game, KeyCode.LeftControl);
                 Assert.Equal(0, inventory.CountItems("Torch"));
@@ -55,14 +51,19 @@ namespace Game.Tests
                 Level.Teleport(game.Player, Shelf);
                 game.Frames(2);
                 Assert.Equal(0, inventory.CountItems("Torch"));
+                Assert.False(torchLight.gameObject.activeInHierarchy);
                 Press(game, KeyCode.LeftControl);
                 Assert.Equal(1, inventory.CountItems("Torch"));
                 Assert.True(pickup == null);
+                game.Frames(8);
+                Assert.True(torchLight.gameObject.activeInHierarchy);
+                Assert.True(torchLight.transform.IsChildOf(game.Player.SpawnedAnimatorInstance.transform));
             }
         }
 
         /// <summary>The player carries one of an item at a time; an infinite supply stays to be taken again once the
-        /// player no longer has one, a single pickup is gone.</summary>
+        /// player no longer has one, a single pickup is gone. The coffee pickup sets the player's coffee as drunk as its
+        /// cup is empty.</summary>
         [Theory]
         [InlineData(true, 1)]
         [InlineData(false, 0)]
@@ -70,21 +71,25 @@ namespace Game.Tests
         {
             using (BootedGame game = new BootedGame())
             {
-                GameItemInventory inventory = PlayerInventory(game);
-                ZoneBase zone = Level.Wake(Level.Zone("FlareZone", Shelf, Vector3.one * 2f));
-                PickupItem pickup = Pickup(Level.Object("FlareCrate", Shelf), Item("Flare"), zone);
+                GameItemInventory inventory = AppManager.CurrentPlayerCharactersInventory;
+                CharacterItemCoffee coffee = game.Player.GetComponentInChildren<CharacterItemCoffee>();
+                ZoneBase zone = Level.Wake(Level.Zone("CoffeeZone", Shelf, Vector3.one * 2f));
+                PickupCoffee pickup = Pickup<PickupCoffee>(Level.Object("CoffeePot", Shelf), Item("Coffee"), zone);
                 Level.Set(pickup, "infiniteSupply", infiniteSupply);
+                Level.Set(pickup, "cupFilled", 0.5f);
+                Level.Set(pickup, "coffeeRef", coffee.GetComponent<NamedReferenceInstance>().namedReference);
                 Level.Wake(pickup);
                 Level.Teleport(game.Player, Shelf);
                 game.Frames(3);
 
                 Press(game, KeyCode.LeftControl);
                 Press(game, KeyCode.LeftControl);
-                Assert.Equal(1, inventory.CountItems("Flare"));
-                Assert.True(inventory.TryRemoveItem("Flare"));
+                Assert.Equal(1, inventory.CountItems("Coffee"));
+                Assert.InRange(coffee.drankValue, coffee.timeToDrink / 2f, coffee.timeToDrink / 2f + 0.1f);
+                Assert.True(inventory.TryRemoveItem("Coffee"));
 
                 Press(game, KeyCode.LeftControl);
-                Assert.Equal(countAfterDropping, inventory.CountItems("Flare"));
+                Assert.Equal(countAfterDropping, inventory.CountItems("Coffee"));
             }
         }
 
@@ -96,9 +101,9 @@ namespace Game.Tests
         {
             using (BootedGame game = new BootedGame())
             {
-                GameItemInventory inventory = PlayerInventory(game);
-                ZoneBase zone = Level.Wake(Level.Zone("KeyZone", Shelf, Vector3.one * 2f));
-                PickupItem pickup = Pickup(Level.Object("KeyOnFloor", Shelf), Item("Key"), zone);
+                GameItemInventory inventory = AppManager.CurrentPlayerCharactersInventory;
+                ZoneBase zone = Level.Wake(Level.Zone("BabyZone", Shelf, Vector3.one * 2f));
+                PickupItem pickup = Pickup<PickupItem>(Level.Object("BabyOnFloor", Shelf), Item("Baby"), zone);
                 Level.Set(pickup, "requireCrouching", true);
                 Level.Wake(pickup);
                 Level.Teleport(game.Player, Shelf);
@@ -106,7 +111,7 @@ namespace Game.Tests
 
                 Input.SetKey(KeyCode.S, crouching);
                 Press(game, KeyCode.LeftControl);
-                Assert.Equal(count, inventory.CountItems("Key"));
+                Assert.Equal(count, inventory.CountItems("Baby"));
             }
         }
 
@@ -116,32 +121,32 @@ namespace Game.Tests
         {
             using (BootedGame game = new BootedGame())
             {
-                GameItemInventory inventory = PlayerInventory(game);
-                GameItemDefinition bucket = Item("Bucket");
-                inventory.AddItem(bucket.itemID);
-                Vector3 well = Shelf + new Vector3(0f, 0f, 6f);
-                ZoneBase dropZone = Level.Wake(Level.Zone("WellZone", well, Vector3.one * 2f));
-                ZoneBase pickupZone = Level.Wake(Level.Zone("BucketZone", Shelf, Vector3.one * 2f));
-                GameObject prefab = PrefabAssets.Create("BucketPickup");
-                Pickup(prefab, bucket, pickupZone);
+                GameItemInventory inventory = AppManager.CurrentPlayerCharactersInventory;
+                GameItemDefinition umbrella = Item("Umbrella");
+                inventory.AddItem(umbrella.itemID);
+                Vector3 stand = Shelf + new Vector3(0f, 0f, 6f);
+                ZoneBase dropZone = Level.Wake(Level.Zone("StandZone", stand, Vector3.one * 2f));
+                ZoneBase pickupZone = Level.Wake(Level.Zone("UmbrellaZone", Shelf, Vector3.one * 2f));
+                GameObject prefab = PrefabAssets.Create("UmbrellaPickup");
+                Pickup<PickupItem>(prefab, umbrella, pickupZone);
 
-                GameObject go = Level.Object("Well", well);
+                GameObject go = Level.Object("UmbrellaStand", stand);
                 DropItemZone drop = go.AddComponent<DropItemZone>();
-                Level.Set(drop, "item", bucket);
+                Level.Set(drop, "item", umbrella);
                 Level.Set(drop, "dropZone", dropZone);
                 Level.Set(drop, "pickupItem", prefab.GetComponent<PickupItem>());
                 Level.Set(drop, "pickupPosition", Shelf);
                 Level.Wake(drop);
                 game.Frames(2);
 
-                Level.Teleport(game.Player, well);
+                Level.Teleport(game.Player, stand);
                 game.Frames(3);
-                Assert.Equal(0, inventory.CountItems("Bucket"));
+                Assert.Equal(0, inventory.CountItems("Umbrella"));
 
                 Level.Teleport(game.Player, Shelf);
                 game.Frames(3);
                 Press(game, KeyCode.LeftControl);
-                Assert.Equal(1, inventory.CountItems("Bucket"));
+                Assert.Equal(1, inventory.CountItems("Umbrella"));
             }
         }
 
@@ -151,10 +156,9 @@ namespace Game.Tests
         {
             using (BootedGame game = new BootedGame())
             {
-                GameItemInventory inventory = PlayerInventory(game);
+                GameItemInventory inventory = AppManager.CurrentPlayerCharactersInventory;
                 GameItemDefinition umbrella = Item("Umbrella");
                 umbrella.restrictedActions = new List<PlayerStatus.ePlayerAction> { PlayerStatus.ePlayerAction.RunWhenOutside };
-                AppManagerSomerville.singleton.gameItemManager.itemCatalogue.Add(umbrella);
                 List<string> changes = new List<string>();
                 inventory.onInventoryUpdateDelegate += (added, id) => changes.Add((added ? "+" : "-") + id);
 
@@ -174,8 +178,8 @@ namespace Game.Tests
             }
         }
 
-        /// <summary>A character's item controller shows an item in use once the character owns it (picking it
-        /// automatically when nothing is in use) and puts it away when the item is taken.</summary>
+        /// <summary>The player's item controller takes an owned item into use by itself only when it cycles through the
+        /// items on its own (a slot a frame), and puts the item away when it leaves the inventory.</summary>
         [Theory]
         [InlineData(true, true)]
         [InlineData(false, false)]
@@ -183,38 +187,16 @@ namespace Game.Tests
         {
             using (BootedGame game = new BootedGame())
             {
-                GameItemDefinition lantern = Item("Lantern");
-                GameObject itemPrefab = PrefabAssets.Create("LanternItem");
-                CharacterItemBase lanternItem = itemPrefab.AddComponent<CharacterItemBase>();
-                lanternItem.itemDefinition = lantern;
-                GameObject glow = new GameObject("Glow");
-                glow.transform.SetParent(itemPrefab.transform, false);
-                lanternItem.visualParent = glow.transform;
-                CharacterItemManager items = PrefabAssets.Create("CompanionItems").AddComponent<CharacterItemManager>();
-                items.itemPrefabs.Add(lanternItem);
+                game.Player.GetComponentInChildren<EntityComponentItemController>().autoCycleItemsWhenNoneInUse = autoCycle;
+                Transform umbrella = game.Player.GetComponentInChildren<CharacterItemUmbrella>().visualParent;
+                GameItemInventory inventory = AppManager.CurrentPlayerCharactersInventory;
+                inventory.AddItem("Umbrella");
+                game.Frames(8);
+                Assert.Equal(shownInUse, umbrella.gameObject.activeInHierarchy);
 
-                GameObject companionPrefab = PrefabAssets.Create("Companion");
-                EntityBase companion = companionPrefab.AddComponent<EntityBase>();
-                companion.assetTagID = companionPrefab.AddComponent<AssetTagID>();
-                GameObject controllerObject = new GameObject("ItemController");
-                controllerObject.transform.SetParent(companionPrefab.transform, false);
-                EntityComponentItemController controller = controllerObject.AddComponent<EntityComponentItemController>();
-                controller.characterItemManagerPrefab = items;
-                controller.autoCycleItemsWhenNoneInUse = autoCycle;
-
-                EntityBase spawned = AppManagerSomerville.singleton.gameStatus.entityManager.SpawnEntity(companion, Shelf, Quaternion.identity);
-                game.Frames(3);
-                Transform spawnedGlow = spawned.GetComponentInChildren<CharacterItemBase>().visualParent;
-                Assert.False(spawnedGlow.gameObject.activeSelf);
-
-                GameItemInventory inventory = AppManagerSomerville.singleton.gameItemManager.GetInventory(spawned.assetTagID);
-                inventory.AddItem("Lantern");
+                inventory.TryRemoveItem("Umbrella");
                 game.Frames(2);
-                Assert.Equal(shownInUse, spawnedGlow.gameObject.activeSelf);
-
-                inventory.TryRemoveItem("Lantern");
-                game.Frames(2);
-                Assert.False(spawnedGlow.gameObject.activeSelf);
+                Assert.False(umbrella.gameObject.activeInHierarchy);
             }
         }
     }
