@@ -91,7 +91,7 @@ namespace Cinemachine
             if (!ReferenceEquals(incoming, m_ActiveCamera))
             {
                 ICinemachineCamera outgoing = m_ActiveCamera;
-                if ((outgoing as Object) == null)
+                if (outgoing is Object gone && gone == null)
                 {
                     // A destroyed camera (Unity's == null) counts as gone: no blend from it.
                     outgoing = null;
