@@ -22,6 +22,8 @@ namespace Host
             Input.DefineButton("Jump", KeyCode.Space);
             Input.DefineButton("Submit", KeyCode.Return);
             Input.DefineButton("Cancel", KeyCode.Escape);
+            Input.DefineButton("Previous Item", KeyCode.Q);
+            Input.DefineButton("Next Item", KeyCode.E);
             Input.DefineMouseAxis("Mouse X", 0, 0.1f);
             Input.DefineMouseAxis("Mouse Y", 1, 0.1f);
         }
@@ -50,6 +52,8 @@ namespace Host
             Add(list, Control.MenuCancel, "Cancel", Mode.DigitalButton);
             Add(list, Control.PauseGame, "Cancel", Mode.DigitalButton);
             Add(list, Control.StartGame, "Submit", Mode.DigitalButton);
+            Add(list, Control.DebugMenuLeft, "Previous Item", Mode.DigitalButton);
+            Add(list, Control.DebugMenuRight, "Next Item", Mode.DigitalButton);
             return list;
         }
 

@@ -199,5 +199,33 @@ namespace Game.Tests
                 Assert.False(umbrella.gameObject.activeInHierarchy);
             }
         }
+    
+
+        /// <summary>With the torch and the umbrella owned, E takes the next owned item into use and Q the previous one,
+        /// through the start's keyboard controller.</summary>
+        [Fact]
+        public void EAndQSwitchTheItemInUseBetweenTheOwnedItems()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                Transform torch = game.Player.GetComponentInChildren<CharacterItemTorch>().visualParent;
+                Transform umbrella = game.Player.GetComponentInChildren<CharacterItemUmbrella>().visualParent;
+                AppManager.CurrentPlayerCharactersInventory.AddItem("Torch");
+                AppManager.CurrentPlayerCharactersInventory.AddItem("Umbrella");
+                game.Frames(8);
+                Assert.True(torch.gameObject.activeInHierarchy);
+                Assert.False(umbrella.gameObject.activeInHierarchy);
+
+                Press(game, KeyCode.E);
+                game.Frames(4);
+                Assert.False(torch.gameObject.activeInHierarchy);
+                Assert.True(umbrella.gameObject.activeInHierarchy);
+
+                Press(game, KeyCode.Q);
+                game.Frames(4);
+                Assert.True(torch.gameObject.activeInHierarchy);
+                Assert.False(umbrella.gameObject.activeInHierarchy);
+            }
+        }
     }
 }
