@@ -60,6 +60,11 @@ namespace brivatia
             
             // A point is counted as reachable only if it is not exactly the zero vector; the
             // cached flag in the tuple is never read here.
+            if (solidSedimentChunkSplinePositions == null)
+            {
+                return -2;
+            }
+            
             bool anyAccessable = false;
             for (int i = 0; i < solidSedimentChunkSplinePositions.Count; i++)
             {
