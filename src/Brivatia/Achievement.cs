@@ -29,10 +29,14 @@ namespace brivatia
                 int conditionsMet = 0;
 
 
-                // Every condition calls GetStat, so each must have been linked to a stat before
-                // any stat changes.
+                // Every condition calls GetStat; a condition not linked to a stat counts as unmet.
                 for (int i = 0; i < _conditions.Count; i++)
                 {
+                    if (_conditions[i].GetStat() == null)
+                    {
+                        achievementUnlocked = false;
+                        continue;
+                    }
                     switch (_conditions[i]._achievementConditionType)
                     {
                         case AchievementCondition.AchievementConditionType.eGreaterThan:
