@@ -298,7 +298,10 @@ namespace brivatia
         {
             // HipsGlobalOffset is applied on top of the animated pose for this frame only; it is
             // reset at the end.
-            hipsTransform.position += HipsGlobalOffset;
+            if (hipsTransform != null)
+            {
+                hipsTransform.position += HipsGlobalOffset;
+            }
 
             if (groundingJoint != null && groundingGameObject != null)
             {
@@ -318,7 +321,10 @@ namespace brivatia
 
             if (adjustHip)
             {
-                hipsTransform.position += HipsGroundingOffset;
+                if (hipsTransform != null)
+                {
+                    hipsTransform.position += HipsGroundingOffset;
+                }
                 HipsGroundingOffset = Vector3.zero;
             }
             
@@ -451,7 +457,6 @@ namespace brivatia
                     wantedBendGoalOffset += (HipsGlobalOffset * 0.5f);
                 }
 
-                positionOffset = Vector3.Lerp(positionOffset, wantedPositionOffset, limbData.wantedLimbChain.positionWeight);
                 bendGoalOffset = Vector3.Lerp(bendGoalOffset, wantedBendGoalOffset, limbData.wantedLimbChain.positionWeight);
                 weight = limbData.wantedLimbChain.positionWeight;
             }
