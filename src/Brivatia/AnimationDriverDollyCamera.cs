@@ -25,6 +25,9 @@ namespace brivatia
 					// a 40 m path gives 10.
 					m_Dolly.m_PathPosition = AnimationValue * m_Dolly.m_Path.PathLength;
 					break;
+				case CinemachinePathBase.PositionUnits.Normalized:
+					m_Dolly.m_PathPosition = AnimationValue;
+					break;
 			}
 		}
 
