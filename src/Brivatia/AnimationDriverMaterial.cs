@@ -23,7 +23,7 @@ namespace brivatia
 		}
 
 		/// <summary>
-		/// Below the range min shows startMaterial, above max shows endMaterial, otherwise a shared
+		/// At or below 0 shows startMaterial, at or above 1 shows endMaterial, otherwise a shared
 		/// lerped copy.
 		/// </summary>
 		protected override void UpdateVisuals(bool forced = false)
@@ -33,13 +33,13 @@ namespace brivatia
 			// Exit out early if we are not animating.
 
 			// Lower values become startMaterial.
-			if (anim <= _inputRange.min)
+			if (anim <= 0f)
 			{
 				visuals.SetMaterials(startMaterial);
 				return;
 			}
 
-			if (anim >= _inputRange.max)
+			if (anim >= 1f)
 			{
 				visuals.SetMaterials(endMaterial);
 				return;
@@ -52,8 +52,8 @@ namespace brivatia
 				lerpedMaterial.name = $"lerpedMaterial_{name}";
 			}
 
-			// Lerp factor is the value's position inside the input range, e.g. 0.5 for 5 in 0..10.
-			lerpedMaterial.Lerp(startMaterial, endMaterial, _inputRange.InverseLerp(anim));
+			// Lerp factor is the animation value, already normalised to 0..1.
+			lerpedMaterial.Lerp(startMaterial, endMaterial, anim);
 			visuals.SetMaterials(lerpedMaterial);
 		}
 
