@@ -73,12 +73,12 @@ namespace brivatia
 			//First Keyframe
 			if (t == 0)
 			{
-				// Position offsets are along the target's current right/up/forward axes, which
-				// change as the rotation is animated.
+				// Position offsets are along the target's saved right/up/forward axes, expressed
+				// in parent space, so they do not change as the rotation is animated.
 				target.localPosition = savedPosition +
-				                       target.transform.right * keyframes[0].localPosition.x +
-				                       target.transform.up * keyframes[0].localPosition.y +
-				                       target.transform.forward * keyframes[0].localPosition.z;
+				                       (savedRotation * Vector3.right) * keyframes[0].localPosition.x +
+				                       (savedRotation * Vector3.up) * keyframes[0].localPosition.y +
+				                       (savedRotation * Vector3.forward) * keyframes[0].localPosition.z;
 
 				// Rotation offsets are Euler degrees applied after the saved rotation.
 				target.localRotation = savedRotation * Quaternion.Euler(keyframes[0].localRotation);
@@ -96,10 +96,10 @@ namespace brivatia
 					// first at time 0.
 					float t01 = (t - keyframes[i - 1].time) / (keyframes[i].time - keyframes[i - 1].time);
 					target.localPosition = Vector3.Lerp(
-						savedPosition + target.transform.right * keyframes[i - 1].localPosition.x + target.transform.up * keyframes[i - 1].localPosition.y +
-						target.transform.forward * keyframes[i - 1].localPosition.z,
-						savedPosition + target.transform.right * keyframes[i].localPosition.x + target.transform.up * keyframes[i].localPosition.y +
-						target.transform.forward * keyframes[i].localPosition.z, t01 * multiplierCurve);
+						savedPosition + (savedRotation * Vector3.right) * keyframes[i - 1].localPosition.x + (savedRotation * Vector3.up) * keyframes[i - 1].localPosition.y +
+						(savedRotation * Vector3.forward) * keyframes[i - 1].localPosition.z,
+						savedPosition + (savedRotation * Vector3.right) * keyframes[i].localPosition.x + (savedRotation * Vector3.up) * keyframes[i].localPosition.y +
+						(savedRotation * Vector3.forward) * keyframes[i].localPosition.z, t01 * multiplierCurve);
 
 
 					target.localRotation = Quaternion.Lerp(savedRotation * Quaternion.Euler(keyframes[i - 1].localRotation),
