@@ -42,7 +42,7 @@ namespace brivatia
 
 		/// <summary>
 		/// Runs once both animators exist; until then it returns early and retries next frame. In
-		/// the copy-all modes it adds to excludeNamedVariables every name the target lacks or holds
+		/// the copy-all modes it adds to excludeNamedVariables every name the other animator lacks or holds
 		/// with a different type, so Update never sets a missing or mistyped parameter.
 		/// </summary>
 		void DoSanityCheck()
@@ -62,8 +62,9 @@ namespace brivatia
 			// not skip the check for good.
 			doSanityCheck = false;
 
-			// exclude variables that the target animator lacks or holds with another type
+			// exclude variables that the other animator lacks or holds with another type
 			var testAnimator = mode == eMode.CopyAllThatExistInTargetAnimator ? targetAnimator : sourceAnimator;
+			var otherAnimator = mode == eMode.CopyAllThatExistInTargetAnimator ? sourceAnimator : targetAnimator;
 			foreach (var param in testAnimator.parameters)
 			{
 				if (excludeNamedVariables.Contains(param.name))
@@ -71,7 +72,7 @@ namespace brivatia
 
 				// Type must match too: a Float in the source and an Int of the same name in the
 				// target would otherwise be written with the wrong setter.
-				if (!SomervilleUtils.TryFindVariableType(param.name, targetAnimator, out var targetVariableType) || targetVariableType != param.type)
+				if (!SomervilleUtils.TryFindVariableType(param.name, otherAnimator, out var targetVariableType) || targetVariableType != param.type)
                 {
 					if (showMissingVariableWarnings)
 						DebugManager.PostError($"AnimatorVariableReplicator: {this.name} {param.name} not found.", true);
