@@ -1028,7 +1028,7 @@ namespace brivatia
 
             // Matches first by scene reference and, if that finds nothing, falls back to matching
             // by scene name.
-            if (reloadPoint == null)
+            if (reloadPoint == null && scene != null)
             {
                 for (int i = 0; i < masterGame.definitions.Count; ++i)
                 {
