@@ -868,9 +868,38 @@ namespace brivatia
       AudioEnvironmentManager.Unregister(this);
       AudioObjectManager.Unregister(gameObject);
       ownAudioObject = null;
+      for (int i = 0; i < containedObjectSetRtpcArrays.Count; i++)
+      {
+        if (containedObjectSetRtpcArrays[i].hasGameObject)
+        {
+          containedObjectSetRtpcArrays[i].RevertValues();
+        }
+      }
       // The RTPC slot pool is emptied here. The next Initialise rebuilds it in UpdateRtpcSetters.
       containedObjectSetRtpcArrays.Clear();
       containedObjects.Clear();
+      if (containedObjectTransforms.isCreated)
+      {
+        containedObjectTransforms.SetTransforms(new Transform[0]);
+      }
+
+      if (containedObjectPositions.IsCreated)
+      {
+        containedObjectPositions.Clear();
+        containedObjectPositionsArray = containedObjectPositions.AsArray();
+      }
+
+      if (containedObjectClosestPositionsOnShape.IsCreated)
+      {
+        containedObjectClosestPositionsOnShape.Clear();
+        containedObjectClosestPositionsOnShapeArray = containedObjectClosestPositionsOnShape.AsArray();
+      }
+
+      if (containedObjectDistancesToSurface.IsCreated)
+      {
+        containedObjectDistancesToSurface.Clear();
+        containedObjectDistancesToSurfaceArray = containedObjectDistancesToSurface.AsArray();
+      }
 
       playerEnterStateSet = false;
       playerExitStateSet  = false;

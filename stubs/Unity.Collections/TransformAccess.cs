@@ -61,6 +61,12 @@ namespace UnityEngine.Jobs
             Transforms.Add(transform);
         }
 
+        public void SetTransforms(Transform[] transforms)
+        {
+            Transforms.Clear();
+            Transforms.AddRange(transforms);
+        }
+
         public void RemoveAtSwapBack(int index)
         {
             List<Transform> transforms = Transforms;
