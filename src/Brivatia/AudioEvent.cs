@@ -184,9 +184,11 @@ namespace brivatia
                     AudioEventInterface.StopEvent(startEvent, audioObject, _postedEventId);
                 }
 
-                // Each stop lowers the counter even if no start was posted, so it can go below
-                // zero.
-                --_startCounter;
+                // Each stop lowers the counter, but never below zero.
+                if (_startCounter > 0)
+                {
+                    --_startCounter;
+                }
             }
         }
 
