@@ -127,7 +127,10 @@ namespace brivatia
                          this) ==
                      1) //if x precedes y
             {
-                environments.Add(environment);
+                AudioEnvironment evicted = environments[environments.Count - 1];
+                evicted.RemoveAudioObject(this);
+                environmentsWithoutSpatialTest.Remove(evicted);
+                environments[environments.Count - 1] = environment;
                 environmentsWithoutSpatialTest.Add(environment);
                 environments.InsertionSort(_comparer);
                 environmentListChanged = true;
@@ -634,10 +637,9 @@ namespace brivatia
                     return 1;
                 }
 
-                // Each environment is tested against its own owner's id, not against this object's
-                // id.
-                bool xIsAdjacent = IsAdjacentToEnvironment(x, xObjectId);
-                bool yIsAdjacent = IsAdjacentToEnvironment(y, yObjectId);
+                // Each environment is tested for adjacency to the environment owning this object.
+                bool xIsAdjacent = IsAdjacentToEnvironment(x, thisObjectId);
+                bool yIsAdjacent = IsAdjacentToEnvironment(y, thisObjectId);
 
                 if (xIsAdjacent != yIsAdjacent)
                 {
