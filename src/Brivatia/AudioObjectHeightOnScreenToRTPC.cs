@@ -24,8 +24,8 @@ namespace brivatia
         public bool isGlobal;
 
         /// <summary>
-        /// Without this flag the world bounds are computed only in the editor hooks, so a moved
-        /// object keeps stale bounds.
+        /// Without this flag the world bounds are computed only in the editor hooks and at start,
+        /// so a moved object keeps stale bounds.
         /// </summary>
         [Tooltip("By default, the bounds of the object are precalculated, which doesn't work for moving objects - tick this if you expect the object to move")]
         public bool updateBoundsEveryFrame;
@@ -63,6 +63,8 @@ namespace brivatia
         {
             // -1 differs from any computed value, so the first Update always sends the RTPC.
             prevObjectHeightOnScreen = -1f;
+
+            UpdateWorldBounds();
 
             GameObject gameObjectToUse = overrideGameObject ? overrideGameObject : gameObject;
             // Global mode registers no audio object, so the RTPC is set with a null audio object.
