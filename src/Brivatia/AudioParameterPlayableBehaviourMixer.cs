@@ -30,14 +30,19 @@ namespace brivatia
                 float mixValue = input.value * inputWeight;
 
                 uint rtpcId;
-                if ( AudioPlayableUtils.AreRTPCsValidAndEqual( input.rtpc, prevBehavior?.rtpc, out rtpcId ) )
+                bool sameRtpcAsPrevious = AudioPlayableUtils.AreRTPCsValidAndEqual( input.rtpc, prevBehavior?.rtpc, out rtpcId );
+                if ( sameRtpcAsPrevious )
                 {
                     mixValue = Mathf.Lerp( prevBehavior.value, input.value, inputWeight );
                 }
 
                 // With no audio object, for example when nothing is bound, values are sent
-                // globally instead.
-                SetRTPC.SetValueWithParameters( mixValue, input.rtpc, audioObject == null || input.isGlobal, audioObject );
+                // globally instead. An inactive clip on the previous clip's parameter sends
+                // nothing, so it cannot override the active clip's value.
+                if ( inputWeight > 0f || !sameRtpcAsPrevious )
+                {
+                    SetRTPC.SetValueWithParameters( mixValue, input.rtpc, audioObject == null || input.isGlobal, audioObject );
+                }
 
                 prevBehavior = input;
             }
