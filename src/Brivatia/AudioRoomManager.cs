@@ -93,6 +93,7 @@ namespace brivatia
             if (instance.audioRooms.Contains(audioRoom))
             {
                 instance.audioRooms.Remove(audioRoom);
+                instance.audioRoomsToBeInitialised.Remove(audioRoom);
                 instance.idsToRooms.Remove(audioRoom.roomId);
             }
         }
@@ -127,6 +128,8 @@ namespace brivatia
             if (instance.audioPortals.Contains(portal))
             {
                 instance.audioPortals.Remove(portal);
+                instance.audioPortalsToBeInitialised.Remove(portal);
+                instance.audioPortalsToBeUpdated.Remove(portal);
             }
         }
 
