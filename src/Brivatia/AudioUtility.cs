@@ -48,6 +48,7 @@ namespace brivatia
                 // gives its angle in degrees, from 0 to 360.
                 var deltaRotation = Quaternion.Inverse(previousRotation) * currentRotation;
                 deltaRotation.ToAngleAxis(out float angle, out _);
+                if (angle > 180f) angle = 360f - angle;
 
                 // Rotating 90° in 0.5 s with a min speed of 1 gives 180 − 1 = 179. Anything below
                 // the min speed comes out as 0.
