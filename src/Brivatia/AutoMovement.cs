@@ -28,13 +28,15 @@ namespace brivatia
 		{
 			moved += Time.deltaTime;
 			// Wraps time into the range 0 to timeToMove; a timeToMove of zero gives NaN.
-			moved %= timeToMove;
+			if (loop)
+				moved %= timeToMove;
+			else
+				moved = Mathf.Min(moved, timeToMove);
 
 			if (localPos)
 			{
-				// Local mode lerps from the current position, so endPoint acts as a per-frame
-				// offset and startPoint is ignored.
-				my.localPosition = Vector3.Lerp(my.localPosition, my.localPosition + endPoint, animCurve.Evaluate(moved/timeToMove));
+				// Local mode lerps between startPoint and endPoint in local space.
+				my.localPosition = Vector3.Lerp(startPoint, endPoint, animCurve.Evaluate(moved/timeToMove));
 			}
 			else
 			{
