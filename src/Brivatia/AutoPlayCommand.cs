@@ -101,6 +101,7 @@ namespace brivatia
             delayTimer = 0f;
             doingFinalDelay = false;
             finalDelayTimer = 0f;
+            hasStartedLoading = false;
         }
 
 
@@ -381,8 +382,8 @@ namespace brivatia
             if (target)
             {
                 path = target.GetComponent<PathBase> ();
-                // The interaction is looked up on this step's own object, not on the target.
-                intendedInteraction = GetComponent<CharacterItemInteractionBase>();
+                // The interaction is looked up on the target object.
+                intendedInteraction = target.GetComponent<CharacterItemInteractionBase>();
             }
 
             if (!string.IsNullOrEmpty(optionalTargetName))
