@@ -142,10 +142,10 @@ namespace brivatia
             if (target)
             {
                 path = target.GetComponent<PathBase> ();
-                intendedInteraction = GetComponent<CharacterItemInteractionBase>();
+                intendedInteraction = target.GetComponent<CharacterItemInteractionBase>();
             }
 
-            // The name search is used only when no interaction was found on this object.
+            // The name search is used only when no interaction was found on the target.
             if (intendedInteraction == null && !string.IsNullOrEmpty(optionalTargetName))
                 intendedInteraction = SomervilleUtils.FindNamedObjectInScenes<CharacterItemInteractionBase>(true, optionalTargetName, 0);
 
