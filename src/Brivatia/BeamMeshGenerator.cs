@@ -649,7 +649,7 @@ namespace Brivatia
 
         public bool IsInside(Vector3 position)
         {
-            if (!gameObject.activeInHierarchy) return false;
+            if (!isActiveAndEnabled) return false;
             
             // Returns false while a rebuild is pending, because the corner data and the mesh may
             // not match yet.
