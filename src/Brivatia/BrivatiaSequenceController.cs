@@ -606,7 +606,7 @@ namespace brivatia
                                     }
 
                                     // Lets see if there is anything being added to this character
-                                    EntityBase became = ReferencingUtils.ResolveGameObjectFromReferenceOrDirectLinkOrEntityAssetTagId<EntityBase>(trackExtraData[i].binding, false);
+                                    EntityBase became = ReferencingUtils.ResolveGameObjectFromReferenceOrDirectLinkOrEntityAssetTagId<EntityBase>(beingTimed.binding, false);
                                     if (became != null)
                                     {
                                         Animator forTracking = became.gameObject.GetComponentInChildren<Animator>();
