@@ -153,7 +153,7 @@ namespace brivatia
 				_cameraTarget = target_entity;
 				{
 					// The path follower is looked up only when the target entity changes.
-					_cameraTargetPathFollower = _cameraTarget.GetComponentInChildren<EntityComponentPathFollower>();
+					_cameraTargetPathFollower = _cameraTarget ? _cameraTarget.GetComponentInChildren<EntityComponentPathFollower>() : null;
 				}
 			}
 
@@ -201,7 +201,12 @@ namespace brivatia
 			initialiseYawLerp = true;
 			
 			// Reset any on-going camera shake
-			SetCameraShake(false, 0f);
+			if (m_FadeRoutine != null)
+			{
+				StopCoroutine(m_FadeRoutine);
+				m_FadeRoutine = null;
+			}
+			SetCameraShake(true, 0f);
 
 			m_CachedNoiseProfiles.Clear();
 			m_ResetVCamsList.Clear();
