@@ -71,10 +71,10 @@ namespace brivatia
             else
             {
                 int idx = 0;
-                foreach (var item in mixer.m_CameraWeights)
+                foreach (var item in new List<CinemachineVirtualCameraBase>(mixer.m_CameraWeights.Keys))
                 {
                     var weight = cameraWeightCurves[idx].Evaluate(mixMaster);
-                    mixer.SetWeight(item.Key, weight);
+                    mixer.SetWeight(item, weight);
                     idx++;
                 }
                 idx = 0;
