@@ -266,7 +266,9 @@ namespace brivatia
                                             // Where another LINEAR camera overlaps, the range
                                             // becomes the gap between the two nearer ends, so the
                                             // weights cross over inside the overlap.
-                                            distRange = Mathf.Abs(start - opposingStart);
+                                            float overlapRange = Mathf.Abs(start - opposingStart);
+                                            if (overlapRange > 0f)
+                                                distRange = overlapRange;
                                         }
                                     }
                                     CineMixCam.SetWeight(m_PathCameras[i].Camera, Mathf.SmoothStep(CineMixCam.GetWeight(m_PathCameras[i].Camera), (camDist / distRange) / m_ActiveCams.Count, m_PathCameras[i].BlendSpeed));
