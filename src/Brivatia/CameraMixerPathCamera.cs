@@ -171,8 +171,8 @@ namespace brivatia
                 // Test for any overlapping path time
                 if (MixCamPath.m_PathCameras[i].PathStartPosition < this.PathStartPosition && MixCamPath.m_PathCameras[i].PathEndPosition > this.PathStartPosition ||
                     MixCamPath.m_PathCameras[i].PathStartPosition < this.PathEndPosition && MixCamPath.m_PathCameras[i].PathEndPosition > this.PathEndPosition ||
-                    MixCamPath.m_PathCameras[i].PathStartPosition < this.PathStartPosition && MixCamPath.m_PathCameras[i].PathEndPosition > this.PathEndPosition ||
-                    MixCamPath.m_PathCameras[i].PathStartPosition > this.PathStartPosition && MixCamPath.m_PathCameras[i].PathEndPosition < this.PathEndPosition)
+                    MixCamPath.m_PathCameras[i].PathStartPosition <= this.PathStartPosition && MixCamPath.m_PathCameras[i].PathEndPosition >= this.PathEndPosition ||
+                    MixCamPath.m_PathCameras[i].PathStartPosition >= this.PathStartPosition && MixCamPath.m_PathCameras[i].PathEndPosition <= this.PathEndPosition)
                 {
                     if (!BlendZones.ContainsKey(MixCamPath.m_PathCameras[i].GUID))
                         BlendZones.Add(MixCamPath.m_PathCameras[i].GUID, new GlobalCameraMixer.BlendData(MixCamPath.m_PathCameras[i].GUID.ToByteArray(), false));
@@ -191,9 +191,9 @@ namespace brivatia
                     float dist = PathEndPosition - PathStartPosition;
                     bool foundOverlap = false;
 
-                    // Samples from 0, not from PathStartPosition, up to the end, stepping by 1
+                    // Samples from PathStartPosition up to the end, stepping by 1
                     // unless the range is over 20, e.g. range 40 gives steps of 2.
-                    for (float j = 0; j <= PathEndPosition; j += dist > 20f ? dist / 20f : 1f)
+                    for (float j = PathStartPosition; j <= PathEndPosition; j += dist > 20f ? dist / 20f : 1f)
                     {
                         if (Utils.PointInOBB(MixCamPath.m_PathBase.CalcFlooredSplinePosition(j), zones[i].transform))
                         {
