@@ -102,7 +102,7 @@ namespace brivatia
 			liveObjectsToEnable.Clear();
 			for (int objToEnable = 0; objToEnable < objectsToEnable.Count; ++objToEnable)
 			{
-				Transform foundComp = objectsToEnable[objToEnable].GetComponentOnInstance<Transform>(includeInactive: false);
+				Transform foundComp = objectsToEnable[objToEnable].GetComponentOnInstance<Transform>(includeInactive: true);
 				if (foundComp)
 				{
 					liveObjectsToEnable.Add(foundComp.gameObject);
