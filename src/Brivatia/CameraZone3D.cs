@@ -172,10 +172,10 @@ namespace brivatia
             else
             {
                 /*This is a hack implementation for yz edgepoints negative and positive*/
-                upperRight = transform.TransformPoint(((-transform.up + transform.right) / 2.0f));
-                upperLeft = transform.TransformPoint(((-transform.up - transform.right) / 2.0f));
-                lowerRight = transform.TransformPoint(((transform.up + transform.right) / 2.0f));
-                lowerLeft = transform.TransformPoint(((transform.up - transform.right) / 2.0f));
+                upperRight = transform.TransformPoint(((-Vector3.up + Vector3.right) / 2.0f));
+                upperLeft = transform.TransformPoint(((-Vector3.up - Vector3.right) / 2.0f));
+                lowerRight = transform.TransformPoint(((Vector3.up + Vector3.right) / 2.0f));
+                lowerLeft = transform.TransformPoint(((Vector3.up - Vector3.right) / 2.0f));
             }
         }
 
@@ -241,7 +241,7 @@ namespace brivatia
                     // of 0.05, so an overlap narrower than one step can be missed.
                     float increments = (pathZone.PathEndPosition - pathZone.PathStartPosition);
                     bool setTag = false;
-                    // A start equal to the end makes the step zero and this loop never ends.
+                    // A start equal to the end makes the step zero, so only one sample is taken.
                     for (float i_time = pathZone.PathStartPosition; i_time <= pathZone.PathEndPosition; i_time += increments / 20.0f)
                     {
                         if (Utils.PointInOBB(allPaths[i].m_PathBase.CalcFlooredSplinePosition(i_time), transform))
@@ -253,6 +253,7 @@ namespace brivatia
                             setTag = true;
                             break;
                         }
+                        if (increments == 0) break;
                     }
 
                     if (!setTag)
@@ -266,19 +267,21 @@ namespace brivatia
 
         /// <summary>
         /// Returns the length of the first sampled run of path positions inside this box, with the
-        /// same 21-point sampling and zero-step hang as above.
+        /// same 21-point sampling as above.
         /// </summary>
         public float PathOverlapDistance(CameraMixerPathCamera pathZone, out float startOverlapTime, out float endOverlapTime)
         {
             float distance = 0;
             startOverlapTime = 0;
             endOverlapTime = 0;
+            bool overlapFound = false;
             float increments = (pathZone.PathEndPosition - pathZone.PathStartPosition);
 
             for (float i_time = pathZone.PathStartPosition; i_time <= pathZone.PathEndPosition; i_time += increments / 20.0f)
             {
                 if (Utils.PointInOBB(pathZone.MixCamPath.m_PathBase.CalcFlooredSplinePosition(i_time), transform))
                 {
+                    overlapFound = true;
                     // A run starting exactly at position 0 is indistinguishable from no start, so
                     // the later samples may record a new start.
                     if (startOverlapTime == 0)
@@ -292,10 +295,11 @@ namespace brivatia
                     distance = i_time - startOverlapTime;
                     break;
                 }
+                if (increments == 0) break;
             }
-            // Always true, so with no exit found the overlap is taken to reach 1; with no overlap
-            // at all this returns 1.
-            if (startOverlapTime >= 0 && endOverlapTime == 0)
+            // With no exit found the overlap is taken to reach 1; with no overlap at all this
+            // returns 0.
+            if (overlapFound && endOverlapTime == 0)
             {
                 endOverlapTime = 1;
                 distance = 1 - startOverlapTime;
