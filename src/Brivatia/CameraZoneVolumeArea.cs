@@ -46,6 +46,7 @@ namespace brivatia
         Vector3                       m_LowerLeft;
 
         private bool m_CameraCut = false;
+        private CameraZoneBase m_CutZone = null;
         #endregion
 
         #region Native Unity Member Functions
@@ -166,13 +167,15 @@ namespace brivatia
                 for (int i = 0; i < zShapes.Count; ++i)
                 {
                     // Only the first shape of a zone that holds the target is recorded. Shapes of
-                    // that zone after it are not checked this frame.
+                    // that zone after it are dropped from the list this frame.
                     if ( (zShapes[i] as ShapeCuboid).IsInside(m_Target.position) )
                     {
                         if (!m_EncapsulatingShapes.Contains(zShapes[i]))
                             m_EncapsulatingShapes.Add(zShapes[i]);
                         m_ActiveZones.Add(zone);
                         found = true;
+                        for (int k = i + 1; k < zShapes.Count; ++k)
+                            m_EncapsulatingShapes.Remove(zShapes[k]);
                         break;
                     }
                     else if (m_EncapsulatingShapes.Contains(zShapes[i]))
@@ -353,7 +356,7 @@ namespace brivatia
             }
             Vector3 currentPoint = Vector3.zero;
 
-            Vector3 forwardDir = xz ? new Vector3(0.0f, m_BoundryPoints[0].y, 1.0f) : new Vector3(0.0f, 1.0f, m_BoundryPoints[0].z);
+            Vector3 forwardDir = startPoint + (xz ? Vector3.forward : Vector3.up);
             int lineCount = 0;
             float nextLineAngle = 360;
             // The outline is traced like a gift-wrap walk. From each point it picks the boundary
@@ -543,17 +546,21 @@ namespace brivatia
                     continue;
                 float weight = 0.0f;
                 // Any CUT zone among the active ones overrides blending. With one CUT zone it
-                // alone gets weight 1. With several, only the first CUT zone whose mixer weight is
+                // alone gets weight 1. With several, the CUT zone already chosen keeps weight 1
+                // while it stays active; otherwise the first CUT zone whose mixer weight is
                 // currently 0 gets 1, and the rest get 0.
                 if (cutCount > 0)
                 {
                     if (cutCount > 1)
                     {
                         weight = 0;
-                        if (zone.CameraWeightMode == CameraWeightMode.CUT && m_MixingCamera.GetWeight(zone.ZoneCamera) == 0.0f && !foundNonBlank)
+                        bool keepCut = m_CutZone != null && m_ActiveZones.Contains(m_CutZone) && m_CutZone.CameraWeightMode == CameraWeightMode.CUT;
+                        if (zone.CameraWeightMode == CameraWeightMode.CUT && (keepCut ? zone == m_CutZone : m_MixingCamera.GetWeight(zone.ZoneCamera) == 0.0f) && !foundNonBlank)
                         {
                             weight = 1;
                             foundNonBlank = true;
+                            if (setCameraWeights)
+                                m_CutZone = zone;
                         }
                     }
                     else
