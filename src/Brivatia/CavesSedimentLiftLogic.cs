@@ -172,7 +172,7 @@ namespace brivatia
                     {
                         crankWheel.SetBlockingValue(false, 0.0f);
                         blockValue = 0.0f;
-                        if (immersedZone.IsInside(sediment.position))
+                        if (sediment.parent == liftParent)
                         {
                             sediment.parent = sedimentParent;
                             currentState = eState.falling;
