@@ -40,11 +40,8 @@ namespace brivatia {
 
             // Enabling only raises a flag. The swap waits for Update, where the player can be
             // looked up, and it re-reads the materials each time.
-            if(shouldSetMat) {
+            if(shouldSetMat && initialized) {
                 InitializeJohn();
-                // Snapshotting again here makes the current materials, which may already be
-                // swapped, the new originals.
-                InitializeOriginalMats();
                 SetMat();
                 shouldSetMat = false;
             }
@@ -116,9 +113,11 @@ namespace brivatia {
         }
 
         public void ResetMats() {
-            // Reset assigns the saved array without updating mats or muddy, so a later per-slot
-            // change starts from the modified array again.
-            johnBodyRenderer.materials = originalMats;
+            // Reset restores a copy of the saved array into mats and clears muddy, so a later
+            // per-slot change starts from the original materials.
+            mats = (Material[])originalMats.Clone();
+            muddy = false;
+            johnBodyRenderer.materials = mats;
         }
     }
 }
