@@ -204,7 +204,7 @@ public class CharacterControllerHelper
     {
         float heightFromFloor = WorldPosition.y - floorY;
         // A falling character within step height of the floor lands this frame.
-        if(CurrentFallSpeed > 0 && heightFromFloor <= MaxStepValue)
+        if(CurrentFallSpeed > 0 && Mathf.Abs(heightFromFloor) <= MaxStepValue)
         {
             CurrentFallSpeed = 0.0f;
         }
