@@ -249,7 +249,7 @@ public class CharacterItemDragAndAim : CharacterItemInteractionBase {
             if (reverseDragPose) {
                 // Reverse pose is used while the character faces within 90 degrees of
                 // reverseRelativeYaw.
-                if (Mathf.DeltaAngle(relativeYaw, reverseRelativeYaw) < 90) {
+                if (Mathf.Abs(Mathf.DeltaAngle(relativeYaw, reverseRelativeYaw)) < 90) {
                     currentPose = reverseDragPose;
                 }
             }
@@ -430,7 +430,7 @@ public class CharacterItemDragAndAim : CharacterItemInteractionBase {
         }
 
         Quaternion drag_pathed_rotation = OriginalGrabRotation * currentPose.transform.rotation;
-        Vector3 target_pos = drag_pathed_rotation * currentPose.transform.position;
+        Vector3 target_pos = currentPose.transform.position;
 
         // Character moves toward the pose position at one unit per second.
         currentClient.PositionTracker.position =
