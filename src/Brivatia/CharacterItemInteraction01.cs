@@ -376,7 +376,7 @@ namespace brivatia {
                     t = CurveManager.EvaluateCurve(CurveBase.eType.EaseInOutSine, t);
                 }
 
-                currentIKWeight = 1.0f;
+                currentIKWeight = 1.0f - t;
 
                 if(stateTimer >= timeToPutDown && !waitingForAnimStateToComplete) {
                     nextState = eState.Finish;
@@ -532,7 +532,7 @@ namespace brivatia {
                             wouldBeAngle = currentAngle;
                         }
 
-                        input = -rotationRange.InverseLerp(-wouldBeAngle);
+                        input = rotationRange.InverseLerp(wouldBeAngle);
                     }
 
                     input = input * 2.0f - 1.0f;
