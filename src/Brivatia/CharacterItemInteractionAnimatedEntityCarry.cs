@@ -350,6 +350,14 @@ namespace brivatia
                     // while the character is spinning.
                     if (HasRequiredInput(currentClient, false) && !interactionController.IsDoing180())
                     {
+                        startLocation = transform.position;
+                        startRotation = transform.rotation;
+                        // The item is set down upright in front of the client, or on a placement
+                        // goal in reach, which then replaces the position and rotation.
+                        targetRotation = Quaternion.AngleAxis(transform.eulerAngles.y, Vector3.up);
+                        putDownPosition = (currentClient.PositionTracker.rotation * targetPutDownOffsetFromRoot) + currentClient.WorldPosition;
+                        CheckForPlacementGoal(ref putDownPosition, ref targetRotation, false);
+                        ApplyTargetRotationRestriction(ref targetRotation);
                         nextState = eState.PuttingDownItem;
                     }
                     break;
@@ -377,11 +385,16 @@ namespace brivatia
                         }
                     }
 
+                    transform.position = Vector3.Lerp(startLocation, putDownPosition, putDownLerpBalance);
+                    transform.rotation = Quaternion.Slerp(startRotation, targetRotation, putDownLerpBalance);
+
                     if (stateTimer >= timeToPutDown)
                     {
                         // The item is detached before the goal is marked used, so the goal sees
                         // the item already free of the bone.
                         UpdateAttachment(false);
+                        transform.position = putDownPosition;
+                        transform.rotation = targetRotation;
                         if (goalOwned)
                         {
                             goalOwned.OnUse(goalUser, true);
@@ -403,7 +416,7 @@ namespace brivatia
                     }
 
                     // Navigation that was turned off while carrying is turned back on here.
-                    if (entityThatGetsCarried.SpawnedStateDrivenBase.navigationInteractionBehaviours != null)
+                    if (entityThatGetsCarried && entityThatGetsCarried.SpawnedStateDrivenBase.navigationInteractionBehaviours != null)
                     {
                         entityThatGetsCarried.SpawnedStateDrivenBase.navigationInteractionBehaviours.enabled = true;
                     }
@@ -441,8 +454,8 @@ namespace brivatia
 
             if (entitySimpleMover)
             {
-                // The two flags are never both true, so this expression always comes out true.
-                entitySimpleMover.FeatureEnabled = !itemCarried || !doingPickUp;
+                // The mover is turned off while the item is carried or being handled.
+                entitySimpleMover.FeatureEnabled = !itemCarried && !doingPickUp;
             }
 
             if (entityThatGetsCarried.SpawnedAnimatorInstance && itemCarried)
