@@ -942,11 +942,14 @@ public class CharacterItemInteractionBase : RegisteredObject
 			if (power == EntityComponentChargePower.Power.Red
 				&& !chargerLeadIsPowered)
 			{
-				redChargingFX.Stop();
 				if (!redChargingFX.isPlaying)
 				{
 					redChargingFX.Play();
 				}
+			}
+			else
+			{
+				redChargingFX.Stop();
 			}
 		}
 
