@@ -312,7 +312,7 @@ namespace brivatia
 				
 				// Swaps in the reverse pose when the player faces within 90 degrees of
 				// reverseRelativeYaw, i.e. roughly opposite the NPC.
-				if (reverseDragPose && Mathf.DeltaAngle(drag_yaw, reverseRelativeYaw) < 90)
+				if (reverseDragPose && Mathf.Abs(Mathf.DeltaAngle(drag_yaw, reverseRelativeYaw)) < 90)
 				{
 					currentPose = reverseDragPose;
 				}
