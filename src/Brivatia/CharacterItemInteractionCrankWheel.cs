@@ -684,9 +684,9 @@ namespace brivatia
             }
             else
             {
-                // The current angle is offered as 0..1, but the result is mapped back from -1..1.
-                // The input handler decides which scale it returns.
-                float userValue = Utils.RangeToRange(currentCrankAngle, rotationRange.x, rotationRange.y, 0, 1);
+                // The current angle is offered as 0..1; the result is a stick value, mapped back
+                // from -1..1 onto the range and negated into the local angle.
+                float userValue = Utils.RangeToRange(-currentCrankAngle, rotationRange.x, rotationRange.y, 0, 1);
 
                 if (operationMode == eOperationMode.HorizontalSliderStyle)
                 {
@@ -699,7 +699,7 @@ namespace brivatia
 
                 if (is_being_controlled)
                 {
-                    targetCrankAngle = Utils.RangeToRange(userValue, -1, 1, rotationRange.x, rotationRange.y);
+                    targetCrankAngle = -Utils.RangeToRange(userValue, -1, 1, rotationRange.x, rotationRange.y);
                 }
             }
         }
