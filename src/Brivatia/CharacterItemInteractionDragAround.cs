@@ -966,10 +966,9 @@ namespace brivatia
                 restrictToPath.DoManualUpdate(out positionWasUpdated, out wasClippedToEnd);
             }
 
-            if (currentDragSpeed > 0.0f)
+            if (currentDragSpeed > 0.0f && currentPose != null)
             {
-                // currentPose must be non-null here; with no IK pose on the area and no reverse
-                // pose this throws.
+                // Skipped when there is no IK pose on the area and no reverse pose.
                 Vector3 posePosition = currentPose.transform.position;
                 currentClient.PositionTracker.position = Vector3.MoveTowards(currentClient.PositionTracker.position, posePosition, characterPositionLerpRateWhenDraggedByItem * elapsed);
             }
@@ -1103,7 +1102,7 @@ namespace brivatia
             {
                 // Puts the item one offset ahead of the client, the opposite of where
                 // GetIdealInteractionLocation places the client.
-                idealPosition += Quaternion.AngleAxis(ourYaw + originalGrabYaw, Vector3.up) * -maintainClientLocalOffset;
+                idealPosition += Quaternion.AngleAxis(ourYaw + originalGrabYaw, Vector3.up) * maintainClientLocalOffset;
             }
 
             position = idealPosition;
