@@ -249,7 +249,7 @@ namespace brivatia
                 poses.Add(pickUpPose180);
                 poses.Add(pickUpPose270);
             }
-            else if(allowGrabFromAnySide && UnityUtils.IsObjectInScene(pickUpPose.gameObject))
+            else if(allowGrabFromAnySide && pickUpPose && UnityUtils.IsObjectInScene(pickUpPose.gameObject))
             {
                 //Clone poses for different directions..
                 for( int i=1; i<4; i++)
@@ -285,7 +285,7 @@ namespace brivatia
                 {
                     targetPose = pickUpPoseLeftHanded;
                 }
-                else if (poses[sideFacingPlayer])
+                else if (sideFacingPlayer < poses.Count && poses[sideFacingPlayer])
                 {
                     targetPose = poses[sideFacingPlayer];
                 }
@@ -542,9 +542,8 @@ namespace brivatia
 
             if (entitySimpleMover)
             {
-                // This is always true, because one state cannot be both carry and pickup, so the
-                // mover is never turned off here.
-                entitySimpleMover.FeatureEnabled = !isInCarryState || !isInPickupState;
+                // The mover is turned off while the item is being picked up, carried or put down.
+                entitySimpleMover.FeatureEnabled = !isInCarryState && !isInPickupState;
             }
 
             //animate
