@@ -189,7 +189,7 @@ namespace brivatia
                     // follows on the next frame.
                     var fT = Mathf.Min(1.0f, stateTimer / timeToPutDown);
                     fT = CurveManager.EvaluateCurve(CurveBase.eType.EaseInOutSine, fT);
-                    currentIKWeight = 1.0f;
+                    currentIKWeight = 1.0f - fT;
 
                     if (fT >= 1.0f)
                     {
