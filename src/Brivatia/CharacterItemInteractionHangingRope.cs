@@ -315,7 +315,7 @@ namespace brivatia
             // would touch the ground.
             int reachCount = (int) (boneCount * -floorDistance / ropeLength);
 
-            reachesGround = reachCount < boneCount;
+            reachesGround = !float.IsNegativeInfinity(floorY) && reachCount < boneCount;
 
             float distanceToThePlayer = Mathf.Sqrt(horizontal * horizontal + vertical * vertical);
 
