@@ -534,7 +534,7 @@ namespace brivatia
                     {
                         bipedIKPose = pickUpPoseLeftHanded;
                     }
-                    else if (poses[sideFacingPlayer])
+                    else if (sideFacingPlayer < poses.Count && poses[sideFacingPlayer])
                     {
                         bipedIKPose = poses[sideFacingPlayer];
                     }
