@@ -261,7 +261,9 @@ namespace brivatia {
 				}
 				
 				case eState.ReachingForItem: {
-					pose.UpdateUserTransform( elapsed, currentClient.PositionTracker, transform );
+					if( pose ) {
+						pose.UpdateUserTransform( elapsed, currentClient.PositionTracker, transform );
+					}
 
 					// IK weight ramps from 0 to 1 over timeToReachOut, e.g. 0.025s into a 0.05s
 					// reach gives 0.5.
@@ -276,7 +278,9 @@ namespace brivatia {
 				}
 				
 				case eState.UsingItem: {
-					pose.UpdateUserTransform( elapsed, currentClient.PositionTracker, transform );
+					if( pose ) {
+						pose.UpdateUserTransform( elapsed, currentClient.PositionTracker, transform );
+					}
 
 					currentIKWeight = 1.0f;
 					
@@ -292,7 +296,7 @@ namespace brivatia {
 				case eState.ReleasingItem: {
 					float t = Mathf.Min( 1.0f, stateTimer / timeToPutDown );
 					t = CurveManager.EvaluateCurve( CurveBase.eType.EaseInOutSine, t );
-					currentIKWeight = 1.0f;
+					currentIKWeight = 1.0f - t;
 					if( stateTimer >= timeToPutDown ) {
 						next = eState.Finish;
 					}
