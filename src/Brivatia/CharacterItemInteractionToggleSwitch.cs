@@ -275,9 +275,9 @@ namespace brivatia
 			
 			currentDistance = data;
 			targetDistance = data;
-			// Each received value also flips nextTarget, keeping the toggle direction in step with
-			// the sender.
-			nextTarget = nextTarget == 0.0f ? 1.0f : 0.0f;
+			// Each received value also sets nextTarget to the end it is farther from, keeping the
+			// toggle direction in step with the sender.
+			nextTarget = data < 0.5f ? 1.0f : 0.0f;
 		}
 
 
