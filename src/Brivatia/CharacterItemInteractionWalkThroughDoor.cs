@@ -310,7 +310,8 @@ namespace brivatia
 
 		public override bool IsIKActive()
 		{
-			bool in_ik_visible_range = currentAnim >= ikPoseActiveRange.x && currentAnim <= ikPoseActiveRange.y;
+			float animMagnitude = Mathf.Abs(currentAnim);
+			bool in_ik_visible_range = animMagnitude >= ikPoseActiveRange.x && animMagnitude <= ikPoseActiveRange.y;
 			return (IsInUse && in_ik_visible_range);
 		}
 
