@@ -1228,7 +1228,7 @@ class CharacterMoverBase
 
             float period = turnToFacePeriod;
 
-            float amount = Mathf.Min(1f, timeSpent / period);
+            float amount = period > 0f ? Mathf.Min(1f, timeSpent / period) : 1f;
             float easeAmount = Brivatia.Ease.GetValue(settings._turnOnSpotCurve, amount);
 
             float currentYaw = Mathf.LerpAngle(turnToFaceStartingYaw, turnToFaceFinalYaw, easeAmount);
