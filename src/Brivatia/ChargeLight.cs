@@ -594,6 +594,10 @@ namespace brivatia
         {
             switchedOff?.Invoke(this);
 
+            // Disabling stops any running red transfer coroutine, so the flag it would have set is
+            // restored here.
+            redPowerReleaseReady = true;
+
             if (chargeStyle != eChargeStyle.Fixed)
             {
                 currentCharge = EntityComponentChargePower.Power.None;
@@ -1251,9 +1255,9 @@ namespace brivatia
             }
 
             // The conduit fill length is the delay timer as a fraction of
-            // optionalDelayBeforeCharging. A delay of zero divides by zero, and Clamp01 limits the
-            // result to 0..1, so it cannot spread past either end.
-            float remapVal = optionalDelayTimer / optionalDelayBeforeCharging;
+            // optionalDelayBeforeCharging. An empty timer gives zero without dividing, and Clamp01
+            // limits the result to 0..1, so it cannot spread past either end.
+            float remapVal = optionalDelayTimer > 0f ? optionalDelayTimer / optionalDelayBeforeCharging : 0f;
             remapVal = Mathf.Clamp01(remapVal);
             for (int i = 0; i < _powerTransferRenderers.Length; i++)
             {
