@@ -93,11 +93,11 @@ namespace brivatia
                 // rather than waiting for switchedOn.
                 if (chargeLight.isActiveAndEnabled)
                     lightLoopSound = SoundManager.PlaySound(lightLoopSoundAsset, audioObject.handleId);
-
-                // Subscribe to light events
-                chargeLight.switchedOn += OnLightSwitchedOn;
-                chargeLight.switchedOff += OnLightSwitchedOff;
             }
+
+            // Subscribe to light events
+            chargeLight.switchedOn += OnLightSwitchedOn;
+            chargeLight.switchedOff += OnLightSwitchedOff;
         }
 
         /// <summary>
@@ -122,8 +122,8 @@ namespace brivatia
         }
 
         /// <summary>
-        /// Unsubscribes even when registration never succeeded, since Start subscribes only on
-        /// success and removing an absent handler does nothing.
+        /// Unsubscribes even when registration never succeeded, since Start subscribes
+        /// regardless of registration and removing an absent handler does nothing.
         /// </summary>
         private void OnDestroy()
         {
@@ -138,6 +138,8 @@ namespace brivatia
                 itemChargeLoopSound?.Stop();
                 itemChargeLoopSound = null;
 
+                chargePowerSound?.Stop();
+                chargePowerSound = null;
 
                 AudioObjectManager.Unregister(this.audioObject.gameObject);
                 audioObject = null;
@@ -226,8 +228,9 @@ namespace brivatia
                     currentChargePower == EntityComponentChargePower.Power.Red ||
                     currentChargePower == EntityComponentChargePower.Power.Purple)
                 {
-                    // A colour-to-colour change starts a fresh item loop without stopping the old
-                    // instance held here.
+                    // A colour-to-colour change stops the old item loop instance held here before
+                    // starting a fresh one.
+                    itemChargeLoopSound?.Stop();
                     itemChargeLoopSound = SoundManager.PlaySound(itemChargeLoopSoundAsset, audioObject.handleId);
                 }
                 else
