@@ -522,7 +522,14 @@ namespace brivatia
         /// </summary>
         private void GetEncapsulatingCone(float3 from, float fromTheta, ref float3 to, ref float toTheta)
         {
-            float3 v = math.normalize(new float3((from.y * to.z - from.z * to.y), (from.z * to.x - from.x * to.z), (from.x * to.y - from.y * to.x)));
+            float3 v = math.normalizesafe(new float3((from.y * to.z - from.z * to.y), (from.z * to.x - from.x * to.z), (from.x * to.y - from.y * to.x)));
+            if (math.all(v == 0))
+            {
+                // Parallel axes: same direction keeps the wider cone, opposite covers everything.
+                if (math.dot(from, to) > 0) toTheta = math.max(toTheta, fromTheta);
+                else toTheta = Mathf.PI;
+                return;
+            }
             float3 newFrom = math.mul(quaternion.AxisAngle(v, -fromTheta), from);
             float3 newTo = math.mul(quaternion.AxisAngle(v, +toTheta), to);
 

@@ -62,6 +62,8 @@ namespace Unity.Mathematics
 
         public static bool3 operator <(float3 a, float3 b) { return new bool3(a.x < b.x, a.y < b.y, a.z < b.z); }
         public static bool3 operator >(float3 a, float3 b) { return new bool3(a.x > b.x, a.y > b.y, a.z > b.z); }
+        public static bool3 operator ==(float3 a, float3 b) { return new bool3(a.x == b.x, a.y == b.y, a.z == b.z); }
+        public static bool3 operator !=(float3 a, float3 b) { return new bool3(a.x != b.x, a.y != b.y, a.z != b.z); }
 
         public bool Equals(float3 rhs) { return x == rhs.x && y == rhs.y && z == rhs.z; }
         public override bool Equals(object o) { return o is float3 v && Equals(v); }

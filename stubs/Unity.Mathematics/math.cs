@@ -68,6 +68,7 @@ namespace Unity.Mathematics
         public static float cmax(float3 x) { return max(max(x.x, x.y), x.z); }
 
         public static bool any(bool3 x) { return x.x || x.y || x.z; }
+        public static bool all(bool3 x) { return x.x && x.y && x.z; }
 
         public static float dot(float3 x, float3 y) { return x.x * y.x + x.y * y.y + x.z * y.z; }
         public static float dot(float4 x, float4 y) { return x.x * y.x + x.y * y.y + x.z * y.z + x.w * y.w; }
@@ -85,6 +86,12 @@ namespace Unity.Mathematics
 
         /// x divided by its length (no guard: a zero vector gives NaN, as documented).
         public static float3 normalize(float3 x) { return x * (1f / MathF.Sqrt(dot(x, x))); }
+        /// <summary>Like normalize, but a vector too short to normalise gives zero.</summary>
+        public static float3 normalizesafe(float3 x)
+        {
+            float lengthSquared = dot(x, x);
+            return lengthSquared > 1.175494e-38f ? x * (1f / MathF.Sqrt(lengthSquared)) : float3.zero;
+        }
 
         public static float4 mul(float4x4 a, float4 b)
         {
