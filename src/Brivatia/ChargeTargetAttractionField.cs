@@ -108,6 +108,7 @@ namespace brivatia {
 			if (!attracted)
 			{
 				attracted = true;
+				ogParent = transform.parent;
 				rb.isKinematic = false;
 
 				foreach(var comp in toDisable)
@@ -144,6 +145,8 @@ namespace brivatia {
 
 		public virtual void StopAttraction()
 		{
+			if(!canMove)
+				return;
 			attracted = false;
 			rb.isKinematic = false;
 			rb.velocity = Vector3.zero;
