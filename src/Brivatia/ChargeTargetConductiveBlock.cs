@@ -17,6 +17,7 @@ namespace brivatia
 		/// Static fields, so every block instance shares them.
 		/// </summary>
 		private static ChargeTargetConductiveBlock blockToShoot;
+		private static int launchFrame = -1;
 		private ChargeTargetConductiveBlock[] otherBlocks;
 		private Vector3 restingPos;
 		private int previousNumberOfShakingBlocks;
@@ -99,8 +100,10 @@ namespace brivatia
 			// Uses the block count from the last shake, scaled by releaseForce: 0.2 × 3 × 5 × 100
 			// = 300.
 			float intensity = shakeIntensity * previousNumberOfShakingBlocks * shakeMultiplier * releaseForce;
-			if (blockToShoot)
+			// Blocks that stop in the same frame launch the shared block only once.
+			if (blockToShoot && launchFrame != Time.frameCount)
 			{
+				launchFrame = Time.frameCount;
 				Rigidbody blockrb = blockToShoot.GetComponent<Rigidbody>();
 				blockrb.velocity = Vector3.zero;
 				blockrb.AddForce(forceDir * intensity);
