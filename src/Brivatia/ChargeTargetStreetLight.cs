@@ -43,7 +43,7 @@ namespace brivatia {
 			rend.material.Lerp(passiveLightMaterial, maxLightMaterial, intensity);
 			// Overcharge counts only uninterrupted time at full intensity; any lower value resets
 			// the count.
-			if (intensity >= 1)
+			if (canOvercharge && intensity >= 1)
 			{
 				maxPowerTime += deltaTime;
 				if (maxPowerTime >= timeToOvercharge)
