@@ -74,12 +74,14 @@ namespace brivatia {
 		private void MoveVehicle()
 		{
 			RaycastHit wallHit = default(RaycastHit);
-			// Walls are probed 1 unit ahead in the direction of travel only.
-			if(currentSpeed > 0 && Physics.Raycast(frontGroundCheck.position, carPivot.forward, out wallHit, 1, wallLayer))
+			// Walls are probed at least 1 unit ahead, or as far as this call moves, in the
+			// direction of travel only.
+			float probeDistance = Mathf.Max(1f, Mathf.Abs(currentSpeed));
+			if(currentSpeed > 0 && Physics.Raycast(frontGroundCheck.position, carPivot.forward, out wallHit, probeDistance, wallLayer))
 			{
 				TryCollide(wallHit);
 			}
-			else if (currentSpeed < 0 && Physics.Raycast(backGroundCheck.position, -carPivot.forward, out wallHit, 1, wallLayer))
+			else if (currentSpeed < 0 && Physics.Raycast(backGroundCheck.position, -carPivot.forward, out wallHit, probeDistance, wallLayer))
 			{
 				TryCollide(wallHit);
 			}
