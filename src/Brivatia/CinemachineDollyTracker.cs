@@ -224,6 +224,7 @@ namespace brivatia
         // Only unregisters if registration succeeded, so a rejected tracker never asks the manager
         // to remove it.
         CameraManager.TryRegisterDolly(this, false);
+        isRegistered = false;
       }
     }
 
@@ -650,9 +651,9 @@ namespace brivatia
     // --------------------------------------------------------------
     public Keyframe GetInterpolatedValue(float value)
     {
-      // If progress lies beyond the last key, no branch matches and dollyTrackPerc stays 0.
-      var keyframe = new Keyframe{gamePathTime = value};
+      // If progress lies beyond the last key, no branch matches and the last key's dollyTrackPerc is used.
       var count = keyframes.Count;
+      var keyframe = new Keyframe{gamePathTime = value, dollyTrackPerc = count > 0 ? keyframes[count-1].dollyTrackPerc : 0.0f};
       for (int i = 0; i < count; ++i)
       {
         if (keyframes[i].gamePathTime == value && i == 0)
