@@ -111,6 +111,7 @@ namespace brivatia
 					if (nearFireTimer >= ignitionPeriod)
 					{
 						isOnFire = true;
+						nearFireTimer = 0f;
 					}
 				}
 				else
