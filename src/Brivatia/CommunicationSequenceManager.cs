@@ -316,6 +316,7 @@ namespace brivatia
                     {
                         this.currentSequence.Clear();
                         this.ResetHistoryOnNextInput = true;
+                        this.SentenceIsReady = true;
                         OnInvalidPlayerSequence?.Invoke();
                         if (HelperEditorSettings.DebugShowCommunications)
                         {
