@@ -583,7 +583,10 @@ namespace brivatia
 				m_DialogAnswerIndices.Clear();
 				m_DialogAnswerSequenceIndex = 0;
 				m_ReceivedCommunicationSequence = null;
-				m_MajorConfusionGuessCounter = 0;
+				if ( PreviousState != State.Signalling_Minor_Confusion )
+				{
+					m_MajorConfusionGuessCounter = 0;
+				}
 			}
 
 			// Lets walk the states - this allows us to sequence diagolgue... see the .speakerSequences sequence...
@@ -931,8 +934,8 @@ namespace brivatia
 				}
 				else
 				{
-					triggerNextState = State.Signalling_Minor_Confusion;
 					m_MajorConfusionGuessCounter ++;
+					triggerNextState = m_MajorConfusionGuessCounter >= m_MajorConfusionGuessLimit ? State.Signalling_Major_Confusion : State.Signalling_Minor_Confusion;
 				}
 
 			}
@@ -948,7 +951,8 @@ namespace brivatia
 			}
 			else
 			{
-				triggerNextState = State.Signalling_Minor_Confusion;
+				m_MajorConfusionGuessCounter ++;
+				triggerNextState = m_MajorConfusionGuessCounter >= m_MajorConfusionGuessLimit ? State.Signalling_Major_Confusion : State.Signalling_Minor_Confusion;
 			}
 		}
 
@@ -978,8 +982,8 @@ namespace brivatia
 				}
 			}
 			// The lampo said something we are not trained for - no feedback necassary
-			triggerNextState = State.Signalling_Minor_Confusion;
 			m_MajorConfusionGuessCounter ++;
+			triggerNextState = m_MajorConfusionGuessCounter >= m_MajorConfusionGuessLimit ? State.Signalling_Major_Confusion : State.Signalling_Minor_Confusion;
 		}
 
 
@@ -1227,7 +1231,7 @@ namespace brivatia
 		}
 
 		protected virtual bool IsReadyToRepeatResponse() { return true; }
-		protected virtual bool HasRepeatSequenceVisualsEnded() { return startedRepeating && currentRepeatingWordIndex > sentenceHeard.Count; }
+		protected virtual bool HasRepeatSequenceVisualsEnded() { return startedRepeating && currentRepeatingWordIndex >= sentenceHeard.Count; }
 		protected virtual bool UpdateRepeatSequenceVisuals( float elapsed ) { return true; }
 
 		protected int currentRepeatingWordIndex = -1;
