@@ -207,6 +207,14 @@ namespace brivatia
             // Unsubscribe from the purple power button being released
             CommunicationSequenceManager.OnPurplePowerReleased -= OnPurplePowerReleased;
         }
+        private void OnEnable()
+        {
+            // Resubscribe after being disabled; removing first avoids a double subscription after Awake
+            CommunicationSequenceManager.OnPurplePowerHeld -= OnPurplePowerHeld;
+            CommunicationSequenceManager.OnPurplePowerHeld += OnPurplePowerHeld;
+            CommunicationSequenceManager.OnPurplePowerReleased -= OnPurplePowerReleased;
+            CommunicationSequenceManager.OnPurplePowerReleased += OnPurplePowerReleased;
+        }
         protected override void OnDisable()
         {
             base.OnDisable();
