@@ -165,7 +165,7 @@ namespace brivatia
                                 totalDamageCaused = 0;
                             }
                             timeSinceChargedToMax += Time.deltaTime;
-                            if (timeSinceChargedToMax >= delayBeforeStartingNextStage)
+                            if (timeSinceChargedToMax >= delayBeforeStartingNextStage && totalDamageCaused <= 0)
                             {
                                 Debug.Log("Next destruction stage permitted");
                                 state = eState.stopped;
@@ -194,7 +194,7 @@ namespace brivatia
         {
             CommunicationSequence.Power currentPowerCharge = communicationSequenceManager.LastPower();
 
-            // Any other interaction charge leaves the value read from the manager in place.
+            // Any other interaction charge counts as no charge.
             if (HowToDetectCharge == eHowToDetectCharge.TheInteraction)
             {
                 switch (interaction.CurrentCharge)
@@ -202,6 +202,7 @@ namespace brivatia
                     case EntityComponentChargePower.Power.Red:    currentPowerCharge = CommunicationSequence.Power.RedCharge; break;
                     case EntityComponentChargePower.Power.Blue:   currentPowerCharge = CommunicationSequence.Power.BlueCharge; break;
                     case EntityComponentChargePower.Power.Purple: currentPowerCharge = CommunicationSequence.Power.PurpleCharge; break;
+                    default: currentPowerCharge = CommunicationSequence.Power.None; break;
                 }
             }
 
