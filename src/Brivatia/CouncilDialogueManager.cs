@@ -271,7 +271,7 @@ namespace brivatia
                 return false;
 			}
 
-            if (communicationStatesBase.CurrentState == CommunicationStatesBase.State.Asking_Question ||
+            if (!communicationStatesBase || communicationStatesBase.CurrentState == CommunicationStatesBase.State.Asking_Question ||
                 communicationStatesBase.CurrentState == CommunicationStatesBase.State.Signalling_Major_Understanding)
             {
                 return false;
@@ -326,7 +326,7 @@ namespace brivatia
                     }
                     else
 					{
-						DebugManager.ShowTemporaryDebugText($"Cannot speak during {communicationStatesBase.CurrentState.ToString()}");
+						DebugManager.ShowTemporaryDebugText($"Cannot speak during {(communicationStatesBase ? communicationStatesBase.CurrentState.ToString() : "")}");
 					}
                 }
                 return;
@@ -669,14 +669,14 @@ namespace brivatia
 
 			// Position 
 			//
-			float radiusToUse = optionalEffectsRadius >= 0.0f ? optionalEffectsRadius : debugKidVisuals.radius;
-			if (positionAtLeftRingPowerEndDuringFill)
+			float radiusToUse = (optionalEffectsRadius >= 0.0f || !debugKidVisuals) ? optionalEffectsRadius : debugKidVisuals.radius;
+			if (positionAtLeftRingPowerEndDuringFill && debugKidVisuals)
 			{
 				debugKidVisuals.CalcEffectPosition(kid_ring_fill_amount, false, radiusToUse, out Vector3 effectPosition);
 				positionAtLeftRingPowerEndDuringFill.transform.position = effectPosition;
 			}
 
-			if (positionAtRightRingPowerEndDuringFill)
+			if (positionAtRightRingPowerEndDuringFill && debugKidVisuals)
 			{
 				debugKidVisuals.CalcEffectPosition(kid_ring_fill_amount, true, radiusToUse, out Vector3 effectPosition);
 				positionAtRightRingPowerEndDuringFill.transform.position = effectPosition;
