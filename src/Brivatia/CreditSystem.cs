@@ -318,9 +318,8 @@ namespace brivatia
 			TextAsset creditsFile = (TextAsset)Resources.Load( m_CreditFilePath, typeof( TextAsset ) );
 			if( creditsFile != null )
 			{
-				// Split on the platform newline, so a file saved with different line endings may
-				// come through as one line.
-				List<string> creditsLines = new List<string>( creditsFile.text.Split( new string[] { Environment.NewLine }, System.StringSplitOptions.None ) );
+				// Split on any common line ending, so files saved with CR+LF, LF or CR all work.
+				List<string> creditsLines = new List<string>( creditsFile.text.Split( new string[] { "\r\n", "\n", "\r" }, System.StringSplitOptions.None ) );
 
 				for( int i = 0; i < creditsLines.Count; i++)
 				{
