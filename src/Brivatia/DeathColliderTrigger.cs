@@ -54,9 +54,9 @@ namespace brivatia
             }
             else if (m_DeathTriggerType == eDeathTriggerType.FALLING)
             {
-                // This tests the upward y velocity against the threshold, so a body moving down
-                // never passes it, whatever its speed.
-                if (m_ColliderBody.velocity.y > m_FallSpeedThreshold)
+                // This tests the downward y speed against the threshold, so only a body falling
+                // fast enough passes it.
+                if (-m_ColliderBody.velocity.y > m_FallSpeedThreshold)
                 {
                     AppManagerSomerville.singleton.gameStatus.currentPlayerStatus.KillPlayerWithDamage();
                 }
@@ -76,7 +76,7 @@ namespace brivatia
             }
             else if (m_DeathTriggerType == eDeathTriggerType.FALLING)
             {
-                if (m_ColliderBody.velocity.y > m_FallSpeedThreshold)
+                if (-m_ColliderBody.velocity.y > m_FallSpeedThreshold)
                 {
                     AppManagerSomerville.singleton.gameStatus.currentPlayerStatus.KillPlayerWithDamage();
                 }
