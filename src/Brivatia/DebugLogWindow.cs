@@ -84,9 +84,9 @@ namespace brivatia
         public void OnClickEnd()
         {
             SetAtEnd();
+            autoFollowEnd = true;
             UpdateDisplay();
             SetScrollBarValueFromLine();
-            autoFollowEnd = true;
         }
 
         bool manuallySettingScrollBarInProgess = false;
@@ -270,6 +270,11 @@ namespace brivatia
                     filtered.Add(text);
                 }
                 show_all_lines = filtered;
+                if (autoFollowEnd)
+                {
+                    first_line_to_show = Mathf.Max(filtered.Count - maxLinesToDisplay, 0);
+                    CurrentTopLineIndex = first_line_to_show;
+                }
             }
             //First attempt - spell it out and limit to first few lines
             string result = "";
