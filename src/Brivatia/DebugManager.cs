@@ -224,7 +224,7 @@ namespace brivatia
 
         private void SpawnFancyMessage(bool isError, string text)
         {
-            if(debugPostMessageEnabled)
+            if(!debugPostMessageEnabled)
                 return;
 
             // Resetting the timer here is what enforces the minimum gap between spawned messages.
