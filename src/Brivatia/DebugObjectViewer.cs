@@ -191,7 +191,7 @@ namespace brivatia
 
 
 
-            if (textUI && items[currentItemIndex])
+            if (textUI && currentItemIndex < items.Count && items[currentItemIndex])
             {
                 // Extra arguments beyond those in textFormat are ignored by string.Format, so the
                 // format can also show the camera index and count.
