@@ -65,9 +65,10 @@ namespace brivatia
                 GameObject box = Instantiate(boxPrefab, parent.transform);
                 // World position goes into local space under the scaled parent, which shrinks the
                 // whole scene by scaleWanted.
-                box.transform.localPosition = collider.transform.position;
+                BoxCollider boxCollider = (BoxCollider)collider;
+                box.transform.localPosition = collider.transform.TransformPoint(boxCollider.center);
                 box.transform.localRotation = collider.transform.rotation;
-                box.transform.localScale = collider.transform.localScale;
+                box.transform.localScale = Vector3.Scale(collider.transform.lossyScale, boxCollider.size);
             }
         }
     }
