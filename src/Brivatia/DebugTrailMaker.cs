@@ -81,7 +81,11 @@ namespace brivatia
             // The renderer and its colour are set up only on the first call.
             if (lineRenderer == null)
             {
-                lineRenderer = gameObject.AddComponent<LineRenderer>();
+                lineRenderer = gameObject.GetComponent<LineRenderer>();
+                if (lineRenderer == null)
+                {
+                    lineRenderer = gameObject.AddComponent<LineRenderer>();
+                }
 
                 // Colour
                 List<Color> colourOptions = new List<Color>()
