@@ -117,7 +117,18 @@ namespace brivatia
             // Packs the footstep position into xyz and the radius into w.
             deformationCSInstance.SetVector("_DeformationSphere", new Unity.Mathematics.float4(position, radius));
 
-            StartCoroutine(DeformMeshCoroutine(strength));
+            StartCoroutine(DeformAtSphere(new Unity.Mathematics.float4(position, radius), DeformMeshCoroutine(strength)));
+        }
+
+        private IEnumerator DeformAtSphere(Unity.Mathematics.float4 sphere, IEnumerator steps)
+        {
+            while (true) {
+                // Each footstep re-applies its own sphere before every dispatch step.
+                deformationCSInstance.SetVector("_DeformationSphere", sphere);
+                if (!steps.MoveNext())
+                    yield break;
+                yield return steps.Current;
+            }
         }
 
         private IEnumerator DeformMeshCoroutine(float strength)
