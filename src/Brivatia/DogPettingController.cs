@@ -136,6 +136,8 @@ namespace brivatia
                 if (player.assetTagID != playerId)
                     isEnabled = false;
             }
+            else if (!player)
+                isEnabled = false;
 
             if (isEnabled && !isActive)
             {
