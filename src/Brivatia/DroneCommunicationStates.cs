@@ -276,10 +276,8 @@ namespace brivatia
             if (stateInfo.shortNameHash != nameHash)
                 return false;
 
-            // Compares normalized time against the clip length in seconds, so the threshold
-            // depends on clip length: with a 0.5 s clip this passes once half the clip has played,
-            // with a 2 s clip only on the third loop.
-            return stateInfo.normalizedTime > stateInfo.length;
+            // Normalized time passes 1 once the clip has played through once, whatever its length.
+            return stateInfo.normalizedTime > 1f;
         }
         #endregion
 
