@@ -284,7 +284,7 @@ namespace Brivatia
             // activeSelf checks only the target's own flag, not its parents.
             if (lookTarget != null && lookTarget.gameObject.activeSelf)
             {
-                ltw = Quaternion.Inverse(transform.parent.rotation) * (Quaternion)quaternion.LookRotation(
+                ltw = Quaternion.Inverse(transform.parent ? transform.parent.rotation : Quaternion.identity) * (Quaternion)quaternion.LookRotation(
                     math.normalize(lookTarget.position - shell.transform.position), up);
             }
 
