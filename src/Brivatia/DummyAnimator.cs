@@ -58,14 +58,15 @@ namespace brivatia
         }
 
         /// <summary>
-        /// Replaces the pose list with the given poses, but pose names are appended, so name
-        /// indices drift from pose indices after this runs.
+        /// Replaces the pose list and pose names with the given poses, so name indices match
+        /// pose indices after this runs.
         /// </summary>
         void Reinitialize(List<Transform> posesArg)
         {
             poses = posesArg;
             poseCount = poses.Count;
             poseBones = new List<Transform[]>(poseCount);
+            poseNames.Clear();
 
             for (int i = 0; i < poseCount; i++)
             {           
@@ -115,7 +116,7 @@ namespace brivatia
             var poses = new List<Transform>(){startPose, endPose};
 
             if (!initialized) Initialize();
-            if (!reinitialized) Reinitialize(poses);
+            if (!reinitialized || !this.poses.Contains(startPose) || !this.poses.Contains(endPose)) Reinitialize(poses);
             // Picks startPose when finished is true and endPose otherwise.
             SetPose(this.poses.IndexOf(finished ? startPose : endPose));
         }
@@ -173,7 +174,13 @@ namespace brivatia
             poseNames.Add(poseToSave.name);
             poseToSave.gameObject.SetActive(false);
 
+            int previousPose = currentPose;
             LerpPose(currentPoseID, poseID, t);
+            if (currentPose == currentPoseID) currentPose = previousPose;
+            poses.RemoveAt(poses.Count - 1);
+            poseBones.RemoveAt(currentPoseID);
+            poseNames.RemoveAt(poseNames.Count - 1);
+            Destroy(poseToSave.gameObject);
         }
 
         public void BlendPoses(int[] poseIDs, float[] weights)
