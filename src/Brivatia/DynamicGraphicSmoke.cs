@@ -148,9 +148,9 @@ namespace brivatia
             if (meshInstance != null)
             {
                 // Bounds grow with the wind strength so the deformed smoke is not culled. Example:
-                // size 1 with wind 0.5 gives 1 * 2 * 0.5 = 1; wind 0 collapses the bounds to zero
-                // size.
-                meshInstance.bounds = new Bounds(OriginalMesh.bounds.center, OriginalMesh.bounds.size * 2 * Mathf.Abs(windDeformationDir));
+                // size 1 with wind 0.5 gives 1 * 2 * 0.5 = 1; weaker wind keeps the bounds at the
+                // mesh's own size.
+                meshInstance.bounds = new Bounds(OriginalMesh.bounds.center, OriginalMesh.bounds.size * Mathf.Max(1f, 2 * Mathf.Abs(windDeformationDir)));
             }
         }
 
