@@ -179,6 +179,9 @@ namespace brivatia
             if (temporarySimplexConnections.Contains(target)) {
                 simplexConnections.Remove(target);
                 temporarySimplexConnections.Remove(target);
+                target.isConnectedToChargeBlue = false;
+                target.isConnectedToChargeRed = false;
+                target.UpdateNetworkChargeStatus();
             }
 
             if (temporaryDuplexConnections.Contains(target))
