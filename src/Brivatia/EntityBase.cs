@@ -797,6 +797,14 @@ namespace brivatia
             // Clears collision results after fixed update components have read them, ready for the
             // next step.
             characterControllerHelper.ResetCollisionCheck();
+
+            // Stores the transform reached this step as the newest, so the previous newest becomes
+            // the old one to blend from.
+            if (InterpolatedMovement)
+            {
+                m_newTransformIndex = OldTransformIndex();
+                m_lastTransforms[m_newTransformIndex] = new TransformData(transform.localPosition, transform.localRotation, transform.localScale);
+            }
         }
 
         public virtual void OnPreLateUpdate(float elapsed)
