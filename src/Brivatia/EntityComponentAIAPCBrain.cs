@@ -700,6 +700,7 @@ namespace brivatia
 
             if (beamingUpTarget && timeSinceBeamedSomethingUp != -1 && timeSinceBeamedSomethingUp < CurrentTargetData.pausePeriodAfterBeamingUp)
             {
+                timeSinceBeamedSomethingUp += elapsed;
                 return true;
             }
 
