@@ -1088,7 +1088,7 @@ namespace brivatia
 						compectionOfAICommand = true;
                         // Look IK is turned back on only if this performance turned it off, so the
                         // two calls stay paired.
-                        if (bespokeAnimationData.disableLookIK)
+                        if (bespokeAnimationData != null && bespokeAnimationData.disableLookIK)
 							iKManagerDog.SetIKLookEnabled(true);
 						// Idle is not handled by the switch, so the performance stays parked there
 						// until a new BespokePerformance command sets Start again.
