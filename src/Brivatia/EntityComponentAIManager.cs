@@ -223,6 +223,8 @@ namespace brivatia
                   if (wasExecuted && !async)
                   {
                      m_ControlBoxQueue[0].AIControlBox.m_Commands[commandIndex]
+                        .onCommandComplete -= OnCommandComplete;
+                     m_ControlBoxQueue[0].AIControlBox.m_Commands[commandIndex]
                         .onCommandComplete += OnCommandComplete;
                   }
 
@@ -260,6 +262,13 @@ namespace brivatia
          {
             Debug.Log(command + " complete");
          }
+
+         if (command != null)
+         {
+            command.onCommandComplete -= OnCommandComplete;
+         }
+
+         if (command != ActiveAICommand) return;
 
          RunAICommand();
       }
