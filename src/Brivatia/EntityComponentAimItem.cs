@@ -58,9 +58,9 @@ namespace brivatia
         /// </summary>
         private void HandleAiming(bool isAiming, Transform aimTarget, Transform itemPivot, ref Vector3 targetDir, BipedIKLerp.eIKPart iKPart)
         {
-            // aimCentre is added without rotation, so the offset stays in world axes and does not
-            // turn with the object.
-            Vector3 centre = this.transform.position + aimCentre;
+            // aimCentre is a local point, so it is transformed into world space and turns with the
+            // object.
+            Vector3 centre = this.transform.TransformPoint(aimCentre);
             // When aiming, aimTarget must not be null.
             targetDir = Vector3.RotateTowards(targetDir, isAiming ? (aimTarget.position - centre).normalized : owner.transform.forward, aimSpeed * Time.deltaTime, 0f);
 
