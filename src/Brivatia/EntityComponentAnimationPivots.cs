@@ -97,9 +97,8 @@ namespace brivatia
             }
             else if (currentState.IsTag(this.animTagName) && currentState.normalizedTime < 0.95f) {
 
-                // Checks layer 0, not idx, so this only agrees with the states above when idx is
-                // 0.
-                if (this.animator.IsInTransition(0)) {
+                // Checks layer idx, matching the states above.
+                if (this.animator.IsInTransition(idx)) {
                     this._isPivoting = false;
                     this._isExitingPivot = true;
                 }
