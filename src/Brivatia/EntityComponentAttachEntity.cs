@@ -174,16 +174,20 @@ namespace brivatia
                         // attached) it jumps straight to 1 so the child never stops short. For
                         // example, with lerpTime 0.2 and timer 0.1 the child sits halfway.
                         float lerpPercent = (spawnAttached)? 1.0f : (timer + Time.deltaTime > lerpTime)? 1.0f : Mathf.Clamp01(timer / lerpTime);
-                        child.gameObject.transform.position = Vector3.Lerp(childOriginalPosition, parent.position, lerpPercent);
-                        child.gameObject.transform.rotation = Quaternion.Lerp(childOriginalQuaternion, parent.rotation, lerpPercent);
+                        // The blend ends at the offset from the bone that the child is then pinned to.
+                        Vector3 targetPosition = useOffset ? parent.TransformPoint(localPosOffset) : parent.position;
+                        Quaternion targetRotation = useOffset ? parent.rotation * localRotOffset : parent.rotation;
+                        child.gameObject.transform.position = Vector3.Lerp(childOriginalPosition, targetPosition, lerpPercent);
+                        child.gameObject.transform.rotation = Quaternion.Lerp(childOriginalQuaternion, targetRotation, lerpPercent);
                     }
                     else
                     {
-                        // Once the blend ends (or on an instant attach) the child, its animator
-                        // object and the parent's root bone are pinned to zero local offset every
-                        // frame, so animation or root motion cannot drift the child off the bone.
-                        child.gameObject.transform.localPosition = Vector3.zero;
-                        child.gameObject.transform.localRotation = Quaternion.identity;
+                        // Once the blend ends (or on an instant attach) the child is pinned to its
+                        // local offset (zero unless the offset option is on), and its animator
+                        // object and the parent's root bone to zero local offset, every frame, so
+                        // animation or root motion cannot drift the child off the bone.
+                        child.gameObject.transform.localPosition = useOffset ? localPosOffset : Vector3.zero;
+                        child.gameObject.transform.localRotation = useOffset ? localRotOffset : Quaternion.identity;
 
                         childAnimator.gameObject.transform.localPosition = Vector3.zero;
                         childAnimator.gameObject.transform.localRotation = Quaternion.identity;
@@ -223,8 +227,11 @@ namespace brivatia
             allowTriggers = false;
             snapTransform = true;
             OnAttachEventFired();
-            child.gameObject.transform.localPosition = Vector3.zero;
-            child.gameObject.transform.localRotation = Quaternion.identity;
+            if (isAttached)
+            {
+                child.gameObject.transform.localPosition = Vector3.zero;
+                child.gameObject.transform.localRotation = Quaternion.identity;
+            }
             allowTriggers = true;
         }
 
