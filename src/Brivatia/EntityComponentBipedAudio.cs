@@ -338,7 +338,9 @@ namespace brivatia
       float leanAngle = 0;
       
       // Get a transform for the body
-      GameObject bone = bipedSkeletonRuntimeInstance.GetBone(BipedSkeletonDefinition.eBone.Spine2, false);
+      GameObject bone = bipedSkeletonRuntimeInstance
+        ? bipedSkeletonRuntimeInstance.GetBone(BipedSkeletonDefinition.eBone.Spine2, false)
+        : null;
       if (bone)
       {
         Transform boneTransform = bone.transform;
@@ -486,6 +488,11 @@ namespace brivatia
 
     private void UpdateClothingMovement()
     {
+      if (!hipsTransform || !rightArmTransform)
+      {
+        return;
+      }
+
       // Local-space arm position.
       Vector3 armPositionHipRelative = hipsTransform.InverseTransformPoint(rightArmTransform.position);
       
