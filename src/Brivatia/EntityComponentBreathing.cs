@@ -451,7 +451,7 @@ namespace brivatia
                     // While an interrupt event is playing, an end-of-event from the breath it cut
                     // off must not clear activeEventId, or the next breath would start over the
                     // interrupt sound.
-                    if (breathingCycleState != BreathingCycle.Interrupted)
+                    if (breathingCycleState != BreathingCycle.Interrupted && ((AkEventCallbackInfo)in_info).playingID == activeEventId)
                     {
                         activeEventId = 0u;
                     }
