@@ -117,9 +117,9 @@ namespace brivatia
         private void ReturnToOriginalTransformValues(float elapsed)
         {
             transformToChange.position = Vector3.Lerp(transformToChange.position, originalPosition, speed * elapsed);
-            // This plain Lerp on Euler angles does not wrap, so a return from 10 to 350 degrees
-            // turns the long way.
-            transformToChange.eulerAngles = Vector3.Lerp(transformToChange.eulerAngles, originalEulers, speed * elapsed);
+            // LerpAngle wraps per axis, so a return from 10 to 350 degrees
+            // turns the short way.
+            transformToChange.eulerAngles = LerpAngle(transformToChange.eulerAngles, originalEulers, speed * elapsed);
             transformToChange.localScale = Vector3.Lerp(transformToChange.localScale, originalScale, speed * elapsed);
         }
 
