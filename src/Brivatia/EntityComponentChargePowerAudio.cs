@@ -207,10 +207,15 @@ namespace brivatia
         }
 
         /// <summary>
-        /// Only the base sounds are stopped; defib and override sounds are not checked here.
+        /// Stops the base sounds and the currently active sound, which may be a defib or override
+        /// sound.
         /// </summary>
         private void StopAllPowers()
         {
+            if (activeChargePowerAudio != null && activeChargePowerAudio.isPlaying)
+            {
+                activeChargePowerAudio.Stop();
+            }
             if (bluePower.isPlaying)
             {
                 bluePower.Stop();
@@ -247,6 +252,13 @@ namespace brivatia
         private void OnDisable()
         {
             StopAllPowers();
+            activeChargePowerAudio = null;
+            previousChargeNearbyAmount = 0f;
+            if (chargePowerComponent != null)
+            {
+                // Forces the next update to detect a state change and restart the active sound.
+                inDefibMode = !chargePowerComponent.inDefibMode;
+            }
         }
 
         /// <summary>
