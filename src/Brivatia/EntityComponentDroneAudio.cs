@@ -106,13 +106,16 @@ namespace brivatia
 
             StopAllSounds();
 
-            if (doOcclusionTesting)
+            if (audioObject != null && doOcclusionTesting)
             {
                 // Same flag as in registration, so the add and remove calls stay paired.
                 Brivatia.AudioPropagationManager.RemoveAudioObjectFromSceneTesting(audioObject.handleId);
             }
 
-            AudioObjectManager.Unregister(audioObject.gameObject);
+            if (audioObject != null)
+            {
+                AudioObjectManager.Unregister(audioObject.gameObject);
+            }
             audioObject = null;
 
             base.OnOwnerDestroyed();
@@ -215,6 +218,11 @@ namespace brivatia
 		public override void OnUpdate(float elapsed)
         {
             base.OnUpdate(elapsed);
+
+            if (audioObject == null)
+            {
+                return;
+            }
 
             UpdateSurfaceSwitch();
 
