@@ -296,7 +296,7 @@ namespace brivatia
             if (!communicationEnabled)
             {
                float time = communicationBlendTimer / CurveDuration(communicationModeBlendIn);
-               if (time > 0f)
+               if (time > 1f)
                {
                   time = 1f;
                   communicationEnabled = true;
