@@ -86,6 +86,7 @@ namespace brivatia
 
       public eMode MasterMode { get; set; } = eMode.Idle;
       eMode lastMasterMode = eMode.Idle;
+      bool restartSequence;
       
       public override void OnUpdate(float deltaTime)
       {
@@ -106,9 +107,10 @@ namespace brivatia
          if (MasterMode == eMode.PlayingSequence)
          {
             // switched restarts the sequence from its start. Calling PlaySequence while already
-            // playing does not count as a switch, so the new sequence carries on from the current
-            // index and step.
-            if (communicationAnimation.UpdateSequence(CurrentSequence.sequence, CurrentSequence.durations, switched, false))
+            // playing does not count as a switch, but it also restarts the new sequence from its start.
+            bool restart = switched || restartSequence;
+            restartSequence = false;
+            if (communicationAnimation.UpdateSequence(CurrentSequence.sequence, CurrentSequence.durations, restart, false))
             {
                // If UpdateSequence returns true it means the sequence finished, so we should move back to idle
                MasterMode = eMode.Idle;
@@ -165,6 +167,7 @@ namespace brivatia
          else
          {
             CurrentSequence = powerSequence;
+            restartSequence = true;
             MasterMode = eMode.PlayingSequence;
          }
       }
