@@ -60,6 +60,7 @@ namespace brivatia
 
             if (Physics.Raycast(rightFootRay, out hitInfo, raycastDistance, layersToCheck.value))
             {
+                isOnGround = true;
                 groundCollider = hitInfo.collider;
                 impactPosition = hitInfo.point;
                 surfaceNormal = hitInfo.normal;
@@ -74,6 +75,7 @@ namespace brivatia
             }
             else
             {
+                isOnGround = false;
                 // Leaving the ground only stops the instance; the material and impact point keep
                 // their last values.
                 if (footstepParticleSystemInstance)
@@ -111,7 +113,7 @@ namespace brivatia
         void OnDetection()
         {
             // Nothing plays until a material has been detected at least once.
-            if (surfaceMaterial)
+            if (surfaceMaterial && isOnGround)
             {
                 ParticleSystem footstepEffect = null;
                 SurfaceMaterialAsset.FootstepParticleSystemGroup footstepParticleSystemGroup = null;
