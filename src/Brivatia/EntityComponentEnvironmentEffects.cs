@@ -85,7 +85,7 @@ namespace brivatia
 		private ParticleSystem wadingParticlesCurrentInstance;
 		private EntityComponentMasterPlayerController masterPlayerController;
 		private EntityComponentSedimentCoat sedimentCoat;
-		private SkinnedMeshRenderer[] meshRenderers;
+		private SkinnedMeshRenderer[] meshRenderers = new SkinnedMeshRenderer[0];
 		private float smoothedWetness;
 		private float smoothedMuddiness;
 
@@ -107,7 +107,7 @@ namespace brivatia
 			if (_owner is EntityAnimated)
 			{
 				// Only animated owners fill this array; the shader setters index it every update,
-				// so other owners need it set some other way.
+				// so other owners keep it empty.
 				meshRenderers = (_owner as EntityAnimated).SpawnedAnimatorInstance.GetComponentsInChildren<SkinnedMeshRenderer>();
 			}
 		}
@@ -291,11 +291,11 @@ namespace brivatia
 		private void UpdateWetnessAmount(float elapsed)
 		{
 			float wetAmount = 0;
-			if (fluidSwimmer.IsSwimming)  // in actual water
+			if (fluidSwimmer && fluidSwimmer.IsSwimming)  // in actual water
 			{
 				wetAmount = 1;
 			}
-			else
+			else if (fluidSwimmer)
 			{
 				bool isFluidSurfaceValid = fluidSwimmer.IsFluidSurfaceValid(out float surfaceHeight, out float _);
 				if (isFluidSurfaceValid)
