@@ -570,14 +570,15 @@ namespace brivatia
 			
 			bool shapeIsInside = ShapeManager.IsInside("simple_swimming_zone", shapeTestPos, out hitShape);
 			
-			// Computed from the first IsInside hit only; when only the Y-ignoring test hits,
-			// hitShape is replaced but isPath still reflects the first result.
+			// Computed from the first IsInside hit, then recomputed once the Y-ignoring test may
+			// have replaced hitShape.
 			bool isPath = hitShape is ShapePathBaseSpline;
 			// The fallback test ignores Y so a player falling from above the zone still counts as
 			// inside; the bottom check below rejects positions that are under the zone.
 			if(shapeIsInside || ShapeManager.IsInsideIgnoreY("simple_swimming_zone", shapeTestPos, out hitShape))// Falling into something should still count as an inside
 			{
 				swimmingNotAllowed = hitShape.tags.Contains("no_swimming_allowed");
+				isPath = hitShape is ShapePathBaseSpline;
 
 				float playerY = OwnerPositionTracker.position.y + bouyancyOffset.y;
 				// Box zones are centred on the transform, so the bottom is centre minus half the
@@ -653,6 +654,7 @@ namespace brivatia
 			
 			float floorY;
 			float fluidDepth;
+			currentFluidSurfaceValid = false;
 			if (voxelFluid.FindFluidColumn(localPosition, out floorY, out fluidDepth))
 			{
 				if(HelperEditorSettings.DebugShowVoxelDebug)
@@ -684,8 +686,8 @@ namespace brivatia
 				}
 			}
 			
-			// Returns true even when no fluid column or zero depth was found, leaving the surface
-			// values from the previous frame in place; callers treat true as handled.
+			// Returns true even when no fluid column or zero depth was found, with the surface
+			// marked invalid in that case; callers treat true as handled.
 			return true;
 		}
 		
@@ -1186,8 +1188,9 @@ namespace brivatia
 			isInLiquid = isSwimmable ;
 			isOnSolid = isStandable;
 			
-			// Always returns true when a manager exists, without setting currentFluidSurfaceValid,
-			// so a surface that was valid last frame stays valid while only sticky cubes are hit.
+			// Always returns true when a manager exists; sticky cubes give no surface height, so
+			// the fluid surface is marked invalid.
+			currentFluidSurfaceValid = false;
 			return true;
 		}
 		
