@@ -372,7 +372,7 @@ namespace brivatia
                 {
                     FootInfo footInfo = feet[i];
 
-                    if (footInfo.justHitGround)
+                    if (footInfo.justHitGround && footInfo.impactSpeed >= footImpactSpeedThreshold)
                     {
                         footstepDetectedEvent(i, footInfo);
                     }
