@@ -122,8 +122,14 @@ namespace brivatia
             for (int handIndex = 0; handIndex < handCount; handIndex++)
             {
                 Transform bone = handTransforms[handIndex];
+                // A hand with no tracker (no skeleton, or a hand count other than two) is not
+                // tested.
+                if (!bone)
+                {
+                    continue;
+                }
                 HandInfo hand = hands[handIndex];
-                Vector3 handPos = handTransforms[handIndex].position;
+                Vector3 handPos = bone.position;
                 Vector3 handPosEntity = transform.InverseTransformPoint(handPos);
                 hand.previousPosition = handPos;
                 hand.previousPositionEntityLocal = handPosEntity;
