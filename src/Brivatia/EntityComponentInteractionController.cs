@@ -429,7 +429,7 @@ public class EntityComponentInteractionController : EntityComponent
 
 	public virtual void OnInteractionEnd(CharacterItemInteractionBase item)
 	{
-		// A destroyed item still gets removed, but its counters and POI state are not rolled back.
+		// A destroyed item still gets removed, and its counters and POI state are rolled back too.
 		if ((bool)item)
 		{
 			if (item.ItemCanShareControlWithOthers)
@@ -448,7 +448,42 @@ public class EntityComponentInteractionController : EntityComponent
 				poiManager.ExternallyDisabled = false;
 			}
 		}
+		else if ((object)item != null)
+		{
+			RecountActiveItems();
+			if ((bool)poiManager && item.disableAllPOI)
+			{
+				poiManager.ExternallyDisabled = false;
+			}
+		}
 		allCurrentInteractions.Remove(item);
+	}
+
+	private void RecountActiveItems()
+	{
+		int withInput = 0;
+		int withNoInput = 0;
+		foreach (CharacterItemInteractionBase active in allCurrentInteractions)
+		{
+			if (!(bool)active)
+			{
+				continue;
+			}
+			if (active.ItemCanShareControlWithOthers)
+			{
+				withNoInput++;
+			}
+			else
+			{
+				withInput++;
+			}
+		}
+		if (withInput < totalActiveItemWithInput)
+		{
+			HasBeenNoInputSinceLastInteraction = true;
+		}
+		totalActiveItemWithInput = withInput;
+		totalActiveItemWithNoInput = withNoInput;
 	}
 
 	public List<CharacterItemInteractionBase> GetAllCurrentInteractions()
