@@ -19,11 +19,11 @@ namespace brivatia {
             get { return interactionHorizontalReach; }
         }
         /// <summary>
-        /// Reads the cached field directly, so this throws if the lazy StateDrivenCharacterBase
-        /// property has not run yet.
+        /// Reads through the lazy StateDrivenCharacterBase property, so the character is looked
+        /// up on first use.
         /// </summary>
-        public override float IdleInputDeadZone { get { return _stateDrivenCharacterBase.inputRequiredForIdle; } }
-        public override float WalkInputDeadZone { get { return _stateDrivenCharacterBase.inputRequiredForWalk; } }
+        public override float IdleInputDeadZone { get { return StateDrivenCharacterBase.inputRequiredForIdle; } }
+        public override float WalkInputDeadZone { get { return StateDrivenCharacterBase.inputRequiredForWalk; } }
         /// <summary>
         /// Ordered oldest to newest; FindPotentialInteractions moves these items to the end of its
         /// result, so the most recently ignored item is tried last.
@@ -33,8 +33,8 @@ namespace brivatia {
         public override bool IsUnderAIControl { get { return false; } }
 
         /// <summary>
-        /// Lazily looks up the character under the owner; the fields read directly further down
-        /// rely on this having run first.
+        /// Lazily looks up the character under the owner; the members further down read the
+        /// character through this property.
         /// </summary>
         protected StateDrivenCharacterBase StateDrivenCharacterBase {
             get {
@@ -333,15 +333,15 @@ namespace brivatia {
         public override void SetItemEnergyUseRate(float rate) {
             // Keeps the highest rate requested this frame, so several items using energy at once
             // do not overwrite each other.
-            _stateDrivenCharacterBase.externalEnergyExpended = Mathf.Max(_stateDrivenCharacterBase.externalEnergyExpended, rate);
+            StateDrivenCharacterBase.externalEnergyExpended = Mathf.Max(StateDrivenCharacterBase.externalEnergyExpended, rate);
         }
 
         public override void SetSpeedLimitHeavyItemInUse() {
-            _stateDrivenCharacterBase.SetSpeedLimit(true, _stateDrivenCharacterBase.speedLimitWithHeavyItem);
+            StateDrivenCharacterBase.SetSpeedLimit(true, StateDrivenCharacterBase.speedLimitWithHeavyItem);
         }
 
         public override Animator GetAnimator() {
-            return _stateDrivenCharacterBase.animator;
+            return StateDrivenCharacterBase.animator;
         }
     }
 }
