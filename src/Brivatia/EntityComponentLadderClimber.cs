@@ -368,7 +368,9 @@ namespace brivatia
 					{
 						if (!hasSeenAnimTag)
 						{
+							OnStartOrEnd(false);
 							newMode = eMode.Finish;
+							break;
 						}
 
 						if (ladderShape == null || ladderShape.enabled == false)
@@ -509,6 +511,7 @@ namespace brivatia
 
 				case eMode.LadderDisappears:
 					{
+						OnStartOrEnd(false);
 						newMode = eMode.Finish;
 					}
 					break;
