@@ -707,6 +707,10 @@ namespace brivatia
 		/// </summary>
 		public virtual void UpdateLook(float elapsed)
 		{
+			if (!lookRestPositionObject)
+			{
+				return;
+			}
 			UpdateLookTarget();
 			UpdateTargetPosition();
 			UpdateLookStateMachine(elapsed);
