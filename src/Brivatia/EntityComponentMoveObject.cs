@@ -62,10 +62,11 @@ public abstract class EntityComponentMoveObject : EntityComponent
     public virtual void CheckIfBeingInteractedWith(float elapsed)
     {
 		if(null != interactingAgents) {
+			agentCanInteract = false;
 			foreach ( Transform entity in interactingAgents ) {
-				// Each pass overwrites the flag, so only the last agent in the list decides
-				// whether the object can be moved.
-				agentCanInteract = null != entity && physicsInteractionZone.IsInside( entity.position );
+				// Any agent inside the zone sets the flag, so the object can be moved
+				// while at least one listed agent is inside.
+				agentCanInteract = agentCanInteract || (null != entity && physicsInteractionZone.IsInside( entity.position ));
 			}
 		}       
 	}
