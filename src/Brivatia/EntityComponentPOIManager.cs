@@ -564,7 +564,7 @@ public class EntityComponentPOIManager : EntityComponent
 		}
 
 		// add last tracked poi to memory
-		if (lookTargetHasChanged && previousLookTargetPOI && previousLookTargetPOI.isMemorable && !IsPOIMemorised(previousLookTargetPOI))
+		if (lookTargetHasChanged && previousLookTargetPOI && previousLookTargetPOI != lookTargetPOI && previousLookTargetPOI.isMemorable && !IsPOIMemorised(previousLookTargetPOI))
 		{
 			// remove first item on memory if it's at capacity
 			if (memorisedPOIs.Count == memorisedPOIs.Capacity)
