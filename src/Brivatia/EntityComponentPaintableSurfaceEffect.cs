@@ -35,10 +35,9 @@ namespace brivatia
 
 		void OnFootstepDetectedEvent(int footIndex, EntityComponentFootstepDetector.FootInfo footInfo)
 		{
-			// The cached surface alternates: a step that finds one stores it, and the next step
-			// clears it whatever it lands on, so only every other footstep on the same surface
-			// draws.
-			if (paintableSurface == null && footInfo.groundCollider.TryGetComponent<PaintableSurface>(out var tryPaintableSurface))
+			// The surface under each step is looked up afresh, so every footstep that lands on
+			// a paintable surface draws.
+			if (footInfo.groundCollider.TryGetComponent<PaintableSurface>(out var tryPaintableSurface))
 				paintableSurface = tryPaintableSurface;
 			else
 				paintableSurface = null;
