@@ -114,7 +114,7 @@ namespace brivatia
 				
 				// This is a final clamp into the river area on the XZ plane only, keeping the
 				// current height. It runs even when movement is not allowed.
-				if (m_RiverGuide != null && !m_RiverGuide.Area.IsInside(m_RootTrans.position, false, true))
+				if (m_Init && m_RiverGuide != null && !m_RiverGuide.Area.IsInside(m_RootTrans.position, false, true))
 				{
 					Vector3 closestPoint = m_RiverGuide.Area.GetClosestPoint(m_RootTrans.position);
 
