@@ -108,6 +108,7 @@ namespace brivatia
 		SedimentPuddleClimbCastInfo feetClimbCastInfo;
 
 		Vector3 baseClimbRayHitPosition = Vector3.zero;
+		Brivatia.SedimentPuddle.RaycastResult baseClimbRaycastResult;
 
 		/// <summary>
 		/// Animator hashes are cached here because only these serialized ints are used at runtime.
@@ -252,6 +253,7 @@ namespace brivatia
 							climbStartRotation = entity.WorldRotation;
 							nextMode = Mode.StartClimbingBottom;
 							baseClimbRayHitPosition = midClimbCastInfo.raycastResult.hit.point;
+							baseClimbRaycastResult = midClimbCastInfo.raycastResult;
 						}
 					}
 				}
@@ -286,10 +288,15 @@ namespace brivatia
 						}
 					}
 					
-					Vector3 targetClimbPosition = CalculateIdealClimbingPosition(midClimbCastInfo.raycastResult);
+					if(midClimbCastInfo.didHit)
+					{
+						baseClimbRaycastResult = midClimbCastInfo.raycastResult;
+					}
+
+					Vector3 targetClimbPosition = CalculateIdealClimbingPosition(baseClimbRaycastResult);
 					targetClimbPosition.y = climbStartPosition.y;
 					OwnerPositionTracker.position = Vector3.Lerp(climbStartPosition, targetClimbPosition, warpFraction);
-					OwnerPositionTracker.rotation = Quaternion.Slerp(climbStartRotation, Quaternion.LookRotation(-midClimbCastInfo.raycastResult.hit.normal), warpFraction);
+					OwnerPositionTracker.rotation = Quaternion.Slerp(climbStartRotation, Quaternion.LookRotation(-baseClimbRaycastResult.hit.normal), warpFraction);
 				}
 				break;
 
