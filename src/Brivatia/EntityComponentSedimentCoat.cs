@@ -508,7 +508,16 @@ namespace brivatia
             {
                 // The readback data fills all four float channels per pixel. SetPixels then
                 // reduces it into the R8 mask that is used as the particle shape texture.
-                vfxMaskColors = request.GetData<Color>();
+                NativeArray<Color> readbackData = request.GetData<Color>();
+                if (!vfxMaskColors.IsCreated || vfxMaskColors.Length != readbackData.Length)
+                {
+                    if (vfxMaskColors.IsCreated)
+                    {
+                        vfxMaskColors.Dispose();
+                    }
+                    vfxMaskColors = new NativeArray<Color>(readbackData.Length, Allocator.Persistent);
+                }
+                vfxMaskColors.CopyFrom(readbackData);
                 vfxMask.SetPixels(vfxMaskColors.ToArray());
                 vfxMask.Apply();
                 
