@@ -119,9 +119,8 @@ namespace brivatia
         public override void OnReset()
         {
             base.OnReset();
-            // The flag is cleared without restoring the ignored collision pair, so
-            // ignoredPuddleCollider stays set.
-            shouldMovementBeInhibited = false;
+            // The ignored collision pair is restored and the flag cleared.
+            SetUninhibited();
         }
 
         public override void OnDebugUpdate(float elapsed)
@@ -137,7 +136,7 @@ namespace brivatia
         public override void OnOwnerTeleported(bool isNavLinkTeleport = false)
         {
             base.OnOwnerTeleported(isNavLinkTeleport);
-            shouldMovementBeInhibited = false;
+            SetUninhibited();
         }
 
         public override void DoEditorOnlyDebugRender()
