@@ -1216,8 +1216,8 @@ namespace brivatia
                 if (gravityHasBeenDisabled && entityComponentAnimatorControl.IsAnimatorBackOnMainLoco())
                 {
                     gravityHasBeenDisabled = false;
-                    this.owner.SetPhysicsWanted(true);
-                    this.owner.SetGravityWanted(true);
+                    this.owner.SetPhysicsWanted(usePhysics);
+                    this.owner.SetGravityWanted(applyGravity);
                 }
 
                 if (disableNavTillBackInLocoState && entityComponentAnimatorControl.IsAnimatorBackOnMainLoco())
