@@ -151,11 +151,11 @@ namespace brivatia
                 lerpInDuration = sequence.useDefaultTime ? sequence.defaultLerpTime : sequence.lerpSnapToStartTime;
 
 
-                // A delayed start teleports later through a coroutine; with no extra data it is
-                // skipped then, while the immediate path needs extra data to be present.
+                // A delayed start teleports later through a coroutine; with no extra data the
+                // teleport is skipped on either path.
                 if (delay > 0)
                     StartCoroutine(WaitToTeleportEntity(sequence, extraData, delay));
-                else
+                else if (extraData != null)
                     TeleportEntityToTimelineStart(sequence, extraData);
 
                 // inform simple movement
