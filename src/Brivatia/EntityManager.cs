@@ -163,7 +163,7 @@ namespace brivatia
         public void TriggerDestroyGameObject( GameObject gameItem )
         {
             // Any entity found in the hierarchy is queued for destruction through the manager, so
-            // its lists are updated and OnDestroyed runs, before the whole object is destroyed.
+            // its lists are updated, and then the whole object is destroyed.
             EntityBase[] found = gameItem.GetComponentsInChildren<EntityBase>();
             for ( int i = 0; i < found.Length; ++i )
             {
@@ -399,6 +399,10 @@ namespace brivatia
                 EntityBase entity = killEntities[i];
 
                 activeEntities.Remove( entity );
+                if ( !entity )
+                {
+                    continue;
+                }
 
                 // OnDestroyed runs before Destroy, while the GameObject is still valid.
                 entity.OnDestroyed();
