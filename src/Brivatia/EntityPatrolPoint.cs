@@ -124,7 +124,7 @@ namespace brivatia
                     look_target = AppManagerSomerville.Helper_PlayerEntity;
                     break;
                 case eLookStyle.LookAtSecondaryTarget:
-                    look_target = AppManagerSomerville.Helper_PlayerEntity;
+                    look_target = secondaryLookTarget;
                     break;
                 case eLookStyle.UseCurveToControlLook:
                     {
