@@ -55,8 +55,8 @@ namespace brivatia {
 
                 if (ent == null) {
                     // If the current spawner has no entity, it looks for an existing entity of the
-                    // new type to take its place.
-                    ent = AppManagerSomerville.singleton.gameStatus.entityManager.FindFirstEntity(spawners[newIndex].entityToSpawn);
+                    // current type to replace.
+                    ent = AppManagerSomerville.singleton.gameStatus.entityManager.FindFirstEntity(currentItem.entityToSpawn);
                 }
 
                 if (ent) {
