@@ -31,10 +31,12 @@ namespace brivatia
             Ray ray = new Ray(this.transform.position, aim);
 
             RaycastHit hitInfo;
+            TargetBase hitTarget = null;
             // Stops at the first blocking surface, or ends at rayCastDistance along the aim.
             if (Physics.Raycast(ray, out hitInfo, rayCastDistance, rayCastMask.value))
             {
                 end = hitInfo.point;
+                hitTarget = hitInfo.collider.GetComponentInParent<TargetBase>();
             }
             else
             {
@@ -48,14 +50,13 @@ namespace brivatia
             // 0.5 s.
             this.maxLifetime = traceLifetime;
 
-            if (optionalTarget)
+            if (hitTarget)
             {
                 var hitbox = GetComponentInChildren<TargetDamager>();
                 if (hitbox)
                 {
-                    // Damage is dealt instantly to the given target without checking that the ray
-                    // reached it.
-                    optionalTarget.OnDamage(hitbox);
+                    // Damage is dealt instantly to the target the ray actually hit.
+                    hitTarget.OnDamage(hitbox);
                 }
             }
 
