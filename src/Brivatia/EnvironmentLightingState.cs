@@ -517,9 +517,9 @@ namespace brivatia
 					textures = new TextureState[_textures.Length];
 					for( int i = 0; i < _textures.Length; i++ )
 					{
-						// TextureState entries are copied by reference, so a duplicate shares them
-						// with its source. Blend creates new entries only where an entry is null.
-						textures[i] = _textures[i];
+						// TextureState entries are copied into new instances, so a duplicate does not
+						// share them with its source. Blend creates new entries only where an entry is null.
+						textures[i] = _textures[i] == null ? null : new TextureState() { texture = _textures[i].texture, offset = _textures[i].offset, scale = _textures[i].scale };
 					}
 				}
 			}
@@ -586,8 +586,10 @@ namespace brivatia
 					// still interpolate.
 					bool blendOverFlag = anim > 0;//Out of a whole bunch of good choices, we like this one
 					textures[i].texture = blendOverFlag ? end.textures[i].texture : start.textures[i].texture;
-					textures[i].offset = Vector2.Lerp( start.textures[i].offset, end.textures[i].offset, anim );
-					textures[i].scale = Vector2.Lerp( start.textures[i].scale, end.textures[i].scale, anim );
+					TextureState fromTexture = start.textures[i] ?? end.textures[i];
+					TextureState toTexture = end.textures[i] ?? start.textures[i];
+					textures[i].offset = Vector2.Lerp( fromTexture.offset, toTexture.offset, anim );
+					textures[i].scale = Vector2.Lerp( fromTexture.scale, toTexture.scale, anim );
 				}
 			}
 
