@@ -56,6 +56,10 @@ namespace brivatia
                             return;
                     }
                 }
+                else
+                {
+                    return;
+                }
 
                 if (this.action == eAction.SpawnAndEquipItems)
                 {
