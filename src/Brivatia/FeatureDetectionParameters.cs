@@ -392,7 +392,7 @@ namespace brivatia
                     #endregion
 
                     #region Mantel-or-Vault Detection
-                    if (hasSpaceForMantel)
+                    if (hasSpaceForMantel && !detectedMantel)
                     {
                         if (detectMantle || detectVaults)
                         {
