@@ -13,11 +13,15 @@ namespace brivatia {
         private ChargeLight chargeLight;
         private ChargeLightCosmeticOnly chargeLightCosmetic;
         private Light light;
+        private float lightBaseIntensity;
 
         private void Start() {
             chargeLight = GetComponent<ChargeLight>();
             chargeLightCosmetic = GetComponent<ChargeLightCosmeticOnly>();
             light = GetComponent<Light>();
+            if (light != null) {
+                lightBaseIntensity = light.intensity;
+            }
         }
 
         // Update is called once per frame
@@ -47,7 +51,7 @@ namespace brivatia {
                     chargeLightCosmetic.chargeLight.intensity *= multiplier;
                 }
                 else if(light != null) {
-                    light.intensity *= multiplier;
+                    light.intensity = lightBaseIntensity * multiplier;
                 }
             }
         }
