@@ -157,6 +157,7 @@ namespace brivatia
                         if (Time.time > m_FizzleOutStartTime + m_FizzleOutPlayable.duration)
                         {
                             m_FlareState = FLARE_STATE.NONE;
+                            m_FlareBurntOut = true;
                         }
                         break;
                     }
