@@ -109,20 +109,20 @@ namespace brivatia
             //Momentum towards
             if (Mathf.Abs(directionAngle) < 35f)
             {
-                // Divides by m_AngularMaxSpeed, which is zero unless set in the inspector or by
-                // the BEHIND override.
+                // Divides by m_AngularMaxSpeed, which is zero unless set in the inspector.
                 m_AngularVelocity = m_AngularVelocity / m_AngularMaxSpeed * 20f;
                 m_AngularVelocity *= 1f - m_Damping;//damping - resistance
                 m_AngularVelocity -= (m_RotEularAngle.z - (m_RotEularAngle.z + directionAngle)) * m_Tension; //tension - pullback force
             }
 
             //Override for epic shots
+            float maxSpeed = m_AngularMaxSpeed;
             if (m_CameraState == FLIGHT_CAMERA_STATE.BEHIND)
-                m_AngularMaxSpeed = 0.1f;
+                maxSpeed = 0.1f;
 
             //Constrain Angular Vel
-            if (Mathf.Abs(m_AngularVelocity) > m_AngularMaxSpeed)
-                m_AngularVelocity = m_AngularMaxSpeed * math.sign(m_AngularVelocity);
+            if (Mathf.Abs(m_AngularVelocity) > maxSpeed)
+                m_AngularVelocity = maxSpeed * math.sign(m_AngularVelocity);
         }
 
         void OutOfControlMovement(float playerDirToConstantVel)
