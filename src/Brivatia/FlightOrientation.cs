@@ -83,8 +83,8 @@ namespace brivatia
                 // A frame with no movement gives a zero vector, which LookRotation cannot orient
                 // towards.
                 transform.rotation = Quaternion.LookRotation(m_FlightGuide.FlightPathFrameDiff.normalized);
-                // In the NPC case m_EtnaAttachSkel must have been found, or this line throws.
-                transform.position = m_EtnaFlight ? m_EtnaAttachSkel.position : m_Entity.transform.position;
+                // In the NPC case the entity is followed if m_EtnaAttachSkel was not found.
+                transform.position = m_EtnaFlight && m_EtnaAttachSkel ? m_EtnaAttachSkel.position : m_Entity.transform.position;
             }
         }
     }
