@@ -68,6 +68,10 @@ namespace brivatia
 
 		void Update()
         {
+            if (!Application.isPlaying && !executeInEditor)
+            {
+                return;
+            }
             DoUpdate(Time.deltaTime);
         }
 
@@ -173,7 +177,7 @@ namespace brivatia
 
                         //this lets us use the inverse movement if moonwalking is going on
                         
-                        if (Mathf.Abs(Mathf.DeltaAngle(newYaw, currentYaw)) > 90.0f)
+                        if (Mathf.Abs(Mathf.DeltaAngle(newYaw, currentYaw - addtionalYawOffset)) > 90.0f)
                         {
                             newYaw += 180;
                         }
