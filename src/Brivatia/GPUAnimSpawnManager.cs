@@ -67,6 +67,11 @@ namespace brivatia
                 return;
             }
 
+            if (argsBuffer == null)
+            {
+                Start();
+            }
+
             Graphics.DrawMeshInstancedIndirect(instancedMesh, 0, instancedMaterial, currentBounds, argsBuffer, 0,
                 materialRuntimeProperties,
                 UnityEngine.Rendering.ShadowCastingMode.Off, true, 0, null,
