@@ -94,11 +94,11 @@ namespace brivatia
             if (AppManagerSomerville.IsGameAndMainPlayerReady && AppManagerSomerville.Helper_PlayerStateDrivenCharacterBase)
             {
                 GameObject headBone = AppManagerSomerville.Helper_PlayerStateDrivenCharacterBase.ikManager.bipedSkeletonInstance.GetBone(BipedSkeletonDefinition.eBone.Head);
-                Vector3 p = headBone.transform.position;
+                Vector3 p = headBone ? headBone.transform.position : Vector3.zero;
                 // Raises the sample point so a head bobbing just under the surface does not toggle
                 // the state.
                 p.y += headHeightOffset; // Take account for head bobbing below the water
-                // The head bone is tested only after its transform has already been read.
+                // The head bone is tested before the zone query.
                 if (headBone && ShapeManager.IsInside("simple_swimming_zone", p))
                 {
                     underWater = true;
