@@ -46,6 +46,8 @@ namespace brivatia
             // Index 0 is spawned by the base class through TryGetAsSpawnableItem, so the loop
             // below starts at 1.
             GameObject mainSpawnedObject = base.OnTrySpawn();
+            if (!mainSpawnedObject)
+                return mainSpawnedObject;
             spawnedPrototypes.Add(mainSpawnedObject);
 
             // Each extra prototype copies the main object's position and rotation, so all of them
