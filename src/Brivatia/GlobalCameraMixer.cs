@@ -419,7 +419,7 @@ namespace brivatia {
 			} else {
 
 				// Grab the time on the path to check where in the path the player is
-				float splineTime = pathFollower.GetLastPathTime();
+				float splineTime = pathFollower ? pathFollower.GetLastPathTime() : -1;
 
 				// Mix camera weights for 3D to 2D and 2D to 2D for last zone entered
 				if(m_Last3DZoneEntered != null) {
@@ -488,8 +488,8 @@ namespace brivatia {
 									CalculateLinearWeightingInDir(playerTrans.position, m_Active3DCameraZones[i].transform, m_Last3DZoneEntered.transform, 1, out inToPtFar, out minDistanceOut, false);
 
 									// On the Y axis the two boundary distances are heights, so
-									// their difference is the span the blend runs over.
-									totalDistance = Mathf.Abs(minDistanceIn - minDistanceOut);
+									// their sum is the span the blend runs over.
+									totalDistance = minDistanceIn + minDistanceOut;
 								}
 								 // Use z component to figure out weighting
 								if((bd.BlendDirection & CameraZone3D.BLEND_DIRECTION.Z) > 0) {
