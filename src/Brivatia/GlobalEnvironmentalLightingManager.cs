@@ -106,12 +106,11 @@ namespace brivatia {
 		private void Initialise() {
 			_instance = this;
 
-			// When the game is ready this is null, so the dereference just below depends on
-			// running before the game is ready.
+			// When the game is ready this is null, and the default prefab settings are then skipped.
 			WorldEnvironmentSystem em = AppManagerSomerville.IsGameReady ? null : WorldEnvironmentSystem.EditorInstance;
 
 			//--  Initialise our references to get the sky box from live prefab prior to modification   -- 
-			Material gameSkyBoxMat = (em.defaultLightSettingsPrefab.skybox) ? new Material(em.defaultLightSettingsPrefab.skybox) : null;
+			Material gameSkyBoxMat = (em != null && em.defaultLightSettingsPrefab.skybox) ? new Material(em.defaultLightSettingsPrefab.skybox) : null;
 			if (gameSkyBoxMat) {
 				gameSkyBoxMat.name = "SkyBoxRuntimeMaterial";
 				
@@ -120,8 +119,10 @@ namespace brivatia {
 			// Without a live asset the live state starts empty, and later blends work on that
 			// empty state.
 			if (liveGameAsset) {
-				liveGameAsset.skybox = gameSkyBoxMat;
-				ApplyELASettings(em.defaultLightSettingsPrefab, em.defaultLightingSetting);
+				if (em != null) {
+					liveGameAsset.skybox = gameSkyBoxMat;
+					ApplyELASettings(em.defaultLightSettingsPrefab, em.defaultLightingSetting);
+				}
 				liveSettings = EnvironmentLightingState.CreateFrom(liveGameAsset);
 			} else {
 				liveSettings = new EnvironmentLightingState();
