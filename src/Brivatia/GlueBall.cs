@@ -380,7 +380,7 @@ namespace brivatia
                 if(hasReachedTarget && !weHaveReachedTargetPosition)
                 {
                     weHaveReachedTargetPosition = true;
-                    reachedTargetPosition = MyTargetPosition;
+                    reachedTargetPosition = internalTargetPosition;
                 }
             }
 
@@ -553,7 +553,7 @@ namespace brivatia
         {
             get
             {
-                return weHaveReachedTargetPosition && MyTargetPosition == reachedTargetPosition;
+                return weHaveReachedTargetPosition && internalTargetPosition == reachedTargetPosition;
             }
         }
 
