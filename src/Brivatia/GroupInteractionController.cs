@@ -24,6 +24,7 @@ namespace brivatia
         CharacterItemInteractionBase _AIInteraction;
         bool interactionHasBeenUsedByPlayer;
         bool aiHasBeenSetToInteract;
+        bool hiveMindTallyIncremented;
         EntityComponentAINavigationInteractionBehaviours aibrain;
 
         void Update()
@@ -116,8 +117,9 @@ namespace brivatia
                 if (disableHiveMindWhenInUse)
                 {
                     // The tally is shared with other users. Each increment here is paired with the
-                    // decrement in the stop branch through the aiHasBeenSetToInteract transition.
+                    // decrement in the stop branch through the hiveMindTallyIncremented flag.
                     AppManagerSomerville.singleton.gameStatus.hiveMindGroupMonitor.ExternallyDisableAllHiveMindsTally++;
+                    hiveMindTallyIncremented = true;
                 }
             }
             else if (!aiIsSupposedToActivelyInteract && aiHasBeenSetToInteract)
@@ -125,8 +127,9 @@ namespace brivatia
                 aiHasBeenSetToInteract = false;
                 aibrain.SetInteractionRequired(EntityAICommandInteraction.eMode.StopInteracting, _AIInteraction);
 
-                if (disableHiveMindWhenInUse)
+                if (hiveMindTallyIncremented)
                 {
+                    hiveMindTallyIncremented = false;
                     AppManagerSomerville.singleton.gameStatus.hiveMindGroupMonitor.ExternallyDisableAllHiveMindsTally--;
                 }
             }
