@@ -133,9 +133,9 @@ namespace brivatia
                 displayRange
                );
 
-            // The displayed position follows the ideal point directly; OurCentre only feeds the
-            // yaw and distance tracking.
-            UpdateSmoothedPosition(elapsed, idealPosition);
+            // The displayed position follows the band-limited point computed above, which also
+            // feeds the yaw and distance tracking.
+            UpdateSmoothedPosition(elapsed, point);
         }
 
         /// <summary>
