@@ -148,6 +148,7 @@ namespace brivatia {
             
             // Progress resets so the next grab starts from the crouch step.
             carrying = 0f;
+            goodPosture = false;
         }
 
         void Drop()
@@ -160,6 +161,8 @@ namespace brivatia {
             }
 
             grabbed = false;
+            carrying = 0f;
+            goodPosture = false;
             
             if (rb)
             {
