@@ -1863,6 +1863,14 @@ namespace brivatia
                     AllocateUsersToAllInteractions(false, false);
                 }
 
+                for (var i = 0; i < currentMembers.Count; i++)
+                {
+                    if (currentMembers[i].IsBusy)
+                    {
+                        currentMembers[i].StopOperratingIfHiveMindTriggeredThisInteraction();
+                    }
+                }
+
                 return;
             }
 
@@ -2206,8 +2214,11 @@ namespace brivatia
 
 
             // The far end is anchored to the alternate leader in every state except BothFree.
-            // AlternateLeader must be non-null here, and UpdateGroupLeader sets it whenever the
-            // member list is not empty.
+            // Without an alternate leader the chain falls back to BothFree.
+            if (!AlternateLeader)
+            {
+                currentToggleState = eSnakeToggleState.BothFree;
+            }
             var useLast = currentToggleState != eSnakeToggleState.BothFree;
 
             Transform lastTarget = null;
