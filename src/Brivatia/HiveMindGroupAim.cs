@@ -37,8 +37,8 @@ namespace brivatia
             // With no control object the aiming is always on; otherwise it follows the object's
             // active state in the hierarchy.
             bool isOn = onOffControlObject == null || onOffControlObject.activeInHierarchy;
-            // With no target the aim point falls back to the world origin, but the look calls
-            // below still dereference targetToAimAt.
+            // With no target the aim point falls back to the world origin, and the look calls
+            // below are skipped.
             Vector3 target = targetToAimAt != null ? targetToAimAt.position : Vector3.zero;
 
             if (includePlayer)
@@ -51,7 +51,7 @@ namespace brivatia
 
                 // The player's look target is set whenever facing, regardless of
                 // makeNPCsLookAtTargetToo, which only governs the group members.
-                if (facingTarget)
+                if (facingTarget && targetToAimAt != null)
                     player.SetLookTarget(targetToAimAt.gameObject);
             }
 
@@ -66,7 +66,7 @@ namespace brivatia
                     bool facingTarget = isOn && AreWeFacing(member.NavigationInteractionBehaviour.interactionController, target);
                     TrySetAim(member.NavigationInteractionBehaviour.interactionController, facingTarget, target);
 
-                    if (facingTarget && makeNPCsLookAtTargetToo)
+                    if (facingTarget && makeNPCsLookAtTargetToo && targetToAimAt != null)
                         member.NavigationInteractionBehaviour.interactionController.SetLookTarget(targetToAimAt.gameObject);
                 }  
             }
