@@ -49,6 +49,7 @@ namespace brivatia
             {
                 // Speed is set to zero before the manual Update so that the animator is evaluated
                 // without moving forward on its own.
+                animator.Play(animationName, layer, normalizedTime);
                 animator.speed = 0;
                 animator.Update(Time.deltaTime);
             }
