@@ -127,6 +127,10 @@ namespace brivatia
                         {
                             break;
                         }
+                        if (child.GetComponent<IKPoseMannequinToolParent>())
+                        {
+                            continue;
+                        }
 
                         child.position = carryChildrenPosition[0];
                         child.rotation = carryChildrenRotation[0];
@@ -333,6 +337,10 @@ namespace brivatia
 
                     // Inverse transform applied onto the character, so rotate bipedIK also to make the character right-handed into thrown item
                     demoCharacter.transform.localPosition = Vector3.zero;
+                    if (!EditingPosePrefab)
+                    {
+                        demoCharacter.transform.localRotation = Quaternion.identity;
+                    }
                     demoCharacter.transform.rotation = Quaternion.Inverse(carry.TargetCarryRotation) * demoCharacter.transform.rotation;
                 }
 
