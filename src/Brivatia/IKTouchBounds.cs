@@ -54,6 +54,7 @@ namespace brivatia
 		/// </summary>
 		private const float inOffset = 0.07f;
 		private bool active = false;
+		private bool rightPlaced = false;
 
 
 		private void Update()
@@ -104,6 +105,7 @@ namespace brivatia
 						// A positive dot product with the right span means the zone lies toward
 						// the right.
 						bool isRightClosest = Vector3.Dot(v, shoulderSpan) > 0;
+						this.rightPlaced = isRightClosest;
 						if (isRightClosest)
 							this.PlaceRightHand(bipedIKManager, trans, rotationFixer, shoulderCentre + shoulderSpan);
 						else
@@ -227,8 +229,10 @@ namespace brivatia
 					return this.rightPos;
 				case eHand.BothHands:
 					return (this.rightPos + this.leftPos) * 0.5f;
+				case eHand.ClosestHand:
+					return this.rightPlaced ? this.rightPos : this.leftPos;
 			}
-			// Reached when ClosestHand is selected.
+			// Reached only for a value outside the defined hands.
 			throw new System.NullReferenceException("Idk how the hell you got this error.");
 		}
 	}
