@@ -168,7 +168,15 @@ namespace brivatia
             // instead of dropping to the fallback.
             if (!string.IsNullOrEmpty(idealController))
             {
-                SetupControllers();
+                InputControllerSomerville target = FindController(idealController);
+                if (target == null)
+                {
+                    target = allControlSchemes[0];
+                }
+                if (target != currentInputController)
+                {
+                    SetupControllers();
+                }
             }
         }
     }
