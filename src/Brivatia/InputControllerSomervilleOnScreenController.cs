@@ -64,10 +64,10 @@ namespace brivatia
                             return true;
 
                         default:
-                            // Buttons report their value through the widget's own trigger test but
-                            // still return true whether or not that test passes.
+                            // Buttons report their value through the widget's own trigger test and
+                            // return whether that test passes.
                             value = control.ui.GetIsPressed(trigger) ? 1 : 0;
-                            return true;
+                            return value != 0;
                     }
                 }
             }
