@@ -121,6 +121,7 @@ namespace brivatia
 
                 //if instance is empty, remove the key from the dictionary
                 if (renderer.instancedObjectDataList.Count == 0) {
+                    renderer.DiscardBuffers();
                     rendererDictionary.Remove(instancedObject);
                 }
             }
@@ -220,9 +221,11 @@ namespace brivatia
 
         public void ClearRenderer(InstancedObject instancedObject)
         {
-            // Drops the renderer without releasing its GPU buffers.
-            if (rendererDictionary.ContainsKey(instancedObject))
+            // Releases the renderer's GPU buffers and drops the renderer.
+            if (rendererDictionary.ContainsKey(instancedObject)) {
+                rendererDictionary[instancedObject].DiscardBuffers();
                 rendererDictionary.Remove(instancedObject);
+            }
         }
 
         public void ReplaceInstances(InstancedObject sourceObject, InstancedObject targetObject)
@@ -234,6 +237,7 @@ namespace brivatia
             if (rendererDictionary.ContainsKey(sourceObject)) {
                 // Each data item is converted into parent space again inside AddInstance.
                 foreach (InstancedObjectData data in rendererDictionary[sourceObject].instancedObjectDataList) {
+                    data.transform = math.mul(data.parentTransform.localToWorldMatrix, data.transform);
                     AddInstance(targetObject, data);
                 }
 
