@@ -261,6 +261,7 @@ namespace brivatia
                     instancedObjectDataList.RemoveAt(i);
                 }
             }
+            ExtractDataArrays(instancedObjectDataList.ToArray(), out transforms, out normals, out texcoords, out localToWorldMatrices);
 
             //update whole bounds
             for (int i = 0; i < instancedObjectDataList.Count; i++) {
