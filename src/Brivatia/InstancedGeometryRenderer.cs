@@ -48,6 +48,14 @@ namespace brivatia
 		public void RenderFinish()
 		{
 			Graphics.DrawMeshInstanced(mesh, 0, material, matrixStack, currentIndex);
+			for (int i = 0; i < currentIndex; i++)
+			{
+				if (dirtyList[i])
+				{
+					dirtyList[i] = false;
+					matrixStack[i] = defaultMatrix;
+				}
+			}
 			currentIndex = 0;
 		}
 
