@@ -197,7 +197,7 @@ namespace brivatia
 				{
 					var data = JointOffsetList[i];
 					var intent = Vector3.zero;
-					if (interaction.IsInUseByPlayer)
+					if ((interaction != null && interaction.IsInUseByPlayer) || (interactionCrankWheel != null && interactionCrankWheel.IsInUseByPlayer))
 					{
 						var historocInput = AppManagerSomerville.Helper_PlayerStateDrivenCharacterBase.GetHistoricInput(0);
 
@@ -937,6 +937,7 @@ namespace brivatia
 		private void InteractionCrankWheelUpdate(float elapsed)
 		{
 			interactionCrankWheel.useLimbIK = enableLimbPoseIK;
+			previousFrame = frame;
 			frame = interactionCrankWheel.GetRevolutionProgress();
 			// Outside player use interactionCrankWheelState keeps its last value, so the switch
 			// below goes on acting on that stale state.
@@ -991,7 +992,7 @@ namespace brivatia
 					}
 					case CharacterItemInteractionCrankWheel.eState.ReachingForItem:
 					{
-						if (lastInteractionCrankWheelState != CharacterItemInteractionCrankWheel.eState.ReachingForItem)
+						if (lastInteractionCrankWheelState != CharacterItemInteractionCrankWheel.eState.ReachingForItem && currentClient != null)
 						{
 							animator = currentClient.GetComponentInChildren<Animator>();
 							animIkManager = currentClient.GetComponentInChildren<AnimIKManager>();
@@ -1045,9 +1046,8 @@ namespace brivatia
 						if (SomervilleUtils.AnimatorHasParameter(animator, "interaction_direction"))
 						{
 							// Rising progress eases the direction toward 0 and anything else
-							// toward 1, moving 0.1 per frame. previousFrame is never updated on
-							// the crank path, so the comparison is against the last value set by
-							// Interaction01Update.
+							// toward 1, moving 0.1 per frame. previousFrame holds the progress
+							// from the previous update.
 							smoothedDirection = smoothedDirection.ApproachPerFrame(frame > previousFrame ? 0f : 1f, 0.1f);
 							animator.SetFloat("interaction_direction", smoothedDirection);
 						}
@@ -1113,6 +1113,7 @@ namespace brivatia
 										if (resetAttachTransform)
 										{
 											rotationOffset = Quaternion.Inverse(followTransform.transform.rotation) * animationDrivesThisGameObject.transform.rotation; ;
+											startRotation = animationDrivesThisGameObject.transform.rotation;
 											previousLocalRotation = followTransform.transform.localRotation;
 											previousLocalPosition = followTransform.transform.localPosition;
 											resetAttachTransform = false;
@@ -1121,8 +1122,7 @@ namespace brivatia
 										{
 											
 											// Near zero progress the object is set to
-											// startRotation, which is never assigned here and so
-											// stays at the default identity rotation.
+											// startRotation, recorded on the first frame.
 											if (frame < 0.01f)
 											{
 												animationDrivesThisGameObject.transform.rotation = startRotation;
