@@ -42,6 +42,8 @@ public class InteractionDataGroupDrag : InteractionData
 
 		for(int i=0; i < interactionsInvolved.Count; i++)
 		{
+			if(!interactionsInvolved[i])
+				continue;
 			// the client will control who is the lead user...
 			// Ideally people should let go the same time but if there are differences then
 			// In a client context the main player takes priority
