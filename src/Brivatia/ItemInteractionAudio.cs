@@ -57,10 +57,14 @@ namespace brivatia
         {
             bool currentlyInUse = interaction.IsInUse;
 
-            // Posts only on the rising edge; the stop event is never posted here.
+            // Posts the start event on the rising edge and the stop event on the falling edge.
             if (currentlyInUse && !wasInUse)
             {
                 AudioEventInterface.PostEvent(startInteracting, audioObject);
+            }
+            else if (!currentlyInUse && wasInUse)
+            {
+                AudioEventInterface.PostEvent(stopInteracting, audioObject);
             }
 
             wasInUse = currentlyInUse;
