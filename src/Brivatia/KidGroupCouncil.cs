@@ -178,7 +178,7 @@ namespace brivatia
             }
             else
             {
-                kidDataIndex = UnityEngine.Random.Range(new_anim_idx * (anim_section), (new_anim_idx + 1) * (anim_section) +1);
+                kidDataIndex = UnityEngine.Random.Range(new_anim_idx * (anim_section), Mathf.Min((new_anim_idx + 1) * (anim_section) +1, m_KidData.Count));
             }
 
             m_KidData[kidDataIndex].m_KidAngles.Add(angle);
@@ -268,6 +268,9 @@ namespace brivatia
             {
                 for (int kidDataIndex = 0; kidDataIndex < m_KidData.Count; kidDataIndex++)
                 {
+                    if (m_KidData[kidDataIndex].m_Material_Instance == null)
+                        continue;
+
                     switch (m_KidState)
                     {
                         case e_KidState.IDLE:
@@ -446,9 +449,9 @@ namespace brivatia
                         m_KidData[kidDataIndex].m_PowerTransferStateList[i] = kidData;
                     }
                 }
-                // Uploaded every frame. This needs the buffer created in Awake, so every variant
-                // must have received at least one kid.
-                m_KidData[kidDataIndex].m_PowerTransferStateBuffer.SetData(m_KidData[kidDataIndex].m_PowerTransferStateList);
+                // Uploaded every frame. Variants without the buffer created in Awake are skipped.
+                if (m_KidData[kidDataIndex].m_PowerTransferStateBuffer != null)
+                    m_KidData[kidDataIndex].m_PowerTransferStateBuffer.SetData(m_KidData[kidDataIndex].m_PowerTransferStateList);
             }
         }
     }
