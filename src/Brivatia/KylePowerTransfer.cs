@@ -73,8 +73,11 @@ namespace brivatia
                 EntityComponentIKManagerBiped kyleIKBiped = kyle.GetEntityComponent<EntityComponentIKManagerBiped>();
                 if (kyleIKBiped)
                 {
-                    // A new fade does not stop a running one; two fades can then write the same
-                    // weights.
+                    // A new fade stops any running one, so only one fade writes the weights.
+                    if (m_FadeInIKRoutine != null)
+                    {
+                        StopCoroutine(m_FadeInIKRoutine);
+                    }
                     m_FadeInIKRoutine = StartCoroutine(FadeInIK(kyleIKBiped, active, time));
                 }
             }
