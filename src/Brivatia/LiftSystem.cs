@@ -91,7 +91,6 @@ namespace brivatia
                 if (realTime == 1f)
                 {
                     currentFloor = toFloor;
-                    desiredFloor = toFloor;
                     travellingToFloor = false;
                 }
             }
