@@ -58,9 +58,14 @@ namespace brivatia
 						callbackAttached = true;
 					}
 
-					// The flags are never reset, so after a first completed wait a reused command
-					// returns true at once.
-					return hasEventEnded;
+					// Both flags are cleared once the wait completes, so a reused command waits again.
+					if (hasEventEnded)
+					{
+						callbackAttached = false;
+						hasEventEnded = false;
+						return true;
+					}
+					return false;
 				}
 			}
 
