@@ -30,12 +30,12 @@ namespace brivatia
                 {
                     for (int i = 0; i < objectsToDestroy; ++i)
                     {
-                        // .gameObject is taken on the resolved Transform before the check, so the
-                        // target must resolve.
-                        GameObject go =
+                        // .gameObject is taken only when the Transform resolves; other targets are
+                        // skipped.
+                        Transform t =
                             ReferencingUtils
-                                .ResolveGameObjectFromReferenceOrDirectLinkOrEntityAssetTagId<Transform>(targets[i])
-                                .gameObject;
+                                .ResolveGameObjectFromReferenceOrDirectLinkOrEntityAssetTagId<Transform>(targets[i]);
+                        GameObject go = t ? t.gameObject : null;
                         if (go)
                         {
                             SomervilleUtils.EnsureLegalDestroy(go);
