@@ -4,7 +4,7 @@ namespace brivatia
 {
   /// <summary>
   /// Waits until the listed conduits meet the chosen power or connection test. Targets are resolved
-  /// once, on the first poll, and reused afterwards.
+  /// on the first poll and reused afterwards; any that fail to resolve are retried on later polls.
   /// </summary>
   public class LogicCommand_ElectricalConduitStatus : LogicCommand_Condition
   {
@@ -30,16 +30,18 @@ namespace brivatia
     public override bool DoneExecuting()
     {
       int conduitsLength = electricalConduits.Length;
-      // Resolution runs only once, so a conduit that fails to resolve here stays null for the life
-      // of this command.
+      // A conduit that fails to resolve here is retried on each later poll.
       if (conduits == null)
       {
         conduits = new ElectricalConduit[conduitsLength];
-        for (int i = 0; i < conduitsLength; i++)
+        connectionConduit = ReferencingUtils.ResolveGameObjectFromReferenceOrDirectLinkOrEntityAssetTagId<ElectricalConduit>(connection, false);
+      }
+      for (int i = 0; i < conduitsLength; i++)
+      {
+        if (conduits[i] == null)
         {
           conduits[i] = ReferencingUtils.ResolveGameObjectFromReferenceOrDirectLinkOrEntityAssetTagId<ElectricalConduit>(electricalConduits[i], false);
         }
-        connectionConduit = ReferencingUtils.ResolveGameObjectFromReferenceOrDirectLinkOrEntityAssetTagId<ElectricalConduit>(connection, false);
       }
       return Resolved();
     }
@@ -74,7 +76,11 @@ namespace brivatia
 
     private bool CheckUse(ElectricalConduit conduit)
     {
-      // A null conduit is not guarded here. Every mode dereferences it.
+      // A conduit not yet resolved meets no test.
+      if (conduit == null)
+      {
+        return false;
+      }
       switch (useMode)
       {
         case UseMode.HasPower:
