@@ -444,12 +444,10 @@ namespace brivatia
       }
       else
       {
-        // Unlike the XZ branch, these offsets are world-space axes passed through TransformPoint,
-        // which treats them as local, so rotation is applied twice here.
-        upperRight = transform.TransformPoint((-transform.up + transform.right) * 0.5f);
-        upperLeft = transform.TransformPoint((-transform.up - transform.right) * 0.5f);
-        lowerRight = transform.TransformPoint((transform.up + transform.right) * 0.5f);
-        lowerLeft = transform.TransformPoint((transform.up - transform.right) * 0.5f);
+        upperRight = transform.TransformPoint((-Vector3.up + Vector3.right) * 0.5f);
+        upperLeft = transform.TransformPoint((-Vector3.up - Vector3.right) * 0.5f);
+        lowerRight = transform.TransformPoint((Vector3.up + Vector3.right) * 0.5f);
+        lowerLeft = transform.TransformPoint((Vector3.up - Vector3.right) * 0.5f);
       }
     }
 
