@@ -144,6 +144,27 @@ namespace Game.Tests
             }
         }
 
+        [Fact]
+        public void AConditionOnAStatTheSetLacksKeepsTheAchievementLockedAndTheStatStillReachesSteam()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                AchievementSet set = StartSet();
+                Stat stat = set._stats[0];
+                Achievement achievement = set._achievements[0];
+                achievement._conditions.Add(Condition("NoSuchStat", AchievementCondition.AchievementConditionType.eGreaterThan, 0f));
+                PlatformAchievementManager manager = AppManagerSomerville.singleton.platformManager.GetAchievementManager();
+
+                manager.UpdateStat(stat._name, 5f);
+
+                float stored;
+                SteamUserStats.GetStat(stat._id, out stored);
+                Assert.Equal(stat._value, stored);
+                Assert.False(achievement.Unlocked());
+                Assert.False(AchievedOnSteam(achievement));
+            }
+        }
+
         [Theory]
         [InlineData(Stat.StatType.eAccumulate, 14f)]
         [InlineData(Stat.StatType.eMin, 2f)]
