@@ -71,6 +71,23 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>A beam whose generator is switched off (its object still active) holds nothing.</summary>
+        [Fact]
+        public void ABeamSwitchedOffHoldsNothing()
+        {
+            using (var game = new BootedGame())
+            {
+                BeamMeshGenerator beam = Beam(new Vector3(20f, 5f, 0f), Vector3.down);
+                Vector3 lit = new Vector3(20f, 1f, 0f);
+                game.Frames(2);
+                Assert.True(beam.IsInside(lit));
+
+                beam.enabled = false;
+                game.Frames(1);
+                Assert.False(beam.IsInside(lit));
+            }
+        }
+
         [Fact]
         public void TheZoneLampRelaysThePlayersBlueAndTheLitReceiverMelts()
         {
