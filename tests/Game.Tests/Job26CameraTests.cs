@@ -76,6 +76,27 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>A soft reset behind a level fade stops a running camera shake and gives the side-on camera its own
+        /// noise back.</summary>
+        [Fact]
+        public void ASoftResetStopsTheCameraShake()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                Rig rig = GameRig();
+                NoiseSettings shake = ScriptableObject.CreateInstance<NoiseSettings>();
+                rig.manager.TriggerCameraShake(shake, 2f, 3f);
+                game.Frames(2);
+                CinemachineBasicMultiChannelPerlin noise = rig.sideOn.GetCinemachineComponent<CinemachineBasicMultiChannelPerlin>();
+                Assert.Same(shake, noise.m_NoiseProfile);
+
+                AppManagerSomerville.singleton.DoSoftGameResetDuringFadedLevelTransition();
+                game.Frames(2);
+                Assert.Equal(CameraManager.eCameraShake.None, rig.manager.m_CameraShake);
+                Assert.Null(noise.m_NoiseProfile);
+            }
+        }
+
         [Fact]
         public void EnteringACameraZoneMakesItsCameraLive()
         {
