@@ -665,9 +665,8 @@ namespace brivatia
 
                 float relativeYaw = Vector3.SignedAngle(transform.forward, currentClient.PositionTracker.forward, Vector3.up);
                 // Uses reverseDragPose when the client's yaw relative to the item's forward is
-                // under 90 degrees past reverseRelativeYaw. DeltaAngle is signed, so with the
-                // default -90 any relative yaw above 0 also passes.
-                if (reverseDragPose && Mathf.DeltaAngle(relativeYaw, reverseRelativeYaw) < 90.0f)
+                // within 90 degrees of reverseRelativeYaw.
+                if (reverseDragPose && Mathf.Abs(Mathf.DeltaAngle(relativeYaw, reverseRelativeYaw)) < 90.0f)
                 {
                     currentPose = reverseDragPose;
                 }
