@@ -176,7 +176,7 @@ namespace brivatia
 				{
 		     		float t = Mathf.Min(1, stateTimer / timeToPutDown);
 					t = CurveManager.EvaluateCurve(CurveBase.eType.EaseInOutSine, t);
-		     		currentIKWeight = 1;
+		     		currentIKWeight = 1 - t;
 					if(t >= 1)
 					{
 						newEStatE = eState.Finish;
