@@ -68,6 +68,45 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>A second switch on the same wiring follows the first one's flip (its values arrive each frame of the
+        /// lever's swing, as many as its rate gives); using it then flips it back off.</summary>
+        [Theory]
+        [InlineData(4f)]
+        [InlineData(6f)]
+        public void ASwitchThatFollowedAnotherIsFlippedBackByItsOwnUse(float leverRate)
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                Hands(game);
+                CharacterItemInteractionToggleSwitch first = Interaction<CharacterItemInteractionToggleSwitch>("Switch", new Vector3(0f, 1f, 0.7f));
+                first.operatePose = Level.Object("Pose", first.transform.position, first.gameObject).AddComponent<IKPoseBase>();
+                first.rotationTranform = Level.Object("Lever", first.transform.position, first.gameObject).transform;
+                first.sceneCommunicatorTransmitter = first.gameObject.AddComponent<SceneCommunicatorTransmitter>();
+                first.sceneCommunicatorTransmitter.id = "hall_light";
+                first.animationRate = leverRate;
+                Level.Wake(first);
+                CharacterItemInteractionToggleSwitch second = Interaction<CharacterItemInteractionToggleSwitch>("Twin switch", new Vector3(10f, 1f, 0.7f));
+                second.operatePose = Level.Object("Pose", second.transform.position, second.gameObject).AddComponent<IKPoseBase>();
+                second.rotationTranform = Level.Object("Lever", second.transform.position, second.gameObject).transform;
+                SceneCommunicatorReceiverInteractionItem wiring = second.gameObject.AddComponent<SceneCommunicatorReceiverInteractionItem>();
+                wiring.id = "hall_light";
+                wiring.characterItemInteraction = second;
+                Level.Wake(second);
+                game.Frames(3);
+
+                Press(game, KeyCode.LeftControl, 10);
+                game.Frames(40);
+                Assert.Equal(1f, first.GetTransmitterData());
+                Assert.Equal(1f, second.GetTransmitterData());
+
+                Level.Teleport(game.Player, new Vector3(10f, 1f, 0f));
+                game.Frames(3);
+                Press(game, KeyCode.LeftControl, 10);
+                game.Frames(40);
+                Assert.Equal(0f, second.GetTransmitterData());
+            }
+        }
+
         /// <summary>The item must be within the arm's reach of the player's body and in front of the player; an item that
         /// wants to be approached from the front takes only a player coming along its forward direction.</summary>
         [Theory]
