@@ -107,6 +107,30 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>A slider-style crank wheel whose range runs one way from its start (0 to 90 degrees clockwise) turns
+        /// to the end the player pushes the stick to.</summary>
+        [Fact]
+        public void ASliderStyleCrankTurnsToTheEndTheStickPushesTo()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                Hands(game);
+                CharacterItemInteractionCrankWheel crank = Interaction<CharacterItemInteractionCrankWheel>("Crank", new Vector3(0f, 1f, 0.7f));
+                crank.operationMode = CharacterItemInteractionCrankWheel.eOperationMode.HorizontalSliderStyle;
+                crank.rotationRange = new Vector2(0f, 90f);
+                Level.Wake(crank);
+                game.Frames(3);
+
+                Input.SetKey(KeyCode.LeftControl, true);
+                game.Frames(5);
+                Assert.Same(game.Player, crank.GetCurrentClient());
+                Input.SetAxis("Horizontal", 1f);
+                game.Frames(180);
+                Assert.Same(game.Player, crank.GetCurrentClient());
+                Assert.Equal(90f, crank.externalAngle, 1);
+            }
+        }
+
         /// <summary>The item must be within the arm's reach of the player's body and in front of the player; an item that
         /// wants to be approached from the front takes only a player coming along its forward direction.</summary>
         [Theory]
