@@ -131,6 +131,33 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>A carried animated entity is set down again in front of the player, at the item's put-down offset,
+        /// back under the object it was placed in.</summary>
+        [Fact]
+        public void ACarriedAnimatedEntityIsSetDownInFrontOfThePlayer()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                Hands(game);
+                GameObject room = Level.Object("Room", new Vector3(3f, 0f, 3f));
+                GameObject crate = Level.Object("Crate", new Vector3(0f, 1f, 0.7f), room);
+                CharacterItemInteractionAnimatedEntityCarry carry = crate.AddComponent<CharacterItemInteractionAnimatedEntityCarry>();
+                carry.carryOnBone = BipedSkeletonDefinition.eBone.Spine4;
+                Level.Wake(room.transform);
+                game.Frames(3);
+
+                Press(game, KeyCode.LeftControl, 10);
+                game.Frames(30);
+                Assert.True(carry.IsUserInContactWithItem());
+                Assert.NotSame(room.transform, crate.transform.parent);
+                Press(game, KeyCode.LeftControl, 10);
+                game.Frames(40);
+                Assert.Same(room.transform, crate.transform.parent);
+                Assert.Equal(0f, Vector3.Distance(new Vector3(0f, 1f, 0.45f), crate.transform.position), 3);
+                Assert.False(carry.IsInUse);
+            }
+        }
+
         /// <summary>The item must be within the arm's reach of the player's body and in front of the player; an item that
         /// wants to be approached from the front takes only a player coming along its forward direction.</summary>
         [Theory]
