@@ -118,6 +118,31 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>A charged conduit's blue charge reaches a lamp's conduit plugged into it by a temporary link (as a
+        /// placed item makes), and is gone from it once unplugged.</summary>
+        [Fact]
+        public void UnpluggingTakesTheChargeAwayFromThePluggedConduit()
+        {
+            using (var game = new BootedGame())
+            {
+                GameObject chargerGo = LevelContent.NewObject("Charged item", new Vector3(13f, 0f, 0f));
+                ElectricalConduit charger = chargerGo.AddComponent<ElectricalConduit>();
+                GameObject plugGo = LevelContent.NewObject("Lamp plug", new Vector3(14f, 0f, 0f));
+                ElectricalConduit plug = plugGo.AddComponent<ElectricalConduit>();
+                chargerGo.SetActive(true);
+                plugGo.SetActive(true);
+                game.Frames(1);
+
+                // As the item does while the player charges it blue.
+                charger.isConnectedToChargeBlue = true;
+                charger.SetConnection(true, plug);
+                Assert.True(plug.isConnectedToChargeBlue);
+
+                charger.SetConnection(false, plug);
+                Assert.False(plug.isConnectedToChargeBlue);
+            }
+        }
+
         /// <summary>A vent pipe held up kinematic, which resonates loose (ChargeTargetVentPipe) from a 1 m zone around
         /// the player's spot.</summary>
         static Rigidbody VentPipe(float frequency)

@@ -266,5 +266,32 @@ namespace Game.Tests
                 errors.AssertNone();
             }
         }
+
+        /// <summary>A movable combustable lit by a neighbour's fire goes out, and stays burnt, once it lies still for its
+        /// idle period.</summary>
+        [Fact]
+        public void AMovableCombustableLitBySpreadGoesOutWhenLeftIdle()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                PlaceCombustable("Campfire", Vector3.zero, true, 30f);
+                CombustableMoveable torch = null;
+                AIScene.Place("Torch", new Vector3(1.5f, 0f, 0f), go =>
+                {
+                    torch = go.AddComponent<CombustableMoveable>();
+                    torch.disableOnBurning = BootAssets.Child(go, "Unburnt");
+                    torch.enableOnBurning = BootAssets.Child(go, "Flames");
+                    torch.enableOnFinishedBurning = BootAssets.Child(go, "Ashes");
+                    torch.ignitionPeriodRange = new Vector2(1f, 1f);
+                    torch.burnLifetimeRange = new Vector2(10f, 10f);
+                    torch.extinguishOnIdleRange = new Vector2(0.5f, 0.5f);
+                });
+
+                game.Frames(150);
+                Assert.False(torch.IsOnFire);
+                Assert.False(torch.enableOnBurning.activeSelf);
+                Assert.True(torch.enableOnFinishedBurning.activeSelf);
+            }
+        }
     }
 }

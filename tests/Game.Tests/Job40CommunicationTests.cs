@@ -156,6 +156,34 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>A word, then a letter left unfinished when the silence ends the sentence: the sentence is invalid
+        /// only, not also read afterwards as the word said before it.</summary>
+        [Fact]
+        public void AnUnfinishedWordAfterAWordEndsTheSentenceAsInvalidOnly()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                ChargePlayer.Owning(game, true, true, true);
+                int valid = 0, invalid = 0;
+                CommunicationSequenceManager.ValidPlayerSequence onValid = (sentence, complete) => valid++;
+                CommunicationSequenceManager.InvalidPlayerSequence onInvalid = () => invalid++;
+                CommunicationSequenceManager.OnValidPlayerSequence += onValid;
+                CommunicationSequenceManager.OnInvalidPlayerSequence += onInvalid;
+                try
+                {
+                    Play(game, "R12 _6 B12 _6 R12 _6 R12 _60");
+                }
+                finally
+                {
+                    CommunicationSequenceManager.OnValidPlayerSequence -= onValid;
+                    CommunicationSequenceManager.OnInvalidPlayerSequence -= onInvalid;
+                }
+
+                Assert.Equal(1, invalid);
+                Assert.Equal(0, valid);
+            }
+        }
+
         [Fact]
         public void TheCouncilIsConfusedByAWordThatIsNotItsAnswer()
         {
@@ -235,6 +263,28 @@ namespace Game.Tests
                 {
                     Assert.Equal(new[] { State.Waiting_For_Response, State.Signalling_Minor_Panic, State.Signalling_Major_Panic, State.Signalling_Injured }, states);
                 }
+            }
+        }
+
+        /// <summary>A council switched off and on again during play still feels the purple power held on it.</summary>
+        [Fact]
+        public void ACouncilEnabledAgainStillPanicsWhenPurpleIsHeld()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                ChargePlayer.Owning(game, true, true, true);
+                CouncilCommunicationStates council = NewCouncil();
+                council.m_MinorPanicBuildUpTime = 0.5f;
+                council.AwakeCommunicationSequence(true);
+                Assert.True(game.host.RunUntil(() => council.CurrentState == State.Waiting_For_Response, 30));
+
+                council.gameObject.SetActive(false);
+                game.Frames(1);
+                council.gameObject.SetActive(true);
+                game.Frames(1);
+
+                Play(game, "P60");
+                Assert.Equal(State.Signalling_Minor_Panic, council.CurrentState);
             }
         }
     }
