@@ -291,7 +291,7 @@ namespace brivatia
         /// </summary>
         private void Footstep(int footIndex)
         {
-            if (footIndex >= 0 && footIndex < feet.Length)
+            if (footIndex >= 0 && footIndex < feet.Length && ballsOfFeetTransforms[footIndex])
             {
                 FootInfo footInfo = feet[footIndex];
                 footInfo.isOnGround = true;
@@ -700,6 +700,13 @@ namespace brivatia
 
         private void UpdateFeet(float elapsed)
         {
+            // Without foot trackers (no skeleton, or a foot count other than two or four) no foot
+            // is tested.
+            if (ballsOfFeetTransforms.Length > 0 && !ballsOfFeetTransforms[0])
+            {
+                return;
+            }
+
             switch (detectionMethod)
             {
                 case DetectionMethod.Capsulecast:
