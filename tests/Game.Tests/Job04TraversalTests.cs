@@ -59,6 +59,29 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>Climbing a ladder holds the player's path following off; once the climb ends (here the ladder zone is
+        /// switched off under the climbing player) it is on again.</summary>
+        [Fact]
+        public void PathFollowingIsOnAgainOnceALadderClimbEnds()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                EntityComponentLadderClimber climber = game.Player.GetEntityComponent<EntityComponentLadderClimber>();
+                ShapeCuboid ladder = PlaceLadder(new Vector3(0f, 2f, 0.5f), 0f);
+                game.Frames(2);
+                Input.SetKey(KeyCode.LeftControl, true);
+                game.Frames(3);
+                Input.SetKey(KeyCode.LeftControl, false);
+                Assert.True(climber.IsClimbing);
+                Assert.Equal(1, Character.pathFollower.disablePathFollowing);
+
+                ladder.enabled = false;
+                game.Frames(60);
+                Assert.False(climber.IsClimbing);
+                Assert.Equal(0, Character.pathFollower.disablePathFollowing);
+            }
+        }
+
         /// <summary>A wall of sediment (a puddle stood upright, facing the player) that a lamp freezes: the action button
         /// beside it starts the sediment climb, which warps the player to the climber's offset from the wall.</summary>
         [Fact]
