@@ -82,6 +82,30 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>A swimming zone around the player gives the swimmer a water surface; once the zone is gone (the
+        /// player has left the water) there is no surface any more, though the sticky-cube wall's manager is there, and
+        /// the player is on foot, not swimming in the air.</summary>
+        [Fact]
+        public void LeavingASwimmingZoneLeavesNoWaterSurface()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                GameObject go = new GameObject("Pool");
+                go.SetActive(false);
+                go.transform.position = new Vector3(0f, 1f, 0f);
+                go.transform.localScale = new Vector3(4f, 4f, 4f);
+                go.AddComponent<ShapeCuboid>().tags.Add("simple_swimming_zone");
+                go.SetActive(true);
+                game.Frames(3);
+                Assert.True(Character.fluidSwimmer.IsFluidSurfaceValid(out float _, out float _));
+
+                go.SetActive(false);
+                game.Frames(3);
+                Assert.False(Character.fluidSwimmer.IsFluidSurfaceValid(out float _, out float _));
+                Assert.Equal(Action.OnFoot, Character.CurrentHighLevelAction);
+            }
+        }
+
         /// <summary>A wall of sediment (a puddle stood upright, facing the player) that a lamp freezes: the action button
         /// beside it starts the sediment climb, which warps the player to the climber's offset from the wall.</summary>
         [Fact]
