@@ -214,6 +214,35 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>An item destroyed while the player holds it ends its use, and the hands are free for the next item.</summary>
+        [Fact]
+        public void AnItemDestroyedInUseFreesTheHandsForTheNext()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                EntityComponentInteractionControllerPlayer hands = Hands(game);
+                CharacterItemInteractionBase first = Interaction<CharacterItemInteractionBase>("Handle", new Vector3(0f, 1f, 0.7f));
+                Level.Wake(first);
+                game.Frames(3);
+                Input.SetKey(KeyCode.LeftControl, true);
+                game.Frames(3);
+                Assert.True(first.IsInUse);
+
+                Object.Destroy(first.gameObject);
+                game.Frames(3);
+                Input.SetKey(KeyCode.LeftControl, false);
+                game.Frames(3);
+                Assert.False(hands.IsItemInteractionUsingInputInProgress);
+
+                CharacterItemInteractionBase next = Interaction<CharacterItemInteractionBase>("Lever", new Vector3(0f, 1f, 0.7f));
+                Level.Wake(next);
+                game.Frames(3);
+                Input.SetKey(KeyCode.LeftControl, true);
+                game.Frames(3);
+                Assert.True(next.IsInUse);
+            }
+        }
+
         /// <summary>An item with no input requirement is used as soon as the player is close enough.</summary>
         [Fact]
         public void ItemWithoutInputIsUsedOnApproach()
