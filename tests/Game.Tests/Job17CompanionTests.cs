@@ -121,6 +121,28 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>Told a bespoke performance whose animation is not found (the dog holds no animation collection), the
+        /// dog reports it and ends the performance: its box goes on to the end.</summary>
+        [Fact]
+        public void ABespokePerformanceWithoutItsAnimationEndsAndTheBoxGoesOn()
+        {
+            using (BootedGame game = new BootedGame())
+            using (LoggedExceptions errors = new LoggedExceptions())
+            {
+                EntityBase dog;
+                PlaceDog(new Vector3(3f, 0f, 0f), out dog);
+                AIControlBox box = AIScene.ControlBox("ShowBox", dog, AIControlBox.TriggerType.OnEnable, AIControlBox.PreviousActionImpact.WaitUntilDone,
+                    AIScene.Command<EntityAICommandSetDogCommand>(c =>
+                    {
+                        c.command = EntityAICommandSetDogCommand.eCommand.BespokePerformance;
+                        c.performance = EntityAICommandSetDogCommand.eBespokePerformance.BounceAround;
+                    }));
+
+                Assert.True(game.host.RunUntil(() => box.IsAIControlBoxFinished(), 60));
+                errors.AssertNone();
+            }
+        }
+
         /// <summary>A HiveMind placed in the level registers with the game status's group monitor, which starts the
         /// one wanted (no zone) as the main hive mind.</summary>
         [Fact]
