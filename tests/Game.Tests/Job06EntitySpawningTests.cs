@@ -168,5 +168,35 @@ namespace Game.Tests
                 Assert.True(AppManagerSomerville.singleton.gameStatus.currentPlayerStatus.IsThePlayerControlledAsset(game.Player.assetTagID));
             }
         }
+
+        /// <summary>An object that moves while a listed agent stands in its zone moves with the player inside, whatever the
+        /// other listed agents do.</summary>
+        [Fact]
+        public void AnObjectMovesWhileAnyOfItsListedAgentsIsInItsZone()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                NamedReference playerName = ScriptableObject.CreateInstance<NamedReference>();
+                game.Player.gameObject.AddComponent<NamedReferenceInstance>().namedReference = playerName;
+                NamedReference statueName = ScriptableObject.CreateInstance<NamedReference>();
+                AIScene.Place("Statue", game.Player.WorldPosition + new Vector3(20f, 0f, 0f),
+                    go => go.AddComponent<NamedReferenceInstance>().namedReference = statueName);
+                ZoneBase zone = AIScene.Zone("DoorZone", game.Player.WorldPosition, 3f);
+                EntityComponentChangeTransform door = null;
+                AIScene.Entity<EntityBase>("Door", new Vector3(0f, 0f, 10f), go =>
+                {
+                    door = AIScene.Part<EntityComponentChangeTransform>(go);
+                    door.transformToChange = go.transform;
+                    door.physicsInteractionZone = zone;
+                    door.interactingEntityRefs = new System.Collections.Generic.List<NamedReference> { playerName, statueName };
+                    door.triggerEvent = EntityComponentChangeTransform.eTriggerEvent.OnAgentStaysInZone;
+                    door.shouldMove = true;
+                    door.targetPosition = new Vector3(0f, 4f, 0f);
+                });
+                game.Frames(60);
+
+                Assert.True(door.transformToChange.position.y > 2f);
+            }
+        }
     }
 }
