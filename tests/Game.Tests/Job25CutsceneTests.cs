@@ -206,5 +206,34 @@ namespace Game.Tests
                 Assert.True(progress == null);
             }
         }
+
+        /// <summary>A cutscene with the track of an entity that is not an animated one (a cart with a model animator and a
+        /// timeline user, from the entity bank): once it plays, the cart's timeline user is in control.</summary>
+        [Fact]
+        public void ACutsceneWithTheTrackOfAnEntityThatIsNotAnimatedTakesControlOfIt()
+        {
+            using (BootedGame game = new BootedGame())
+            using (LoggedExceptions errors = new LoggedExceptions())
+            {
+                EntityBase prefab = PrefabAssets.Create("Cart").AddComponent<EntityBase>();
+                prefab.assetTagID = PrefabAssets.Create("CartTag").AddComponent<AssetTagID>();
+                prefab.useDebugDialog = false;
+                Host.BootAssets.Child(prefab.gameObject, "Model").AddComponent<Animator>();
+                Host.BootAssets.Child(prefab.gameObject, "EntityComponentTimelineUser").AddComponent<EntityComponentTimelineUser>();
+                AppManagerSomerville.MasterGameDefinition.versionedEntities.entitiesInUse.Add(prefab);
+                EntityBase cart = AppManagerSomerville.Helper_SpawnEntity(prefab, game.Player.transform.position + new Vector3(4f, 0f, 0f), Quaternion.identity);
+                game.Frames(2);
+
+                BrivatiaSequenceController cutscene = Sequence("Cutscene_Cart", 2);
+                TimelineAsset timeline = (TimelineAsset)Director(cutscene).playableAsset;
+                timeline.CreateTrack<AnimationTrack>(null, prefab.name).CreateDefaultClip().duration = 2;
+                cutscene.RequestStartPlaying();
+                game.Frames(30);
+
+                Assert.True(cutscene.IsPlaying);
+                Assert.True(cart.GetEntityComponent<EntityComponentTimelineUser>().IsInActiveTimeline);
+                errors.AssertNone();
+            }
+        }
     }
 }
