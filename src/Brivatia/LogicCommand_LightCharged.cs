@@ -37,13 +37,16 @@ namespace brivatia
         {
             int amount = lights.Length;
 
-            // Lights are resolved once and cached. An unresolved light makes CheckCharge
-            // dereference null.
+            // Lights are resolved and cached; a light that fails to resolve is retried on each
+            // later poll.
             if (chargeLights == null)
             {
                 chargeLights = new ChargeLight[amount];
+            }
 
-                for (int i = 0; i < amount; i++)
+            for (int i = 0; i < amount; i++)
+            {
+                if (chargeLights[i] == null)
                 {
                     chargeLights[i] = ReferencingUtils.ResolveGameObjectFromReferenceOrDirectLinkOrEntityAssetTagId<ChargeLight>(lights[i]);
                 }
@@ -82,6 +85,8 @@ namespace brivatia
         bool CheckCharge(ChargeLight light)
         {
             bool value = false;
+            // A light not yet resolved meets no test.
+            if (light == null) return false;
             EntityComponentChargePower.Power power = light.currentCharge;
 
             if ((int)charge == 0) value = (power == EntityComponentChargePower.Power.None);
