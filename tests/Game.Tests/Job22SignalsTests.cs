@@ -143,6 +143,39 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>A floor asked for while the lift travels is kept: the lift goes on to it once it arrives.</summary>
+        [Fact]
+        public void LiftGoesOnToAFloorAskedForWhileItTravels()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                GameObject go = Level.Object("Lift", Vector3.zero);
+                Transform car = Level.Object("Car", Vector3.zero, go).transform;
+                LiftSystem lift = go.AddComponent<LiftSystem>();
+                lift.id = "lift";
+                lift.transmitStartFloorToReceivers = false;
+                lift.floors = new System.Collections.Generic.List<Transform>();
+                for (int i = 0; i < 3; i++)
+                {
+                    lift.floors.Add(Level.Object("Floor" + i, new Vector3(0f, 4f * i, 0f), go).transform);
+                }
+                lift.liftParent = car.gameObject;
+                lift.timePerFloor = 0.5f;
+                Level.Wake(lift);
+                game.Frames(10);
+
+                SceneCommunicatorManager.Transmit("lift", 0.5f);
+                game.Frames(5);
+                Assert.True(lift.IsTravellingToFloor);
+                SceneCommunicatorManager.Transmit("lift", 1f);
+                game.Frames(60);
+
+                Assert.False(lift.IsTravellingToFloor);
+                Assert.Equal(2, lift.currentFloor);
+                Assert.Equal(8f, car.position.y, 4);
+            }
+        }
+
         /// <summary>A script EventSender fires its events on its first update; a sender-specific listener hears only that
         /// sender, an any-sender listener hears every sender.</summary>
         [Fact]
