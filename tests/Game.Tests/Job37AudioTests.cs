@@ -268,6 +268,38 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>An item's interaction sounds: the start sound when the player takes hold of the item, the stop sound
+        /// when the player lets go.</summary>
+        [Fact]
+        public void ItemInteractionSoundStopsWhenThePlayerLetsGo()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                game.Player.transform.position = new Vector3(0f, 1f, 0f);
+                GameObject crank = new GameObject("Crank");
+                crank.SetActive(false);
+                crank.transform.position = new Vector3(0f, 1f, 0.7f);
+                CharacterItemInteractionBase item = crank.AddComponent<CharacterItemInteractionBase>();
+                ItemInteractionAudio sounds = crank.AddComponent<ItemInteractionAudio>();
+                sounds.startInteracting = Wwise<AK.Wwise.Event>("Play_Crank");
+                sounds.stopInteracting = Wwise<AK.Wwise.Event>("Stop_Crank");
+                sounds.interactionAmountEvents = new ThresholdAudioEventWrapper[0];
+                crank.SetActive(true);
+                game.Frames(3);
+
+                Input.SetKey(KeyCode.LeftControl, true);
+                game.Frames(3);
+                Assert.True(item.IsInUse);
+                Assert.NotNull(LastPost("Play_Crank", crank));
+                Assert.Null(LastPost("Stop_Crank", crank));
+
+                Input.SetKey(KeyCode.LeftControl, false);
+                game.Frames(3);
+                Assert.False(item.IsInUse);
+                Assert.NotNull(LastPost("Stop_Crank", crank));
+            }
+        }
+
         static SoundBankLoader NewLoader(string name, AK.Wwise.Bank bank)
         {
             GameObject go = new GameObject(name);
