@@ -174,6 +174,28 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>A destroy command whose first target does not resolve (a named reference with nothing registered
+        /// under it) still destroys the other target, and the sequence goes on.</summary>
+        [Fact]
+        public void DestroySkipsATargetThatDoesNotResolve()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                NamedReference missing = ScriptableObject.CreateInstance<NamedReference>();
+                GameObject crate = Level.Wake(Level.Object("Crate", Vector3.zero).transform).gameObject;
+                GameObject lamp = Level.Object("Lamp", Vector3.zero);
+                LogicCommand_DestroyObject destroy = ScriptableObject.CreateInstance<LogicCommand_DestroyObject>();
+                destroy.action = LogicCommand_DestroyObject.Action.DestroyGameObject;
+                destroy.targets = new Object[] { missing, crate };
+                LinearGameplayLogic logic = Logic("Cleanup", destroy, Enable(lamp));
+                game.Frames(3);
+
+                Assert.True(crate == null);
+                Assert.True(lamp.activeSelf);
+                Assert.True(logic.Ended());
+            }
+        }
+
         static ZoneBasedLinearGameplayLogic ZoneLogic(ZoneBasedLinearGameplayLogic.eExecutionPeriod period, LogicCommand[] onEnter, LogicCommand[] inside, LogicCommand[] onExit)
         {
             ZoneBase zone = Level.Zone("Porch", ZoneCentre, Vector3.one * 3f);
