@@ -196,6 +196,31 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>A conduit condition whose conduit is not there yet on the first poll waits for it, and passes once
+        /// the conduit is placed.</summary>
+        [Fact]
+        public void ConduitConditionWaitsForAConduitPlacedLater()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                NamedReference conduitName = ScriptableObject.CreateInstance<NamedReference>();
+                GameObject lamp = Level.Object("Lamp", Vector3.zero);
+                LogicCommand_ElectricalConduitStatus unpowered = ScriptableObject.CreateInstance<LogicCommand_ElectricalConduitStatus>();
+                unpowered.electricalConduits = new Object[] { conduitName };
+                unpowered.useMode = LogicCommand_ElectricalConduitStatus.UseMode.DoesNotHavePower;
+                Logic("ConduitLogic", unpowered, Enable(lamp));
+                game.Frames(3);
+                Assert.False(lamp.activeSelf);
+
+                GameObject cable = Level.Object("Cable", Vector3.zero);
+                cable.AddComponent<ElectricalConduit>();
+                cable.AddComponent<NamedReferenceInstance>().namedReference = conduitName;
+                Level.Wake(cable.transform);
+                game.Frames(3);
+                Assert.True(lamp.activeSelf);
+            }
+        }
+
         static ZoneBasedLinearGameplayLogic ZoneLogic(ZoneBasedLinearGameplayLogic.eExecutionPeriod period, LogicCommand[] onEnter, LogicCommand[] inside, LogicCommand[] onExit)
         {
             ZoneBase zone = Level.Zone("Porch", ZoneCentre, Vector3.one * 3f);
