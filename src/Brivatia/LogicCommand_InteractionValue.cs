@@ -33,13 +33,16 @@ namespace brivatia
         {
             int targetAmount = interactions.Length;
             
-            // Targets are resolved once on the first poll and cached; later edits to interactions
-            // are not picked up while the cache exists.
+            // Targets are cached on the first poll; unresolved entries are retried on later polls,
+            // but later edits to the length of interactions are not picked up while the cache exists.
             if (interactions01 == null)
             {
                 interactions01 = new CharacterItemInteraction01[targetAmount];
+            }
 
-                for (int i = 0; i < targetAmount; i++)
+            for (int i = 0; i < interactions01.Length; i++)
+            {
+                if (interactions01[i] == null)
                 {
                     interactions01[i] = ReferencingUtils.ResolveGameObjectFromReferenceOrDirectLinkOrEntityAssetTagId<CharacterItemInteraction01>(interactions[i]);
                 }
@@ -65,8 +68,8 @@ namespace brivatia
                 }
             }
 
-            // In EveryTarget mode, any unresolved target skips the range check and returns true,
-            // so one null entry satisfies the condition at once. AnyTarget ignores null entries.
+            // In EveryTarget mode, any unresolved target skips the range check and returns false,
+            // so the condition waits until every entry resolves. AnyTarget ignores null entries.
             switch (groupTarget)
             {
                 case GroupMode.EveryTarget:
@@ -80,7 +83,7 @@ namespace brivatia
                             }
                         }
                     }
-                    return true;
+                    return nullItems == 0;
 
                 case GroupMode.AnyTarget:
                     for (int i = 0; i < targetAmount; i++)
@@ -116,8 +119,8 @@ namespace brivatia
         }
 
         /// <summary>
-        /// When the command is forced to its end state, each target is pushed to range.x, but only
-        /// if nothing was resolved yet; an already populated cache sends nothing.
+        /// When the command is forced to its end state, each resolved target is pushed to range.x,
+        /// resolving any entries that are not cached yet.
         /// </summary>
         public override void EndState()
         {
@@ -126,13 +129,17 @@ namespace brivatia
             if (interactions01 == null)
             {
                 interactions01 = new CharacterItemInteraction01[targetAmount];
-                for (int i = 0; i < targetAmount; i++)
+            }
+
+            for (int i = 0; i < interactions01.Length; i++)
+            {
+                if (interactions01[i] == null)
                 {
                     interactions01[i] = ReferencingUtils.ResolveGameObjectFromReferenceOrDirectLinkOrEntityAssetTagId<CharacterItemInteraction01>(interactions[i]);
-                    if (interactions01[i])
-                    {
-                        interactions01[i].OnReceivedData(range.x, false);
-                    }
+                }
+                if (interactions01[i])
+                {
+                    interactions01[i].OnReceivedData(range.x, false);
                 }
             }
         }
