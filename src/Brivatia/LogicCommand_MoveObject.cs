@@ -38,12 +38,16 @@ namespace brivatia
                     transforms[i] = ReferencingUtils.ResolveGameObjectFromReferenceOrDirectLinkOrEntityAssetTagId<Transform>(targets[i]);
                     // Start positions are captured on the first poll, so the lerp always runs from
                     // where the move began.
-                    start[i] = transforms[i].position;
+                    if (transforms[i])
+                    {
+                        start[i] = transforms[i].position;
+                    }
                 }
             }
 
             for (int i = 0; i < amount; i++)
             {
+                if (!transforms[i]) continue;
                 bool player = false;
                 // The player is moved through OnTeleport rather than by setting its transform.
                 if (AppManagerSomerville.Helper_PlayerEntity && transforms[i].gameObject == AppManagerSomerville.Helper_PlayerEntity.gameObject) player = true;
