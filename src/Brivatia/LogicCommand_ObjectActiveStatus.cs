@@ -48,9 +48,9 @@ namespace brivatia
                     {
                         Transform transformResolve = ReferencingUtils.ResolveGameObjectFromReferenceOrDirectLinkOrEntityAssetTagId<Transform>(targetObjects[i]);
                         // For a spawner target whose instance does not exist yet, the condition
-                        // stays false until it resolves. The cast assumes each entry is a
-                        // GameObject.
-                        if (hasErrors || ((GameObject)targetObjects[i]).GetComponent<BaseSpawner>() != null)
+                        // stays false until it resolves. Only GameObject entries are checked
+                        // for a spawner.
+                        if (hasErrors || (targetObjects[i] is GameObject && ((GameObject)targetObjects[i]).GetComponent<BaseSpawner>() != null))
                         {
                             if (transformResolve == null)
                             {
@@ -98,8 +98,12 @@ namespace brivatia
             int amount = targetObjects.Length;
             for (int i = 0; i < amount; i++)
             {
+                if (!targetObjects[i])
+                {
+                    continue;
+                }
                 Transform transformResolve = ReferencingUtils.ResolveGameObjectFromReferenceOrDirectLinkOrEntityAssetTagId<Transform>(targetObjects[i]);
-                if (hasErrors || ((GameObject)targetObjects[i]).GetComponent<BaseSpawner>() != null)
+                if (hasErrors || (targetObjects[i] is GameObject && ((GameObject)targetObjects[i]).GetComponent<BaseSpawner>() != null))
                 {
                     if (transformResolve == null)
                     {
