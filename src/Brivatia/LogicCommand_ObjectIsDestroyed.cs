@@ -32,14 +32,14 @@ namespace brivatia
                 for (int i = 0; i < amount; i++)
                 {
                     Transform transformResolve = ReferencingUtils.ResolveGameObjectFromReferenceOrDirectLinkOrEntityAssetTagId<Transform>(targetObjects[i]);
-                    if (hasErrors || ((GameObject)targetObjects[i]).GetComponent<BaseSpawner>() != null)
+                    if (hasErrors || (targetObjects[i] && ((GameObject)targetObjects[i]).GetComponent<BaseSpawner>() != null))
                     {
                         if (transformResolve == null)
                         {
                             return false;
                         }
                     }
-                    targetGameObjects.Add(transformResolve.gameObject);
+                    targetGameObjects.Add(transformResolve ? transformResolve.gameObject : null);
                 }
             }
 
@@ -81,7 +81,7 @@ namespace brivatia
             for (int i = 0; i < amount; i++)
             {
                 Transform transformResolve = ReferencingUtils.ResolveGameObjectFromReferenceOrDirectLinkOrEntityAssetTagId<Transform>(targetObjects[i]);
-                if (hasErrors || ((GameObject)targetObjects[i]).GetComponent<BaseSpawner>() != null)
+                if (hasErrors || (targetObjects[i] && ((GameObject)targetObjects[i]).GetComponent<BaseSpawner>() != null))
                 {
                     if (transformResolve == null)
                     {
