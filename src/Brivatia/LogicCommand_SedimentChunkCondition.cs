@@ -31,8 +31,8 @@ namespace brivatia
 		{
 			SedimentChunk.QueryResult result;
 			
-			// The result is asynchronous. While no result is ready, or with no volume assigned,
-			// the condition passes at once.
+			// The result is asynchronous. While no result is ready the condition waits; with no
+			// volume assigned it passes at once.
 			if (queryVolume && queryVolume.TryGetAsyncQueryResult(out result))
 			{
 				// Cached only for the debug text. The -1 value marks that no result has arrived
@@ -49,6 +49,10 @@ namespace brivatia
 					case eThresholdType.Regrown:
 						return result.nodesWithAnyFillProportion >= meltThreshold;
 				}
+			}
+			else if (queryVolume)
+			{
+				return false;
 			}
 			// This is also reached when thresholdType has no matching case, so unknown types pass.
 			return true;
