@@ -6,8 +6,8 @@ namespace brivatia {
 		public float solidity;
 
 		/// <summary>
-		/// Resolved once on first run and cached, so later retargeting of lightReceivers is
-		/// ignored.
+		/// Resolved on first run and cached (unresolved entries are retried on later runs), so
+		/// later retargeting of lightReceivers is ignored.
 		/// </summary>
 		LightReceiver[] _lightReceivers;
 
@@ -18,7 +18,9 @@ namespace brivatia {
 
 			if(_lightReceivers == null) {
 				_lightReceivers = new LightReceiver[count];
-				for(int i = 0; i < count; i++) {
+			}
+			for(int i = 0; i < _lightReceivers.Length; i++) {
+				if(_lightReceivers[i] == null) {
 					_lightReceivers[i] = lightReceivers[i].ResolveGameObjectFromReferenceOrDirectLinkOrEntityAssetTagId<LightReceiver>();
 				}
 			}
@@ -27,12 +29,14 @@ namespace brivatia {
 		}
 
 		/// <summary>
-		/// Always completes the step after applying solidity to every cached receiver.
+		/// Always completes the step after applying solidity to every resolved receiver.
 		/// </summary>
 		bool Resolved() {
 			var count = _lightReceivers.Length;
 			for(int i = 0; i < count; i++) {
-				_lightReceivers[i].SetSolidityManually(solidity);
+				if(_lightReceivers[i] != null) {
+					_lightReceivers[i].SetSolidityManually(solidity);
+				}
 			}
 
 			return true;
