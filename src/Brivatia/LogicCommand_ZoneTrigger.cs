@@ -34,8 +34,8 @@ public class LogicCommand_ZoneTrigger : LogicCommand_Condition
         {
             allTargetsResolved = true;
 
-            // If no player entity exists yet, targetTransforms stays null and Resolved is still
-            // called on it.
+            // If no player entity exists yet, targetTransforms stays null and the condition
+            // waits.
             if (targetIsPlayer)
             {
                 // Default takes the player, if they are not null.
@@ -62,7 +62,7 @@ public class LogicCommand_ZoneTrigger : LogicCommand_Condition
         if (targetIsPlayer && AppManagerSomerville.Helper_PlayerEntity)
             targetTransforms[0] = AppManagerSomerville.Helper_PlayerEntity.PositionTracker;
 
-        return Resolved();
+        return targetTransforms != null && Resolved();
     }
     bool Resolved()
     {
