@@ -20,6 +20,7 @@ namespace brivatia
         {
             // A fresh copy is made every time the component is enabled.
             materialInstance = Material.Instantiate(originalMaterial);
+            materialInstance.SetFloat(propertyName, value);
             foreach (var mr in meshRenderers)
             {
                 mr.sharedMaterial = materialInstance;
@@ -28,8 +29,7 @@ namespace brivatia
 
         void Update()
         {
-            // The property is written only when value changes, so a value left at 0 is never
-            // written.
+            // The property is written on enable and afterwards only when value changes.
             if (value != previousValue)
             {
                 materialInstance.SetFloat(propertyName, value);
