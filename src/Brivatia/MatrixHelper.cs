@@ -16,13 +16,13 @@ namespace brivatia
         }
 
         /// <summary>
-        /// Uses the Z and Y columns as forward and up; LookRotation normalizes them, so scale does
-        /// not leak into the rotation.
+        /// Uses the Z and Y columns as forward and up; forward is normalized before LookRotation,
+        /// so scale does not leak into the rotation.
         /// </summary>
         public static quaternion GetRotation(this float4x4 transform)
         {
             // Extract the upper-left 3x3 part and convert it back to a quaternion
-            return quaternion.LookRotation(transform.c2.xyz, transform.c1.xyz);
+            return quaternion.LookRotation(math.normalize(transform.c2.xyz), transform.c1.xyz);
         }
 
         /// <summary>
