@@ -54,7 +54,7 @@ namespace brivatia
 
             var adjustedDistance = maxRayDistance;
             var hasHit = Physics.Raycast(transform.position, transform.forward, out var hitData, maxRayDistance, blocker);
-            if (blockDoorForce.enabled && hasHit)
+            if (hasHit)
             {
                 // While either cart is in use the door is allowed to close onto it; otherwise it
                 // is pushed open.
@@ -62,7 +62,7 @@ namespace brivatia
                 if (isClosing)
                 {
                     openDoorForce.enabled = false;
-                    blockDoorForce.enabled = true;
+                    blockDoorForce.enabled = door.GetTransmitterData() > ignoreCollisionUnder;
                 }
                 else
                 {
