@@ -18,14 +18,14 @@ namespace brivatia
 			public MomentumCommunicationTarget target;
 
 			/// <summary>
-			/// The copy drops its target link, so points rebuilt by touching or cancelling no
-			/// longer match by target.
+			/// The copy keeps its target link, so points rebuilt by touching or cancelling still
+			/// match by target.
 			/// </summary>
 			public Point(Point copy, bool touched)
 			{
 				position = copy.position;
 				this.touched = touched;
-				target = null;
+				target = copy.target;
 			}
 
 			public Point(MomentumCommunicationTarget target, bool touched)
