@@ -46,9 +46,11 @@ namespace brivatia
 
                 // Only the first non-zero axis of movement is used, so diagonal ropes are mapped
                 // by one axis alone.
-                if (movement.x != 0f) moved += (johnTransform.position.x - startPos.x) / movement.x;
-                else if (movement.y != 0f) moved += (johnTransform.position.y - startPos.y) / movement.y;
-                else if (movement.z != 0f) moved += (johnTransform.position.z - startPos.z) / movement.z;
+                var parent = johnDummy.transform.parent;
+                var johnLocal = parent != null ? parent.InverseTransformPoint(johnTransform.position) : johnTransform.position;
+                if (movement.x != 0f) moved += (johnLocal.x - startPos.x) / movement.x;
+                else if (movement.y != 0f) moved += (johnLocal.y - startPos.y) / movement.y;
+                else if (movement.z != 0f) moved += (johnLocal.z - startPos.z) / movement.z;
 
                 // Grabbing beyond either end snaps to that end.
                 moved = Mathf.Clamp01(moved);
