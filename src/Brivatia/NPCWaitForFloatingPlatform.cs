@@ -39,6 +39,8 @@ namespace brivatia
             entity.SetHidden(true);
             dummy.gameObject.SetActive(true);
             dummy.Initialize();
+            state = State.Waiting;
+            progress = 0;
         }
 
         public override void UpdateInteraction(float deltaTime)
