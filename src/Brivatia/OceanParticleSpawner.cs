@@ -115,8 +115,8 @@ namespace brivatia
             if (!request.hasError)
             {
                 // This data belongs to the request and is only valid inside the callback.
-                oceanMaskColors = request.GetData<Color>();
-                oceanMask.SetPixelData(oceanMaskColors, 0, 0);
+                var requestColors = request.GetData<Color>();
+                oceanMask.SetPixelData(requestColors, 0, 0);
                 oceanMask.Apply();
 
                 var ss = meshRenderer.sharedMaterial;
