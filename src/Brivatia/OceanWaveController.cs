@@ -47,7 +47,7 @@ namespace brivatia
         {
             // Stride is 6 * 4 = 24 bytes, one WaveSettings. Changing the struct means changing
             // this stride.
-            waveBuffer = new ComputeBuffer(WAVE_AMOUNT, 6 * 4, ComputeBufferType.Structured, ComputeBufferMode.Immutable);
+            waveBuffer = new ComputeBuffer(WAVE_AMOUNT, 6 * 4, ComputeBufferType.Structured, ComputeBufferMode.Dynamic);
             UpdateWaves();
         }
 
