@@ -76,8 +76,9 @@ namespace brivatia
 				this.currentValue = Utils.ApproachPerFrame(this.currentValue, targetValue, elapsed * rate);
 			}
 
-			// This line needs offsetModifier even when the gate above found it null.
-			this.offsetModifier.weight = currentValue;
+			// The weight is only written when a modifier is assigned.
+			if (this.offsetModifier != null)
+				this.offsetModifier.weight = currentValue;
 		}
 
 		/// <summary>
