@@ -48,10 +48,10 @@ namespace brivatia
             doorHinge.localPosition = startPos + slidingMovement * animCurve.Evaluate(openness);
             grabbing = true;
             // Above 0.8 openness the left stick moves entering; lower than that, it is forced back
-            // to 0.
+            // to the side read at the start of the grab.
             if (openness <= 0.8f)
             {
-                entering = 0;
+                entering = isOnFront ? 1 : 0;
             }
             else
             {
@@ -69,7 +69,7 @@ namespace brivatia
             johnDummy.transform.localPosition = Vector3.Lerp(dummyFrontPos, dummyBackPos, entering);
             // Turns the dummy from 90 to -90 degrees of yaw so that it faces its direction of
             // travel.
-            johnDummy.transform.localEulerAngles = Vector3.Slerp(new Vector3(0, 90, 0), new Vector3(0, -90, 0), entering);
+            johnDummy.transform.localEulerAngles = Vector3.Lerp(new Vector3(0, 90, 0), new Vector3(0, -90, 0), entering);
         }
 
         protected override void OnEndUpdate(float deltaTime)
