@@ -12,6 +12,7 @@ namespace brivatia
         public int m_Iterations = 10; //The amount of iterations in the parabola we post
         public float m_Speed = 10;
         private Vector2[] m_ArcPoints;
+        private Vector2 m_ArcOrigin;
 
         /// <summary>
         /// Drawn only in edit mode. At runtime the arc comes from Awake instead.
@@ -45,6 +46,7 @@ namespace brivatia
             // Computed once. Moving this object or the target afterwards does not update
             // m_ArcPoints.
             m_ArcPoints = ProjectileMath.ProjectileArcPoints(m_Iterations, m_Speed, Vector2.Distance(this.transform.position, m_Target.position), Physics2D.gravity.magnitude, jumpVelocity);
+            m_ArcOrigin = this.transform.position;
         }
 
         /// <summary>
@@ -57,12 +59,15 @@ namespace brivatia
             float distance = 0;
             Vector2 m_Direction = Vector2.one;
             int m_ClosestIndex = 0;
+            // Arc points are offsets from where this object stood at Awake, so compare against the
+            // offset of position from there.
+            Vector2 localPosition = (Vector2)position - m_ArcOrigin;
             for (int i = 0; i < m_ArcPoints.Length; i++)
             {
                 // i == 0 seeds distance with the first sample, since distance starts at 0.
-                if (Vector2.Distance(position, m_ArcPoints[i]) < distance || i == 0)
+                if (Vector2.Distance(localPosition, m_ArcPoints[i]) < distance || i == 0)
                 {
-                    distance = Vector2.Distance(position, m_ArcPoints[i]);
+                    distance = Vector2.Distance(localPosition, m_ArcPoints[i]);
                     m_ClosestIndex = i;
                 }
             }
