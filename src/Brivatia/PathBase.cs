@@ -572,6 +572,7 @@ namespace brivatia
             dist = Vector3.Distance(position, tempPos);
             snapToPosition = tempPos;
             tempPos = runTimeSpline.CalcPosition(1 - bendTowardPathDistance / runTimeSpline.CalcLength(0, 1, 0.05f));
+            tempPos.y = 0;
             if (dist > Vector3.Distance(position, tempPos))
             {
                 dist = Vector3.Distance(position, tempPos);
@@ -837,9 +838,9 @@ namespace brivatia
             if (HasSplineEndControlPositions)
             {
                 if (endIndex == 0)
-                    return Vector3.Normalize(cachedNodes[0].preferedPosition - splineEndControlOffsets[0]);
+                    return Vector3.Normalize(cachedNodes[0].preferedPosition - SplineEndControlPosition(0));
                 int last = cachedNodes.Count - 1;
-                return Vector3.Normalize(splineEndControlOffsets[1] - cachedNodes[last].preferedPosition);
+                return Vector3.Normalize(SplineEndControlPosition(1) - cachedNodes[last].preferedPosition);
             }
             return Vector3.zero;
         }
