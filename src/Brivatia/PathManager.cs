@@ -130,6 +130,7 @@ namespace brivatia
         protected List<PathBase> playerPaths = new List<PathBase>();
         protected List<PathBase> cameraPaths = new List<PathBase>();
         private static List<PathInfo> m_PotentialPathInfo = new List<PathInfo>();
+        private static UnityEngine.Vector3 m_SelectPathPosition = UnityEngine.Vector3.zero;
         public static List<PathBase> m_PathsWithinPlayerBounds = new List<PathBase>();
 
         /// <summary>
@@ -182,6 +183,7 @@ namespace brivatia
                 if (m_PathsWithinPlayerBounds.Count > 0)
                 {
                     PopulatePathInfo(position, isMainPlayer, id, prevPath);
+                    m_SelectPathPosition = position;
 
                     if (m_PotentialPathInfo.Count > 0)
                     {
@@ -261,8 +263,8 @@ namespace brivatia
         }
 
         /// <summary>
-        /// Chooses among the candidates. The last path whose closest spline time to the player lies
-        /// strictly between 0.01 and 0.99 wins, otherwise the first one.
+        /// Chooses among the candidates. The last path whose closest spline time to the searching
+        /// character lies strictly between 0.01 and 0.99 wins, otherwise the first one.
         /// </summary>
         private static PathBase SelectPath()
         {
@@ -279,9 +281,8 @@ namespace brivatia
             if (m_PotentialPathInfo.Count > 1)
             {
                 PathBase path = m_PotentialPathInfo[0].Path;
-                // The player entity's position is used for every caller, including NPC callers on
-                // the snap-on-load route.
-                UnityEngine.Vector3 pos = AppManagerSomerville.Helper_PlayerEntity.WorldPosition;
+                // The position of the character that started the search is used.
+                UnityEngine.Vector3 pos = m_SelectPathPosition;
 
                 for (int i = 0; i < m_PotentialPathInfo.Count; ++i)
                 {
@@ -711,8 +712,9 @@ namespace brivatia
                 }
                 else
                 {
-                    // With no node ahead, only the static reference is cleared; the existing
-                    // GameObject stays and a new one is created on the next call.
+                    // With no node ahead, the existing GameObject is destroyed and a new one is
+                    // created on the next call.
+                    UnityEngine.Object.Destroy(m_TempPath.gameObject);
                     m_TempPath = null;
                     return;
                 }
