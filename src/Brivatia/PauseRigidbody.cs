@@ -11,9 +11,14 @@ namespace brivatia
 
         void Start()
         {
-            // Seeding from the current pause state stops the first FixedUpdate from flipping
-            // bodies that are already set up.
+            // Seeding from the current pause state, and pausing the bodies here when the game is
+            // already paused, leaves the first Update nothing to flip.
             wasPaused = AppManagerSomerville.singleton && AppManagerSomerville.singleton.IsGamePlayPaused;
+
+            if ( wasPaused )
+            {
+                SetBodiesKinematic( true );
+            }
         }
 
         private void SetBodiesKinematic( bool kinematic )
@@ -24,7 +29,9 @@ namespace brivatia
             }
         }
 
-        void FixedUpdate()
+        // Update, not FixedUpdate: the pause sets timeScale to 0, which stops fixed steps, so a
+        // FixedUpdate would never see the pause begin.
+        void Update()
         {
             bool paused = false;
 
