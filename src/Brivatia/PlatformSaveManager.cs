@@ -198,10 +198,19 @@ namespace brivatia
                 // named in the file throws SerializationException.
                 bf.Binder = new SaveDataBinder();
 
-                FileStream file = File.Open(filePath, FileMode.Open);
-                GameSaveDataAndSettings loadData;
-                loadData = (GameSaveDataAndSettings)bf.Deserialize(file);
-                file.Close();
+                GameSaveDataAndSettings loadData = null;
+                try
+                {
+                    using (FileStream file = File.Open(filePath, FileMode.Open))
+                    {
+                        loadData = (GameSaveDataAndSettings)bf.Deserialize(file);
+                    }
+                }
+                catch (Exception e)
+                {
+                    Debug.LogWarning(string.Format("Could not load {0}: {1}", filePath, e.Message));
+                    loadData = null;
+                }
                 if (loadData != null)
                 {
                     _gameSaveData = loadData;

@@ -2,7 +2,6 @@
 // ProgressTransition, GameProgressionDefinition/ReloadPoint/Marker).
 using System;
 using System.IO;
-using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using brivatia;
 using Host;
@@ -243,7 +242,7 @@ namespace Game.Tests
                 {
                     new BinaryFormatter().Serialize(stream, new ForeignData());
                 }
-                Assert.Throws<SerializationException>(() => SaveManager.OnLoad());
+                Assert.Equal(PlatformSaveManager.LoadSaveStatus.eFailReturn, SaveManager.OnLoad());
 
                 File.Delete(file);
                 Assert.Equal(PlatformSaveManager.LoadSaveStatus.eFailReturn, SaveManager.OnLoad());
