@@ -93,8 +93,8 @@ namespace brivatia
                     graphHook.animator = animator;
 
                     // The source playable lives on the hook, so another PlayableAnimator using the
-                    // same animator can share it.
-                    if (!graphHook.animatorPlayable.IsValid())
+                    // same animator can share it when it belongs to the same graph.
+                    if (!graphHook.animatorPlayable.IsValid() || !graphHook.animatorPlayable.GetGraph().Equals(playableGraph))
                     {
                         graphHook.animatorPlayable = AnimatorControllerPlayable.Create(playableGraph, animatorController);
                     }
