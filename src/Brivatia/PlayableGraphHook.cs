@@ -79,7 +79,7 @@ namespace brivatia
                                     break;
                                 case AnimatorControllerParameterType.Trigger:
                                     // This needs to be updated if its a trigger
-                                    if (animatorPlayable.GetBool(p.name))
+                                    if (animator.GetBool(p.name))
                                     {
                                         animatorPlayable.SetTrigger(p.name);
                                     }
