@@ -47,6 +47,8 @@ namespace brivatia
 
         private void OnDisable()
         {
+            if (!activated && inputCriteraMetForDuration > 0f && !AllowChargingDuringActivation)
+                SetChargingAllowed(true);
             activated = false;
             inputCriteraMetForDuration = 0f;
         }
