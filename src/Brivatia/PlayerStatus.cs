@@ -309,9 +309,9 @@ namespace brivatia
                 if (player)
                 {
                     Vector3 toTarget = position - player.WorldPosition;
-                    // This overwrites the y of the offset with the player's height rather than
-                    // zeroing it; the local direction below drops y again.
-                    toTarget.y = player.transform.position.y;
+                    // The y of the offset is zeroed so the angle is measured on the horizontal
+                    // plane; the local direction below drops y again.
+                    toTarget.y = 0;
                     float angle = Vector3.SignedAngle(player.transform.forward, toTarget, Vector3.up);
 
                     Vector3 localDir = Quaternion.Inverse(player.WorldRotation) * toTarget;
