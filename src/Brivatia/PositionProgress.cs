@@ -23,7 +23,8 @@ namespace brivatia
         
         void Start()
         {
-            progress = 0;
+            progress = MovementDirection == eMovementDirection.ValueCanOnlyDecrease ? 1 : 0;
+            targetprogress = progress;
             UpdateReceivers();
         }
 
@@ -64,8 +65,8 @@ namespace brivatia
                     targetprogress = playerProgress;
                     break;
                 case eMovementDirection.ValueCanOnlyIncrease:
-                    // In the one-way modes targetprogress starts at 0, so ValueCanOnlyDecrease
-                    // stays at 0 or below until reset.
+                    // In the one-way modes targetprogress starts at 0 when increasing and at 1
+                    // when decreasing.
                     targetprogress = Mathf.Max(targetprogress, playerProgress);
                     break;
                 case eMovementDirection.ValueCanOnlyDecrease:
