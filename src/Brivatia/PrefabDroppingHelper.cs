@@ -14,6 +14,7 @@ namespace brivatia
         public Texture2D thumbnail;
         public bool hideChildRenders;
 
+        [SerializeField]
         private GameObject spawedPrefab;
 
         void OnEnable()
