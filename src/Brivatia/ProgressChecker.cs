@@ -40,9 +40,11 @@ namespace brivatia
 
             bool isProgressPreZone = AppManagerSomerville.singleton.gameStatus.CheckGameProgress(progress);
 
-            // With eTest.None this is always false, so the target is deactivated.
+            // With eTest.None this is always false, so the test counts as not passed.
             bool showComponent = (test == eTest.ProgressExists && isProgressPreZone) || (test == eTest.ProgressNotDone && !isProgressPreZone);
            
+            if (action == eAction.IsNotActive)
+                showComponent = !showComponent;
             Utils.EnsureActive(target, showComponent);
            
         }
