@@ -187,6 +187,7 @@ namespace brivatia
         /// </summary>
         private static GameObject GetPooledItem(GameObject prefab)
         {
+            attractFXPool.RemoveAll(item => item == null);
             foreach (GameObject test in attractFXPool)
             {
                 if (!test.activeSelf)
