@@ -364,7 +364,7 @@ namespace brivatia
                             }
 
                             // The player can now let go, and we can evaluate how high they made the cursor
-                            if (cursorType == prompt.PromptType &&
+                            if ((cursorType == prompt.PromptType || prompt.PromptType == eChargeTypes.Purple) &&
                                 promptAnimProgress > prompt.TargetHoldTime - (0.5f * HoldTimeTolerance) &&
                                 promptAnimProgress < prompt.TargetHoldTime + (0.5f * HoldTimeTolerance))
                             {
