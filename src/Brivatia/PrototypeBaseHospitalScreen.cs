@@ -63,6 +63,7 @@ namespace brivatia {
             // Only shaders exposing "_UnlitColor" will react to the diagram colour.
             DiagramFigureColorPropertyID = Shader.PropertyToID("_UnlitColor");
 
+            OnValidate();
             InitLoremIpsum();
         }
 
@@ -216,8 +217,7 @@ namespace brivatia {
         }
 
         /// <summary>
-        /// The hex colour strings are filled only here, so they depend on OnValidate having run for
-        /// this instance.
+        /// The hex colour strings are filled here; Start also calls this so they are set in builds.
         /// </summary>
         void OnValidate()
         {
