@@ -172,9 +172,9 @@ namespace brivatia
 			{
 				// Example: slows at 1.5, halts at 2.5, John at 2.0 gives a distance factor of 0.5.
 				float distanceFactor = Mathf.Clamp01((johnDistanceFromCenter - currentSettings.johnSlowsAtDistance) / (currentSettings.johnHaltsAtDistance - currentSettings.johnSlowsAtDistance));
-				// Not normalised, so the factor grows with distance from the centre; facing back
+				// Normalised, so the factor only depends on facing; facing back
 				// toward the centre makes it negative and speeds John up.
-				float directionFactor = Vector3.Dot(directionFromCentreToJohn, AppManagerSomerville.Helper_PlayerEntity.transform.forward);
+				float directionFactor = Vector3.Dot(directionFromCentreToJohn.normalized, AppManagerSomerville.Helper_PlayerEntity.transform.forward);
 
 				// Calculate both additively?
 				float speedMultiplier = 1f - distanceFactor * directionFactor;
@@ -349,6 +349,7 @@ namespace brivatia
 				currentSettings = settingsAfterWireBreaks[numberOfTimesWireHasBroken];
 				// Incremented after indexing, so the first break uses entry 0.
 				++numberOfTimesWireHasBroken;
+				pullProgress = 0f;
 
 				// Apply the next wire length and Obi attachment point
 				obiRopeAnchorPoint.position = currentSettings.wireAttachPointOnCeiling.position;
