@@ -176,10 +176,11 @@ namespace brivatia
                     progressTimeline.OurPlayableDirector.time = currentProgressTimelineTime;
                 }
             }
-            // This checks the director's actual time, so it keeps firing every frame once it is
+            // This checks the director's actual time, and fires once when it first comes
             // within the threshold of the end.
-            if (progressTimeline.OurPlayableDirector.time > progressTimeline.OurPlayableDirector.duration - completedWhenTimelineIsThisCloseToEnd)
+            if (!releasedProgressTimelineToRunToEnd && progressTimeline.OurPlayableDirector.time > progressTimeline.OurPlayableDirector.duration - completedWhenTimelineIsThisCloseToEnd)
             {
+                releasedProgressTimelineToRunToEnd = true;
                 EventManager.FireEvent(gameObject, completionEvent);
             }
         }
