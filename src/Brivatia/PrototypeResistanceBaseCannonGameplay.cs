@@ -223,6 +223,7 @@ namespace brivatia
             if (State == eState.CoreDetonated)
             {
                 TimeSinceExplosion += Time.deltaTime;
+                ExplosionLight.intensity = ExplosionLightMaxBrightness * Mathf.Clamp01(TimeSinceExplosion / ExplosionLightTimeToAppear);
             }
         }
 
@@ -615,8 +616,8 @@ namespace brivatia
             State = eState.CoreDetonated;
             
             ExplosionLight.gameObject.SetActive(true);
-            // TimeSinceExplosion is still zero when this runs, and nothing else in this class
-            // writes ExplosionLight.intensity.
+            // TimeSinceExplosion is still zero when this runs, so the light starts dark and
+            // Update ramps ExplosionLight.intensity up afterwards.
             ExplosionLight.intensity = ExplosionLightMaxBrightness * Mathf.Clamp01(TimeSinceExplosion / ExplosionLightTimeToAppear);
             foreach (ParticleSystem particleSystem in ExplosionParticles)
             {
