@@ -750,6 +750,7 @@ public class PrototypeResistanceBaseCannonGameplay02 : MonoBehaviour
                 {
                     Destroy(FuelBlocksCreated[0].gameObject);
                     FuelBlocksCreated.RemoveAt(0);
+                    CurrentFuelBlockHP = 1f;
                 }
             }
             else if (gameplayState != GameplayState.FillingBucket && blueInputValue > 0.5f)
