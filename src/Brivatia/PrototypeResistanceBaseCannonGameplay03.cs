@@ -189,6 +189,7 @@ namespace brivatia
     float currentProgressTimelineVelocity;
     public float TimelineDamping = 5;
     bool releasedProgressTimelineToRunToEnd;
+    bool completionEventFired;
     public bool DebugStopSettingTimelineTime;
 
     // Completion.
@@ -358,10 +359,11 @@ namespace brivatia
       {
         ProgressTimeline.OurPlayableDirector.time = currentProgressTimelineTime;
       }
-      // This check runs every frame, so once the timeline is inside the end window the completion
-      // event fires again on each later frame.
-      if (ProgressTimeline.OurPlayableDirector.time > ProgressTimeline.OurPlayableDirector.duration - CompletedWhenTimelineIsThisCloseToEnd)
+      // This check runs every frame, but the completion event only fires the first time the
+      // timeline is inside the end window.
+      if (!completionEventFired && ProgressTimeline.OurPlayableDirector.time > ProgressTimeline.OurPlayableDirector.duration - CompletedWhenTimelineIsThisCloseToEnd)
       {
+        completionEventFired = true;
         EventManager.FireEvent(gameObject, CompletionEvent);
       }
     }
@@ -564,8 +566,8 @@ namespace brivatia
           hatchShouldBeOpen = false;
         }
 
-        // The bucket is only emptied once the hatch is fully shut, so the fill cannot restart
-        // while the hatch is still open.
+        // While waiting, the bucket is emptied once the hatch is fully shut. An explosion also
+        // closes the hatch and empties the bucket.
         if (hatchDistanceNormalized <= 0)
         {
           bucketFill = 0;
@@ -589,6 +591,11 @@ namespace brivatia
           ChunkRigidbody.isKinematic = true;
           SetSedimentChunkVisible(false);
           ChunkLevitationClouds.Stop();
+          hatchShouldBeOpen = false;
+          bucketFill = 0;
+          bucketFillSmoothed = 0;
+          bucketFillSmoothedVelocity = 0;
+          bucketParticleMask.localScale = Vector3.one;
           EnergyHasBeenReleasedSinceLastExplosion = false;
 
           // The per-explosion lists are zero-indexed. After the third explosion, index 2 is used.
