@@ -326,6 +326,7 @@ namespace brivatia
 		float currentProgressTimelineVelocity;
 
 		bool releasedProgressTimelineToRunToEnd;
+		bool completionEventFired;
 
 		#endregion
 
@@ -436,9 +437,10 @@ namespace brivatia
 				UpdateDrivenTimeline();
 				UpdateBackgroundMachinery();
 
-				// Once progress reaches 1, this fires on every later frame while updates continue.
-				if (completionEvent != null && progressThroughEntireChallenge >= 1)
+				// Once progress reaches 1, this fires a single time.
+				if (completionEvent != null && progressThroughEntireChallenge >= 1 && !completionEventFired)
 				{
+					completionEventFired = true;
 					EventManager.FireEvent(gameObject, completionEvent);
 				}
 			}
@@ -732,14 +734,14 @@ namespace brivatia
 						}
 
 						predictedRealTimeLeftInCurrentPhase = (1 - purplePhaseProgress) * (chargeTimeToCompleteEachPhase / ResistanceCannonSpeedManager.GetSpeed());
+						progressThroughCurrentCycle = (2 + Mathf.Min(purplePhaseProgress, 1)) / 3;
 
 						if (purplePhaseProgress >= 1)
 						{
 							if (tappedCorrectInputDuringCurrentPhase || gameplayIsFullyAutomated)
 							{
 								// Progress is reset before the explosion and cycle count are
-								// applied. As a result, line 729 always stores 2/3 rather than the
-								// true end of the cycle.
+								// applied.
 								purplePhaseProgress = 0;
 
 								foreach (var particleSystem in ExplosionParticles)
@@ -763,7 +765,7 @@ namespace brivatia
 
 								Debug.Log("Cannon cycle " + numberOfCyclesCompleted + " completed - gameplay speed is now " + ResistanceCannonSpeedManager.GetSpeed().ToString("F1"));
 
-								progressThroughCurrentCycle = (2 + purplePhaseProgress) / 3;
+								progressThroughCurrentCycle = 0;
 
 								//Fire whatever events were setup in the inspector for this cycle:
 								if (eventDictionary.ContainsKey(numberOfCyclesCompleted))
