@@ -137,7 +137,7 @@ namespace brivatia
                         m_ActiveTendril.transform.position = new Vector3(playerPos.x, playerPos.y + t, playerPos.z);
 
                         // when the tendril reaches it's target position transition to kill state
-                        if (t == m_TendrilGraspPosition.position.y)
+                        if (move >= 1.0f)
                         {
                             // restrict both player movement and player input
                             SetProximityDroneSedimentMovement(true, true);
@@ -160,7 +160,7 @@ namespace brivatia
                         m_ActiveTendril.transform.position = new Vector3(playerPos.x, playerPos.y + t, playerPos.z);
 
                         // when the tendril reaches its kill position the player is killed
-                        if (t == m_TendrilKillPosition.position.y)
+                        if (move >= 1.0f)
                         {
                             // Maxing the damage triggers MasterGameStatus's death wait and
                             // restart. The state stays KILL_PLAYER and keeps doing this every
