@@ -32,7 +32,7 @@ namespace brivatia
                 {
                     enableOnBreak.SetActive(true);
                     disableOnBreak.SetActive(false);
-                    disableOnBreak.transform.SetParent(null);
+                    enableOnBreak.transform.SetParent(null);
                     SomervilleUtils.EnsureLegalDestroy(gameObject);
                 }
 
