@@ -55,7 +55,7 @@ namespace brivatia
         /// The reference transform's forward, turned onto the chosen travel axis. It is used to
         /// flip rail directions so they all agree before averaging.
         /// </summary>
-        public UnityEngine.Vector3 travelAxisForward { get { return travelAxisOffsetRotation * referenceTransform.forward; } }
+        public UnityEngine.Vector3 travelAxisForward { get { return referenceTransform.rotation * (travelAxisOffsetRotation * UnityEngine.Vector3.forward); } }
 
         private void OnValidate()
         {
@@ -129,9 +129,12 @@ namespace brivatia
         {
             pathsWithinBounds.Clear();
 
-            // The size is a world-space vector from TransformDirection, so a rotated transform can
-            // produce negative or swapped components.
-            UnityEngine.Bounds bounds = new UnityEngine.Bounds(referenceTransform.position, referenceTransform.TransformDirection(maxDistanceFromRail));
+            // The size is the world-space axis-aligned extent of the local box, so it stays
+            // positive and covers the box whatever the rotation.
+            Unity.Mathematics.float3 worldSize = Unity.Mathematics.math.abs((Unity.Mathematics.float3)(referenceTransform.right * maxDistanceFromRail.x))
+                + Unity.Mathematics.math.abs((Unity.Mathematics.float3)(referenceTransform.up * maxDistanceFromRail.y))
+                + Unity.Mathematics.math.abs((Unity.Mathematics.float3)(referenceTransform.forward * maxDistanceFromRail.z));
+            UnityEngine.Bounds bounds = new UnityEngine.Bounds(referenceTransform.position, (UnityEngine.Vector3)worldSize);
             PathManager.RailPathsWithinBounds(pathsWithinBounds, bounds);
         }
 
@@ -232,7 +235,7 @@ namespace brivatia
                     float angleFromRailToFacing = UnityEngine.Vector3.SignedAngle(localRailDirection, restrictedForwardDirection, UnityEngine.Vector3.up);
                     if (UnityEngine.Mathf.Abs(angleFromRailToFacing) > UnityEngine.Mathf.Epsilon)
                     {
-                        UnityEngine.Quaternion offsetRotation = UnityEngine.Quaternion.AngleAxis(-angleFromRailToFacing, referenceTransform.up);
+                        UnityEngine.Quaternion offsetRotation = UnityEngine.Quaternion.AngleAxis(-angleFromRailToFacing, UnityEngine.Vector3.up);
                         SetRotation(referenceTransform.rotation * offsetRotation);
                     }
                 }
