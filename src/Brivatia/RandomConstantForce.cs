@@ -3,7 +3,7 @@ using UnityEngine;
 namespace Brivatia
 {
 	/// <summary>
-	/// Pushes the body every frame with a force picked independently per axis between minForce and
+	/// Pushes the body every physics step with a force picked independently per axis between minForce and
 	/// maxForce.
 	/// </summary>
 	[RequireComponent(typeof(Rigidbody))]
@@ -20,9 +20,9 @@ namespace Brivatia
 		}
 
 		/// <summary>
-		/// Applied in Update, so the total push grows with frame rate.
+		/// Applied in FixedUpdate, so the total push does not depend on frame rate.
 		/// </summary>
-		void Update()
+		void FixedUpdate()
 		{
 			m_rigidbody.AddForce(new Vector3(Random.Range(minForce.x, maxForce.x), Random.Range(minForce.y, maxForce.y), Random.Range(minForce.z, maxForce.z)));
 		}
