@@ -174,14 +174,14 @@ namespace brivatia
                 // hand height changes do not turn the handlebars.
                 boneToPivot = Vector3.ProjectOnPlane(boneToPivot, handlebarPivot.up);
                 var angle = Vector3.SignedAngle(handlebarNeutralPose.forward, boneToPivot, handlebarNeutralPose.up) + handlebarRotationOffset;
-                handlebarPivot.rotation = Quaternion.AngleAxis(angle, handlebarNeutralPose.up);
+                handlebarPivot.rotation = Quaternion.AngleAxis(angle, handlebarNeutralPose.up) * handlebarNeutralPose.rotation;
             }
 
             if(pedalsPivot && pedalsNeutralPose && kidFoot)
             {
-                // The offset is converted from world space into the foot's local space before
+                // The offset is converted from the foot's local space into world space before
                 // being added, so the aim point shifts with the foot's scale and rotation.
-                var boneToPivot = kidFoot.position + kidFoot.InverseTransformVector(pedalsAimPointOffset) - pedalsPivot.position;
+                var boneToPivot = kidFoot.position + kidFoot.TransformVector(pedalsAimPointOffset) - pedalsPivot.position;
                 boneToPivot = Vector3.ProjectOnPlane(boneToPivot, pedalsNeutralPose.up);
                 pedalsPivot.rotation = Quaternion.LookRotation(boneToPivot, pedalsNeutralPose.up);
                 Debug.DrawRay(pedalsPivot.position, boneToPivot, Color.green);
