@@ -43,7 +43,7 @@ namespace brivatia
         public Light explosionLight;
         public float explosionLightMaxIntensity = 40000f;
         public float explosionLightAnimationDuration = 3f;
-        public AnimationCurve explostionLightCurve = new AnimationCurve(new Keyframe(1, 1), new Keyframe(0, 0));
+        public AnimationCurve explostionLightCurve = new AnimationCurve(new Keyframe(0, 1), new Keyframe(1, 0));
         public List<GameObject> objectsToEnableInExplosion = new List<GameObject>();
         public List<GameObject> objectsToDisableInExplosion = new List<GameObject>();
 
