@@ -82,6 +82,10 @@ namespace brivatia
                     if (currentFadeValueSmoothed <= 0)
                     {
                         state = eFadeState.Idle;
+                        if (hasBlockedInput)
+                        {
+                            SetPlayerInputEnabled(true);
+                        }
                     }
                     break;
 
