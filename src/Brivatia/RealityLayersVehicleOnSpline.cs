@@ -194,12 +194,11 @@ namespace brivatia
             {
                 if (stream.vehiclesShouldLoop)
                 {
-                    // Keeps the overshoot, so 1.02 wraps to 0.02. The old lower edge is reset to
-                    // the new position so that the player check does not stretch across the whole
-                    // jump.
+                    // Keeps the overshoot, so 1.02 wraps to 0.02. The old lower edge is cleared
+                    // so that the player check does not stretch across the whole jump.
                     normalisedDistanceAlongSpline -= 1f;
                     ResetVehicleToUnmeltedState();
-                    minZBoundOnPreviousFrame = deathCollider.bounds.min.z;
+                    minZBoundOnPreviousFrame = float.NegativeInfinity;
                 }
                 else
                 {
