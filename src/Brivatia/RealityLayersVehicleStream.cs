@@ -75,9 +75,8 @@ namespace brivatia
             int numberOfVehiclesNeeded = spawnVehicleStyle == eSpawnStyle.usePremadeVehiclesInsteadOfSpawning ?
                 optionalVehiclesToEnableInsteadOfSpawning.Count : numberOfVehiclesToSpawn;
 
-            // Premade vehicles are only set up when a prefab is also assigned, because this check
-            // applies to every style.
-            if(vehiclePrefabToSpawn && numberOfVehiclesNeeded > 0)
+            // A prefab is only required for the styles that spawn vehicles.
+            if((vehiclePrefabToSpawn || spawnVehicleStyle == eSpawnStyle.usePremadeVehiclesInsteadOfSpawning) && numberOfVehiclesNeeded > 0)
             {
                 // Seconds for one full lap. Example: length 74 at speed 37 gives 2 seconds.
                 float splineLengthRelatedToSpeed = spline.Length / speed;
