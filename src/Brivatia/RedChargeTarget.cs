@@ -86,6 +86,10 @@ namespace brivatia
 		protected virtual void NoVibrations(bool stillInZone, float deltaTime) { }
 		private void OnDisable()
 		{
+			if (ProtoChargePower.currentRedChargeTarget == this)
+			{
+				ProtoChargePower.currentRedChargeTarget = null;
+			}
 			
 		}
 	}
