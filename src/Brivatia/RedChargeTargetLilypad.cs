@@ -32,8 +32,8 @@ namespace brivatia
         public override void ConductRedPower()
         {
             base.ConductRedPower();
-            // The loop stops one short, so the last rigidbody in the list is never steadied.
-            for (int i = 0; i < myRigidbodies.Count - 1; ++i)
+            // Every rigidbody in the list is steadied.
+            for (int i = 0; i < myRigidbodies.Count; ++i)
             {
                 myRigidbodies[i].GetComponent<Collider>().enabled = false;
                 myRigidbodies[i].isKinematic = true;
