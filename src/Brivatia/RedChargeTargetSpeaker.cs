@@ -27,8 +27,8 @@ namespace brivatia
         public override void ConductRedPower()
         {
             base.ConductRedPower();
-            // Exact float equality, so only a charge power of exactly musicFrequency plays music.
-            if (ProtoChargePower.currentRedChargePower == musicFrequency)
+            // Approximate float equality, so a charge power within rounding of musicFrequency plays music.
+            if (Mathf.Approximately(ProtoChargePower.currentRedChargePower, musicFrequency))
             {
                 musicSource.clip = musicClip;
                 musicSource.volume = musicVolume;
