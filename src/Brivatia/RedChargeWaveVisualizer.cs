@@ -101,6 +101,8 @@ namespace brivatia
         /// </summary>
         private void UpdateConduit()
         {
+            // Inactive targets are not returned by FindObjectsOfType, so drop them here.
+            Conduit.RemoveAll(c => !c || !c.gameObject.activeInHierarchy);
             if (wavelength > 0)
             {
                 var targetsInConduit = FindObjectsOfType<RedChargeTarget_Dane>();
