@@ -133,7 +133,9 @@ namespace brivatia
             float secondaryActionInput = 0.0f;
             bool wasSecondaryActionReleased = AppManagerSomerville.singleton.inputControllerManager.currentInputController.GetInput(InputControllerSomerville.eControlType.ContextActionSecondaryCharge, out secondaryActionInput, InputControllerSomerville.eTrigger.OnFrameWeWereReleasedOnly);
             //Entity was destroyed while charging
-            bool entityWasDestroyed = (!currentInteractingEntity && previousInteractingEntity != currentInteractingEntity);
+            bool entityWasDestroyed = (!currentInteractingEntity && !ReferenceEquals(currentInteractingEntity, null));
+            if (entityWasDestroyed)
+                currentInteractingEntity = null;
             previousInteractingEntity = currentInteractingEntity;
 
             if (wasSecondaryActionReleased || entityWasDestroyed)
@@ -407,9 +409,10 @@ namespace brivatia
                     }
                 }
 
-                if (useVisuals && exploding)
-                    VisualizeSphereExplosionOnRelease(elapsed);
             }
+
+            if (useVisuals && exploding)
+                VisualizeSphereExplosionOnRelease(elapsed);
         }
 
         private void UpdateGamepadVibration(bool useRawTriggerInput)
@@ -444,15 +447,15 @@ namespace brivatia
 
                     foreach (var col in nearbyColliders)
                     {
-                        // Assumes every collider found has a parent transform.
-                        Rigidbody body = col.transform.parent.GetComponentInChildren<Rigidbody>();
+                        // A collider without a parent transform is searched from its own transform.
+                        Rigidbody body = (col.transform.parent ? col.transform.parent : col.transform).GetComponentInChildren<Rigidbody>();
                         if (body && !body.isKinematic)
                         {
                             // Velocity is zeroed before the push, so the force replaces the
                             // current motion instead of adding to it.
                             body.velocity = Vector3.zero;
                             body.AddExplosionForce(chargeItem.GetCurrentAmplitude() * amplitudeMultiplier,
-                                pointBetween, upwardsModifier);
+                                pointBetween, explosionRadius, upwardsModifier);
                         }
                     }
                 }
@@ -575,7 +578,7 @@ namespace brivatia
                             }
 
                             RedChargeItem chargedComponent = col.GetComponentInParent<RedChargeItem>();
-                            Rigidbody body = col.transform.parent.GetComponentInChildren<Rigidbody>();
+                            Rigidbody body = (col.transform.parent ? col.transform.parent : col.transform).GetComponentInChildren<Rigidbody>();
                             if (chargedComponent)
                             {
                                 amplitude *= chargedComponent.GetReleaseForce();
