@@ -34,7 +34,7 @@ namespace brivatia
 
 		/// <summary>
 		/// Returns null when there is no owner or it does not resolve to a Transform; the lookups
-		/// then fall back to searching this component's own type.
+		/// then search the owner's own type, or this component's type when there is no owner.
 		/// </summary>
 		public GameObject ResolveOwningGameObject()
 		{
@@ -135,7 +135,8 @@ namespace brivatia
 
 		/// <summary>
 		/// The first component, in GetComponents order, that declares the name wins. Without an
-		/// owning GameObject the search covers this object's own type, not OwnerObject's.
+		/// owning GameObject the search covers OwnerObject's type, or this object's own type when
+		/// there is no owner.
 		/// </summary>
 		PropertyInfo FindPropertyInfo(string name, out UnityEngine.Object OwnerObject)
 		{
@@ -156,10 +157,11 @@ namespace brivatia
 			}
             else
             {
-                var property = GetType().GetProperty(name, bindingFlags);
+                UnityEngine.Object target = this.OwnerObject ? this.OwnerObject : this;
+                var property = target.GetType().GetProperty(name, bindingFlags);
                 if (property != null)
                 {
-					OwnerObject = this;
+					OwnerObject = target;
 					return property;
 
                 }
@@ -189,10 +191,11 @@ namespace brivatia
 			}
             else
             {
-                var field = GetType().GetField(name, bindingFlags);
+                UnityEngine.Object target = this.OwnerObject ? this.OwnerObject : this;
+                var field = target.GetType().GetField(name, bindingFlags);
                 if (field != null)
                 {
-					OwnerObject = this;
+					OwnerObject = target;
 					return field;
                 }
             }
