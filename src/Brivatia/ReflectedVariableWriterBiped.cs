@@ -168,9 +168,9 @@ namespace brivatia
 				}
 				else
 				{
-					// The step is elapsed multiplied by blendOnOffPeriod, so a larger period
-					// blends faster, not slower.
-					currentValue = Utils.ApproachPerFrame(currentValue, target, elapsed * blendOnOffPeriod);
+					// The step is elapsed divided by blendOnOffPeriod, so a larger period
+					// blends slower.
+					currentValue = Utils.ApproachPerFrame(currentValue, target, elapsed / blendOnOffPeriod);
 				}
 				
 				// Scaling and clamping are applied after the blend, to the blended value.
