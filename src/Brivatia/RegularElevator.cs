@@ -51,8 +51,8 @@ namespace brivatia
                 destinations[i + 1] = cumPosition += movements[i];
                 // Spawn positions add a local-space offset to the world pivot position, which
                 // matches only when the pivot's parent is unrotated and unscaled.
-                doors[i + 1] = AppManagerSomerville.singleton.gameStatus.entityManager.SpawnHelper(doorPrefab, pivot.position + cumPosition, pivot.rotation) as ElevatorDoors;
-                buttons[i + 1] = AppManagerSomerville.singleton.gameStatus.entityManager.SpawnHelper(buttonPrefab, pivot.position + cumPosition, pivot.rotation) as ElevatorButton;
+                doors[i + 1] = AppManagerSomerville.singleton.gameStatus.entityManager.SpawnHelper(doorPrefab, pivot.position + (cumPosition - origin), pivot.rotation) as ElevatorDoors;
+                buttons[i + 1] = AppManagerSomerville.singleton.gameStatus.entityManager.SpawnHelper(buttonPrefab, pivot.position + (cumPosition - origin), pivot.rotation) as ElevatorButton;
                 buttons[i + 1].elevator = this;
                 buttons[i + 1].floorNumber = i + 1;
             }
