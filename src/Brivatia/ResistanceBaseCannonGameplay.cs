@@ -1096,15 +1096,17 @@ namespace brivatia
                         // Glow is rescaled to start from the progress made during the auto-move at
                         // the start of the phase. For example, if 0.2 came from auto-move, a
                         // progress of 0.6 gives (0.6 − 0.2) / 0.8 = 0.5. If the auto-move alone
-                        // fills the phase, the denominator is zero.
+                        // fills the phase, the glow is full.
                         if (realTimeSinceStartedPhase < autoProgressDurationAtStartOfPhase)
                         {
                             purplePhaseProgressDuringInitialAutoMove = purplePhaseProgress;
                         }
                         else
                         {
-                            targetChunkGlowStrength = (purplePhaseProgress - purplePhaseProgressDuringInitialAutoMove) /
-                                                      (1 - purplePhaseProgressDuringInitialAutoMove);
+                            targetChunkGlowStrength = purplePhaseProgressDuringInitialAutoMove < 1
+                                ? (purplePhaseProgress - purplePhaseProgressDuringInitialAutoMove) /
+                                  (1 - purplePhaseProgressDuringInitialAutoMove)
+                                : 1f;
                         }
 
                         predictedRealTimeLeftInCurrentPhase =
