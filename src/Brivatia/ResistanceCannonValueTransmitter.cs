@@ -35,9 +35,11 @@ namespace brivatia
 
                 for (int i = 0; i < numReceivers; i++)
                 {
-                    // A reference that failed to resolve leaves a null entry here, and this call
-                    // has no null check.
-                    _receivers[i].OnReceive(currentDriverValue);
+                    // A reference that failed to resolve leaves a null entry here, which is skipped.
+                    if (_receivers[i] != null)
+                    {
+                        _receivers[i].OnReceive(currentDriverValue);
+                    }
                 }
             }
 
