@@ -577,9 +577,9 @@ namespace brivatia {
                     normalisedDistanceAlongSpline += speed * ResistanceCannonSpeedManager.ScaledDeltaTime();
                     if (normalisedDistanceAlongSpline > 1) {
                         reachedEndOfSpline = true;
-                        // Added once, because reachedEndOfSpline stops later frames from getting
-                        // here until a reset.
-                        if (emittedObjectComponent.emitter != null) { emittedObjectComponent.emitter.GetActiveSplineTravellersWhichReachedEnd().Add(this); }
+                        // Added once, because the Contains check stops later frames from adding it
+                        // again until a reset.
+                        if (emittedObjectComponent.emitter != null && !emittedObjectComponent.emitter.GetActiveSplineTravellersWhichReachedEnd().Contains(this)) { emittedObjectComponent.emitter.GetActiveSplineTravellersWhichReachedEnd().Add(this); }
                         if (behaviourAtEndOfSpline == eBehaviourAtEnd.Stop) { normalisedDistanceAlongSpline = 1; }
                     }   
                     if (!controlPassedToRigidbody) { MoveToPointOnSpline(normalisedDistanceAlongSpline); }
