@@ -173,7 +173,7 @@ namespace brivatia
             Vector3 yawTarget = new Vector3(targetYawDir.x, 0, targetYawDir.z);
             float yawRotForwardOffset = Vector3.SignedAngle(Vector3.forward, yawTarget, Vector3.up);
 
-            Vector3 pitchTarget = new Vector3(0, targetYawDir.y, targetYawDir.z);
+            Vector3 pitchTarget = new Vector3(0, targetYawDir.y, new Vector2(targetYawDir.x, targetYawDir.z).magnitude);
             // A positive angle about +X tips forward downward, so "positive pitch" means looking
             // down.
             float pitchRotForwardOffset = Vector3.SignedAngle(Vector3.forward, pitchTarget, Vector3.right);
@@ -253,14 +253,9 @@ namespace brivatia
                 cameraLocalPosition = m_VCam.Follow.position;
             }
 
-            Vector3 pathDir = cameraLocalPosition;
+            Vector3 pathDir = cameraLocalPosition - transform.position;
             pathDir.y = 0;
             pathDir.Normalize();
-
-
-            Vector3 cameraForwardDir = transform.position;
-            cameraForwardDir.y = 0;
-            cameraForwardDir.Normalize();
 
 
 
@@ -276,7 +271,7 @@ namespace brivatia
             // by doing dot product of Cameras Forward vs Restricted direction..if less than 0 the object we guide the
             // camera to follow it behind, so we need to reverse the direction of the restrictions as well..
 
-            if (Vector3.Dot(Vector3.Normalize(pathDir - cameraForwardDir), restrictionForward) < 0) {
+            if (Vector3.Dot(pathDir, restrictionForward) < 0) {
                 cameraDollyForward = -cameraDollyForward;
                 restrictionRight = -restrictionRight;
             }
