@@ -61,8 +61,8 @@ namespace brivatia
 
 		public void ClearBoundry(ShapeCuboid.CUBOID_BOUNDRY boundry)
 		{
-			// XOR toggles, so clearing a side that is already clear turns it back on.
-			m_CuboidBoundries ^= boundry;
+			// Masks the side out, so clearing a side that is already clear leaves it clear.
+			m_CuboidBoundries &= ~boundry;
 		}
 
         public void OnDestroy()
