@@ -211,7 +211,7 @@ namespace brivatia
                                 float angleFromRailToFacing = UnityEngine.Vector3.SignedAngle(localRailDirection, restrictedForwardDirection, UnityEngine.Vector3.up);
                                 if (UnityEngine.Mathf.Abs(angleFromRailToFacing) > UnityEngine.Mathf.Epsilon)
                                 {
-                                    UnityEngine.Quaternion offsetRotation = UnityEngine.Quaternion.AngleAxis(-angleFromRailToFacing, runtimeTarget.up);
+                                    UnityEngine.Quaternion offsetRotation = UnityEngine.Quaternion.AngleAxis(-angleFromRailToFacing, UnityEngine.Vector3.up);
                                     rigidbodyUnderControl.MoveRotation(runtimeTarget.rotation * offsetRotation);
                                 }
                             }
