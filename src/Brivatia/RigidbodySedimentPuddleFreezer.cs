@@ -87,12 +87,12 @@ namespace Brivatia
                 if (stateChangedEvent.puddle.worldBounds.Intersects(bounds))
                 {
                     // A zero-length capsule at the centre of mass is a sphere. The radius is the
-                    // largest component of the bounds' world-space max corner, not its extent.
+                    // largest component of the bounds' extents.
                     var queryInput = new SedimentChunk.CapsulecastInput
                     {
                         capsuleLineStart = rb.worldCenterOfMass,
                         capsuleLineEnd = rb.worldCenterOfMass,
-                        radius = Unity.Mathematics.math.cmax(bounds.max),
+                        radius = Unity.Mathematics.math.cmax(bounds.extents),
                     };
                     if (stateChangedEvent.puddle.CapsulecastSync(queryInput, out var queryResult))
                     {
