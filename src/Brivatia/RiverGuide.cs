@@ -132,8 +132,8 @@ namespace brivatia
         {
             for (int i = 0; i < spheres.Count; i++)
             {
-                // Any sphere the player is not inside clears the trigger. So with several spheres,
-                // the latch only holds while the player is in the last one checked.
+                // The trigger is cleared only once the player is inside none of the rock spheres,
+                // so the latch holds while the player stays in any one of them.
                 if (spheres[i].gameObject.activeSelf && spheres[i].IsInside(player.transform.position))
                 {
                     if (!m_JohnCollisionTriggered)
@@ -146,12 +146,22 @@ namespace brivatia
                         return true;
                     }
                 }
-                else
+                else if (!IsInsideAnyRock(player))
                 {
                     m_JohnCollisionTriggered = false;
                 }
             }
 
+            return false;
+        }
+
+        private bool IsInsideAnyRock(EntityPlayer player)
+        {
+            Vector3 pos = player.transform.position;
+            foreach (var s in m_Left_ShapeSpheres)
+                if (s.gameObject.activeSelf && s.IsInside(pos)) return true;
+            foreach (var s in m_Right_ShapeSpheres)
+                if (s.gameObject.activeSelf && s.IsInside(pos)) return true;
             return false;
         }
     }
