@@ -258,7 +258,7 @@ namespace brivatia
                     continue;
                 }
 
-                var velocity = oldPoints[i] - currentPoints[i];
+                var velocity = currentPoints[i] - oldPoints[i];
 
                 oldPoints[i] = currentPoints[i];
                 // gravityStep is a per-frame offset, not an acceleration.
