@@ -113,7 +113,7 @@ namespace brivatia
             {
                 // Same linear decay as the pull rope; maxSpeed 500 degrees per second caps the
                 // spin.
-                currentForce = (Mathf.Abs(currentForce) - diminishSpeed * deltaTime) * Mathf.Sign(currentForce);
+                currentForce = Mathf.Max(Mathf.Abs(currentForce) - diminishSpeed * deltaTime, 0f) * Mathf.Sign(currentForce);
                 currentForce = Mathf.Clamp(currentForce, -maxSpeed, maxSpeed);
             }
 
