@@ -267,16 +267,13 @@ namespace brivatia
                 //is the result of the previous attempt that it failed? then we set this again so we can enter the process once and try again.
                 if (attemptRetry)
                 {
-                    // A retry is re-armed only while a slot is held. Each one uses up one of 32
+                    // A retry is re-armed whether or not a slot is held. Each one uses up one of 32
                     // attempts.
                     if (retryCounter < 32)// should be enough to try to spawn?
                     {
-                        if (this.creationId != -1)
-                        {
-                            isBusy = false;
-                            attemptRetry = false;
-                            retryCounter++;
-                        }
+                        isBusy = false;
+                        attemptRetry = false;
+                        retryCounter++;
                     }
                     else
                     {
@@ -284,7 +281,10 @@ namespace brivatia
                         // go on.
                         failed = true;
                         DebugManager.PostErrorDialog("Create Rope Failed", string.Format("Failed to create rope {0} - {1}", this.name, this.retryMessage), "ok");
-                        JSObiManager.FinishedRopeCreate(this.creationId);
+                        if (this.creationId != -1)
+                        {
+                            JSObiManager.FinishedRopeCreate(this.creationId);
+                        }
                         this.creationId = -1;
                     }
                 }
