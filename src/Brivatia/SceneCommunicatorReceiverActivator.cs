@@ -40,7 +40,6 @@ namespace brivatia
                 // Outside the range the action is reversed: the enable list is switched off and
                 // the disable list back on.
                 DoAction(false);
-                if(singleUse && Application.isPlaying) enabled = false;
                 return true;
             }
             return false;
