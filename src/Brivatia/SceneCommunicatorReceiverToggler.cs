@@ -36,7 +36,7 @@ namespace brivatia
         public override bool OnReceive(float data)
         {
             bool received = false; 
-            if (latch == false && IsInputActive( data ))
+            if (enabled && latch == false && IsInputActive( data ))
             {
                 OnNewInput();
 
