@@ -292,7 +292,7 @@ namespace brivatia
 					var fillChange = sedimentChunk.fillChangesList[i];
 					// Delegate is optionally set to determine the method of to determine what constitutes a
 					// "fill change" in the sim chunk (e.g. liquid is added/removed, solid is removed)
-					var fillAmount = fillChangeAccumulateDelegate.Invoke(fillChange);
+					var fillAmount = fillChangeAccumulateDelegate?.Invoke(fillChange) ?? 0f;
 					// Zero or negative amounts add no position, so only changes the delegate
 					// counts as positive are heard.
 					if (fillAmount <= 0f)
