@@ -153,6 +153,7 @@ namespace brivatia
         {
             if (reformOnNoCharge)
             {
+                currentState = default (SedimentState);
                 walkableCollider.enabled = false;
 
                 if (allowPhysicsWhenLiquid)
