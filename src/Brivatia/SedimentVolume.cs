@@ -43,9 +43,8 @@ namespace brivatia
 		public float GetAmount(SedimentState state)
 		{
 			float amount = 0;
-			// The loop runs to sedimentCubesToSpawn, not the array length, so the scene must hold
-			// at least that many cubes under spawnParent.
-			for (int i = 0; i < sedimentCubesToSpawn; i++)
+			// The loop runs over every cube found under spawnParent.
+			for (int i = 0; i < sedimentCubes.Length; i++)
 			{
 				if (sedimentCubes[i].GetSedimentState() == state)
 				{
@@ -55,7 +54,7 @@ namespace brivatia
 
 			// Returns the share of counted cubes in the given state, from 0 to 1; for example, 10
 			// liquid cubes out of 50 gives 0.2.
-			return amount / sedimentCubesToSpawn;
+			return amount / sedimentCubes.Length;
 		}
 
 
