@@ -16,8 +16,8 @@ namespace brivatia
 
         IEnumerator Start()
         {
-            // This local hides the field, so GetInteraction always returns null.
-            var crankWheel = GetComponent<CharacterItemInteractionCrankWheel>();
+            // Stores the crank wheel in the field so GetInteraction can return it.
+            crankWheel = GetComponent<CharacterItemInteractionCrankWheel>();
             if (crankWheel)
             {
                 // Waits until the game and main player are ready before checking the reload point.
