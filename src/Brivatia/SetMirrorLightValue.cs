@@ -23,6 +23,10 @@ namespace brivatia
             if (!mirrorLight)
             {
                 var mirrorGO = ReferencingUtils.ResolveGameObjectFromReferenceOrDirectLink<SpawnableItem>(mirror, false);
+                if (!mirrorGO)
+                {
+                    return;
+                }
                 mirrorLight = mirrorGO.GetComponentInChildren<ChargeLight>();
                 if (!mirrorLight)
                 {
