@@ -15,6 +15,8 @@ namespace brivatia
         public bool disableWhenDone = true;
         public bool inverseOnDisable = false;
 
+        private bool disabledWhenDone = false;
+
         private void OnValidate()
         {
             if (UnityUtils.CanValidateObjectNow(gameObject))
@@ -41,15 +43,19 @@ namespace brivatia
                 AppManagerSomerville.singleton.gameStatus.currentPlayerStatus.SetActionAllowed(action, isAllowed);
 
                 if (disableWhenDone)
+                {
+                    disabledWhenDone = true;
                     this.enabled = false;
+                }
             }
         }
 
         void OnDisable() {
-            // Runs on every disable, including the self-disable after the action when
-            // disableWhenDone is set, which reverses it at once.
-            if(inverseOnDisable)
+            // Runs on every disable except the self-disable after the action when
+            // disableWhenDone is set, which would otherwise reverse it at once.
+            if(inverseOnDisable && !disabledWhenDone)
                 AppManagerSomerville.singleton.gameStatus.currentPlayerStatus.SetActionAllowed(action, !isAllowed);
+            disabledWhenDone = false;
         }
     }
 }
