@@ -286,11 +286,17 @@ namespace brivatia
 				if (shapes[i] is ShapeCuboid)
 				{
 					ShapeCuboid cube = (ShapeCuboid)shapes[i];
-					cube.GetClosestBoundry(position, ref closestPointOnBoundry, ref boundryDir, ref boundryDist);
-					if (closestPrimitiveBoundaryDist > boundryDist)
+					Vector3 curPoint = closestPointOnBoundry;
+					Vector3 curDir = boundryDir;
+					float curDist = boundryDist;
+					cube.GetClosestBoundry(position, ref curPoint, ref curDir, ref curDist);
+					if (closestPrimitiveBoundaryDist > curDist)
 					{
 						closestPrimitive = cube;
-						closestPrimitiveBoundaryDist = boundryDist;
+						closestPrimitiveBoundaryDist = curDist;
+						closestPointOnBoundry = curPoint;
+						boundryDir = curDir;
+						boundryDist = curDist;
 					}
 				}
 			}
