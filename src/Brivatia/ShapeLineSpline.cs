@@ -56,10 +56,10 @@ namespace brivatia
 
         Vector3 closestPoint = GetClosestPoint_SubSpline(position, line.GetPosition(i - 1), line.GetPosition(i), startRadius, endRadius);
 
-        // Inside any segment returns the query position straight away, and still in the line's
-        // local space when the line is not in world space.
+        // Inside any segment returns the query position straight away, converted back to world
+        // space when the line is not in world space.
         if (closestPoint == position)
-          return position;
+          return this.line.useWorldSpace ? position : line.transform.TransformPoint(position);
 
         float dist = Vector3.SqrMagnitude(closestPoint - position);
         if (dist < maxDist)
@@ -86,15 +86,17 @@ namespace brivatia
 
       Vector3 closestInLine = p1 + direction * normalizedValue;
 
-      // Past either end the point is clamped to that end, but normalizedValue is not, so the
-      // radius is extrapolated from the width curve, e.g. at -0.5 it gives 1.5×start − 0.5×end.
+      // Past either end the point and normalizedValue are clamped to that end, so the radius
+      // there is the end's own width.
       if (xValue < 0)
       {
         closestInLine = p1;
+        normalizedValue = 0;
       }
       if (xValue > squaredMag)
       {
         closestInLine = p2;
+        normalizedValue = 1;
       }
 
       Vector3 dirToClosest = position - closestInLine;
