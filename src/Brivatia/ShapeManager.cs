@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 namespace brivatia
@@ -208,9 +209,10 @@ namespace brivatia
         List<ShapePrimitive> shapes = new List<ShapePrimitive>();
         ShapeManager.Overlaps(s, out shapes);
 
-        // The same shape can be added more than once here when it overlaps several of the zone's
-        // shapes, and the zone's own shapes can report each other.
-        overlappingShapes.AddRange(shapes);
+        // Each overlapping shape is added once, and the zone's own shapes are not reported.
+        foreach (var o in shapes)
+          if (!zoneShapes.Contains(o) && !overlappingShapes.Contains(o))
+            overlappingShapes.Add(o);
       }
 
       if (overlappingShapes.Count > 0)
