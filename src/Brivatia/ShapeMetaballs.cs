@@ -32,16 +32,20 @@ namespace brivatia
 
     /// <summary>
     /// A smooth minimum blending the two values within a range of r, e.g. a = b gives min − r/4. A
-    /// zero softness divides by zero.
+    /// zero softness gives the plain minimum.
     /// </summary>
     float softMin(float a, float b, float r)
     {
+      if (r == 0)
+        return Mathf.Min(a, b);
       float e = Mathf.Max(r - Mathf.Abs(a - b), 0);
       return Mathf.Min(a, b) - (e*e*0.25f) / r;
     }
 
     float softMax(float a, float b, float r)
     {
+      if (r == 0)
+        return Mathf.Max(a, b);
       float e = Mathf.Max(r - Mathf.Abs(a - b), 0);
       // Unlike the usual smooth maximum, this subtracts the blend term as well, so cut edges are
       // pulled outward rather than rounded in.
@@ -76,12 +80,9 @@ namespace brivatia
           else // sphere
             d = softMin(d, sdSphere(position - data.position, data.halfScale.x), data.softness);
         }
-        // Returns as soon as the running distance is inside, so later cuts are not applied to a
-        // point already found inside.
-        if (d <= 0)
-          return true;
       }
-      return false;
+      // The point is inside when the distance after all joins and cuts is not positive.
+      return d <= 0;
     }
 
     public override Vector3 GetClosestPoint(Vector3 position)
