@@ -388,7 +388,7 @@ namespace brivatia
             if (IsInsideIgnoreY(position))
             {
                 closestPoint = position;
-                closestPoint.y = Mathf.Clamp(position.y, transform.position.y, transform.position.y + height);
+                closestPoint.y = Mathf.Clamp(position.y, transform.position.y, transform.position.y + height * transform.localScale.y);
                 return closestPoint;
             }
 
@@ -402,7 +402,7 @@ namespace brivatia
                 var next = worldSpacePoints[(i + 1) % points.Length];
 
                 var segmentPoint = MathUtils.ClosestPointOnLine(current, next, position);
-                segmentPoint.y = Mathf.Clamp(position.y, transformPosition.y, transformPosition.y + height);
+                segmentPoint.y = Mathf.Clamp(position.y, transformPosition.y, transformPosition.y + height * transform.localScale.y);
   
                 var sqrDist = (segmentPoint - position).sqrMagnitude;
                 if (sqrDist < closestSqrDistance)
@@ -521,13 +521,13 @@ namespace brivatia
             }
             
             // Hull test
-            for (int i = 0; i < points.Length - 1; ++i)
+            for (int i = 0; i < points.Length; ++i)
             {
                 Vector2 current = points[i];
-                Vector2 next = points[i + 1];
+                Vector2 next = points[(i + 1) % points.Length];
                 Vector2 dir = next - current;
-                var planeNormal = new Vector2(dir.y, -dir.x).normalized;
-                float distanceToPlane = Vector2.Dot(current, planeNormal);
+                var planeNormal = new Vector3(dir.y, 0, -dir.x).normalized;
+                float distanceToPlane = -Vector3.Dot(new Vector3(current.x, 0, current.y), planeNormal);
                 Plane segmentPlane = new Plane(planeNormal, distanceToPlane);
                 if (segmentPlane.Raycast(localRay, out float playDist))
                 {
