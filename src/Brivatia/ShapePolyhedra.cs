@@ -176,10 +176,9 @@ namespace brivatia
                     container.Remove(value);
 
             }
-            // With no points there is no triangle list; callers that use Count on the result would
-            // then fail.
+            // With no points there are no triangles, so an empty list is returned.
             if ( points.Length == 0 )
-                return null;
+                return new List<IndexTriangle>();
 
             //establish vertex order, set up lists
             List<int> vertices = new List<int>(points.Length);
@@ -415,8 +414,8 @@ namespace brivatia
 
             //look for duplicates
             Vector3 curPoint = Vector3.zero;
-            // Removing an entry shifts later entries down, so the element that moves into slot j
-            // is not compared against curPoint in this pass.
+            // Removing an entry shifts later entries down, so slot j is checked again after a
+            // removal.
             for ( int i = 0; i < points.Length; ++i)
             {
                 curPoint = points[i].xyz;
@@ -427,6 +426,7 @@ namespace brivatia
                         if (points[j].xyz.Equals(curPoint))
                         {
                             Utils.RemoveAt(ref points, j);
+                            --j;
                         }
                     }
                 }
@@ -437,7 +437,7 @@ namespace brivatia
                 centroidTotal += point.xz;
             // Averages only X and Z, so the stored centroid is a floor point at the transform's Y;
             // with zero points this divides by zero and yields NaN components.
-            _floorCentroid = (Vector2)(centroidTotal / points.Length);
+            _floorCentroid = new Vector3(centroidTotal.x, 0, centroidTotal.y) / points.Length;
 
             if (!debugMesh)
             {
