@@ -45,25 +45,25 @@ namespace brivatia
 
         public override void Render(CommandBuffer cmd, HDCamera camera, RTHandle source, RTHandle destination)
         {
-            // Without the baked GI material nothing is blitted to destination, so this pass then
-            // writes no output.
-            if (bakedGISVMaterial == null)
-                return;
+            // Without the baked GI material its side texture is skipped; the camera image is
+            // still passed through below.
+            if (bakedGISVMaterial != null)
+            {
+                bakedGISVMaterial.SetTexture("_InputTexture", source);
+                HDUtils.BlitCameraTexture(cmd, source, bakedGIshapeVolumesRT, bakedGISVMaterial, 0);
+                Shader.SetGlobalTexture("_GLOBAL_BakedGI_SVRT", bakedGIshapeVolumesRT);
+                // The scale is published because an RTHandle can be larger than the area in use, and
+                // shaders need it to sample correctly.
+                Shader.SetGlobalVector("_GLOBAL_BakedGI_SVRT_Scale", bakedGIshapeVolumesRT.rtHandleProperties.rtHandleScale);
+            }
 
-            bakedGISVMaterial.SetTexture("_InputTexture", source);
-            HDUtils.BlitCameraTexture(cmd, source, bakedGIshapeVolumesRT, bakedGISVMaterial, 0);
-            Shader.SetGlobalTexture("_GLOBAL_BakedGI_SVRT", bakedGIshapeVolumesRT);
-            // The scale is published because an RTHandle can be larger than the area in use, and
-            // shaders need it to sample correctly.
-            Shader.SetGlobalVector("_GLOBAL_BakedGI_SVRT_Scale", bakedGIshapeVolumesRT.rtHandleProperties.rtHandleScale);
-
-            if (environmentSVMaterial == null)
-                return;
-
-            environmentSVMaterial.SetTexture("_InputTexture", source);
-            HDUtils.BlitCameraTexture(cmd, source, environmentShapeVolumesRT, environmentSVMaterial, 0);
-            Shader.SetGlobalTexture("_GLOBAL_Environment_SVRT", environmentShapeVolumesRT);
-            Shader.SetGlobalVector("_GLOBAL_Environment_SVRT_Scale", environmentShapeVolumesRT.rtHandleProperties.rtHandleScale);
+            if (environmentSVMaterial != null)
+            {
+                environmentSVMaterial.SetTexture("_InputTexture", source);
+                HDUtils.BlitCameraTexture(cmd, source, environmentShapeVolumesRT, environmentSVMaterial, 0);
+                Shader.SetGlobalTexture("_GLOBAL_Environment_SVRT", environmentShapeVolumesRT);
+                Shader.SetGlobalVector("_GLOBAL_Environment_SVRT_Scale", environmentShapeVolumesRT.rtHandleProperties.rtHandleScale);
+            }
 
             // The camera image passes through unchanged; this effect only produces the side
             // textures.
