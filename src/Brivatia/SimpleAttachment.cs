@@ -205,7 +205,10 @@ namespace brivatia
 
 					parentAnimator = entityInstance.GetComponentInChildren<Animator>();
 
-					childAnimator = child.GetComponentInChildren<Animator>();
+					if(child != null)
+					{
+						childAnimator = child.GetComponentInChildren<Animator>();
+					}
 
 					// Captured on every lookup, before any override is applied, so detaching
 					// restores it.
@@ -254,7 +257,10 @@ namespace brivatia
 				// Offsets are applied in the bone's local space after reparenting.
 				if(child != null && parent!=null)
 				{
-                    originalParent = child.parent;
+                    if (child.parent != parent)
+                    {
+                        originalParent = child.parent;
+                    }
 					child.SetParent(parent);
 					child.localPosition = localPosOffset;
 					child.localRotation = localRotOffset;
