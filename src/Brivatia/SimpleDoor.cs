@@ -41,6 +41,7 @@ namespace brivatia
                 // A door that starts open is set to the full open angle directly, not through
                 // animCurve.
                 doorHinge.eulerAngles = Vector3.up * openRotationAngle;
+                myCollider.enabled = false;
             }
         }
         private void Update()
