@@ -56,8 +56,19 @@ namespace brivatia
                 enterTargetSpeed = enterTargetSpeed > 0f ? AppManagerSomerville.Helper_PlayerStateDrivenCharacterBase.GetClosestValidSpeed(enterTargetSpeed) : 0f;
                 exitTargetSpeed = exitTargetSpeed > 0f ? AppManagerSomerville.Helper_PlayerStateDrivenCharacterBase.GetClosestValidSpeed(exitTargetSpeed) : 0f;
             }
-            targetMultiplier = enterTargetSpeed;
             float terminalSpeed, maxDistance, distanceInsideShape, enterMultiplier, exitMultiplier;
+            targetMultiplier = 1f;
+            if (AppManagerSomerville.Helper_PlayerStateDrivenCharacterBase == null)
+            {
+                return;
+            }
+
+            terminalSpeed = AppManagerSomerville.Helper_PlayerStateDrivenCharacterBase._runTargetSpeed;
+            // Speeds become fractions of run speed, e.g. 0.7 over 3.5 gives 0.2; a zero run
+            // speed gives 0.
+            enterMultiplier = (terminalSpeed == 0) ? 0 : (enterTargetSpeed / terminalSpeed);
+            exitMultiplier = (terminalSpeed == 0) ? 0 : (exitTargetSpeed / terminalSpeed);
+            targetMultiplier = enterMultiplier;
 
             if (localCuboid || localSphere)
             {
@@ -93,12 +104,6 @@ namespace brivatia
                     boundaryPosition = left + projOnBounds;
                 }
 
-                terminalSpeed = AppManagerSomerville.Helper_PlayerStateDrivenCharacterBase._runTargetSpeed;
-                // Speeds become fractions of run speed, e.g. 0.7 over 3.5 gives 0.2; a zero run
-                // speed gives 0.
-                enterMultiplier = (terminalSpeed == 0) ? 0 : (enterTargetSpeed / terminalSpeed);
-                exitMultiplier = (terminalSpeed == 0) ? 0 : (exitTargetSpeed / terminalSpeed);
-
                 blend = 0f;
                 if (maxDistance > 0f)
                 {
@@ -108,6 +113,10 @@ namespace brivatia
                         // inside gives 0.75, so mostly enter speed.
                         blend = (maxDistance - distanceInsideShape) / maxDistance;
                         targetMultiplier = Mathf.Lerp(exitMultiplier, enterMultiplier, blend);
+                    }
+                    else
+                    {
+                        targetMultiplier = exitMultiplier;
                     }
                 }
             }
@@ -120,6 +129,10 @@ namespace brivatia
         public void GetExitZoneSpeedOverride(Transform playerTransform, out float targetMultiplier)
         {
             targetMultiplier = 1f;
+            if (AppManagerSomerville.Helper_PlayerStateDrivenCharacterBase == null)
+            {
+                return;
+            }
 
             float terminalSpeed = AppManagerSomerville.Helper_PlayerStateDrivenCharacterBase._runTargetSpeed;
             float enterMultiplier = (terminalSpeed == 0) ? 0 : (enterTargetSpeed / terminalSpeed);
