@@ -82,8 +82,9 @@ namespace Brivatia
             }
             else
             {
-                // While inactive, previous tracks the animated pose.
+                // While inactive, previous and current track the animated pose.
                 prevDrivenTx.Set(pos, rot);
+                currentDrivenTx.Set(pos, rot);
                 AnimationRuntimeUtils.PassThrough(stream, driven);
             }
         }
