@@ -32,6 +32,8 @@ namespace Brivatia
         {
             // Calculate time elapsed since last frame
             var dt = Time.deltaTime;
+            if (dt <= 0f)
+                return;
         
             var targetVelocity = target.position;
             var currentPosition = transform.position;
