@@ -61,6 +61,7 @@ namespace brivatia
 
         private void BangDoor()
         {
+            bangDoor.Post(gameObject);
             smokeParticles.Play();
         }
 
