@@ -40,7 +40,7 @@ namespace Brivatia
         /// </summary>
         public void EmitLeg()
         {
-            if (stalkerDirection.speed >= speedRequiredToSpawn)
+            if (!stalkerDirection || stalkerDirection.speed >= speedRequiredToSpawn)
             {
 
                 RaycastHit hit;
