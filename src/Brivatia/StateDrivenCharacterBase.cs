@@ -3116,9 +3116,8 @@ namespace brivatia
                 }
             }
 
-            // featureDetector is dereferenced without a null check. Unwalkable ground ahead stops
-            // both speed and intent.
-            if (featureDetector.IsUnwalkableGroundAhead())
+            // Unwalkable ground ahead stops both speed and intent.
+            if (featureDetector && featureDetector.IsUnwalkableGroundAhead())
             {
                 _targetSpeed = 0.0f;
                 _targetSpeedIntent = 0f;
@@ -3520,10 +3519,10 @@ namespace brivatia
                         }
                         else if (boundaryDistance < zone.m_SlowPlayerDistance)
                         {
-                            // This assigns a speed, not a 0 to 1 factor. For example walk 1.5, run
-                            // 4 and half the slow distance give 2.75, which is used as the run
-                            // multiplier.
-                            userdefRunSpeedMultiplier = walkTargetSpeed + (runTargetSpeed - walkTargetSpeed) * (boundaryDistance / zone.m_SlowPlayerDistance);
+                            // The blended speed is divided by the base run speed to give a run
+                            // multiplier. For example walk 1.5, run 4 and half the slow distance
+                            // give 2.75 / 4, about 0.69.
+                            userdefRunSpeedMultiplier = (_walkTargetSpeed + (_runTargetSpeed - _walkTargetSpeed) * (boundaryDistance / zone.m_SlowPlayerDistance)) / _runTargetSpeed;
                         }
                         else
                         {
