@@ -121,7 +121,7 @@ namespace brivatia
             Destroy(vfxMask);
             if (vfxMaskColorsNativeArray.IsCreated)
             {
-                vfxMaskColorsNativeArray.Dispose();
+                vfxMaskColorsNativeArray = default;
             }
             if (indirectArgsBuffer != null)
             {
