@@ -35,7 +35,7 @@ namespace brivatia
         float speed;
         public void SetVelocity(int ballIndex, Vector3 _direction, float _speed)
         {
-            leadBallIndex = ballIndex;
+            leadBallIndex = members.IndexOf(ballIndex);
             direction = _direction;
             speed = _speed;
         }
