@@ -106,8 +106,9 @@ namespace brivatia
             }
 
             totalLiquidConnections = 0;
-            // triggeredEarlyOut is not reset here, so a reused instance keeps the early-out state
-            // of a previous search.
+            // triggeredEarlyOut is reset here, so a reused instance does not keep the early-out
+            // state of a previous search.
+            triggeredEarlyOut = false;
             TestCell(x, y);
         }
 
