@@ -31,6 +31,8 @@ namespace brivatia
 		public void DoBuild(SurfaceBaker baker)
 		{			
 			bakerUsed = baker;
+			surfacePointsFound.Clear();
+			surfaceNormals.Clear();
 
 			for (int i = 0; i < colliders.Count; i++)
 			{
@@ -45,12 +47,8 @@ namespace brivatia
 				return Vector3.zero;
 			}
 			Vector3 output = vertices[index];
-			// Scale is applied per axis before rotation, using local scale, so parent scale is not
-			// included.
-			output.x *= ownerTransform.localScale.x;
-			output.y *= ownerTransform.localScale.y;
-			output.z *= ownerTransform.localScale.z;
-			output = ownerTransform.rotation * output + ownerTransform.position;
+			// The full world transform is applied, so parent scale is included.
+			output = ownerTransform.TransformPoint(output);
 			return output;
 		}
 
@@ -76,10 +74,6 @@ namespace brivatia
 			mesh.GetIndices(subMeshIndex);
 			int[] triangles = mesh.GetTriangles(subMeshIndex);
 
-			// Clearing here keeps only the last mesh processed, so DoBuild over several colliders
-			// ends with the points of the last valid one.
-			surfacePointsFound.Clear();
-			surfaceNormals.Clear();
 			int triangleIndex = 0;
 
 			// Index runs three at a time, one triangle per step; a trailing one or two indices
