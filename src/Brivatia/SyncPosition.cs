@@ -196,7 +196,7 @@ namespace brivatia
                 // Snaps straight to the target when damping is off, on the first sync, or when the
                 // damped point is more than the threshold away. The check uses squared distances:
                 // with a threshold of 10, that means 100.
-                if (!m_SmoothDamp || m_FirstSync || Vector3.SqrMagnitude(m_VirtualPosition - transform.position) > m_SmoothDampTeleportThreshold * m_SmoothDampTeleportThreshold)
+                if (!m_SmoothDamp || m_FirstSync || Vector3.SqrMagnitude(m_VirtualPosition - (m_IgnoreYAxis ? new Vector3(m_BoneTrans.position.x, lm, m_BoneTrans.position.z) : m_BoneTrans.position)) > m_SmoothDampTeleportThreshold * m_SmoothDampTeleportThreshold)
                 {
                     if (!m_SyncPositionOnly)
                         transform.rotation = m_BoneTrans.rotation;
