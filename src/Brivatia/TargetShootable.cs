@@ -70,8 +70,8 @@ namespace brivatia
         {
             base.OnDamage(damager);
 
-            // Hits are ignored once the damage has gone beyond hitStrength.
-            if(damageSustained > hitStrength)
+            // Hits are ignored once the damage has reached hitStrength.
+            if(damageSustained >= hitStrength)
             {
                 return;
             }
