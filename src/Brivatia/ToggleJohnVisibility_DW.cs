@@ -9,7 +9,7 @@ namespace brivatia
         
         /// <summary>
         /// The player's renderers are looked up by matching a child name to the spawn prefab name;
-        /// once found, later calls do nothing.
+        /// once found, later calls reapply the visibility flag to those renderers.
         /// </summary>
         public override void ToggleVisibility()
         {
@@ -38,6 +38,13 @@ namespace brivatia
                         r.enabled = isVisible;
                     }
                     foundPlayer = true;
+                }
+            }
+            else
+            {
+                foreach (Renderer r in renderersInObject)
+                {
+                    r.enabled = isVisible;
                 }
             }
         }
