@@ -16,9 +16,9 @@ namespace brivatia
 				(zone.IsInside(AppManagerSomerville.singleton.gameSettings.currentPlayerTransform.position))
 				)
 			{
-				// An impulse is added every frame while the player is inside, so the total lift
-				// grows with frame rate.
-				AppManagerSomerville.singleton.gameSettings.currentPlayerEntity.rigidBody.AddForce(Vector3.up * attractionForce, ForceMode.Impulse);
+				// An impulse scaled by the frame time is added every frame while the player is inside,
+				// so the total lift does not depend on frame rate.
+				AppManagerSomerville.singleton.gameSettings.currentPlayerEntity.rigidBody.AddForce(Vector3.up * attractionForce * Time.deltaTime, ForceMode.Impulse);
 
 			}
 		}
