@@ -47,10 +47,10 @@ namespace brivatia
                 {
                     case eCommand.OpenOtherMenu:
                         {
-                            // Opens thisMenu, not otherMenu; an empty name does nothing.
-                            if (thisMenu.Length > 0)
+                            // Opens otherMenu; an empty name does nothing.
+                            if (otherMenu.Length > 0)
                             {
-                                AppManagerSomerville.singleton.unityMenuManager.SetMenuWanted(thisMenu, true);
+                                AppManagerSomerville.singleton.unityMenuManager.SetMenuWanted(otherMenu, true);
                                 GameAudioManager.PlayMenuConfirmSound();
                             }
                         }
