@@ -370,7 +370,7 @@ namespace brivatia
                         Quaternion resultantRotation = rotation * meshRenderer.transform.rotation ;
                         Vector3 resultantScale = meshRenderer.transform.localScale ;
                         Matrix4x4 matrix = Matrix4x4.TRS(resultantPosition, resultantRotation, resultantScale) ;
-                        Graphics.DrawMesh(meshFilter.sharedMesh, matrix, meshRenderer.sharedMaterials[iMatNum], iMatNum) ;
+                        Graphics.DrawMesh(meshFilter.sharedMesh, matrix, meshRenderer.sharedMaterials[iMatNum], childObject.layer, null, iMatNum) ;
                     }
                 }
             }
@@ -444,7 +444,7 @@ namespace brivatia
                     int result = FindIndexRelativeToObject(baseObject.GetChild(iChild), queryObject, currDepth, out finalDepth) ;
                     if (result > -1)
                     {
-                        finalDepth = currDepth ;
+                        finalDepth = Mathf.Max(finalDepth, currDepth) ;
                         return result ;
                     }
                 }
