@@ -42,7 +42,9 @@ namespace brivatia
             }
 
             // The first Update with a player stops further Init calls. Until then activation is
-            // retried every frame. This also assumes the singleton exists.
+            // retried every frame. Without the singleton, activation is also retried next frame.
+            if (AppManagerSomerville.singleton == null)
+                return;
             var playerEntity = AppManagerSomerville.singleton.gameSettings.TryGetPlayerEntity();
             if (playerEntity == null)
                 return;
