@@ -102,7 +102,7 @@ namespace brivatia
             // Register with manager
             audioObject = AudioObjectManager.Register(gameObject);
 
-            // Registration may fail; later handlers still use audioObject without a check.
+            // Registration may fail; later handlers check audioObject before use.
             if (audioObject != null) 
             {
                 // Set our listener
@@ -132,6 +132,11 @@ namespace brivatia
         // Process vehicle state changes and route to the right audio functions
         private void OnVehicleStateChanged(RealityLayersVehicleOnSpline realityLayersVehicleOnSpline, RealityLayersVehicleOnSpline.eVehicleState vehicleState)
         {
+            if (audioObject == null)
+            {
+                return;
+            }
+
             switch (vehicleState)
             {
                 case RealityLayersVehicleOnSpline.eVehicleState.stationary:
@@ -198,7 +203,7 @@ namespace brivatia
                     float actualDistance = distance.magnitude - extraDistance;
 
                     // Start the sound at the right time
-                    if (actualDistance < warningDistance && passbySoundInstance == null)
+                    if (actualDistance < warningDistance && passbySoundInstance == null && audioObject != null)
                     {
                         passbySoundInstance = SoundManager.PlaySound(vehiclePassbySoundAsset, audioObject.handleId);
                     }
