@@ -231,7 +231,7 @@ namespace brivatia
     /// </summary>
     int GetOffset(int x, int y, int z)
     {
-      return (int)(worldCellSize.x * worldCellSize.z) * y + (int)worldCellSize.x * z + x;
+      return cellsPerPlaneY * y + cellsX * z + x;
     }
 
     void DebugAddFluid(bool random)
@@ -704,6 +704,11 @@ namespace brivatia
       x = (int)(worldLocation.x / cellSize);
       y = (int)(worldLocation.y / cellSize);
       z = (int)(worldLocation.z / cellSize);
+      if (x >= cellsX || y >= cellsY || z >= cellsZ)
+      {
+        x = y = z = 0;
+        return false;//Not valid, outside of grid
+      }
       return true;
     }
 
@@ -720,7 +725,7 @@ namespace brivatia
     /// </summary>
     int CalcCellOffset(int x, int y, int z)
     {
-      return (int)((y * (worldCellSize.x * worldCellSize.z)) + z * worldCellSize.x + x);
+      return y * cellsPerPlaneY + z * cellsX + x;
     }
 
     bool IsValidCellOffset(int x, int y, int z)
