@@ -18,6 +18,7 @@ namespace brivatia
 		private enum eState { None, Start, Updating, Finished }
 		private eState state = eState.Start;	
 		float stateTimer;	
+		float drainCarry;
 		List< int > sourceCells;
 		Vector3 fullAnimTravel;
 
@@ -68,9 +69,11 @@ namespace brivatia
 				{
 					bool complete = false;
 
-					// Truncated to an int. At 256 per second and a 1/60 s frame this is 4; any
-					// frame shorter than 1/256 s asks for 0.
-					int toDrain = (int) (transferPerSecond * elapsed);
+					// Truncated to an int, with the remainder carried to later frames. At 256 per
+					// second and a 1/60 s frame this is about 4; a frame shorter than 1/256 s may ask for 0.
+					drainCarry += transferPerSecond * elapsed;
+					int toDrain = (int) drainCarry;
+					drainCarry -= toDrain;
 					int drained = fluid.DrainCellsEvenly( sourceCells, toDrain );	
 					if (drained > 0)
 					{
@@ -99,7 +102,7 @@ namespace brivatia
 					else
 					{												
 						// Running out of source fluid ends the ride early, before animPeriod.
-						complete = true;
+						complete = toDrain > 0;
 					}
 					if (complete == true)
 					{						
