@@ -203,7 +203,7 @@ namespace brivatia
 
                 // In play mode the inspector slider is replaced by the master's progress. Dividing
                 // by totalLength yields infinity or NaN when the path has no length.
-                debugPositionStandIn = (currentPosition - delayStart) / masterTotalDistance;
+                debugPositionStandIn = currentPosition / masterTotalDistance;
             }
 
             if (dataIsReady && TotalMembers > 0)
