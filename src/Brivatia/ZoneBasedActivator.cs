@@ -170,7 +170,7 @@ namespace brivatia
 
                 for (int index = 0; index < count; index++)
 				{
-                    if (triggerZone.IsInside(targetTransforms[index].position))
+                    if (targetTransforms[index] && triggerZone.IsInside(targetTransforms[index].position))
                     {
                         return true;
                     }
