@@ -52,11 +52,15 @@ namespace brivatia
             int outsideCount = 0;
 
 			Vector3 vector3;
-			// Members are enumerated by a growing index until TryGetMember reports none left. A
-			// null or unresolved optional member ends the loop early, so later members are not
-			// counted.
-			while (TryGetMember(groupSize, out vector3))
+			// Members are enumerated by index up to the total member count. A null or unresolved
+			// optional member is skipped, so later members are still counted.
+			int memberCount = (includePlayerInTheTest ? 1 : 0) + (hiveMindGroup ? hiveMindGroup.CurrentMembers.Count : 0) + (optionalGameObjectMembers != null ? optionalGameObjectMembers.Count : 0);
+			for (int index = 0; index < memberCount; index++)
 			{
+				if (!TryGetMember(index, out vector3))
+				{
+					continue;
+				}
 				groupSize++;
 
 
