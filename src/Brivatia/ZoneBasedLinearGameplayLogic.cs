@@ -245,6 +245,7 @@ public class ZoneBasedLinearGameplayLogic : LinearGameplayLogicBase
                 case eCommandSequence.ON_ENTER:
                     if (RunCommands(onEnter_LogicCommands, ref m_CurrentCommand))
                     {
+                        ResetCommands(onEnter_LogicCommands);
                         m_CurrentCommand = 0;
                         // The inside commands are reset before use, so state left from a previous
                         // pass does not carry over.
@@ -291,6 +292,7 @@ public class ZoneBasedLinearGameplayLogic : LinearGameplayLogicBase
                 case eCommandSequence.ON_EXIT:
                     if (RunCommands(onExit_LogicCommands, ref m_CurrentCommand))
                     {
+                        ResetCommands(onExit_LogicCommands);
                         m_CurrentCommand = 0;
                         // Clearing the flag re-arms the zone for the next entry.
                         m_CommandsExecuted = false;
@@ -366,7 +368,12 @@ public class ZoneBasedLinearGameplayLogic : LinearGameplayLogicBase
             Vector3 entityPos = Vector3.zero;
 
             if (m_Entity != null)
-                entityPos = ReferencingUtils.ResolveGameObjectFromReferenceOrDirectLinkOrEntityAssetTagId<Transform>(m_Entity).position;
+            {
+                Transform resolved = ReferencingUtils.ResolveGameObjectFromReferenceOrDirectLinkOrEntityAssetTagId<Transform>(m_Entity);
+                if (!resolved)
+                    return false;
+                entityPos = resolved.position;
+            }
             else
                 entityPos = AppManagerSomerville.singleton.gameSettings.TryGetPlayerEntity().WorldPosition;
 
