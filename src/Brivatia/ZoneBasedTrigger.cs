@@ -96,6 +96,11 @@ namespace brivatia
                 }
             }
 
+			if (action == eAction.None)
+			{
+				return;
+			}
+
 			//ok - do action
 			Transform targetTransform = ReferencingUtils.ResolveGameObjectFromReferenceOrDirectLink<Transform>(target);
 
