@@ -16,6 +16,6 @@ public class CanvasGroupFader : UIFaderBase
         _target.alpha = fadeValue;
         // Interactable only at full opacity.
         _target.interactable = fadeValue >= 1f;
-        _target.blocksRaycasts = fadeValue <= 0f;
+        _target.blocksRaycasts = fadeValue > 0f;
     }
 }
