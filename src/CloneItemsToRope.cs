@@ -44,7 +44,7 @@ public class CloneItemsToRope : MonoBehaviour {
                 if (inst.GetComponent<Rigidbody>() == null)
                 {
                     Rigidbody rigidBody = inst.AddComponent<Rigidbody>();
-                    rigidBody.mass = float.MinValue;
+                    rigidBody.mass = m_Mass;
                     rigidBody.drag = 0.1f;
                     rigidBody.angularDrag = 0.05f;
                     rigidBody.useGravity = true;
@@ -84,7 +84,7 @@ public class CloneItemsToRope : MonoBehaviour {
 
 
 
-                m_Rope.sourceBlueprint.invMasses[particleIndex] = m_Mass;
+                m_Rope.sourceBlueprint.invMasses[particleIndex] = 1f / m_Mass;
 
                 // The control point is named "clone_N", and the group search below looks up that
                 // same name, so the two strings must match.
