@@ -15,6 +15,7 @@ public class DisableAfterTime : MonoBehaviour
 
     void OnDisable()
     {
+        CancelInvoke("Disable");
     }
 
     void Disable()
