@@ -94,8 +94,8 @@ public class Dummy_LevelSelector : MonoBehaviour
     }
 
     /// <summary>
-    /// If several levels are active, the last one wins. If none is active, currentLevel stays
-    /// unset.
+    /// If several levels are active, the last one wins. If none is active, the first level is
+    /// activated.
     /// </summary>
     void FindActiveLevel()
     {
@@ -106,6 +106,12 @@ public class Dummy_LevelSelector : MonoBehaviour
                 currentIndex = i;
                 currentLevel = levels[i];
             }
+        }
+
+        if (currentLevel == null && levels.Length > 0)
+        {
+            tIndex = 0;
+            SetLevel();
         }
     }
 
