@@ -123,8 +123,8 @@ public class Dummy_SetLayerWeight : MonoBehaviour {
         var currentLerpTime = Time.time - startLerpTime;
         
         // Lerp clamps t to 0..1, so overshooting the step time holds the end value; a zero step
-        // time divides by zero, but the step still advances on the same frame.
-        value = Mathf.Lerp(_startValue, _endValue, currentLerpTime / _lerpTime);
+        // time takes the end value at once, and the step advances on the same frame.
+        value = Mathf.Lerp(_startValue, _endValue, _lerpTime > 0f ? currentLerpTime / _lerpTime : 1f);
         
         if (currentLerpTime >= _lerpTime)
         {
