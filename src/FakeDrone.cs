@@ -86,7 +86,7 @@ public class FakeDrone : MonoBehaviour
                     {
                         targetState = BehaviourState.Idle;
                     }
-                    else if(targetPuddle && targetPuddle.GetNodeDynamicState(targetNodeIndex, out var nodeDynamicState) && nodeDynamicState.fill <= Mathf.Epsilon)
+                    else if(!targetPuddle || (targetPuddle.GetNodeDynamicState(targetNodeIndex, out var nodeDynamicState) && nodeDynamicState.fill <= Mathf.Epsilon))
                     {
                         targetState = BehaviourState.Idle;
                     }
