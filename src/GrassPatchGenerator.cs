@@ -78,12 +78,13 @@ public class GrassPatchGenerator : MonoBehaviour {
         {
             // Buffers are built only when missing; DiscardBuffers forces a rebuild from the
             // current points on the next frame.
-            if(positionBuffer == null)
+            if(positionBuffer == null && debugPoints.Count > 0)
             {
                 UpdateBuffers();
             }
 
-            Graphics.DrawMeshInstancedIndirect(InstanceMesh, 0, InstanceMaterial, currentBounds, argsBuffer, 0, MaterialRuntimeProperties, (CastShadows) ? UnityEngine.Rendering.ShadowCastingMode.On : UnityEngine.Rendering.ShadowCastingMode.Off, true, 0, null, UnityEngine.Rendering.LightProbeUsage.BlendProbes, null);
+            if (argsBuffer != null)
+                Graphics.DrawMeshInstancedIndirect(InstanceMesh, 0, InstanceMaterial, currentBounds, argsBuffer, 0, MaterialRuntimeProperties, (CastShadows) ? UnityEngine.Rendering.ShadowCastingMode.On : UnityEngine.Rendering.ShadowCastingMode.Off, true, 0, null, UnityEngine.Rendering.LightProbeUsage.BlendProbes, null);
         }
     }
 
@@ -196,9 +197,9 @@ public class GrassPatchGenerator : MonoBehaviour {
     public void ProjectPointsToTerrain ()
     {
 
-        // The ray starts half a unit below each point in world Y, while the cast direction is the
+        // The ray starts half a unit above each point in world Y, while the cast direction is the
         // object's local down.
-        Vector3 overhead = new Vector3(0, -0.5f, 0);
+        Vector3 overhead = new Vector3(0, 0.5f, 0);
         print("Project");
 
         // Loops scatterCount times, so debugPoints, normals and rotations need at least that many
