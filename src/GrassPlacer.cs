@@ -277,7 +277,7 @@ public class GrassPlacer : MonoBehaviour
             float transformScale = inheritScale ? data.w * transform.localScale.x : data.w;
 
             // Transform rotation from local to world
-            rot = rot * transform.rotation;           
+            rot = transform.rotation * rot;           
 
             // Transform position from local to world
             Vector3 wsPosition = transform.TransformPoint (localSpawnPositions[i]);
@@ -385,7 +385,7 @@ public class GrassPlacer : MonoBehaviour
         Vector3 normal2 = normals[triangles[triIndex+2]];
         Vector3 baryCenter = hit.barycentricCoordinate;
         // TexcoordFromMeshHit uses the same weight order. Keep the two in step.
-        Vector3 interpolatedNormal = normal0 * baryCenter.y + normal1 * baryCenter.z + normal2 * baryCenter.x;
+        Vector3 interpolatedNormal = normal0 * baryCenter.x + normal1 * baryCenter.y + normal2 * baryCenter.z;
         interpolatedNormal = interpolatedNormal.normalized;
         // TransformDirection ignores scale, so the result stays unit length.
         interpolatedNormal = hitTransform.TransformDirection(interpolatedNormal);
@@ -402,7 +402,7 @@ public class GrassPlacer : MonoBehaviour
         Vector2 uv2 = texcoords[triangles[triIndex+2]];
         Vector3 baryCenter = hit.barycentricCoordinate;
         // Uses the same weight order as NormalFromMeshHit.
-        return uv0 * baryCenter.y + uv1 * baryCenter.z + uv2 * baryCenter.x;
+        return uv0 * baryCenter.x + uv1 * baryCenter.y + uv2 * baryCenter.z;
     }
 
     public void OnDrawGizmosSelected()
