@@ -157,6 +157,7 @@ public class InGamePromptBase : MonoBehaviour
             {
                 // Each activation starts a fresh "used then released" cycle.
                 interactionHasBeenUsed = false;
+                activeTimer = 0;
             }
 
             UpdateVisuals();
@@ -283,8 +284,8 @@ public class InGamePromptBase : MonoBehaviour
             {
 
                 case eDeactivationStyle.OnTimer:
-                    // The timer is never reset in the code shown, so after a reactivation the
-                    // prompt can end at once. A limit of 0 ends it on the first active update.
+                    // The timer restarts on each activation. A limit of 0 ends it on the first
+                    // active update.
                     if (activeTimer >= timeLimit)
                     {
                         SetState(false);
