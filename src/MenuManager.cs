@@ -46,12 +46,12 @@ public class MenuManager : MonoBehaviour
 
         MenuInput input = new MenuInput();
         // Directions trigger only on the frame they are pressed, so holding a direction moves one
-        // step. The trigger, though, reads as held and can fire on every frame.
+        // step. The trigger likewise fires only on the frame it is pressed.
         input.up = controller.GetInput(InputControllerSomerville.eControlType.DebugMenuUp, out float _, InputControllerSomerville.eTrigger.OnFrameWeWerePressedOnly);
         input.down = controller.GetInput(InputControllerSomerville.eControlType.DebugMenuDown, out _, InputControllerSomerville.eTrigger.OnFrameWeWerePressedOnly);
         input.left = controller.GetInput(InputControllerSomerville.eControlType.DebugMenuLeft, out _, InputControllerSomerville.eTrigger.OnFrameWeWerePressedOnly);
         input.right = controller.GetInput(InputControllerSomerville.eControlType.DebugMenuRight, out _, InputControllerSomerville.eTrigger.OnFrameWeWerePressedOnly);
-        input.trigger = controller.GetInput(InputControllerSomerville.eControlType.DebugGameActionA, InputControllerSomerville.eTrigger.OnHeld);
+        input.trigger = controller.GetInput(InputControllerSomerville.eControlType.DebugGameActionA, InputControllerSomerville.eTrigger.OnFrameWeWerePressedOnly);
 
         activeMenu.OnInput(input);
     }
