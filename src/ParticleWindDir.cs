@@ -40,8 +40,8 @@ public class ParticleWindDir : MonoBehaviour
         var windDir = Vector3.zero;
         if (mainModule.simulationSpace == ParticleSystemSimulationSpace.Local)
         {
-            // InverseTransformPoint also applies the emitter's position, not only its rotation.
-            windDir = transform.InverseTransformPoint(-Shader.GetGlobalVector(windDirectionID));
+            // InverseTransformDirection applies only the emitter's rotation, not its position.
+            windDir = transform.InverseTransformDirection(-Shader.GetGlobalVector(windDirectionID));
         }
 
         if (mainModule.simulationSpace == ParticleSystemSimulationSpace.World)
