@@ -15,7 +15,7 @@ public class SetPositionShader : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        // Runs in edit mode too, keeping _Pos current on this renderer's own material instance.
-        ps.material.SetVector("_Pos", position.position);
+        // Runs in edit mode too, keeping _Pos current; in play mode on this renderer's own material instance, in edit mode on the shared material.
+        (Application.isPlaying ? ps.material : ps.sharedMaterial).SetVector("_Pos", position.position);
     }
 }
