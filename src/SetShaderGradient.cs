@@ -12,7 +12,8 @@ public class SetShaderGradient : MonoBehaviour
     // Start is called before the first frame update
     void Start()
     {
-        renderWithMaterialGradient = GetComponent<Renderer>();
+        if (renderWithMaterialGradient == null)
+            renderWithMaterialGradient = GetComponent<Renderer>();
     }
 
     // Update is called once per frame
