@@ -60,9 +60,9 @@ public class SphereGrid : MonoBehaviour
 		foreach (var n in nodes)
 		{
 			var sqrDist = (n.position - point).sqrMagnitude;
-			// A node whose centre matches the point exactly is skipped; with no nodes this returns
+			// A node whose centre matches the point exactly is included; with no nodes this returns
 			// null.
-			if (sqrDist < closestSqrDist && sqrDist > float.Epsilon)
+			if (sqrDist < closestSqrDist)
 			{
 				closestNode = n;
 				closestSqrDist = sqrDist;
@@ -77,9 +77,9 @@ public class SphereGrid : MonoBehaviour
 		foreach (var n in nodes)
 		{
 			var diff = Mathf.Max(0, (n.position - point).magnitude - n.radius);
-			// Zero distances, on or inside a sphere, are skipped; with none left the result is
+			// Zero distances, on or inside a sphere, are included; with no nodes the result is
 			// float.MaxValue.
-			if (diff < closest && diff > float.Epsilon)
+			if (diff < closest)
 			{
 				closest = diff;
 			}
