@@ -8,15 +8,15 @@ rangeTheta=myLight.spotAngle*.5f;//this is the same in either space as long as w
 float circumTan=Mathf.Tan(Mathf.Deg2Rad*rangeTheta),//halve the width close to origin
 circumRadius=range*circumTan,//radius at the end of the light range
 circumH=Mathf.Sqrt(circumRadius*circumRadius+range*range),//distance between origin and far corner of the cone
-circumv=circumRadius*range/circumH/Mathf.Sin(Mathf.Deg2Rad*rangeTheta*2);//radius of the circumscribing sphere
+circumv=circumRadius/Mathf.Sin(Mathf.Deg2Rad*rangeTheta*2);//radius of the circumscribing sphere
 // The sphere center lies on the cone axis at distance circumv; with range 10 and a 60 degree spot,
 // circumRadius ≈ 5.77, circumH ≈ 11.55 and circumv ≈ 6.67.
 Vector3 circumCenter=origin+Forward*circumv;//center of circumScribed sphere
-Calculate(origin,range,circumCenter,circumv);}Collider[]GetTargets(Vector3 origin,float lightRange,Vector3 circumCenter,float circumv,Vector3 lightDir,float lightTheta){var retval=new List<Collider>();foreach(var target in targets){Vector3 targetClosestPoint=target.ClosestPoint(origin);//closest edge is a better REPRESENTATIVE point than center, but still won't cover corners - we overestimate from all exposed faces
+Calculate(origin,range,circumCenter,circumv);}Collider[]GetTargets(Vector3 origin,float lightRange,Vector3 circumCenter,float circumv,Vector3 lightDir,float lightTheta){var retval=new List<Collider>();foreach(var target in targets){Vector3 targetClosestPoint=ClosestPointOnCollider(target,origin);//closest edge is a better REPRESENTATIVE point than center, but still won't cover corners - we overestimate from all exposed faces
 // Anything whose nearest point lies beyond the light range cannot be lit, so it is dropped before
 // the costlier checks.
 Vector3 originToTargetClosestPoint=targetClosestPoint-origin;float distance=originToTargetClosestPoint.magnitude;if(distance>lightRange)//early dropout is definitely too far away to see even the closest point
-continue;Vector3 closestToCircumCenter=target.ClosestPoint(circumCenter);Vector3 fromCirumCenterToEdge=closestToCircumCenter-circumCenter;
+continue;Vector3 closestToCircumCenter=ClosestPointOnCollider(target,circumCenter);Vector3 fromCirumCenterToEdge=closestToCircumCenter-circumCenter;
 // Squared lengths are compared so no square root is needed; a target must reach into the sphere
 // around the cone to stay.
 if(fromCirumCenterToEdge.sqrMagnitude>circumv*circumv)//early dropout if not within circumsphere
