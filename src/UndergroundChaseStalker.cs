@@ -63,7 +63,7 @@ public class UndergroundChaseStalker : MonoBehaviour
                     stalkerCheckPoint++;
                     // Attack resumes only once the stalker has caught up to John's checkpoint
                     // count.
-                    if (stalkerCheckPoint == johnCheckPoint)
+                    if (stalkerCheckPoint == johnCheckPoint && currentState != ChaseState.Done)
                     {
                         currentState = ChaseState.Attack;
                     }
@@ -73,7 +73,7 @@ public class UndergroundChaseStalker : MonoBehaviour
                 CheckJohnPoint();
                 // When John is ahead by a checkpoint, the stalker stops heading straight for him
                 // and follows the route instead.
-                if (johnCheckPoint > stalkerCheckPoint)
+                if (johnCheckPoint > stalkerCheckPoint && currentState != ChaseState.Done)
                 {
                     currentState = ChaseState.CheckPoints;
                 }
