@@ -24,8 +24,8 @@ public static class WritePointCache
         // Elements must not exceed positions.Length.
         for (int i =0; i < elements; i ++)
         {
-            string pos = positions[i].x.ToString() + " " + positions[i].y.ToString() + " " + positions[i].z.ToString() +
-                " " + 0.ToString() + " "  + 0.ToString() + " " + 1.ToString();
+            string pos = positions[i].x.ToString(System.Globalization.CultureInfo.InvariantCulture) + " " + positions[i].y.ToString(System.Globalization.CultureInfo.InvariantCulture) + " " + positions[i].z.ToString(System.Globalization.CultureInfo.InvariantCulture) +
+                " " + 0.ToString(System.Globalization.CultureInfo.InvariantCulture) + " "  + 0.ToString(System.Globalization.CultureInfo.InvariantCulture) + " " + 1.ToString(System.Globalization.CultureInfo.InvariantCulture);
             
             Debug.Log(i.ToString() + " " + pos);
             list.Add(pos);
