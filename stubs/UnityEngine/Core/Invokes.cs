@@ -34,11 +34,11 @@ namespace UnityEngine
             s_Pending.Add(p);
         }
 
-        internal static void CancelAll(MonoBehaviour target)
+        internal static void CancelAll(MonoBehaviour target, string methodName = null)
         {
             for (int i = s_Pending.Count - 1; i >= 0; i--)
             {
-                if (s_Pending[i].target == (object)target)
+                if (s_Pending[i].target == (object)target && (methodName == null || s_Pending[i].methodName == methodName))
                 {
                     s_Pending[i].cancelled = true;
                     s_Pending.RemoveAt(i);

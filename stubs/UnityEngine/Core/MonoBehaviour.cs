@@ -93,6 +93,11 @@ namespace UnityEngine
             Invokes.Add(this, methodName, time, repeatRate);
         }
 
+        public void CancelInvoke(string methodName)
+        {
+            Invokes.CancelAll(this, methodName);
+        }
+
         public static void print(object message)
         {
             Debug.Log(message);
