@@ -20,6 +20,12 @@ namespace UnityEngine.Playables
             return playable.GetHandle().Alive;
         }
 
+        public static PlayableGraph GetGraph<U>(this U playable) where U : struct, IPlayable
+        {
+            PlayableNode n = Node(playable);
+            return new PlayableGraph(n == null ? null : n.graph);
+        }
+
         public static int GetInputCount<U>(this U playable) where U : struct, IPlayable
         {
             PlayableNode n = Node(playable);
