@@ -32,7 +32,7 @@ namespace brivatia
                 for (int i = 0; i < amount; i++)
                 {
                     Transform transformResolve = ReferencingUtils.ResolveGameObjectFromReferenceOrDirectLinkOrEntityAssetTagId<Transform>(targetObjects[i]);
-                    if (hasErrors || (targetObjects[i] && ((GameObject)targetObjects[i]).GetComponent<BaseSpawner>() != null))
+                    if (hasErrors || ((targetObjects[i] as GameObject) && ((GameObject)targetObjects[i]).GetComponent<BaseSpawner>() != null))
                     {
                         if (transformResolve == null)
                         {
@@ -81,7 +81,7 @@ namespace brivatia
             for (int i = 0; i < amount; i++)
             {
                 Transform transformResolve = ReferencingUtils.ResolveGameObjectFromReferenceOrDirectLinkOrEntityAssetTagId<Transform>(targetObjects[i]);
-                if (hasErrors || (targetObjects[i] && ((GameObject)targetObjects[i]).GetComponent<BaseSpawner>() != null))
+                if (hasErrors || ((targetObjects[i] as GameObject) && ((GameObject)targetObjects[i]).GetComponent<BaseSpawner>() != null))
                 {
                     if (transformResolve == null)
                     {
