@@ -28,9 +28,9 @@ namespace brivatia
 
 			for (int i = 0; i < targetsCount; i++)
 			{
-				// Any target that failed to resolve will throw here. Assigning to parent keeps
+				// Any target that failed to resolve is skipped. Assigning to parent keeps
 				// world position, because it does not pass worldPositionStays false.
-				transforms[i].parent = newParent;
+				if (transforms[i]) transforms[i].parent = newParent;
 			}
 			return true;
 		}
