@@ -51,6 +51,7 @@ namespace brivatia
 				// bone.
 				for (int i = 0; i < targetsCount; i++)
 				{
+					if (!transforms[i]) continue;
 					transforms[i].parent = newParent;
 
 					if (setLocalOffset)
