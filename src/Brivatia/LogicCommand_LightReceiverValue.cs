@@ -27,7 +27,7 @@ namespace brivatia
         [MinMax(0, 1)] public Vector2 range;
 
         /// <summary>
-        /// Resolved once on the first poll, then reused.
+        /// Resolved on the first poll, then reused; unresolved entries are retried on later polls.
         /// </summary>
         private LightReceiver[] _lightReceivers;
 
@@ -38,8 +38,11 @@ namespace brivatia
             if (_lightReceivers == null)
             {
                 _lightReceivers = new LightReceiver[amount];
+            }
 
-                for (int i = 0; i < amount; i++)
+            for (int i = 0; i < _lightReceivers.Length; i++)
+            {
+                if (_lightReceivers[i] == null)
                 {
                     _lightReceivers[i] = ReferencingUtils.ResolveGameObjectFromReferenceOrDirectLinkOrEntityAssetTagId<LightReceiver>(lightReceivers[i]);
                 }
@@ -54,12 +57,11 @@ namespace brivatia
 
             switch (groupTarget)
             {
-                // Unresolved receivers are skipped in both modes, so EveryTarget with only null
-                // entries returns true.
+                // An unresolved receiver keeps EveryTarget waiting; AnyTarget skips it.
                 case GroupMode.EveryTarget:
                     for (int i = 0; i < amount; i++)
                     {
-                        if (_lightReceivers[i] && !RangeCompare(_lightReceivers[i].Get01Value()))
+                        if (!_lightReceivers[i] || !RangeCompare(_lightReceivers[i].Get01Value()))
                         {
                             return false;
                         }
