@@ -196,6 +196,29 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>A move command whose first target does not resolve still moves the other target to the destination,
+        /// and the sequence goes on.</summary>
+        [Fact]
+        public void MoveSkipsATargetThatDoesNotResolve()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                NamedReference missing = ScriptableObject.CreateInstance<NamedReference>();
+                GameObject crate = Level.Wake(Level.Object("Crate", Vector3.zero).transform).gameObject;
+                Transform dock = Level.Wake(Level.Object("Dock", new Vector3(4f, 0f, 2f)).transform);
+                GameObject lamp = Level.Object("Lamp", Vector3.zero);
+                LogicCommand_MoveObject move = ScriptableObject.CreateInstance<LogicCommand_MoveObject>();
+                move.targets = new Object[] { missing, crate };
+                move.destination = dock;
+                LinearGameplayLogic logic = Logic("Delivery", move, Enable(lamp));
+                game.Frames(3);
+
+                Assert.Equal(dock.position, crate.transform.position);
+                Assert.True(lamp.activeSelf);
+                Assert.True(logic.Ended());
+            }
+        }
+
         /// <summary>A conduit condition whose conduit is not there yet on the first poll waits for it, and passes once
         /// the conduit is placed.</summary>
         [Fact]
