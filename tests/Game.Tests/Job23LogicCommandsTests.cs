@@ -219,6 +219,26 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>A wait for a target that was destroyed before the wait began passes at once.</summary>
+        [Fact]
+        public void DestroyedConditionPassesForATargetAlreadyGone()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                GameObject crate = Level.Wake(Level.Object("Crate", Vector3.zero).transform).gameObject;
+                GameObject lamp = Level.Object("Lamp", Vector3.zero);
+                Object.Destroy(crate);
+                game.Frames(1);
+                LogicCommand_ObjectIsDestroyed gone = ScriptableObject.CreateInstance<LogicCommand_ObjectIsDestroyed>();
+                gone.targetObjects = new Object[] { crate };
+                LinearGameplayLogic logic = Logic("AfterCrate", gone, Enable(lamp));
+                game.Frames(3);
+
+                Assert.True(lamp.activeSelf);
+                Assert.True(logic.Ended());
+            }
+        }
+
         /// <summary>A conduit condition whose conduit is not there yet on the first poll waits for it, and passes once
         /// the conduit is placed.</summary>
         [Fact]
