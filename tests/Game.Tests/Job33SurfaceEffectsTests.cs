@@ -54,6 +54,29 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>A value of 0 reaches the copy too: the renderers do not keep the original material's value.</summary>
+        [Fact]
+        public void MaterialPropertySetterWritesAZeroValueToItsCopy()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                Material glass = NewMaterial("Glass");
+                glass.SetFloat("_Frost", 0.1f);
+                GameObject window = new GameObject("Window");
+                window.SetActive(false);
+                MeshRenderer pane = NewRenderer(window, "Pane", glass);
+                MaterialPropertySetter setter = window.AddComponent<MaterialPropertySetter>();
+                setter.meshRenderers = new[] { pane };
+                setter.originalMaterial = glass;
+                setter.propertyName = "_Frost";
+                setter.value = 0f;
+                window.SetActive(true);
+                game.Frames(2);
+
+                Assert.Equal(0f, pane.sharedMaterial.GetFloat("_Frost"));
+            }
+        }
+
         [Theory]
         [InlineData(true, "Glow")]
         [InlineData(false, "Rock (Instance)")]
