@@ -315,5 +315,32 @@ namespace Game.Tests
                 Cleanup(data);
             }
         }
+
+        /// <summary>A ProgressChecker set to hide its target hides it once the marker is set, and shows it before.</summary>
+        [Fact]
+        public void AProgressCheckerSetToIsNotActiveHidesItsTargetOnceTheMarkerIsSet()
+        {
+            string data = NewDataPath();
+            try
+            {
+                Progression p = Boot(data);
+                GameObject gate = new GameObject("GateBlocker");
+                ProgressChecker checker = new GameObject("GateChecker").AddComponent<ProgressChecker>();
+                checker.progress = p.gateOpened;
+                checker.target = gate;
+                checker.test = ProgressChecker.eTest.ProgressExists;
+                checker.action = ProgressChecker.eAction.IsNotActive;
+                Frames(2);
+                Assert.True(gate.activeSelf);
+
+                GameStatus.SetGameProgress(p.gateOpened);
+                Frames(2);
+                Assert.False(gate.activeSelf);
+            }
+            finally
+            {
+                Cleanup(data);
+            }
+        }
     }
 }
