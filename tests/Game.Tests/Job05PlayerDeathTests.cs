@@ -80,5 +80,22 @@ namespace Game.Tests
                 Assert.Equal(MasterGameStatus.eSpecialState.PlayerKilledFadeOut, AppManagerSomerville.singleton.gameStatus.InSpecialState);
             }
         }
+
+        /// <summary>A hazard straight ahead of the player, at any height, gives the death animation a front impact
+        /// of 0 and no side impact: the direction is measured on the ground plane.</summary>
+        [Fact]
+        public void AnAnimatedDeathFromAheadGivesAFrontImpactOfZero()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                EntityPlayer player = game.Player;
+                Vector3 hazard = player.WorldPosition + player.transform.forward * 2f;
+                Assert.True(Status.DelayPlayerDeathViaAnimationTrigger(PlayerStatus.ePlayerDeathAnimation.Stalker, true, hazard));
+
+                Animator animator = player.SpawnedAnimatorInstance;
+                Assert.Equal(0f, animator.GetFloat("impact_front"), 3);
+                Assert.Equal(0f, animator.GetFloat("impact_side"), 3);
+            }
+        }
     }
 }
