@@ -140,5 +140,34 @@ namespace Game.Tests
         {
             script.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(script, value);
         }
+
+        /// <summary>PauseRigidbody makes its bodies kinematic while the pause menu holds the game, and lets them
+        /// move again on Resume.</summary>
+        [Fact]
+        public void PausingTheGameMakesThePausedBodiesKinematicUntilItResumes()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                Assert.True(game.host.RunUntil(() => AppManagerSomerville.singleton.screenFadeManager.IsCompletelyFadedIn(), 300));
+                Rigidbody plane = Prop("PlaneDemo", game.Player.transform.position + new Vector3(0f, 0f, 10f));
+                plane.gameObject.AddComponent<PauseRigidbody>().bodiesToPause = new[] { plane };
+                game.Frames(2);
+                Assert.False(plane.isKinematic);
+
+                Input.SetKey(KeyCode.Escape, true);
+                game.Frames(1);
+                Input.SetKey(KeyCode.Escape, false);
+                game.Frames(20);
+                Assert.True(AppManagerSomerville.singleton.IsGamePlayPaused);
+                Assert.True(plane.isKinematic);
+
+                Input.SetKey(KeyCode.LeftControl, true);
+                game.Frames(1);
+                Input.SetKey(KeyCode.LeftControl, false);
+                game.Frames(20);
+                Assert.False(AppManagerSomerville.singleton.IsGamePlayPaused);
+                Assert.False(plane.isKinematic);
+            }
+        }
     }
 }
