@@ -138,5 +138,35 @@ namespace Game.Tests
                 Assert.True(CharacterInput.actionAHeld);
             }
         }
+
+        /// <summary>A stick-hold activator that blocks charging while it is held gives the player's input back when
+        /// it is switched off part way through the hold.</summary>
+        [Fact]
+        public void AnActivatorSwitchedOffDuringItsHoldGivesThePlayerInputBack()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                PlayerStatus status = AppManagerSomerville.singleton.gameStatus.currentPlayerStatus;
+                GameObject lever = new GameObject("PushLever");
+                lever.SetActive(false);
+                lever.transform.position = game.Player.transform.position;
+                PlayerInputObjectActivator activator = lever.AddComponent<PlayerInputObjectActivator>();
+                activator.inputDirectionRequired = new Vector2(1f, 0f);
+                activator.inputTimeRequired = 5f;
+                activator.activationDistance = 2f;
+                activator.AllowChargingDuringActivation = false;
+                lever.SetActive(true);
+                game.Frames(2);
+
+                Input.SetKey(KeyCode.D, true);
+                game.Frames(8);
+                Assert.False(status.IsActionAllowed(PlayerStatus.ePlayerAction.PlayerInput));
+
+                lever.SetActive(false);
+                Input.SetKey(KeyCode.D, false);
+                game.Frames(2);
+                Assert.True(status.IsActionAllowed(PlayerStatus.ePlayerAction.PlayerInput));
+            }
+        }
     }
 }
