@@ -66,9 +66,9 @@ namespace brivatia
                 }
                 else
                 {
-                    // The step is elapsed times blendOnOffPeriod, so a larger period gives a
-                    // faster blend. For example, 0.5 at 0.02 s per frame moves by 0.01 per frame.
-                    currentValue = Utils.ApproachPerFrame(currentValue, targetValue, elapsed * blendOnOffPeriod);
+                    // The step is elapsed divided by blendOnOffPeriod, so a larger period gives a
+                    // slower blend. For example, 0.5 at 0.02 s per frame moves by 0.04 per frame.
+                    currentValue = Utils.ApproachPerFrame(currentValue, targetValue, elapsed / blendOnOffPeriod);
                 }
 
                 rawValue = ConvertSourceToTargetValue(currentValue);
