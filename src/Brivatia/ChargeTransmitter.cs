@@ -42,8 +42,11 @@ namespace brivatia
 
                 for (int i = 0; i < available; i++)
                 {
-                    // Every receiver must have resolved; a null entry throws here.
-                    _receivers[i].OnReceive(value);
+                    // A receiver that did not resolve leaves a null entry, which is skipped.
+                    if (_receivers[i])
+                    {
+                        _receivers[i].OnReceive(value);
+                    }
                 }
             }
         }
