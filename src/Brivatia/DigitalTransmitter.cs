@@ -49,7 +49,10 @@ namespace brivatia
 
                 for (int i = 0; i < available; i++)
                 {
-                    _receivers[i].OnReceive(value);
+                    if (_receivers[i])
+                    {
+                        _receivers[i].OnReceive(value);
+                    }
                 }
             }
         }
