@@ -334,6 +334,48 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>A proximity drone over sediment the player stands in: its tendril rises from its start point to its
+        /// grasp point, which holds the player, then on to its kill point, which kills them.</summary>
+        [Fact]
+        public void ProximityDroneTendrilGraspsThenKillsThePlayerInItsSediment()
+        {
+            using (BootedGame game = new BootedGame())
+            using (LoggedExceptions errors = new LoggedExceptions())
+            {
+                PlayerStatus status = AppManagerSomerville.singleton.gameStatus.currentPlayerStatus;
+                AIScene.Place("Sediment", game.Player.transform.position, go =>
+                {
+                    go.AddComponent<ShapeCuboid>();
+                    go.AddComponent<ProximitySediment>();
+                    go.transform.localScale = new Vector3(4f, 4f, 4f);
+                });
+                GameObject tendril = PrefabAssets.Create("Tendril");
+                ProximityDrone drone = null;
+                AIScene.Place("ProximitySedimentManager", Vector3.zero, go =>
+                {
+                    go.AddComponent<ProximitySedimentManager>();
+                    GameObject droneObject = BootAssets.Child(go, "ProximityDrone");
+                    drone = droneObject.AddComponent<ProximityDrone>();
+                    drone.m_TendrilObj = tendril;
+                    drone.m_TendrilStartPosition = BootAssets.Child(droneObject, "Start").transform;
+                    drone.m_TendrilStartPosition.position = new Vector3(0f, 1.3f, 0f);
+                    drone.m_TendrilGraspPosition = BootAssets.Child(droneObject, "Grasp").transform;
+                    drone.m_TendrilGraspPosition.position = new Vector3(0f, 0.2f, 0f);
+                    drone.m_TendrilKillPosition = BootAssets.Child(droneObject, "Kill").transform;
+                    drone.m_TendrilKillPosition.position = new Vector3(0f, -0.9f, 0f);
+                });
+
+                game.Frames(50);
+                Assert.Equal(ProximityDrone.ProximityDroneTendrilState.KILL_PLAYER, drone.m_ProximityDroneTendrilState);
+                Assert.False(status.IsActionAllowed(PlayerStatus.ePlayerAction.PlayerInput));
+                Assert.False(status.HasMainPlayerDied());
+
+                game.Frames(80);
+                Assert.True(status.HasMainPlayerDied());
+                errors.AssertNone();
+            }
+        }
+
         static Vector3 Slot(Vector3 centre, float yaw)
         {
             return centre + Quaternion.AngleAxis(yaw, Vector3.up) * Vector3.forward * 3.5f;
