@@ -163,6 +163,44 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>A stream set to use the level's own vehicles, with no prefab to spawn, enables them one after another
+        /// and drives them along the road; the objects for after the stop stay off.</summary>
+        [Fact]
+        public void AStreamOfPremadeVehiclesEnablesAndDrivesThem()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                RealityLayersVehicleOnSpline prefab = VehiclePrefab();
+                List<RealityLayersVehicleOnSpline> premade = new List<RealityLayersVehicleOnSpline>();
+                for (int i = 0; i < 2; i++)
+                {
+                    RealityLayersVehicleOnSpline vehicle = UnityEngine.Object.Instantiate(prefab);
+                    vehicle.gameObject.SetActive(false);
+                    premade.Add(vehicle);
+                }
+                GameObject go = new GameObject("VehicleStream");
+                go.SetActive(false);
+                RealityLayersVehicleStream stream = go.AddComponent<RealityLayersVehicleStream>();
+                stream.spline = Road();
+                stream.spawnVehicleStyle = RealityLayersVehicleStream.eSpawnStyle.usePremadeVehiclesInsteadOfSpawning;
+                stream.vehiclePrefabToSpawn = null;
+                stream.optionalVehiclesToEnableInsteadOfSpawning = premade;
+                GameObject crossing = new GameObject("Crossing");
+                crossing.SetActive(false);
+                stream.enableWhenAllVehiclesStopped.Add(crossing);
+                go.SetActive(true);
+                RoadLogic(stream, LogicCommand_RealityLayersRoadAction.eAction.StartSpawningVehicles);
+
+                Assert.True(game.host.RunUntil(() => premade.TrueForAll(v => v.gameObject.activeSelf), 300));
+                game.Frames(10);
+                Vector3 before = premade[0].transform.position;
+                game.Frames(1);
+                Assert.True(premade[0].transform.position.x > before.x);
+                Assert.All(premade, v => Assert.Equal(VehicleState.driving, v.vehicleState));
+                Assert.False(crossing.activeSelf);
+            }
+        }
+
         [Fact]
         public void ADormantPodShowsItsInteriorWhenTheLevelActivatesItAndItsDestructionIsAnnounced()
         {
