@@ -201,6 +201,43 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>The sofa fade takes the player's input once the screen is dark enough; cancelled before full black,
+        /// it fades back and gives the input back.</summary>
+        [Fact]
+        public void ACancelledSofaFadeGivesThePlayerInputBack()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                PlayerStatus status = AppManagerSomerville.singleton.gameStatus.currentPlayerStatus;
+                GameObject go = new GameObject("SofaFade");
+                go.SetActive(false);
+                RealityLayersSofaFade fade = go.AddComponent<RealityLayersSofaFade>();
+                fade.fadeToBlackDuration = 2f;
+                fade.cancelFadeDuration = 1f;
+                fade.blockInputWhenFadeReachesOpacity = 0.5f;
+                GameObject overlay = Child(go, "Overlay");
+                overlay.SetActive(false);
+                fade.screenOverlayImage = overlay.AddComponent<UnityEngine.UI.Image>();
+                string id = Guid.NewGuid().ToString("N");
+                fade.m_TriggerFadeEvent = EventManager.CreateEventData("SofaFade_" + id);
+                fade.m_CancelFadeEvent = EventManager.CreateEventData("SofaFadeCancel_" + id);
+                go.SetActive(true);
+                game.Frames(1);
+                Assert.True(status.IsActionAllowed(PlayerStatus.ePlayerAction.PlayerInput));
+
+                EventManager.FireEvent(null, fade.m_TriggerFadeEvent);
+                game.Frames(90);
+                Assert.True(overlay.activeSelf);
+                Assert.False(status.IsActionAllowed(PlayerStatus.ePlayerAction.PlayerInput));
+                Assert.False(status.IsActionAllowed(PlayerStatus.ePlayerAction.MoveAround));
+
+                EventManager.FireEvent(null, fade.m_CancelFadeEvent);
+                Assert.True(game.host.RunUntil(() => !overlay.activeSelf, 300));
+                Assert.True(status.IsActionAllowed(PlayerStatus.ePlayerAction.PlayerInput));
+                Assert.True(status.IsActionAllowed(PlayerStatus.ePlayerAction.MoveAround));
+            }
+        }
+
         [Fact]
         public void ADormantPodShowsItsInteriorWhenTheLevelActivatesItAndItsDestructionIsAnnounced()
         {
