@@ -143,6 +143,31 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>A resistance-cannon value transmitter skips an empty slot in its receivers list and still drives the
+        /// receivers after it, every frame.</summary>
+        [Fact]
+        public void CannonValueTransmitterSkipsAnEmptyReceiverSlot()
+        {
+            using (BootedGame game = new BootedGame())
+            using (LoggedExceptions errors = new LoggedExceptions())
+            {
+                GameObject alarmObject = Level.Object("Alarm", Vector3.zero);
+                SceneCommunicatorReceiverThresholdEvent alarm = alarmObject.AddComponent<SceneCommunicatorReceiverThresholdEvent>();
+                Level.Set(alarm, "threshold", 0f);
+                int above = 0;
+                Level.Get<UnityEvent>(alarm, "onReceiveWentAboveThreshold").AddListener(() => above++);
+                Level.Wake(alarm);
+                GameObject go = Level.Object("CannonValues", Vector3.zero);
+                ResistanceCannonValueTransmitter transmitter = go.AddComponent<ResistanceCannonValueTransmitter>();
+                transmitter.receivers = new Object[] { null, alarm };
+                Level.Wake(transmitter);
+                game.Frames(5);
+
+                Assert.Equal(1, above);
+                errors.AssertNone();
+            }
+        }
+
         /// <summary>A floor asked for while the lift travels is kept: the lift goes on to it once it arrives.</summary>
         [Fact]
         public void LiftGoesOnToAFloorAskedForWhileItTravels()
