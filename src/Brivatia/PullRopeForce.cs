@@ -79,9 +79,8 @@ namespace brivatia
         {
             if(currentForce != 0)
             {
-                // Decays toward zero by magnitude, so it can overshoot past zero and change sign
-                // for one frame.
-                currentForce = (Mathf.Abs(currentForce) - diminishSpeed * deltaTime) * Mathf.Sign(currentForce);
+                // Decays toward zero by magnitude and stops at zero rather than changing sign.
+                currentForce = Mathf.Max(Mathf.Abs(currentForce) - diminishSpeed * deltaTime, 0f) * Mathf.Sign(currentForce);
                 currentForce = Mathf.Clamp(currentForce, -maxSpeed, maxSpeed);
             }
 
