@@ -49,7 +49,6 @@ namespace brivatia
             else if(reverseActionsWhenNotActive)
             {
                 UpdateParticleSystem(false);
-                if(singleUse && Application.isPlaying) enabled = false;
                 return true;
             }
             return false;
