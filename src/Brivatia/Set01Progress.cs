@@ -18,8 +18,8 @@ namespace brivatia
 
         IEnumerator Start()
         {
-            // This local hides the field, so GetInteraction always returns null.
-            var interaction01 = GetComponent<CharacterItemInteraction01>();
+            // Stores the interaction in the field so GetInteraction can return it.
+            interaction01 = GetComponent<CharacterItemInteraction01>();
             if (interaction01)
             {
                 // Waits because the reload point check needs the app manager and game status.
