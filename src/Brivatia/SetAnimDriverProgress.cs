@@ -17,8 +17,8 @@ namespace brivatia
 
         IEnumerator Start()
         {
-            // This local hides the field, so GetAnimDriver always returns null.
-            var animDriver = GetComponent<AnimationDriverBase>();
+            // Stores the driver in the field so GetAnimDriver can return it.
+            animDriver = GetComponent<AnimationDriverBase>();
             if (animDriver)
             {
                 while (!AppManagerSomerville.IsGameAndMainPlayerReady)
