@@ -133,5 +133,25 @@ namespace Game.Tests
                 Assert.Equal(0f, Vars.forward_intent);
             }
         }
+
+        /// <summary>A setter that reverses its action when disabled keeps it set after disabling itself once done.</summary>
+        [Fact]
+        public void ASetterThatReversesOnDisableKeepsItsActionAfterItIsDone()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                GameObject go = new GameObject("SetAction[MoveAround]:Disabled");
+                SetPlayerActionsAllowed set = go.AddComponent<SetPlayerActionsAllowed>();
+                set.action = PlayerStatus.ePlayerAction.MoveAround;
+                set.isAllowed = false;
+                set.inverseOnDisable = true;
+                Input.SetKey(KeyCode.D, true);
+                game.Frames(30);
+
+                Assert.False(set.enabled);
+                Assert.False(Character.IsMovingAroundAllowed());
+                Assert.Equal(0f, Vars.forward_intent);
+            }
+        }
     }
 }
