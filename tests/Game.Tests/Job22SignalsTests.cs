@@ -234,5 +234,28 @@ namespace Game.Tests
                 EventManager.RemoveEventListener(opened, other);
             }
         }
+
+        /// <summary>A single-use activator whose first value is outside its range still activates once one inside comes.</summary>
+        [Fact]
+        public void SingleUseActivatorStillActivatesAfterAValueOutsideItsRange()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                GameObject light = Level.Object("Light", Vector3.zero);
+                GameObject go = Level.Object("Activator", Vector3.zero);
+                SceneCommunicatorReceiverActivator activator = go.AddComponent<SceneCommunicatorReceiverActivator>();
+                activator.id = "switch";
+                activator.singleUse = true;
+                activator.itemsToEnable = new[] { light };
+                Level.Wake(activator);
+                game.Frames(1);
+
+                SceneCommunicatorManager.Transmit("switch", 0f);
+                Assert.False(light.activeSelf);
+                SceneCommunicatorManager.Transmit("switch", 1f);
+                Assert.True(light.activeSelf);
+                Assert.False(activator.enabled);
+            }
+        }
     }
 }
