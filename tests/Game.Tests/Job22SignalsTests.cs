@@ -257,5 +257,33 @@ namespace Game.Tests
                 Assert.False(activator.enabled);
             }
         }
+
+        /// <summary>A toggler that does not repeat sends each of its values once, then nothing more, also to a lever
+        /// that holds it among its receivers and calls it directly.</summary>
+        [Fact]
+        public void TogglerWithoutRepeatSendsEachValueOnce()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                Transform crane = Level.Wake(Level.Object("Crane", Vector3.zero).transform);
+                AnimationDriverPosition driver = Level.Wake(Lift("crane", crane, 0f));
+                GameObject go = Level.Object("Toggler", Vector3.zero);
+                SceneCommunicatorReceiverToggler toggler = go.AddComponent<SceneCommunicatorReceiverToggler>();
+                toggler.id = "button";
+                toggler.dataWeSend = new[] { 1f, 0.5f, 0f };
+                toggler.transmitId = "crane";
+                toggler.repeats = false;
+                Level.Wake(toggler);
+                game.Frames(1);
+
+                foreach (float expected in new[] { 1f, 0.5f, 0f, 0f, 0f })
+                {
+                    toggler.OnReceive(1f);
+                    toggler.OnReceive(0f);
+                    Assert.Equal(expected, driver.GetCurrentValue(), 4);
+                }
+                Assert.False(toggler.enabled);
+            }
+        }
     }
 }
