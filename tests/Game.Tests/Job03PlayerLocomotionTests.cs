@@ -115,6 +115,27 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>Deep in a speed override zone (a thin cuboid the player stands a metre above the middle of) the
+        /// zone's exit speed holds, as a fraction of the run speed: 1.5 of 3.5, a slow-down, not a 1.5 times speed-up.</summary>
+        [Fact]
+        public void DeepInASpeedOverrideZoneTheExitSpeedSlowsTheCharacter()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                Vector3 centre = game.Player.WorldPosition - Vector3.up;
+                ZoneBase zone = Level.Zone("SlowZone", centre, new Vector3(4f, 4f, 0.5f));
+                zone.GetComponentInChildren<ShapeCuboid>(true).tags.Add("speed_override_zone");
+                SpeedOverrideZone slow = zone.gameObject.AddComponent<SpeedOverrideZone>();
+                slow.enterTargetSpeed = 1.5f;
+                slow.exitTargetSpeed = 1.5f;
+                Level.Wake(zone);
+                game.Frames(10);
+
+                Assert.Equal(1.5f / 3.5f, Character.userdefRunSpeedMultiplier, 3);
+                Assert.Equal(1.5f / 3.5f, Character.userdefWalkSpeedMultiplier, 3);
+            }
+        }
+
         [Fact]
         public void WithoutTheRightToMoveAroundTheStickNeitherTurnsNorSpeedsTheCharacter()
         {
