@@ -185,6 +185,43 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>A target whose hits add up to exactly its hit strength is destroyed once: a hit after that (the target
+        /// still takes hits, as a switched-off target does) spawns no second set of destroyed debris.</summary>
+        [Fact]
+        public void ATargetDestroyedAtExactlyItsStrengthIsNotDestroyedAgainByTheNextHit()
+        {
+            using (BootedGame game = new BootedGame())
+            using (LoggedExceptions errors = new LoggedExceptions())
+            {
+                TemporaryObject debris = PrefabAssets.Create("Debris").AddComponent<TemporaryObject>();
+                debris.lifetime = 10f;
+                TargetShootable target = null;
+                Transform pile = null;
+                AIScene.Place("Bottle", new Vector3(0f, 0f, 5f), go =>
+                {
+                    target = go.AddComponent<TargetShootable>();
+                    target.hitStrength = 1f;
+                    target.spawnOnDestroyed = debris;
+                    pile = BootAssets.Child(go, "Pile").transform;
+                    target.spawnParent = pile;
+                });
+                TargetDamager bullet = AIScene.Place("Bullet", Vector3.zero, go => go.AddComponent<TargetDamager>().hitDamage = 0.5f)
+                    .GetComponent<TargetDamager>();
+                game.Frames(2);
+
+                target.OnDamage(bullet);
+                target.OnDamage(bullet);
+                game.Frames(2);
+                Assert.False(target.enabled);
+                Assert.Equal(1, pile.childCount);
+
+                target.OnDamage(bullet);
+                game.Frames(2);
+                Assert.Equal(1, pile.childCount);
+                errors.AssertNone();
+            }
+        }
+
         /// <summary>Each hit on a multi-state target shows its next state; past the last, it starts over, or, when it does
         /// not wrap around, the target's object is switched off.</summary>
         [Theory]
