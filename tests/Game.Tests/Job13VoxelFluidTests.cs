@@ -31,6 +31,26 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>A tank whose width is not a whole number of cells (4.25 m of half-metre cells: 8 cells and a half
+        /// left over) finds its water in the cells the water fell to, from anywhere in the tank.</summary>
+        [Fact]
+        public void ATankOfPartCellWidthFindsItsWaterWhereItFell()
+        {
+            using (var game = new BootedGame())
+            {
+                Tank tank = Tank.Place(true, false, false);
+                tank.fluid.volume.transform.localScale = new Vector3(4.25f, 4f, 4.25f);
+                game.Frames(120);
+
+                foreach (Vector3 at in new[] { new Vector3(0.5f, -1.75f, 0.5f), new Vector3(-1.5f, -1.75f, 1.5f), new Vector3(1.8f, -1.75f, 1.8f) })
+                {
+                    Assert.True(tank.fluid.FindFluidColumn(TankCentre + at, out float floorY, out float depth));
+                    Assert.Equal(TankCentre.y - 2f, floorY, 3);
+                    Assert.Equal(1f, depth, 3);
+                }
+            }
+        }
+
         [Fact]
         public void ASolidFloorHoldsTheWaterAboveIt()
         {
