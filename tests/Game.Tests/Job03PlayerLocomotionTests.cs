@@ -136,6 +136,25 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>Near a restricted side of a movement restriction zone, inside its slow distance, the run speed is
+        /// blended down from run to walk: the side 0.75 m across and 1 m below the player's position is 1.25 m away, half
+        /// of a 2.5 m slow distance, which gives a run of 1.2 + 2.3 x 0.5 of 3.5.</summary>
+        [Fact]
+        public void NearingARestrictedSideOfAMovementZoneSlowsTheRunTowardsAWalk()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                GameObject go = Level.Object("PathZone", game.Player.WorldPosition - new Vector3(0.75f, 0f, 0f));
+                go.transform.localScale = Vector3.one * 3f;
+                go.AddComponent<ShapeCuboid>();
+                go.AddComponent<RestrictMovementToZone>().m_SlowPlayerDistance = 2.5f;
+                Level.Wake(go.transform);
+                game.Frames(10);
+
+                Assert.Equal((1.2f + 2.3f * 0.5f) / 3.5f, Character.userdefRunSpeedMultiplier, 3);
+            }
+        }
+
         [Fact]
         public void WithoutTheRightToMoveAroundTheStickNeitherTurnsNorSpeedsTheCharacter()
         {
