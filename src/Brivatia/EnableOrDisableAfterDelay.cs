@@ -19,6 +19,11 @@ namespace brivatia
             Invoke("DoAction", time);
         }
 
+        void OnDisable()
+        {
+            CancelInvoke("DoAction");
+        }
+
         void DoAction()
         {
             if (objectsToEnable != null && objectsToEnable.Count > 0)
