@@ -354,5 +354,34 @@ namespace Game.Tests
                 Assert.Equal(at.z + 10f, machine.position.z, 3);
             }
         }
+
+        /// <summary>The underground chase: the stalker heads for John, and once John passes the last checkpoint the
+        /// chase is over and switches itself off.</summary>
+        [Fact]
+        public void UndergroundChaseEndsWhenJohnPassesTheLastCheckpoint()
+        {
+            using (BootedGame game = new BootedGame())
+            using (LoggedExceptions errors = new LoggedExceptions())
+            {
+                Vector3 start = game.Player.transform.position;
+                ZoneBase tunnelExit = Level.Wake(Level.Zone("TunnelExit", start + new Vector3(20f, 0f, 0f), Vector3.one * 4f));
+                GameObject stalkerObject = Level.Object("Stalker", start + new Vector3(-20f, 0f, 0f));
+                stalkerObject.AddComponent<EntityBase>();
+                GameObject go = Level.Object("UndergroundChase", Vector3.zero);
+                UndergroundChaseStalker chase = go.AddComponent<UndergroundChaseStalker>();
+                Serialized(chase, "johnRef", game.Player.gameObject);
+                Serialized(chase, "stalkerRef", stalkerObject);
+                Serialized(chase, "checkPoints", new[] { tunnelExit });
+                Level.Wake(stalkerObject.transform);
+                Level.Wake(chase);
+                game.Frames(30);
+                Assert.InRange(Vector3.Distance(stalkerObject.transform.position, start), 18f, 19.5f);
+
+                Level.Teleport(game.Player, tunnelExit.transform.position);
+                game.Frames(3);
+                errors.AssertNone();
+                Assert.False(chase.enabled);
+            }
+        }
     }
 }
