@@ -207,5 +207,47 @@ namespace Game.Tests
                 Assert.Contains(PlayerStatus.ePlayerAction.MoveAround, allowed);
             }
         }
+
+        /// <summary>An in-game prompt that ends on its timer (no hide range, not finished by it) shows for its whole time
+        /// again when the player comes back in range.</summary>
+        [Fact]
+        public void TimedPromptShowsForItsWholeTimeAgainWhenThePlayerComesBack()
+        {
+            using (BootedGame game = FadedInGame())
+            {
+                Vector3 away = game.Player.transform.position;
+                Vector3 spot = away + new Vector3(0f, 0f, 30f);
+                GameObject go = new GameObject("JumpPrompt");
+                go.SetActive(false);
+                go.transform.position = spot;
+                GameObject text = new GameObject("Text");
+                text.transform.SetParent(go.transform, false);
+                InGamePromptBase prompt = go.AddComponent<InGamePromptBase>();
+                prompt.enabledWhenActive = text;
+                prompt.activationStyle = InGamePromptBase.eActivationStyle.ActiveWhenPlayerComesInRange;
+                prompt.hideRange = 0f;
+                prompt.deactivationStyle = InGamePromptBase.eDeactivationStyle.OnTimer;
+                prompt.timeLimit = 1f;
+                prompt.disableAfterUse = false;
+                go.SetActive(true);
+                game.Frames(2);
+                Assert.False(text.activeSelf);
+
+                game.Player.transform.position = spot;
+                game.Frames(2);
+                Assert.True(text.activeSelf);
+                game.Player.transform.position = away;
+                game.Frames(70);
+                Assert.False(text.activeSelf);
+
+                game.Player.transform.position = spot;
+                game.Frames(1);
+                for (int frame = 0; frame < 30; frame++)
+                {
+                    game.Frames(1);
+                    Assert.True(text.activeSelf);
+                }
+            }
+        }
     }
 }
