@@ -1,4 +1,4 @@
-using io.external.splinemesh;
+using SplineMesh;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Serialization;
