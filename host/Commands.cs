@@ -10,21 +10,21 @@ namespace Host
     public static class Commands
     {
         /// <summary>Applies one command; returns an error message, or null.</summary>
-        public static string Apply(string[] w, Session session)
+        public static string Apply(string[] words, Session session)
         {
-            switch (w[0].ToLowerInvariant())
+            switch (words[0].ToLowerInvariant())
             {
                 case "key":
                 {
                     KeyCode key;
                     bool down;
-                    if (w.Length != 3 || !UpDown(w[2], out down))
+                    if (words.Length != 3 || !UpDown(words[2], out down))
                     {
                         return "usage: key <KeyCode> down|up (e.g. key W down)";
                     }
-                    if (!Enum.TryParse(w[1], true, out key) || !Enum.IsDefined(typeof(KeyCode), key))
+                    if (!Enum.TryParse(words[1], true, out key) || !Enum.IsDefined(typeof(KeyCode), key))
                     {
-                        return "no key '" + w[1] + "' (keys: " + string.Join(" ", Enum.GetNames(typeof(KeyCode))) + ")";
+                        return "no key '" + words[1] + "' (keys: " + string.Join(" ", Enum.GetNames(typeof(KeyCode))) + ")";
                     }
                     Input.SetKey(key, down);
                     return null;
@@ -32,28 +32,28 @@ namespace Host
                 case "button":
                 {
                     bool down;
-                    if (w.Length != 3 || !UpDown(w[2], out down))
+                    if (words.Length != 3 || !UpDown(words[2], out down))
                     {
                         return "usage: button <name> down|up (e.g. button Jump down)";
                     }
-                    Input.SetButton(w[1], down);
+                    Input.SetButton(words[1], down);
                     return null;
                 }
                 case "axis":
                 {
                     float value;
-                    if (w.Length < 3 || !Number(w[w.Length - 1], out value))
+                    if (words.Length < 3 || !Number(words[words.Length - 1], out value))
                     {
                         return "usage: axis <name> <value> (e.g. axis Horizontal 1, axis Mouse Y 1)";
                     }
-                    Input.SetAxis(string.Join(" ", w, 1, w.Length - 2), value);
+                    Input.SetAxis(string.Join(" ", words, 1, words.Length - 2), value);
                     return null;
                 }
                 case "mouse":
                 {
                     float x;
                     float y;
-                    if (w.Length != 3 || !Number(w[1], out x) || !Number(w[2], out y))
+                    if (words.Length != 3 || !Number(words[1], out x) || !Number(words[2], out y))
                     {
                         return "usage: mouse <x> <y>";
                     }
@@ -63,7 +63,7 @@ namespace Host
                 case "wait":
                 {
                     int frames;
-                    if (w.Length != 2 || !int.TryParse(w[1], NumberStyles.Integer, CultureInfo.InvariantCulture, out frames) || frames < 0)
+                    if (words.Length != 2 || !int.TryParse(words[1], NumberStyles.Integer, CultureInfo.InvariantCulture, out frames) || frames < 0)
                     {
                         return "usage: wait <frames>";
                     }
@@ -77,7 +77,7 @@ namespace Host
                     session.Quit();
                     return null;
             }
-            return "unknown command '" + w[0] + "' (key, button, axis, mouse, wait, status, quit)";
+            return "unknown command '" + words[0] + "' (key, button, axis, mouse, wait, status, quit)";
         }
 
         static bool UpDown(string s, out bool down)

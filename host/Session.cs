@@ -93,8 +93,8 @@ namespace Host
                 return;
             }
             Console.WriteLine("> " + line);
-            string[] w = line.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
-            string error = Commands.Apply(w, this);
+            string[] words = line.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+            string error = Commands.Apply(words, this);
             if (error != null)
             {
                 Console.WriteLine("[host] " + error);
