@@ -151,13 +151,13 @@ namespace Host
                 float value;
                 bool held = controller.GetInput(c, out value, InputControllerSomerville.eTrigger.OnHeld);
                 float was;
-                bool washeld = m_HeldControls.TryGetValue(c, out was);
-                if (held && (!washeld || was != value))
+                bool wasHeld = m_HeldControls.TryGetValue(c, out was);
+                if (held && (!wasHeld || was != value))
                 {
                     m_HeldControls[c] = value;
                     Console.WriteLine("[input] frame " + m_Host.FrameCount + ": input controller reads " + c + " held, value " + Format(value));
                 }
-                else if (!held && washeld)
+                else if (!held && wasHeld)
                 {
                     m_HeldControls.Remove(c);
                     Console.WriteLine("[input] frame " + m_Host.FrameCount + ": input controller reads " + c + " released");
