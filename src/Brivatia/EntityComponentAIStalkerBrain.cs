@@ -114,7 +114,7 @@ namespace brivatia
       // be within 196 squared units.
       if ((TargetsTransform.position - OwnerPositionTracker.position).sqrMagnitude > this.attackTargetWhenInRange * this.attackTargetWhenInRange)
         return false;
-      if ((bool)(UnityEngine.Object)this.losDetector && !attackIgnoreGeoBlockers)
+      if ((bool)this.losDetector && !attackIgnoreGeoBlockers)
       {
         float b = (this.OwnerPositionTracker.position - this.TargetsTransform.position).magnitude;
         // Within 2 units no ray is cast and the jump is allowed; beyond that the ray is shortened
@@ -145,7 +145,7 @@ namespace brivatia
     {
       // Without a LOS detector the target is never seen; with an empty targetLOSOffsets list it is
       // never seen either.
-      if (!(bool)(UnityEngine.Object)this.losDetector)
+      if (!(bool)this.losDetector)
         return false;
       for (int index = 0; index < this.targetLOSOffsets.Count; ++index)
       {
@@ -402,14 +402,14 @@ namespace brivatia
       if (this.CheckForPlayerUsingRedCharge)
       {
         var playerEntity = AppManagerSomerville.Helper_PlayerEntity;
-        if ((bool) (UnityEngine.Object) playerEntity)
+        if ((bool) playerEntity)
         {
           float num = this.playerFreezeRange * this.playerFreezeRange;
           if ((playerEntity.WorldPosition - this.owner.WorldPosition).sqrMagnitude <= (double) num)
           {
             EntityComponentChargePower component =
               playerEntity.GetEntityComponent<EntityComponentChargePower>();
-            if ((bool) (UnityEngine.Object) component)
+            if ((bool) component)
             {
               if (!this.IsFrozen)
               {
@@ -433,7 +433,7 @@ namespace brivatia
       if (this.requestFreeze)
       {
         this.DoSetFrozen(true);
-        if ((bool)(UnityEngine.Object)this.stalkerLensFlare)
+        if ((bool)this.stalkerLensFlare)
         {
           this.stalkerLensFlare.SetActive(false);
         }
@@ -441,7 +441,7 @@ namespace brivatia
       else if (this.requestUnfreeze)
       {
         this.DoSetFrozen(false);
-        if ((bool)(UnityEngine.Object)this.stalkerLensFlare)
+        if ((bool)this.stalkerLensFlare)
         {
           this.stalkerLensFlare.SetActive(true);
         }
@@ -458,11 +458,11 @@ namespace brivatia
       {
         return;
       }
-      if ((bool)(UnityEngine.Object)this.surfaceSnakerMover)
+      if ((bool)this.surfaceSnakerMover)
       {
         this.surfaceSnakerMover.SetFrozen(wantFrozen);
       }
-      if ((bool)(UnityEngine.Object)this.stalkerComponent)
+      if ((bool)this.stalkerComponent)
       {
         if (wantFrozen)
         {
@@ -473,7 +473,7 @@ namespace brivatia
           this.stalkerComponent.UnFreeze();
         }
       }
-      if ((bool)(UnityEngine.Object)this.stalkerAnimator)
+      if ((bool)this.stalkerAnimator)
       {
         this.stalkerAnimator.SetFrozen(wantFrozen);
       }
@@ -484,7 +484,7 @@ namespace brivatia
     public override void OnUpdate(float elapsed)
     {
       base.OnUpdate(elapsed);
-      if ((bool)(UnityEngine.Object)this.beamVisualsParent)
+      if ((bool)this.beamVisualsParent)
       {
         Utils.EnsureActive(this.beamVisualsParent, 
         (!this.disableBeam) 
@@ -506,20 +506,20 @@ namespace brivatia
       }
       // The target is resolved only while unset, so once found it is kept even if optionalTarget
       // changes later; an explicit optionalTarget takes priority over the player entity.
-      if ((UnityEngine.Object) this.TargetsTransform == (UnityEngine.Object) null)
+      if (this.TargetsTransform == null)
       {
-        if (this.optionalTarget != (UnityEngine.Object) null)
+        if (this.optionalTarget != null)
         {
           this.TargetsTransform = ReferencingUtils.ResolveGameObjectFromReferenceOrDirectLinkOrEntityAssetTagId<UnityEngine.Transform>(this.optionalTarget, false);
         }
-        else if ((bool) (UnityEngine.Object) AppManagerSomerville.Helper_PlayerEntity)
+        else if ((bool) AppManagerSomerville.Helper_PlayerEntity)
         {
           this.TargetsTransform = AppManagerSomerville.Helper_PlayerEntity.PositionTracker;
         }
-        if ((UnityEngine.Object) this.TargetsTransform)
+        if (this.TargetsTransform)
         {
           EntityBase component = this.TargetsTransform.gameObject.GetComponent<EntityBase>();
-          if ((UnityEngine.Object) component)
+          if (component)
           {
             this.stalkerAttackTarget = component.GetEntityComponent<EntityComponentStalkerAttackTarget>();
           }
@@ -528,12 +528,12 @@ namespace brivatia
       // With no explicit target the player is the target, and it may only be attacked while the
       // game and main player are ready, the player has not died and is not falling; an explicit
       // target can always be attacked.
-      if (this.optionalTarget == (UnityEngine.Object) null)
+      if (this.optionalTarget == null)
       {
         this.TargetCanBeAttacked = false;
         if (AppManagerSomerville.IsGameAndMainPlayerReady && 
             !AppManagerSomerville.singleton.gameStatus.currentPlayerStatus.HasMainPlayerDied() && 
-            (UnityEngine.Object) AppManagerSomerville.Helper_PlayerStateDrivenCharacterBase && 
+            AppManagerSomerville.Helper_PlayerStateDrivenCharacterBase && 
             !AppManagerSomerville.Helper_PlayerStateDrivenCharacterBase.IsFalling)
         {
           this.TargetCanBeAttacked = true;
@@ -544,7 +544,7 @@ namespace brivatia
         this.TargetCanBeAttacked = true;
       }
       this.UpdateStalkingMode(elapsed);
-      if ((bool) (UnityEngine.Object) stalkerCore)
+      if ((bool) stalkerCore)
       {
         EntityComponentStalkerCore.eMode masterMode = EntityComponentStalkerCore.eMode.Idle;
         // Outside a running sequence the core is forced back to Idle every frame.
@@ -553,26 +553,26 @@ namespace brivatia
           stalkerCore.MasterMode = masterMode;
         }
       }
-      if ((bool) (UnityEngine.Object) this.pendingPlaySequenceCommand)
+      if ((bool) this.pendingPlaySequenceCommand)
       {
-        if (this.stalkerCore == (UnityEngine.Object) null || !(this.stalkerCore.MasterMode ==
+        if (this.stalkerCore == null || !(this.stalkerCore.MasterMode ==
                                                                EntityComponentStalkerCore.eMode.PlayingSequence))
         {
           // The pending field is cleared before invoking so a callback that issues a new command
           // is not wiped, and the callback is dropped afterwards so it cannot fire twice.
           EntityAICommand pendingPlaySequenceCommand = this.pendingPlaySequenceCommand;
-          this.pendingPlaySequenceCommand = (EntityAICommand) null;
+          this.pendingPlaySequenceCommand = null;
           pendingPlaySequenceCommand.onCommandComplete.Invoke(pendingPlaySequenceCommand);
-          pendingPlaySequenceCommand.onCommandComplete = (EntityAICommand.OnCommandComplete) null;
+          pendingPlaySequenceCommand.onCommandComplete = null;
         }
       }
 
-      if ((bool) (UnityEngine.Object) this.pendingLongAttackCommand && this.longAttackEnded)
+      if ((bool) this.pendingLongAttackCommand && this.longAttackEnded)
       {
         EntityAICommand pendingLongAttackCommand = this.pendingLongAttackCommand;
-        this.pendingLongAttackCommand = (EntityAICommand) null;
+        this.pendingLongAttackCommand = null;
         pendingLongAttackCommand.onCommandComplete.Invoke(pendingLongAttackCommand);
-        pendingLongAttackCommand.onCommandComplete = (EntityAICommand.OnCommandComplete) null;
+        pendingLongAttackCommand.onCommandComplete = null;
       }
       UpdateLookingAtTargets(elapsed);
     }
@@ -594,11 +594,11 @@ namespace brivatia
       bool flag = false;
       // A POI look is wanted only after the POI has been present continuously for a random 0.5 to
       // 1.5 second ignore period.
-      if ((double) this.poiTimer >= (double) this.poiIgnorePeriod && (bool) (UnityEngine.Object) this.poiManager &&
+      if ((double) this.poiTimer >= (double) this.poiIgnorePeriod && (bool) this.poiManager &&
           this.poiManager.GetCurrentPOILook(out target))
         flag = true;
       else
-        target = (Transform) null;
+        target = null;
       return flag;
     }
 
@@ -608,7 +608,7 @@ namespace brivatia
       int lookIndex = this.lookIndex;
       Transform target = null;
       Transform look;
-      if ((bool) (UnityEngine.Object) this.poiManager && this.poiManager.GetCurrentPOILook(out look))
+      if ((bool) this.poiManager && this.poiManager.GetCurrentPOILook(out look))
       {
         this.poiTimer += elapsed;
       }
@@ -617,7 +617,7 @@ namespace brivatia
         this.poiTimer = 0.0f;
         this.poiIgnorePeriod = UnityEngine.Random.RandomRange(this.poiDelayRange.x, this.poiDelayRange.y);
       }
-      if ((UnityEngine.Object) this.activeStalkerTargetData != (UnityEngine.Object) null &&
+      if (this.activeStalkerTargetData != null &&
           this.activeStalkerTargetData.TotalTargets > 0)
       {
         this.lookTimer -= elapsed;
@@ -629,7 +629,7 @@ namespace brivatia
             this.lookIndex = UnityEngine.Random.RandomRange(0, this.activeStalkerTargetData.TotalTargets);
           this.ResetLookTime();
         }
-        if ((double) this.lookTimer <= 0.0)
+        if (this.lookTimer <= 0.0)
         {
           // Random mode steps by 1 to TotalTargets-1 so it never picks the same target twice in a
           // row; an overshoot wraps to 0 rather than by modulo.
@@ -648,7 +648,7 @@ namespace brivatia
           EventData targetSelected =
             this.activeStalkerTargetData.GetEventOnTargetSelected(
               this.lookIndex);
-          if ((bool) (UnityEngine.Object) targetSelected)
+          if ((bool) targetSelected)
           {
             EventManager.FireEvent((this.owner).gameObject, targetSelected);
           }
@@ -656,23 +656,23 @@ namespace brivatia
       }
       // Priority, lowest to highest: look targets, POI, default idle target, look override, then
       // the jump attack target.
-      if (this.allowStalkerBrainSetLookFromPOIManager && (bool) (UnityEngine.Object) this.poiManager &&
+      if (this.allowStalkerBrainSetLookFromPOIManager && (bool) this.poiManager &&
           this.IsPoiLookWanted(out look))
         target = look;
-      if ((UnityEngine.Object) target == (UnityEngine.Object) null &&
-          (bool) (UnityEngine.Object) this.defaultIdleLookAtTarget)
+      if (target == null &&
+          (bool) this.defaultIdleLookAtTarget)
       {
         target = this.defaultIdleLookAtTarget.transform;
         flag = true;
       }
-      if (this.hasLookAtOverride && (UnityEngine.Object) this.lookAtOverrideTarget != (UnityEngine.Object) null)
+      if (this.hasLookAtOverride && this.lookAtOverrideTarget != null)
       {
         target = this.lookAtOverrideTarget;
         flag = false;
       }
       if (this.stalkTargetSubState ==
           EntityComponentAIStalkerBrain.eStalkTargetSubState.PerformingJumpAttack &&
-          (bool) (UnityEngine.Object) this.TargetsTransform)
+          (bool) this.TargetsTransform)
       {
         target = this.TargetsTransform;
         flag = false;
@@ -688,8 +688,8 @@ namespace brivatia
       {
         defaultLookTimer = 0f;
       }
-      if ((bool) (UnityEngine.Object) this.stalkerAnimator
-          && (bool) (UnityEngine.Object) stalkerAnimator.stalker)
+      if ((bool) this.stalkerAnimator
+          && (bool) stalkerAnimator.stalker)
       {
         if ((bool) target)
         {
@@ -697,7 +697,7 @@ namespace brivatia
           float num1 = 1.0f;
           // The step fraction rises from 0.1 to 1 over the first second on the idle target, so at
           // 0.5 s it moves about 55% of the distance; otherwise it snaps straight to the target.
-          if ((double) this.defaultLookTimer < 1.0)
+          if (this.defaultLookTimer < 1.0)
           {
             num1 = Utils.RangeToRange(this.defaultLookTimer / 1f, 0.0f, 1f, 0.1f, 1f);
           }
@@ -759,7 +759,7 @@ namespace brivatia
         this.longRangeAttackInstance =
           AppManagerSomerville.Helper_SpawnMaster<StalkerLongRangeAttack>(attackPrefab, this.OwnerPositionTracker.position,
             Quaternion.identity, null);
-        if ((bool) (UnityEngine.Object) this.longRangeAttackInstance)
+        if ((bool) this.longRangeAttackInstance)
         {
           this.longRangeAttackInstance.startPoint = losDetector.transform;
         }
@@ -785,11 +785,11 @@ namespace brivatia
     {
       bool flag = false;
       // A destroyed or missing attack instance also counts as finished.
-      if ((UnityEngine.Object) this.longRangeAttackInstance == (UnityEngine.Object) null ||
+      if (this.longRangeAttackInstance == null ||
           this.longRangeAttackInstance.HasAttackFinished())
       {
         flag = true;
-        if ((bool) (UnityEngine.Object) this.longRangeAttackInstance)
+        if ((bool) this.longRangeAttackInstance)
         {
           this.longRangeAttackInstance.TriggerFinished();
         }
@@ -800,7 +800,7 @@ namespace brivatia
     private void DoStartJumpAttack(bool killPlayer)
     {
       this.navigationInteractionBehaviours.CancelCurrentNavigation(false);
-      if ((bool) (UnityEngine.Object) this.stalkerAttackTarget)
+      if ((bool) this.stalkerAttackTarget)
       {
         this.stalkerAttackTarget.OnStartAttack(this);
       }
@@ -819,15 +819,15 @@ namespace brivatia
       {
         Transform target = ReferencingUtils.ResolveGameObjectFromReferenceOrDirectLinkOrEntityAssetTagId<Transform>(lookAtTarget, false);
         EntityBase component = ReferencingUtils.ResolveGameObjectFromReferenceOrDirectLinkOrEntityAssetTagId<EntityBase>(lookAtTarget, false);
-        if ((bool) (UnityEngine.Object) component)
+        if ((bool) component)
         {
           EntityComponentIKManagerBase entityComponent = component.GetEntityComponent<EntityComponentIKManagerBase>();
           // Entities with an IK manager are looked at through their look-at-me transform instead
           // of their root.
-          if ((bool) (UnityEngine.Object) entityComponent)
-            target = ((Component) entityComponent.MyLookAtMeTransform).transform;
+          if ((bool) entityComponent)
+            target = entityComponent.MyLookAtMeTransform.transform;
         }
-        if ((bool) (UnityEngine.Object) target)
+        if ((bool) target)
         {
           this.hasLookAtOverride = true;
           this.lookAtOverrideTarget = target;
@@ -846,36 +846,36 @@ namespace brivatia
       // Only SetLookAt and LookAtPlayerAndPlayerLookAtMe set a target; every other action clears
       // the look override.
       bool flag = lookAction == EntityAICommandSetLook.eAction.SetLookAt || lookAction == EntityAICommandSetLook.eAction.LookAtPlayerAndPlayerLookAtMe;
-      this.OnSetLookCommand(flag ? lookTarget : (UnityEngine.Object) null);
+      this.OnSetLookCommand(flag ? lookTarget : null);
       return true;
     }
 
     public override bool GetDebug(out string text)
     {
       text = "";
-      text += string.Format("StalkerBrain:{0} @{1:0}s", (object) this.stalkTargetSubState.ToString(),
-        (object) this.subStateTimer);
+      text += string.Format("StalkerBrain:{0} @{1:0}s", this.stalkTargetSubState.ToString(),
+        this.subStateTimer);
       if (this.CurrentAttackStyle == EntityComponentAIStalkerBrain.eAttackStyle.ShortDistanceJumpAttack ||
           this.CurrentAttackStyle == EntityComponentAIStalkerBrain.eAttackStyle.LongDistanceAttack)
       {
-        text += string.Format("\n[{0}-{1}]", (object) this.CurrentAttackStyle.ToString(),
-          (object) (((this.CurrentAttackStyle != EntityComponentAIStalkerBrain.eAttackStyle.ShortDistanceJumpAttack
+        text += string.Format("\n[{0}-{1}]", this.CurrentAttackStyle.ToString(),
+          ((this.CurrentAttackStyle != EntityComponentAIStalkerBrain.eAttackStyle.ShortDistanceJumpAttack
             ? (this.IsTargetDetectedByLOS() ? 1 : 0)
             : (this.CheckJumpAttackIsNotBlockedByCollision() ? 1 : 0)) != 0) 
-            ? "" : "BLOCKED"));
+            ? "" : "BLOCKED");
       }
 
       text += string.Format("\n[{0}:{1}]",
-        (object) (this.hasHadPlayerInLOS
+        this.hasHadPlayerInLOS
           ? UnityUtils.AddRichTextColourTag("WeHaveSeenPlayer", Color.green)
-          : "NotSeenPlayerYet"),
-        (object) (this.activelyFollowingTarget ? "activelyFollowingTarget" : "HopingToSpotPlayer"));
+          : "NotSeenPlayerYet",
+        this.activelyFollowingTarget ? "activelyFollowingTarget" : "HopingToSpotPlayer");
       Transform target;
       if (this.IsPoiLookWanted(out target))
-        text += string.Format("\n[POI:{0}]", (object) target.name);
-      else if ((UnityEngine.Object) this.activeStalkerTargetData != (UnityEngine.Object) null)
-        text += string.Format("\n[LookTargets:{0}/{1}]", (object) (this.lookIndex + 1),
-          (object) this.activeStalkerTargetData.lookTargets.Count);
+        text += string.Format("\n[POI:{0}]", target.name);
+      else if (this.activeStalkerTargetData != null)
+        text += string.Format("\n[LookTargets:{0}/{1}]", this.lookIndex + 1,
+          this.activeStalkerTargetData.lookTargets.Count);
       return !string.IsNullOrEmpty(text);
     }
 
@@ -883,13 +883,13 @@ namespace brivatia
     {
       BaseStalker componentInChildren1 =
         (this.owner).gameObject.GetComponentInChildren<BaseStalker>(true);
-      if ((bool) (UnityEngine.Object) componentInChildren1)
+      if ((bool) componentInChildren1)
       {
         componentInChildren1.gameObject.SetActive(show);
       }
       SurfaceSnaker componentInChildren2 =
         (this.owner).gameObject.GetComponentInChildren<SurfaceSnaker>(true);
-      if ((bool) (UnityEngine.Object) componentInChildren2)
+      if ((bool) componentInChildren2)
       {
         // The surface snaker debug visuals show only while the stalker is hidden.
         componentInChildren2.SetDebugVisibility(!show);
