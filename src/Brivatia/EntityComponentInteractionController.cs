@@ -273,7 +273,7 @@ public class EntityComponentInteractionController : EntityComponent
 		}
 		if (bipedSkeletonRuntimeInstance == null)
 		{
-			bipedSkeletonRuntimeInstance = ((Component)owner).GetComponentInChildren<BipedSkeletonRuntimeInstance>();
+			bipedSkeletonRuntimeInstance = owner.GetComponentInChildren<BipedSkeletonRuntimeInstance>();
 		}
 		if (tetheredComponent == null)
 		{
@@ -315,7 +315,7 @@ public class EntityComponentInteractionController : EntityComponent
 		if ((bool)ForcedStopIntendedInteraction)
 		{
 			// A disabled or destroyed target no longer needs blocking.
-			if (!((Behaviour)ForcedStopIntendedInteraction).isActiveAndEnabled)
+			if (!ForcedStopIntendedInteraction.isActiveAndEnabled)
 			{
 				ForcedStopIntendedInteraction = null;
 			}
@@ -351,7 +351,7 @@ public class EntityComponentInteractionController : EntityComponent
 		for (int i = 0; i < count; i++)
 		{
 			CharacterItemInteractionBase characterItemInteractionBase = allCurrentInteractions[i];
-			if (characterItemInteractionBase == null || !characterItemInteractionBase.InUseBy(owner) || !((Behaviour)characterItemInteractionBase).isActiveAndEnabled || DoWeIgnoreThisInteraction(characterItemInteractionBase))
+			if (characterItemInteractionBase == null || !characterItemInteractionBase.InUseBy(owner) || !characterItemInteractionBase.isActiveAndEnabled || DoWeIgnoreThisInteraction(characterItemInteractionBase))
 			{
 				list.Add(characterItemInteractionBase);
 			}
@@ -1024,7 +1024,7 @@ public class EntityComponentInteractionController : EntityComponent
 				return bone;
 			}
 		}
-		return ((Component)OwnerPositionTracker).gameObject;
+		return OwnerPositionTracker.gameObject;
 	}
 
 	public virtual bool HasOverrideCarryPosition(out Vector3 worldPosition, out Quaternion worldRotation)
