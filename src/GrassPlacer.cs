@@ -324,10 +324,10 @@ public class GrassPlacer : MonoBehaviour
         argsBuffer = new ComputeBuffer(1, args.Length * sizeof(uint), ComputeBufferType.IndirectArguments);
         if (instanceMesh != null)
         {
-            args[0] = (uint)instanceMesh.GetIndexCount(0);
+            args[0] = instanceMesh.GetIndexCount(0);
             args[1] = (uint)count;
-            args[2] = (uint)instanceMesh.GetIndexStart(0);
-            args[3] = (uint)instanceMesh.GetBaseVertex(0);
+            args[2] = instanceMesh.GetIndexStart(0);
+            args[3] = instanceMesh.GetBaseVertex(0);
         }
         else
         {

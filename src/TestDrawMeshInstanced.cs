@@ -112,10 +112,10 @@ public class TestDrawMeshInstanced : MonoBehaviour
         argsBuffer = new ComputeBuffer(1, args.Length * sizeof(uint), ComputeBufferType.IndirectArguments);
         if (InstanceMesh != null)
         {
-            args[0] = (uint)InstanceMesh.GetIndexCount(0);
+            args[0] = InstanceMesh.GetIndexCount(0);
             args[1] = (uint)InstanceCount;
-            args[2] = (uint)InstanceMesh.GetIndexStart(0);
-            args[3] = (uint)InstanceMesh.GetBaseVertex(0);
+            args[2] = InstanceMesh.GetIndexStart(0);
+            args[3] = InstanceMesh.GetBaseVertex(0);
         }
         else
         {

@@ -133,10 +133,10 @@ namespace brivatia
                 m_KidData[i].m_ArgsBuffer = new ComputeBuffer(1, m_KidData[i].m_Args.Length * sizeof(uint), ComputeBufferType.IndirectArguments);
                 m_KidData[i].m_MaterialRuntimeProperties = new MaterialPropertyBlock();
                 
-                m_KidData[i].m_Args[0] = (uint)m_KidData[i].m_Mesh.GetIndexCount(0);
+                m_KidData[i].m_Args[0] = m_KidData[i].m_Mesh.GetIndexCount(0);
                 m_KidData[i].m_Args[1] = (uint)m_KidData[i].m_SpawnTransformList.Count;
-                m_KidData[i].m_Args[2] = (uint)m_KidData[i].m_Mesh.GetIndexStart(0);
-                m_KidData[i].m_Args[3] = (uint)m_KidData[i].m_Mesh.GetBaseVertex(0);
+                m_KidData[i].m_Args[2] = m_KidData[i].m_Mesh.GetIndexStart(0);
+                m_KidData[i].m_Args[3] = m_KidData[i].m_Mesh.GetBaseVertex(0);
 
                 m_KidData[i].m_ArgsBuffer.SetData(m_KidData[i].m_Args);
                 m_KidData[i].m_TransformBuffer.SetData(m_KidData[i].m_SpawnTransformList);
