@@ -20,7 +20,7 @@ namespace brivatia
         {
             foreach (var itemPrefab in itemPrefabs)
             {                
-                    CharacterItemBase instance = (CharacterItemBase)GameObject.Instantiate(itemPrefab);
+                    CharacterItemBase instance = GameObject.Instantiate(itemPrefab);
                     instance.transform.position = Vector3.zero;
                     instance.transform.rotation = Quaternion.identity;
                     itemInstances.Add(instance);

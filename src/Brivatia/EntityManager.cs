@@ -117,7 +117,7 @@ namespace brivatia
         /// </summary>
         public EntityBase SpawnEntity( EntityBase prefab, Vector3 position, Quaternion rotation, Transform optionalParent = null, bool hidden = false, AssetTagID overrideEntityAssetID = null, EntitySpawner spawner = null )
         {
-            EntityBase entity = (EntityBase)Instantiate( prefab, position, rotation, optionalParent ? optionalParent : EntityParent );
+            EntityBase entity = Instantiate( prefab, position, rotation, optionalParent ? optionalParent : EntityParent );
 
             if ( HelperEditorSettings.DebugShowEntityDebug )
             {
