@@ -30,7 +30,7 @@ namespace brivatia
                 foreach (var receiver in receivers)
                 {
                     // Skips itself so listening on its own outputID cannot make it recurse.
-                    if (receiver != (SceneCommunicator) this)
+                    if (receiver != this)
                         receiver.OnReceive(data);
                 }
 
@@ -52,7 +52,7 @@ namespace brivatia
             var receivers = SceneCommunicatorManager.Find(outputID);
             foreach (var receiver in receivers)
             {
-                if (receiver != (SceneCommunicator) this)
+                if (receiver != this)
                     receiver.ForceValue(data);
             }
             lastValueSent = data;

@@ -70,7 +70,7 @@ namespace brivatia
                 var receiver = receivers[i];
                 // The Object cast makes this a reference check, so a transmitter that also
                 // receives under its own id is not called back.
-                if (receiver && receiver != (Object) this)
+                if (receiver && receiver != this)
                 {
                    var isReceived = receiver.OnReceive(data);
                    if (isReceived)
@@ -133,7 +133,7 @@ namespace brivatia
             for (int i = 0; i < receivers.Count; i++)
             {
                 var receiver = receivers[i];
-                if (receiver && receiver!= (Object) this)
+                if (receiver && receiver!= this)
                 {
                    receiver.ForceValue(data);
                 }

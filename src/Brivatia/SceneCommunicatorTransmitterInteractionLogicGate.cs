@@ -70,7 +70,7 @@ namespace brivatia
             // to act.
             foreach (var receiver in receivers)
             {
-                if (receiver != (Object) this)
+                if (receiver != this)
                     receiver.OnReceive(data);
             }
         }
