@@ -363,7 +363,7 @@ namespace brivatia
                 retVal = SomervilleUtils.FindNamedObjectInScenes<T>(false, optionalTargetName, useNthTargetFound);
                 // The cast forces Unity's object comparison, so a destroyed component counts as
                 // not found.
-                if ((Object)retVal == null)
+                if (retVal == null)
                     retVal = SomervilleUtils.FindNamedObjectInScenes<T>(true, optionalTargetName, useNthTargetFound);
             }
 

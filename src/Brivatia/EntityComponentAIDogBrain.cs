@@ -961,7 +961,7 @@ namespace brivatia
 									if ((playFetchCarryTimer > 2 & in_range_owner) || playFetchInteractionPeriod <= 0)
 									{
 										playFetchInteractionPeriod = 4;
-										navigationInteractionBehaviours.SetInteractionRequired(EntityAICommandInteraction.eMode.StopInteracting, (CharacterItemInteractionBase)null);
+										navigationInteractionBehaviours.SetInteractionRequired(EntityAICommandInteraction.eMode.StopInteracting, null);
 										
 										playFetchModeNew = ePlayFetchMode.IgnoreItem;
 									}

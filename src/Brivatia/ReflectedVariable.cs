@@ -320,7 +320,7 @@ namespace brivatia
 			GameObject go = ResolveOwningGameObject();
 			// Resolves the owner every frame even in edit mode because of ExecuteInEditMode;
 			// subclasses call this before their own work.
-			if((GameObject)null == go) return;
+			if(null == go) return;
 		}
 	}
 }

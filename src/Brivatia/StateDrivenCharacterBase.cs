@@ -4331,7 +4331,7 @@ namespace brivatia
         {
             if (navigationInteractionBehaviours)
             {
-                navigationInteractionBehaviours.SetFollowTarget((GameObject)null, false);
+                navigationInteractionBehaviours.SetFollowTarget(null, false);
             }
         }
 
