@@ -383,7 +383,7 @@ namespace brivatia
 
             for (int i = 0; i <= desiredPoints; i++)
             {
-                float step = (float)i / (float)desiredPoints;
+                float step = (float)i / desiredPoints;
                 Vector3 pathPoint = runTimeSpline.CalcPosition(step);
 
                 if (detectFloor && Utils.DetectFloor(pathPoint, out float floodedY, detectFloorData))

@@ -57,7 +57,7 @@ namespace brivatia
             for (int i = 0; i < numPoints + 1; i++)
             {
                 // now compute the path distance along the spline ... because we sample along each spline by time not distance along spline
-                float time = (float)i / (float)numPoints; // equal weight along each spline
+                float time = (float)i / numPoints; // equal weight along each spline
                 UnityEngine.Vector3 position, direction;
                 path.CalcPositionAndDirection(time, out position, out direction);
 
@@ -197,7 +197,7 @@ namespace brivatia
                 }
                 // Maps the sample's spline time onto the path's node count and truncates, e.g.
                 // time 0.55 with 11 nodes gives node 5.
-                previousPathNodeIndex = (int)((float)(originalTotalPathNodes - 1) * sampleTimes[nodeIndex]);
+                previousPathNodeIndex = (int)((originalTotalPathNodes - 1) * sampleTimes[nodeIndex]);
                 return true;
             }
             else

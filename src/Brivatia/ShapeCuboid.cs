@@ -90,7 +90,7 @@ namespace brivatia
 
         for (int i = 0; i < ladderCount; i++)
         {
-          float pos = (float)i / (float)(ladderCount - 1);
+          float pos = (float)i / (ladderCount - 1);
           // Each rung runs from half the height below the back-to-front line up to that line,
           // spaced evenly from back face to front face.
           Vector3 a = ((circlePos2 - circlePos) * pos + circlePos) + -(dir * 0.5f);

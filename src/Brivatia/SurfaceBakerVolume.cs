@@ -121,7 +121,7 @@ namespace brivatia
 			{
 				// With at least 2 steps, alpha always spans 0 to 1, so both triangle edges are
 				// sampled; e.g. 3 steps gives 0, 0.5, 1.
-				float alphaHorz = (float)horzIdx / (float)(horzSteps - 1);
+				float alphaHorz = (float)horzIdx / (horzSteps - 1);
 				Vector3 leftPoint = ab * alphaHorz + a;
 				Vector3 rightPoint = (ac * alphaHorz + a) - leftPoint;
 
@@ -131,7 +131,7 @@ namespace brivatia
 				//sweep points along from left to right edges
 				for (int vertIdx = 0; vertIdx < vertSteps; vertIdx++)
 				{
-					float alphaVert = (float)vertIdx / (float)(vertSteps - 1);
+					float alphaVert = (float)vertIdx / (vertSteps - 1);
 					Vector3 currSurfacePosition = rightPoint * alphaVert + leftPoint;
 
 					//OK CHECK US

@@ -130,7 +130,7 @@ namespace brivatia
 
 			for (int idx = 0; idx < steps; idx++)
 			{
-				Quaternion sweepRot = Quaternion.AngleAxis((float)idx / (float)(steps - 1) * angleSweep, Vector3.right);
+				Quaternion sweepRot = Quaternion.AngleAxis((float)idx / (steps - 1) * angleSweep, Vector3.right);
 				Vector3 searchDirection = (sweepRot * Vector3.forward);
 				searchDirection = _mytransform.rotation * searchDirection;
 				if (DetectSurface(floorDetector.position, searchDirection, out var point, out var normal))
