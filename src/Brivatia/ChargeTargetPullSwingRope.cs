@@ -39,7 +39,7 @@ namespace brivatia
 				pos.y = i * distanceBetweenBones;
 				// Sway grows from 0 at the bottom bone toward 1 at the top. Offsetting the phase
 				// by i makes the wave travel along the rope.
-				float intensity = ((float)i / (float)boneCount);
+				float intensity = ((float)i / boneCount);
 				pos.x = intensity * MathUtils.CheapSin(time * 2f * wobbleSpeed - i) * 0.3f;
 				line.SetPosition(i, pos);
 			}

@@ -155,7 +155,7 @@ namespace brivatia
                 // The last bone sits at 0, earlier ones go down, so bone 0 is the bottom.
                 savedPos.y = (i - (boneCount - 1)) * distanceBetweenBones;
 
-                var boneDesnity = (float)i / (float)boneCount;
+                var boneDesnity = (float)i / boneCount;
 
                 if (grabbing)
                 {
