@@ -979,7 +979,7 @@ public class PrototypeResistanceBaseCannonGameplay02 : MonoBehaviour
         {
             // The camera moves a fraction of the way per explosion. Two of five puts the target
             // 40% from default to final.
-            currentCameraTargetPosition = Vector3.Lerp(defaultCameraPosition, CameraFinalPosition.position, Mathf.Clamp01((float)(((float)numberOfSedimentsExploded) / ((float)CameraMovesToFinalPointAfterNumberOfExplosions))));
+            currentCameraTargetPosition = Vector3.Lerp(defaultCameraPosition, CameraFinalPosition.position, Mathf.Clamp01((float)(((float)numberOfSedimentsExploded) / CameraMovesToFinalPointAfterNumberOfExplosions)));
             currentDamping = CameraDampingAfterIntro;
         }
 

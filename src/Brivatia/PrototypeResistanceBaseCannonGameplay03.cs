@@ -1046,7 +1046,7 @@ namespace brivatia
         {
           // The light intensity lerps toward its five-explosion value. The ratio clamps at 1 from
           // the fifth explosion on.
-          light.intensity = Mathf.Lerp(AxelLightIntensityAfterOneExplosion, AxelLightIntensityAfterFiveExplosions, (float)numberOfSedimentsExploded / 5f);
+          light.intensity = Mathf.Lerp(AxelLightIntensityAfterOneExplosion, AxelLightIntensityAfterFiveExplosions, numberOfSedimentsExploded / 5f);
         }
       }
     }
@@ -1056,7 +1056,7 @@ namespace brivatia
       CameraShake DesiredMinAndMaxBiased = new CameraShake(AmbientCameraShakeMin);
       // The explosion count is normalized and then squared, so the shake stays low early and rises
       // steeply late. With a maximum of 6, three explosions give 0.25.
-      float NormalizedSedimentsExploded = Mathf.Clamp01(((float)numberOfSedimentsExploded) / ((float)MaxCameraShakeAfterNumberOfSedimentsExploded));
+      float NormalizedSedimentsExploded = Mathf.Clamp01(((float)numberOfSedimentsExploded) / MaxCameraShakeAfterNumberOfSedimentsExploded);
       NormalizedSedimentsExploded *= NormalizedSedimentsExploded;
       DesiredMinAndMaxBiased.LerpTowards(AmbientCameraShakeMax, NormalizedSedimentsExploded);
       CurrentCameraShakeAmplitude = Mathf.SmoothDamp(CurrentCameraShakeAmplitude, DesiredMinAndMaxBiased.Amplitude, ref CurrentCameraShakeAmplitude_V, CameraShakeResponseDamping / ResistanceCannonSpeedManager.GetSpeed());

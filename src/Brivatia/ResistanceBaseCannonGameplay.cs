@@ -1590,7 +1590,6 @@ namespace brivatia
         private void UpdateBackgroundMachinery()
         {
             machineryTargetSpeed = machineryMaxSpeed * Mathf.Clamp01((float) numberOfCyclesCompleted /
-                                                                    (float)
                                                                     machineryReachesMaxSpeedAfterExplosionCount);
 
             // Smoothing time is divided by gameplay speed, so the machinery reacts faster as the
