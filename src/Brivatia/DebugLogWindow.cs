@@ -138,7 +138,7 @@ namespace brivatia
                     }
                     else
                     {
-                        new_value = (float)CurrentTopLineIndex / (float)max_line_to_scroll;
+                        new_value = (float)CurrentTopLineIndex / max_line_to_scroll;
                     }
 
                 }

@@ -283,7 +283,7 @@ namespace brivatia
 
             // set scroll offset
             float numLinesOnScreen = (Screen.height - (topLeft.y)*screenScale) / (lineHeight * screenScale);
-            scrollOffsetY = ((float)currentItemIndex - numLinesOnScreen / 2f) * (lineHeight * screenScale);
+            scrollOffsetY = (currentItemIndex - numLinesOnScreen / 2f) * (lineHeight * screenScale);
 
 
 

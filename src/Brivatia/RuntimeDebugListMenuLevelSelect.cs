@@ -19,7 +19,7 @@ namespace brivatia
 
         static UnityEngine.Color Make(int r, int g, int b)
         {
-            return new UnityEngine.Color((float)r / 255.0f, (float)g / 255.0f, (float)b / 255.0f);
+            return new UnityEngine.Color(r / 255.0f, g / 255.0f, b / 255.0f);
         }
 
 
