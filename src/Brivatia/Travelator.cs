@@ -40,11 +40,11 @@ namespace brivatia
                 // backwards.
                 if (anim < 0f)
                 {
-                    anim += (float)TotalSteps;
+                    anim += TotalSteps;
                 }
-                if (anim >= (float)TotalSteps)
+                if (anim >= TotalSteps)
                 {
-                    anim -= (float)TotalSteps;
+                    anim -= TotalSteps;
                 }
 
                 if (steps != null)
@@ -86,14 +86,14 @@ namespace brivatia
             stepDisplacement.x = 0;
             // Steps advance in y and z only; order 5 with 4 flat bottom steps starts at zero
             // displacement.
-            Vector3 pos = ((float)(index - stepsFlatAtBottom - 1) * stepDisplacement);
-            pos.z += (stepDisplacement.z * (float)stepsFlatAtBottom);
+            Vector3 pos = ((index - stepsFlatAtBottom - 1) * stepDisplacement);
+            pos.z += (stepDisplacement.z * stepsFlatAtBottom);
             pos += (stepDisplacement * ((anim % 1f) + 0.5f));
 
             // The clamp flattens the runs: steps below the first riser stay at the bottom height
             // and those past stepsUp stay at the top.
             float minHeight = -stepSize.y * 0.55f;
-            float maxHeight = (float)stepSize.y * ((float)stepsUp - 0.55f);
+            float maxHeight = (float)stepSize.y * (stepsUp - 0.55f);
 
             pos.y = Mathf.Clamp(pos.y, minHeight, maxHeight);
 
