@@ -505,7 +505,7 @@ namespace brivatia
             if (hasAnchorPosition && result.Count > 0)
             {
                 // Quick data transfer
-                SceneRootMarker contentRoot = result[0] as SceneRootMarker;
+                SceneRootMarker contentRoot = result[0];
                 if( contentRoot.doNotRelocateThisScene)
                 {
                     relocation_offset = Vector3.zero;
@@ -535,7 +535,7 @@ namespace brivatia
             if (roots.Count > 0)
             {
                 // Quick data transfer
-                SceneRootMarker contentRoot = roots[0] as SceneRootMarker;
+                SceneRootMarker contentRoot = roots[0];
                 if (contentRoot.doNotRelocateThisScene)
                 {
                     relocationOffset = Vector3.zero;
