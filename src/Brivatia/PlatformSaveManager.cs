@@ -351,7 +351,7 @@ namespace brivatia
                     AppManagerSomerville.singleton.audioManager.userMasterVolume = _gameSaveData.masterVolume;
                     AppManagerSomerville.singleton.audioManager.isPadRumbleEnabled = _gameSaveData.rumbleOption == 1 && GetControlsSchemeValue() == 1;
                     // Only 0 means speakers; every other stored value means headphones.
-                    AppManagerSomerville.singleton.audioManager.userSelectedOutput = (AudioManager.Output)(_gameSaveData.audioOutputOption == 0 ? AudioManager.Output.Speakers : AudioManager.Output.Headphones);
+                    AppManagerSomerville.singleton.audioManager.userSelectedOutput = _gameSaveData.audioOutputOption == 0 ? AudioManager.Output.Speakers : AudioManager.Output.Headphones;
                     AppManagerSomerville.singleton.graphicsManager.SetGraphicsQuality(_gameSaveData.graphicsLevelOption);
                     AppManagerSomerville.singleton.graphicsManager.SetAAQuality(_gameSaveData.aaOption);
                     AppManagerSomerville.singleton.graphicsManager.SetVSyncRate(_gameSaveData._vSyncRate, _gameSaveData._consoleGraphicsMode);
