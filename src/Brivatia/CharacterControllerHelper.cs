@@ -186,7 +186,7 @@ public class CharacterControllerHelper
         {
             // Sums full normals, so when crawling the average is not normalised; e.g. two normals
             // (0,1,0) and (1,0,0) give (0.5,0.5,0).
-            floorNormal = normalXZSum / (float)hitCount;
+            floorNormal = normalXZSum / hitCount;
         }
 
         return true;

@@ -834,7 +834,7 @@ namespace brivatia
 		{
 			// The offset turns 305° further for each index, with a 0.2m radius, so neighbouring
 			// indexes land far apart.
-			return Quaternion.AngleAxis(305f * (float)index + 90f, Vector3.up) * Vector3.forward * 0.2f;
+			return Quaternion.AngleAxis(305f * index + 90f, Vector3.up) * Vector3.forward * 0.2f;
 		}
 
 		private Vector3 GetOrbitCentre(Transform target)

@@ -36,7 +36,7 @@ namespace brivatia
             // The last entry is taken as the largest and becomes the reference for scale factors.
             // Needs at least one resolution, or the indexing fails.
             _currentResolutionIndex = _availableResolutions.Count - 1;
-            _maxResDimensions.Set((float)(_availableResolutions[_currentResolutionIndex].width), (float)(_availableResolutions[_currentResolutionIndex].height));
+            _maxResDimensions.Set(_availableResolutions[_currentResolutionIndex].width, _availableResolutions[_currentResolutionIndex].height);
         }
 
         // Update is called once per frame

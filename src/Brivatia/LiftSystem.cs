@@ -61,7 +61,7 @@ namespace brivatia
             {
                 // Sends the start floor as a 0..1 fraction, e.g. floor 2 of 5 gives 2 / 4 = 0.5.
                 // With a single floor this divides by zero.
-                SceneCommunicatorManager.Transmit(id, desiredFloor / ((float)floors.Count - 1f), this.gameObject);
+                SceneCommunicatorManager.Transmit(id, desiredFloor / (floors.Count - 1f), this.gameObject);
             }
         }
 

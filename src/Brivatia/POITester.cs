@@ -39,7 +39,7 @@ namespace brivatia
             float num = timer / testingPeriod;
             // Each object gets an equal slice of the period. For example, 4 objects, a period of 4
             // and a timer of 2.5 give 0.625 * 4 = 2.5, truncated to index 2.
-            int activatedIndex = (int)((float)activations.Count * num);
+            int activatedIndex = (int)(activations.Count * num);
             for (int i = 0; i < activations.Count; i++)
             {
                 bool isActive = (activatedIndex == i);

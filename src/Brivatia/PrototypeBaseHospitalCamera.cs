@@ -76,7 +76,7 @@ namespace brivatia
                 
                 // Position eases toward the target over roughly Damping seconds; velocity carries
                 // across target changes, so moves blend.
-                CameraDirector.time = (double)CurrentTimelinePosition;
+                CameraDirector.time = CurrentTimelinePosition;
                 // Applies the new time later in the frame instead of evaluating immediately.
                 CameraDirector.DeferredEvaluate();
             }
