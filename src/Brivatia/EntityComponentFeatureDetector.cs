@@ -1331,7 +1331,7 @@ namespace brivatia
 			Vector3 testHitNormal = Vector3.zero;
 			// Converts floor pitch from degrees to radians, so the fallback cast follows the
 			// slope.
-			float pitch = 0.017453292f * playerController.stateDrivenCharacter.FloorPitchAngle;
+			float pitch = Mathf.Deg2Rad * playerController.stateDrivenCharacter.FloorPitchAngle;
 			Vector3 direction =
 				OwnerPositionTracker.transform.TransformDirection(new Vector3(0f, Mathf.Sin(pitch), Mathf.Cos(pitch)));
 			if (IntendedDirectionValid && !in2dMode)

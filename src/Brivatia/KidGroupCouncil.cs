@@ -101,7 +101,7 @@ namespace brivatia
             // Chord-to-angle conversion: the angle whose chord on the ring equals the child
             // spacing. With spacing 0.5 and radius 5 this is 2 * asin(0.05) * 57.29578, about 5.73
             // degrees. A radius smaller than half the spacing gives NaN.
-            float CalculatedChildSpace = 57.29578f * Mathf.Asin((m_ChildSpace * 0.5f) / m_RingRadius) * 2.0f;
+            float CalculatedChildSpace = Mathf.Rad2Deg * Mathf.Asin((m_ChildSpace * 0.5f) / m_RingRadius) * 2.0f;
             float angle = m_StartBufferThreshold;
 
             m_PowerTravelTime = m_PowerTravelSpeed * Time.deltaTime / 180.0f;

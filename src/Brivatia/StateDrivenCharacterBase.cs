@@ -1361,7 +1361,7 @@ namespace brivatia
         {
             if (dx != 0f || dz != 0f)
             {
-                yaw = Mathf.Atan2(dx, dz) * 57.29578f;
+                yaw = Mathf.Atan2(dx, dz) * Mathf.Rad2Deg;
                 return true;
             }
             yaw = 0f;
