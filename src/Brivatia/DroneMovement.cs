@@ -50,11 +50,11 @@ namespace brivatia
             droneJumpTimer = 0f;
             droneJumpPeriod = ((period > 0f) ? period : Random.Range(0.4f, 0.45f));
             // With g = 9.8 and T = 0.4: v = 3.92 and t = 0.2, so height = 0.784 - 0.196 = 0.588.
-            float num = 9.8f * droneJumpPeriod;
+            float num = gravity * droneJumpPeriod;
             float num2 = droneJumpPeriod * 0.5f;
             // This works out to 3 * g * T * T / 8, so the height grows with the square of the
             // period.
-            droneJumpHeight = num * num2 - 0.5f * (9.8f * (num2 * num2));
+            droneJumpHeight = num * num2 - 0.5f * (gravity * (num2 * num2));
         }
 
         private void UpdateDroneJump(float elapsed)
