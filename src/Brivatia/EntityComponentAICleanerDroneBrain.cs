@@ -624,7 +624,7 @@ namespace brivatia
 
 					// Ordinary look targets farther than 8m are ignored. Override targets set
 					// radius to 0, which removes the limit.
-					float radius = 8f;
+					float radius = LookMaximumRange;
 					Quaternion look_rot = Quaternion.identity;
 					if (this.hasLookAtOverride || this.hasPOIOverride)
 					{
@@ -841,10 +841,10 @@ namespace brivatia
 		{
 			// Always 3m ahead of the target along world yaw 50°, or 5m during a conversation, so
 			// the group sits to one side.
-			float target_radius = 3f;
+			float target_radius = _orbit_centre_following_player;
 			if (this.ConversationInProgress())
 			{
-				target_radius += 2f;
+				target_radius += _conversation_radius;
 			}
 			Quaternion world_yaw = Quaternion.AngleAxis(WORLD_FOLLOW_YAW, Vector3.up);
 			Vector3 follow_pos = world_yaw * new Vector3(0f, 0f, target_radius);
@@ -859,10 +859,10 @@ namespace brivatia
 
 		private bool GetCuriouslyFollowingPosition(Transform target, ref Vector3 target_position, ref bool has_look_target, ref Vector3 look_target)
 		{
-			float target_radius = 3f;
+			float target_radius = _orbit_centre_following_player;
 			if (this.ConversationInProgress())
 			{
-				target_radius += 2f;
+				target_radius += _conversation_radius;
 			}
 			int index;
 			int max_count;
@@ -882,7 +882,7 @@ namespace brivatia
 					// Integer division spreads the drones evenly. For example, index 2 of 3 adds
 					// 240°. count must not be 0.
 					yaw += (float)(index * 360 / max_count);
-					float target_radius_2 = ((index & 2) == 2) ? 0.5f : 1f;
+					float target_radius_2 = ((index & 2) == 2) ? orbit_radius_2 : orbit_radius_1;
 					Quaternion world_yaw = Quaternion.AngleAxis(WORLD_FOLLOW_YAW, Vector3.up);
 					Vector3 follow_pos = world_yaw * new Vector3(0f, 0f, target_radius);
 					Vector3 centre = target.position + follow_pos;
@@ -1027,7 +1027,7 @@ namespace brivatia
 			}
 			// The cleaning spot is 3m from the target along this drone's yaw, so several drones
 			// fan out around one target.
-			Vector3 offset = new Vector3(0f, 0f, 3f);
+			Vector3 offset = new Vector3(0f, 0f, KeepDistanceFromCleaningTarget);
 			offset = Quaternion.AngleAxis(yaw, Vector3.up) * offset;
 			Vector3 cleaningSpot = this.userCleaner.ActiveTarget.navPosition + offset;
 			this.prevNavPosition = this.userCleaner.ActiveTarget.navPosition;
@@ -1054,7 +1054,7 @@ namespace brivatia
 			{
 				this.navigationInteractionBehaviours.SetFollowTarget(this.userCleaner.ActiveTarget.gameObject, offset, false, 0f);
 			}
-			if (this.navigationInteractionBehaviours.WithinRangeOfTarget(3f, true))
+			if (this.navigationInteractionBehaviours.WithinRangeOfTarget(CleanerReachDistance, true))
 			{
 				this.userCleaner.ActiveTarget.InUseBy = this.userCleaner;
 				int validationCode = this.userCleaner.ActiveTarget.IsDataValid();
@@ -1163,7 +1163,7 @@ namespace brivatia
 		private EntityComponentAICleanerDroneBrain.eMasterMode UpdateFindScanTarget(float elapsed, ref bool has_look_target, ref Vector3 look_target)
 		{
 			EntityComponentAICleanerDroneBrain.eMasterMode result = EntityComponentAICleanerDroneBrain.eMasterMode.None;
-			if (AppManagerSomerville.Helper_PlayerEntity && this.FollowAndLookAt(AppManagerSomerville.Helper_PlayerEntity.PositionTracker, 2f, ref has_look_target, ref look_target) && this.navigationInteractionBehaviours.WithinRangeOfTarget(3f, false))
+			if (AppManagerSomerville.Helper_PlayerEntity && this.FollowAndLookAt(AppManagerSomerville.Helper_PlayerEntity.PositionTracker, KeepDistanceFromScanTarget, ref has_look_target, ref look_target) && this.navigationInteractionBehaviours.WithinRangeOfTarget(ScanReachDistance, false))
 			{
 				this.scanningTimer = 0f;
 				result = EntityComponentAICleanerDroneBrain.eMasterMode.ScanTarget;
@@ -1174,12 +1174,12 @@ namespace brivatia
 		private EntityComponentAICleanerDroneBrain.eMasterMode UpdateScanTarget(float elapsed, ref bool has_look_target, ref Vector3 look_target)
 		{
 			EntityComponentAICleanerDroneBrain.eMasterMode result = EntityComponentAICleanerDroneBrain.eMasterMode.None;
-			if (AppManagerSomerville.Helper_PlayerEntity && this.FollowAndLookAt(AppManagerSomerville.Helper_PlayerEntity.PositionTracker, 2f, ref has_look_target, ref look_target))
+			if (AppManagerSomerville.Helper_PlayerEntity && this.FollowAndLookAt(AppManagerSomerville.Helper_PlayerEntity.PositionTracker, KeepDistanceFromScanTarget, ref has_look_target, ref look_target))
 			{
 				this.orbitOn = true;
 				this.scanningTimer += elapsed;
 				// After 4s in range of the player, scanning ends and the drone starts following.
-				if (this.scanningTimer >= 4f)
+				if (this.scanningTimer >= ScanTargetPeriod)
 				{
 					this.orbitOn = false;
 					result = EntityComponentAICleanerDroneBrain.eMasterMode.CuriousFollowingTarget;
@@ -1268,14 +1268,14 @@ namespace brivatia
 			{
 				// During a conversation the drone stays near the player but faces the human in the
 				// conversation, which replaces the look target.
-				this.FollowAndLookAt(AppManagerSomerville.Helper_PlayerEntity.PositionTracker, 3f, ref has_look_target, ref look_target);
+				this.FollowAndLookAt(AppManagerSomerville.Helper_PlayerEntity.PositionTracker, KeepDistanceFromCuriousFollowTarget, ref has_look_target, ref look_target);
 				has_look_target = true;
 				look_target = conversationDetails.human.transform.position;
 			}
 			else
 			{
 				this._returnToFollowingPlayerWhenIdle = true;
-				if (!this.FollowAndLookAt(AppManagerSomerville.Helper_PlayerEntity.PositionTracker, 3f, ref has_look_target, ref look_target))
+				if (!this.FollowAndLookAt(AppManagerSomerville.Helper_PlayerEntity.PositionTracker, KeepDistanceFromCuriousFollowTarget, ref has_look_target, ref look_target))
 				{
 					Debug.Log("GroupFollowTarget has gone!");
 					ret = EntityComponentAICleanerDroneBrain.eMasterMode.FindTargetToClean;
