@@ -11,8 +11,8 @@ namespace brivatia
 	{
 		Mesh mesh;
 		Material material;
-		Matrix4x4[] matrixStack = new Matrix4x4[1023];
-		bool[] dirtyList = new bool[1023];
+		Matrix4x4[] matrixStack = new Matrix4x4[maxBatchSize];
+		bool[] dirtyList = new bool[maxBatchSize];
 		int currentIndex;
 
 		const int maxBatchSize = 1023;
