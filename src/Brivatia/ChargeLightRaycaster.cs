@@ -217,10 +217,10 @@ namespace brivatia
             quaternion lightRotation = quaternion.AxisAngle(direction, TAU / circularResolution);
             float3 rayTarget;
             // One flag per ray index. It holds 3*L*L entries, matching maxRays.
-            bool[] parentHitInfo = new bool[3 * circularLayers * circularLayers];
+            bool[] parentHitInfo = new bool[circularResolution * circularLayers * circularLayers];
             bool isHitInfo = false;
 
-            int maxRays = 3 * circularLayers * circularLayers;
+            int maxRays = circularResolution * circularLayers * circularLayers;
             float squareSize = circleRadius / circularLayers;
             float cellSize = squareSize * 0.5f;
             float squareUnitSize = squareSize / tanTheta;
@@ -297,7 +297,7 @@ namespace brivatia
             int localium = localCell % localCircularResolution;
             int parentCircularResolution = localCircularResolution - 2;
             int lowParentCell = (int)math.round((parentCircularResolution - 1) * (float)localium / (localCircularResolution - 1));
-            return lowParentCell + 3 * (currentCircle - 2) * (currentCircle - 2) + ringCell * parentCircularResolution;
+            return lowParentCell + circularResolution * (currentCircle - 2) * (currentCircle - 2) + ringCell * parentCircularResolution;
         }
 
         /// <summary>
@@ -360,7 +360,7 @@ namespace brivatia
 
             float circumradius = collider.bounds.size.magnitude;
             int circularLayers = Mathf.Max(1, (int)(circumradius / minRayDistance));
-            int maxRays = 3 * circularLayers * circularLayers;
+            int maxRays = circularResolution * circularLayers * circularLayers;
             float squareSize = circumradius / circularLayers;
             float cellSize = squareSize * 0.5f;
 
