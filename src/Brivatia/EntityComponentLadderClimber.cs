@@ -339,7 +339,7 @@ namespace brivatia
 
 						float anim = Mathf.Min(1, modeTimer / getOnLadderBottomLerpPeriod);
 
-						if (modeTimer >= __getOnLadderBottomPeriodAnimPeriod-0.2f)
+						if (modeTimer >= __getOnLadderBottomPeriodAnimPeriod-__earlyClimbPeriod)
 						{
 							newMode = eMode.OnLadder;
 						}
@@ -354,7 +354,7 @@ namespace brivatia
 
 						float anim = Mathf.Min(1, modeTimer / getOnLadderTopLerpPeriod);
 
-						if (modeTimer >= __getOnLadderTopPeriodAnimPeriod - 0.2f)
+						if (modeTimer >= __getOnLadderTopPeriodAnimPeriod - __earlyClimbPeriod)
 						{
 							newMode = eMode.OnLadder;
 						}
