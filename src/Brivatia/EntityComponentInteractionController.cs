@@ -871,7 +871,7 @@ public class EntityComponentInteractionController : EntityComponent
 			// value 1 maps to 90, then b is about 0.222, so the 0..1 value moves at most that far
 			// toward the target without overshooting.
 			float num = item.GetValueFrom01Data(1f);
-			float b = 20f / num;
+			float b = InputRotationAheadAngle / num;
 			float num2 = item.GetTransmitterData();
 			if (InteractionTargetValue != num2)
 			{
