@@ -92,7 +92,7 @@ public class CharacterControllerHelper
     {
         var combinedLayerMask = AppManagerSomerville.singleton.gameSettings.defaultGroundLayerMask;
 
-        floorY = WorldPosition.y - 4.0f;
+        floorY = WorldPosition.y - maxFloorSearchDistance;
         floorNormal = Vector3.up;
 
         const float MaxSearchDistance = 4.0f;
