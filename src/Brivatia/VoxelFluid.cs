@@ -246,7 +246,7 @@ namespace brivatia
         offset -= UnityEngine.Random.Range(0,4) * (int)worldCellSize.x; 
       }
       cells[offset].type = Cell.eType.FluidSpace;
-      cells[offset].fluid = 256;
+      cells[offset].fluid = Cell.MaxFluidPerCell;
     }
     //Pos is overall position in world space
     //items are the parent followed by the boxes to test against
