@@ -59,8 +59,7 @@ namespace brivatia
                 if (!cacheReady)
                     CalcLocalSurface();
 
-                var ret = transform.rotation * cachedSurfaceDirection;
-                return ret;
+                return transform.rotation * cachedSurfaceDirection;
             }
         }
         private void OnValidate()
