@@ -276,8 +276,7 @@ namespace brivatia
             // instead of jumping.
             currentForce = Mathf.MoveTowards(currentForce, acceleration + gravity, 0.5f * deltaTime);
             // The value is not clamped and can swing above 1 or below 0 before settling.
-            var value = currentValue + currentForce * 4f * deltaTime;
-            return value;
+            return currentValue + currentForce * 4f * deltaTime;
         }
 
         /// <summary> Allows a quick update to the required colour </summary>
