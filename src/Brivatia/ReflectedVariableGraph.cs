@@ -124,8 +124,7 @@ namespace brivatia
 			vec.x += screenArea.x;
 			vec.y += screenArea.y;
 			vec.z = zPosition;
-			var vec2 = AppManager.MainCamera.ScreenToWorldPoint(vec);
-			return vec2;
+			return AppManager.MainCamera.ScreenToWorldPoint(vec);
 		}
 		Vector3 CalcGUIPosition(int index, float value)
 		{
