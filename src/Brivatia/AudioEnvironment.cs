@@ -405,8 +405,7 @@ namespace brivatia
       }
 
       var closestPoint = zone.GetClosestPoint(position);
-      var distance = Vector3.Distance(position, closestPoint);
-      return distance;
+      return Vector3.Distance(position, closestPoint);
     }
 
     private void Awake()
