@@ -835,8 +835,7 @@ namespace brivatia
 			CinemachineCore.GetBlendOverride -= OverrideInitialBlend;
 			
 			// A zero-length Cut style makes the brain switch cameras instantly rather than blend.
-			var cut = new CinemachineBlendDefinition(CinemachineBlendDefinition.Style.Cut, 0f);
-			return cut;
+			return new CinemachineBlendDefinition(CinemachineBlendDefinition.Style.Cut, 0f);
 		}
 
 		#region CAMERA SHAKE
