@@ -88,15 +88,13 @@ namespace brivatia
             if (sqrMag < manager.push_force_distance_sq)
             {
                 var distToGo = manager.push_force_distance - dirV2.magnitude;
-                var newPosV2 = dirV2.normalized * distToGo;
-                return newPosV2;
+                return dirV2.normalized * distToGo;
             }
             //pull force
             else if (sqrMag > manager.pull_force_distance_sq)
             {
                 var distToGo = dirV2.magnitude - manager.pull_force_distance;
-                var newPosV2 = -dirV2.normalized * distToGo;
-                return newPosV2;
+                return -dirV2.normalized * distToGo;
             }
             return Vector3.zero;
         }
