@@ -332,8 +332,7 @@ public class CharacterItemInteractionBase : RegisteredObject
 		{
 			return null;
 		}
-		EntityComponentInteractionController entityComponentInteractionController = client.cached_EntityComponentInteractionController;
-		return entityComponentInteractionController;
+		return client.cached_EntityComponentInteractionController;
 	}
 
 	protected bool IsAbleToInteract(EntityBase client)
