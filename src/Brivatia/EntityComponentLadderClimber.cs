@@ -166,8 +166,7 @@ namespace brivatia
 		}
 		bool ClimbStartUserInputActive(PlayerCharacterInputState input)
 		{
-				bool r = input.actionAHeld || input.actionBHeld;
-			return r;
+			return input.actionAHeld || input.actionBHeld;
 		}
 		bool InputIntendUp(PlayerCharacterInputState input)
 		{
