@@ -141,8 +141,7 @@ namespace brivatia
          {
             if (_whosWho.ContainsKey(command))
             {
-               AIControlBox box = _whosWho[command];
-               return box;
+               return _whosWho[command];
             }
          }
 
