@@ -955,8 +955,7 @@ namespace brivatia
         // Places a point at radius along world forward, rotated by yaw around up, relative to
         // centre.
         var orbitSpaceDir = Quaternion.AngleAxis(yaw, Vector3.up) * new Vector3(0, 0.0f, radius);
-        var targetPosition = orbitSpaceDir + centre;
-        return targetPosition;
+        return orbitSpaceDir + centre;
     }
         
         /// <summary>
