@@ -93,8 +93,7 @@ namespace brivatia
             string commandType = command.ToString();
             // Only bespoke performances add a subtype to the readout.
             string subType = command == eCommand.BespokePerformance ? performance.ToString() : "";
-            string result = DebugGetAsHumanReadable(commandType, subType);
-            return result;
+            return DebugGetAsHumanReadable(commandType, subType);
         }
 
         #endregion
