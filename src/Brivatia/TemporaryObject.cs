@@ -25,8 +25,7 @@ namespace brivatia
         public TemporaryObject Spawn(Vector3 position, Quaternion rotation, Transform parent = null)
         {
             // Clones this component's GameObject; the clone starts with age zero.
-            var newObject = Instantiate<TemporaryObject>(this, position, rotation, parent);
-            return newObject;
+            return Instantiate<TemporaryObject>(this, position, rotation, parent);
         }
     }
 }
