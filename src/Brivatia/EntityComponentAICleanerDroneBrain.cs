@@ -848,8 +848,7 @@ namespace brivatia
 			}
 			Quaternion world_yaw = Quaternion.AngleAxis(WORLD_FOLLOW_YAW, Vector3.up);
 			Vector3 follow_pos = world_yaw * new Vector3(0f, 0f, target_radius);
-			Vector3 centre = target.position + follow_pos;
-			return centre;
+			return target.position + follow_pos;
 		}
 		private const float WORLD_FOLLOW_YAW = 50f;
 		private const float orbit_radius_1 = 1f;
