@@ -118,8 +118,7 @@ namespace brivatia
                             //Prefer StringToHash to the string-based variant (they have the same value)
                             int hash = Animator.StringToHash(animator.GetLayerName(state.layerIndex) + "." + state.stateName);
 
-                            bool a1 = animator.GetCurrentAnimatorStateInfo(state.layerIndex).fullPathHash == hash;
-                            if (a1)
+                            if (animator.GetCurrentAnimatorStateInfo(state.layerIndex).fullPathHash == hash)
                             {
                                 enabled = false;
                                 break;
