@@ -189,8 +189,7 @@ namespace brivatia
                 {
                     var f = (inertiaTimer / inertiaDropOffPeriod);
                     f = f + 0.100000024f;// The idea here is we don't want to ramp from zero but more ramp from 10%
-                    var outRate = maxTurnRate * f;
-                    return outRate;
+                    return maxTurnRate * f;
                 }
                 return maxTurnRate;
             }
@@ -309,8 +308,7 @@ namespace brivatia
 
         float GetStartAngle()
         {
-            float angle = Mathf.Lerp(rotationRange.x, rotationRange.y, startRotation);
-            return angle;
+            return Mathf.Lerp(rotationRange.x, rotationRange.y, startRotation);
         }
 
         public override void OnStart()
