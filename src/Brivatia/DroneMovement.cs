@@ -50,30 +50,30 @@ namespace brivatia
             droneJumpTimer = 0f;
             droneJumpPeriod = ((period > 0f) ? period : Random.Range(0.4f, 0.45f));
             // With g = 9.8 and T = 0.4: v = 3.92 and t = 0.2, so height = 0.784 - 0.196 = 0.588.
-            float num = gravity * droneJumpPeriod;
-            float num2 = droneJumpPeriod * 0.5f;
+            float launchSpeed = gravity * droneJumpPeriod;
+            float halfPeriod = droneJumpPeriod * 0.5f;
             // This works out to 3 * g * T * T / 8, so the height grows with the square of the
             // period.
-            droneJumpHeight = num * num2 - 0.5f * (gravity * (num2 * num2));
+            droneJumpHeight = launchSpeed * halfPeriod - 0.5f * (gravity * (halfPeriod * halfPeriod));
         }
 
         private void UpdateDroneJump(float elapsed)
         {
             if (droneJumpPeriod > 0f)
             {
-                bool flag = false;
+                bool finished = false;
                 droneJumpTimer += elapsed;
                 if (droneJumpTimer >= droneJumpPeriod)
                 {
                     // Clamping makes the last frame sample the curve at exactly 1, so the hop
                     // finishes at the curve's end value.
                     droneJumpTimer = droneJumpPeriod;
-                    flag = true;
+                    finished = true;
                 }
 
-                float num = Utils.JumpCurve(droneJumpTimer / droneJumpPeriod) * droneJumpHeight;
-                localAnimationParent.localPosition = new Vector3(0f, num, 0f);
-                if (flag)
+                float height = Utils.JumpCurve(droneJumpTimer / droneJumpPeriod) * droneJumpHeight;
+                localAnimationParent.localPosition = new Vector3(0f, height, 0f);
+                if (finished)
                 {
                     // A period of zero marks the drone as idle; IsJumping reads this same state.
                     droneJumpPeriod = 0f;
@@ -107,19 +107,19 @@ namespace brivatia
             localAnimationParent = animParent;
             if (droneJerkPeriod > 0f)
             {
-                bool flag = false;
+                bool finished = false;
                 droneJerkTimer += elapsed;
                 if (droneJerkTimer >= droneJerkPeriod)
                 {
                     droneJerkTimer = droneJerkPeriod;
-                    flag = true;
+                    finished = true;
                 }
 
-                float num = Utils.JumpCurve(droneJerkTimer / droneJerkPeriod) * droneJerkHeight;
+                float stretch = Utils.JumpCurve(droneJerkTimer / droneJerkPeriod) * droneJerkHeight;
                 // Only Y is stretched; X and Z stay at 1, and any existing scale is overwritten
                 // every frame.
-                localAnimationParent.localScale = new Vector3(1f, 1f + num, 1f);
-                if (flag)
+                localAnimationParent.localScale = new Vector3(1f, 1f + stretch, 1f);
+                if (finished)
                 {
                     droneJerkPeriod = 0f;
                     droneJerkDelayTimer = Random.Range(_droneNoJerkPeriodRange.x, _droneNoJerkPeriodRange.y);
