@@ -360,8 +360,8 @@ public class CharacterItemInteractionBase : RegisteredObject
 		// client is ignored beyond 4 units.
 		Vector3 b = client.WorldPosition - InteractionCentre;
 		b.y = 0f;
-		float num = range * range;
-		return b.sqrMagnitude > num * num;
+		float rangeSquared = range * range;
+		return b.sqrMagnitude > rangeSquared * rangeSquared;
 	}
 
 	public virtual bool CanClientStopIgnoring(EntityBase client)
@@ -576,9 +576,9 @@ public class CharacterItemInteractionBase : RegisteredObject
 	{
 		if (goalUser)
 		{
-			Vector3 vector = currentClient ? currentClient.PositionTracker.position : transform.position;
-			Quaternion quaternion = currentClient ? currentClient.PositionTracker.rotation : transform.rotation;
-			PlacementGoal goal = PlacementGoalManager.IsWithinCatchment(goalUser, vector, quaternion, currentClient ? !currentClient.IsIn2dMode() : false);
+			Vector3 samplePosition = currentClient ? currentClient.PositionTracker.position : transform.position;
+			Quaternion sampleRotation = currentClient ? currentClient.PositionTracker.rotation : transform.rotation;
+			PlacementGoal goal = PlacementGoalManager.IsWithinCatchment(goalUser, samplePosition, sampleRotation, currentClient ? !currentClient.IsIn2dMode() : false);
 			if (goal && SetPlacementGoal(setInUse, goal, out goalPosition, out goalRotation))
 			{
 				return true;
@@ -813,11 +813,11 @@ public class CharacterItemInteractionBase : RegisteredObject
 	{
 		if(client && rotateToFaceClient)
 		{
-			Vector3 vector = client.WorldPosition - rotateToFaceClient.position;
-			vector.y = 0f;
-			if (vector != Vector3.zero)
+			Vector3 toClient = client.WorldPosition - rotateToFaceClient.position;
+			toClient.y = 0f;
+			if (toClient != Vector3.zero)
 			{
-				float angle = Vector3.SignedAngle(Vector3.forward, vector, Vector3.up);
+				float angle = Vector3.SignedAngle(Vector3.forward, toClient, Vector3.up);
 				rotateToFaceClient.rotation = Quaternion.AngleAxis(angle, Vector3.up);
 			}
 		}
@@ -1002,24 +1002,24 @@ public class CharacterItemInteractionBase : RegisteredObject
 	}
 	public List<CharacterItemInteractionBase> FindAllChargableItemConnected(bool includeOurselves, out List<ElectricalConduit> itemConduits)
 	{
-		List<CharacterItemInteractionBase> list = new List<CharacterItemInteractionBase>();
+		List<CharacterItemInteractionBase> connectedItems = new List<CharacterItemInteractionBase>();
 		itemConduits = new List<ElectricalConduit>();
 		if (ourConduit)
 		{
-			List<ElectricalConduit> list2 = ourConduit.FindAllSimplexConnections();
+			List<ElectricalConduit> connectedConduits = ourConduit.FindAllSimplexConnections();
 			// The first conduit in the list is skipped when includeOurselves is false. Duplicate
 			// interactions are added once, and only their first conduit is recorded.
-			for (int i = (includeOurselves ? 0 : 1); i < list2.Count; i++)
+			for (int i = (includeOurselves ? 0 : 1); i < connectedConduits.Count; i++)
 			{
-				CharacterItemInteractionBase component = list2[i].GetComponent<CharacterItemInteractionBase>();
-				if (!list.Contains(component))
+				CharacterItemInteractionBase component = connectedConduits[i].GetComponent<CharacterItemInteractionBase>();
+				if (!connectedItems.Contains(component))
 				{
-					list.Add(component);
-					itemConduits.Add(list2[i]);
+					connectedItems.Add(component);
+					itemConduits.Add(connectedConduits[i]);
 				}
 			}
 		}
-		return list;
+		return connectedItems;
 	}
 
 	private void UpdateExtras(float elapsed)
