@@ -459,9 +459,9 @@ namespace brivatia
                 for (int i = 1; i < 4; i++)
                 {
                     var rotated = Instantiate(pickUpPose, pickUpPose.transform);
-                    var quaternion = Quaternion.AngleAxis(i * 90, Vector3.up);
+                    var sideRotation = Quaternion.AngleAxis(i * 90, Vector3.up);
                     rotated.transform.localPosition = Vector3.zero;
-                    rotated.transform.localRotation = quaternion;
+                    rotated.transform.localRotation = sideRotation;
                     
                     poses.Add(rotated);
                 }
@@ -1383,7 +1383,7 @@ namespace brivatia
             }
 
             Vector3 result = currentClient.WorldRotation * TargetCarryOffset + currentClient.WorldPosition;
-            Quaternion rotation2 = currentClient.WorldRotation * TargetCarryRotation;
+            Quaternion carryRotation = currentClient.WorldRotation * TargetCarryRotation;
             if (CarryOnBone != BipedSkeletonDefinition.eBone.Root && PositionRelativeToBone == BipedSkeletonDefinition.eBone.Root)
             {
                 GameObject bone = interactionController.GetBone(CarryOnBone);
@@ -1393,7 +1393,7 @@ namespace brivatia
                 }
             }
             
-            Vector3 vector3 = Vector3.zero;
+            Vector3 aimOffset = Vector3.zero;
             if (PositionRelativeToBone != BipedSkeletonDefinition.eBone.Root)
             {
                 Vector3 targetCarryOffset = TargetCarryOffset;
@@ -1427,7 +1427,7 @@ namespace brivatia
                                 interactionController.AimTargetAmount);
                         }
 
-                        vector3 = yawOffset * rotationalAim * (Vector3.forward * aimable.aimRadius);
+                        aimOffset = yawOffset * rotationalAim * (Vector3.forward * aimable.aimRadius);
                         if (aimable.overrideCarryOffset)
                         {
                             targetCarryOffset = aimable.optionalCarryOffset;
@@ -1436,7 +1436,7 @@ namespace brivatia
                         if (HelperEditorSettings.DebugShowAim || aimable.showDebug)
                         {
                             var debugOffset = yawOffset * targetCarryOffset + worldPosition;
-                            DebugManager.DrawArrow(debugOffset, debugOffset + vector3, Color.blue);
+                            DebugManager.DrawArrow(debugOffset, debugOffset + aimOffset, Color.blue);
                         }
                     }
                 }
@@ -1473,7 +1473,7 @@ namespace brivatia
                             armPos = chargingThrow
                                 ? throwable.GetThrowOffset(aimDirection)
                                 : throwable.GetAimOffset(aimDirection);
-                            vector3 = yawOffset * armPos;
+                            aimOffset = yawOffset * armPos;
                         }
 
                         if (throwable.updateArmRotationWithAim)
@@ -1487,7 +1487,7 @@ namespace brivatia
                         if (throwable.showDebug)
                         {
                             var atAimPos = yawOffset * targetCarryOffset + worldPosition;
-                            DebugManager.DrawArrow(atAimPos,  atAimPos + vector3, Color.blue);
+                            DebugManager.DrawArrow(atAimPos,  atAimPos + aimOffset, Color.blue);
                         }
 
                     }
@@ -1500,16 +1500,16 @@ namespace brivatia
 
                 result = yawOffset * targetCarryOffset + worldPosition;
                 
-                result += vector3;
+                result += aimOffset;
                 
-                rotation2 = yawOffset * TargetCarryRotation * rotationalAim;
+                carryRotation = yawOffset * TargetCarryRotation * rotationalAim;
                 
             }
            
             result += new Vector3(0f, currentVerticalCarryHeight, 0f);
 
             position = result;
-            rotation = rotation2;
+            rotation = carryRotation;
         }
 
         private bool FindFloor(ref Vector3 position, ref Quaternion rotation)
