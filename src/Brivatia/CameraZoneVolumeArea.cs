@@ -243,29 +243,29 @@ namespace brivatia
                             maxZ = m_BoundryPoints[i].z;
                     }
                     float step = 1.0f;
-                    Vector3 vector = Vector3.zero;
+                    Vector3 samplePoint = Vector3.zero;
 
                     if (xz)
-                        vector.y = m_BoundryPoints.Count > 0 ? m_BoundryPoints[0].y : 0;
+                        samplePoint.y = m_BoundryPoints.Count > 0 ? m_BoundryPoints[0].y : 0;
                     else
-                        vector.z = m_BoundryPoints.Count > 0 ? m_BoundryPoints[0].z : 0;
+                        samplePoint.z = m_BoundryPoints.Count > 0 ? m_BoundryPoints[0].z : 0;
 
                     for (float j = minX; j < maxX; j += step)
                     {
-                        vector.x = j;
+                        samplePoint.x = j;
                         if (xz)
                             for (float k = minZ; k < maxZ; k += step)
                             {
-                                vector.z = k;
-                                if (EncapsulatingShapesContainPoint(vector))
-                                    CalculateTargetCameraZoneWeighting(vector, false, true);
+                                samplePoint.z = k;
+                                if (EncapsulatingShapesContainPoint(samplePoint))
+                                    CalculateTargetCameraZoneWeighting(samplePoint, false, true);
                             }
                         else
                             for (float k = minY; k < maxY; k += step)
                             {
-                                vector.y = k;
-                                if (EncapsulatingShapesContainPoint(vector))
-                                    CalculateTargetCameraZoneWeighting(vector, false, true);
+                                samplePoint.y = k;
+                                if (EncapsulatingShapesContainPoint(samplePoint))
+                                    CalculateTargetCameraZoneWeighting(samplePoint, false, true);
                             }
                     }
                 }
