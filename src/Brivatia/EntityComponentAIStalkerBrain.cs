@@ -404,8 +404,8 @@ namespace brivatia
         var playerEntity = AppManagerSomerville.Helper_PlayerEntity;
         if ((bool) playerEntity)
         {
-          float num = this.playerFreezeRange * this.playerFreezeRange;
-          if ((playerEntity.WorldPosition - this.owner.WorldPosition).sqrMagnitude <= (double) num)
+          float freezeRangeSq = this.playerFreezeRange * this.playerFreezeRange;
+          if ((playerEntity.WorldPosition - this.owner.WorldPosition).sqrMagnitude <= (double) freezeRangeSq)
           {
             EntityComponentChargePower component =
               playerEntity.GetEntityComponent<EntityComponentChargePower>();
@@ -582,8 +582,8 @@ namespace brivatia
       // Falls back to a 1 second look when no time range is set for this index.
       if (this.lookIndex < this.activeStalkerTargetData.timeRangesAtLookTargets.Count)
       {
-        Vector2 vector2 = this.activeStalkerTargetData.timeRangesAtLookTargets[this.lookIndex];
-        this.lookTimer = UnityEngine.Random.RandomRange(vector2.x, vector2.y);
+        Vector2 timeRange = this.activeStalkerTargetData.timeRangesAtLookTargets[this.lookIndex];
+        this.lookTimer = UnityEngine.Random.RandomRange(timeRange.x, timeRange.y);
       }
       else
         this.lookTimer = 1f;
@@ -591,20 +591,20 @@ namespace brivatia
 
     private bool IsPoiLookWanted(out Transform target)
     {
-      bool flag = false;
+      bool wanted = false;
       // A POI look is wanted only after the POI has been present continuously for a random 0.5 to
       // 1.5 second ignore period.
       if ((double) this.poiTimer >= (double) this.poiIgnorePeriod && (bool) this.poiManager &&
           this.poiManager.GetCurrentPOILook(out target))
-        flag = true;
+        wanted = true;
       else
         target = null;
-      return flag;
+      return wanted;
     }
 
     private void UpdateLookingAtTargets(float elapsed)
     {
-      bool flag = false;
+      bool lookingAtDefaultTarget = false;
       int lookIndex = this.lookIndex;
       Transform target = null;
       Transform look;
@@ -663,24 +663,24 @@ namespace brivatia
           (bool) this.defaultIdleLookAtTarget)
       {
         target = this.defaultIdleLookAtTarget.transform;
-        flag = true;
+        lookingAtDefaultTarget = true;
       }
       if (this.hasLookAtOverride && this.lookAtOverrideTarget != null)
       {
         target = this.lookAtOverrideTarget;
-        flag = false;
+        lookingAtDefaultTarget = false;
       }
       if (this.stalkTargetSubState ==
           EntityComponentAIStalkerBrain.eStalkTargetSubState.PerformingJumpAttack &&
           (bool) this.TargetsTransform)
       {
         target = this.TargetsTransform;
-        flag = false;
+        lookingAtDefaultTarget = false;
       }
 
       // defaultLookTimer only runs while looking at the default idle target, easing the turn
       // towards it.
-      if (flag)
+      if (lookingAtDefaultTarget)
       {
         defaultLookTimer += elapsed;
       }
@@ -694,15 +694,15 @@ namespace brivatia
         if ((bool) target)
         {
           Vector3 position = target.position;
-          float num1 = 1.0f;
+          float stepFraction = 1.0f;
           // The step fraction rises from 0.1 to 1 over the first second on the idle target, so at
           // 0.5 s it moves about 55% of the distance; otherwise it snaps straight to the target.
           if (this.defaultLookTimer < 1.0)
           {
-            num1 = Utils.RangeToRange(this.defaultLookTimer / 1f, 0.0f, 1f, 0.1f, 1f);
+            stepFraction = Utils.RangeToRange(this.defaultLookTimer / 1f, 0.0f, 1f, 0.1f, 1f);
           }
-          float num2 = (this.lerpedLookGameObject.transform.position - position).magnitude * num1;
-          position = Vector3.MoveTowards(lerpedLookGameObject.transform.position, position, num2);
+          float stepDistance = (this.lerpedLookGameObject.transform.position - position).magnitude * stepFraction;
+          position = Vector3.MoveTowards(lerpedLookGameObject.transform.position, position, stepDistance);
           this.lerpedLookGameObject.transform.position = position;
         }
         // The animator always looks at the lerped object, which keeps its last position when there
@@ -783,18 +783,18 @@ namespace brivatia
 
     protected EntityComponentAIStalkerBrain.eStalkTargetSubState UpdateLongRangeAttackSubState(float elapsed)
     {
-      bool flag = false;
+      bool finished = false;
       // A destroyed or missing attack instance also counts as finished.
       if (this.longRangeAttackInstance == null ||
           this.longRangeAttackInstance.HasAttackFinished())
       {
-        flag = true;
+        finished = true;
         if ((bool) this.longRangeAttackInstance)
         {
           this.longRangeAttackInstance.TriggerFinished();
         }
       }
-      return !flag ? EntityComponentAIStalkerBrain.eStalkTargetSubState.None : EntityComponentAIStalkerBrain.eStalkTargetSubState.FinishedLongRangeAttack;
+      return !finished ? EntityComponentAIStalkerBrain.eStalkTargetSubState.None : EntityComponentAIStalkerBrain.eStalkTargetSubState.FinishedLongRangeAttack;
     }
 
     private void DoStartJumpAttack(bool killPlayer)
@@ -845,8 +845,8 @@ namespace brivatia
     {
       // Only SetLookAt and LookAtPlayerAndPlayerLookAtMe set a target; every other action clears
       // the look override.
-      bool flag = lookAction == EntityAICommandSetLook.eAction.SetLookAt || lookAction == EntityAICommandSetLook.eAction.LookAtPlayerAndPlayerLookAtMe;
-      this.OnSetLookCommand(flag ? lookTarget : null);
+      bool setsTarget = lookAction == EntityAICommandSetLook.eAction.SetLookAt || lookAction == EntityAICommandSetLook.eAction.LookAtPlayerAndPlayerLookAtMe;
+      this.OnSetLookCommand(setsTarget ? lookTarget : null);
       return true;
     }
 
@@ -881,18 +881,18 @@ namespace brivatia
 
     public void OnSetVisibility(bool show)
     {
-      BaseStalker componentInChildren1 =
+      BaseStalker stalker =
         (this.owner).gameObject.GetComponentInChildren<BaseStalker>(true);
-      if ((bool) componentInChildren1)
+      if ((bool) stalker)
       {
-        componentInChildren1.gameObject.SetActive(show);
+        stalker.gameObject.SetActive(show);
       }
-      SurfaceSnaker componentInChildren2 =
+      SurfaceSnaker snaker =
         (this.owner).gameObject.GetComponentInChildren<SurfaceSnaker>(true);
-      if ((bool) componentInChildren2)
+      if ((bool) snaker)
       {
         // The surface snaker debug visuals show only while the stalker is hidden.
-        componentInChildren2.SetDebugVisibility(!show);
+        snaker.SetDebugVisibility(!show);
       }
     }
   }
