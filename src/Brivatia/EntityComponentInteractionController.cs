@@ -496,15 +496,15 @@ public class EntityComponentInteractionController : EntityComponent
 	/// </summary>
 	public virtual List<CharacterItemInteractionBase> FindPotentialInteractions()
 	{
-		List<CharacterItemInteractionBase> list = new List<CharacterItemInteractionBase>();
-		List<CharacterItemInteractionBase> list2 = new List<CharacterItemInteractionBase>();
+		List<CharacterItemInteractionBase> potentialInteractions = new List<CharacterItemInteractionBase>();
+		List<CharacterItemInteractionBase> candidates = new List<CharacterItemInteractionBase>();
 		if ((bool)IntendedInteraction)
 		{
-			list2.Add(IntendedInteraction);
+			candidates.Add(IntendedInteraction);
 		}
-		for (int i = 0; i < list2.Count; i++)
+		for (int i = 0; i < candidates.Count; i++)
 		{
-			CharacterItemInteractionBase characterItemInteractionBase = list2[i];
+			CharacterItemInteractionBase characterItemInteractionBase = candidates[i];
 			// An item that needs input is accepted only when no input-taking item is already
 			// active.
 			if ((bool)characterItemInteractionBase && (characterItemInteractionBase.HasNoUserInputRequirement || totalActiveItemWithInput == 0) && characterItemInteractionBase.CanClientInteract(owner, true))
@@ -513,10 +513,10 @@ public class EntityComponentInteractionController : EntityComponent
 				{
 					characterItemInteractionBase.ShowPotential(owner);
 				}
-				list.Add(characterItemInteractionBase);
+				potentialInteractions.Add(characterItemInteractionBase);
 			}
 		}
-		return list;
+		return potentialInteractions;
 	}
 
 	public virtual bool IsUnderAIControl => true;
@@ -870,14 +870,14 @@ public class EntityComponentInteractionController : EntityComponent
 			// The step is limited to 20 units of the item's full range per call. For example, if
 			// value 1 maps to 90, then b is about 0.222, so the 0..1 value moves at most that far
 			// toward the target without overshooting.
-			float num = item.GetValueFrom01Data(1f);
-			float b = InputRotationAheadAngle / num;
-			float num2 = item.GetTransmitterData();
-			if (InteractionTargetValue != num2)
+			float fullRange = item.GetValueFrom01Data(1f);
+			float b = InputRotationAheadAngle / fullRange;
+			float value01 = item.GetTransmitterData();
+			if (InteractionTargetValue != value01)
 			{
-				num2 = ((!(InteractionTargetValue > num2)) ? Mathf.Max(num2 - b, InteractionTargetValue) : Mathf.Min(num2 + b, InteractionTargetValue));
+				value01 = ((!(InteractionTargetValue > value01)) ? Mathf.Max(value01 - b, InteractionTargetValue) : Mathf.Min(value01 + b, InteractionTargetValue));
 			}
-			angle = 0f - item.GetValueFrom01Data(num2);
+			angle = 0f - item.GetValueFrom01Data(value01);
 		}
 		else
 		{
@@ -1107,12 +1107,12 @@ public class EntityComponentInteractionController : EntityComponent
 
 	public void IgnoreCurrentInteractions()
 	{
-		int num = 0;
+		int ignoredCount = 0;
 		for (int i = 0; i < allCurrentInteractions.Count; i++)
 		{
 			// The count is collected but never used. Items already in the list are not added
 			// twice.
-			num += (SetInteractionIgnore(allCurrentInteractions[i], ignore: true) ? 1 : 0);
+			ignoredCount += (SetInteractionIgnore(allCurrentInteractions[i], ignore: true) ? 1 : 0);
 		}
 	}
 
