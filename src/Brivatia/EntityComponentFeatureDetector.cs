@@ -381,10 +381,10 @@ namespace brivatia
 				IntendedDirectionFlat = new Vector3(inputStateThisFrame.cameraFloorAligned3dMovementX, 0f,
 					inputStateThisFrame.cameraFloorAligned3dMovementZ);
 				IntendedDirectionFlat = IntendedDirectionFlat.normalized;
-				Quaternion quaternion =
+				Quaternion cameraYaw =
 					Quaternion.AngleAxis(AppManagerSomerville.singleton.inGameCamera.transform.eulerAngles.y,
 						Vector3.up);
-				IntendedForward = quaternion * IntendedDirectionFlat;
+				IntendedForward = cameraYaw * IntendedDirectionFlat;
 			}
 
 			ikCylinderWanted = false;
@@ -743,7 +743,7 @@ namespace brivatia
 			GetUserDetails(out Vector3 intended_forward, out Quaternion intended_rotation,
 				out bool is_crouchingOrCrawling);
 
-			bool flag = false;
+			bool brakingApplied = false;
 			if (softCollisionBrakeEnabled && !is_crouchingOrCrawling &&
 			    playerController.stateDrivenCharacter.CurrentHighLevelAction ==
 			    StateDrivenCharacterBase.eHighLevelAction.OnFoot)
@@ -813,12 +813,12 @@ namespace brivatia
 							}
 
 							playerController.stateDrivenCharacter.SetSpeedLimit(true, speedLimit);
-							flag = true;
+							brakingApplied = true;
 						}
 					}
 				}
 
-				SoftBrakingIsApplied = flag;
+				SoftBrakingIsApplied = brakingApplied;
 			}
 		}
 
@@ -1283,29 +1283,29 @@ namespace brivatia
 				return Quaternion.identity;
 			}
 
-			Vector3 vector =
+			Vector3 lookDirection =
 				Vector3.Cross(normal, playerController.transform.TransformDirection(Vector3.up));
 			// When the normal is nearly parallel to the player's up (squared cross below 0.01),
 			// the player's forward is used instead to avoid a degenerate look direction.
-			if (vector.sqrMagnitude < 0.010000001f)
+			if (lookDirection.sqrMagnitude < 0.010000001f)
 			{
-				vector = Vector3.Cross(normal,
+				lookDirection = Vector3.Cross(normal,
 					playerController.transform.TransformDirection(Vector3.forward));
 			}
 
-			return Quaternion.LookRotation(vector, normal);
+			return Quaternion.LookRotation(lookDirection, normal);
 		}
 
 		public bool IsVaultOrMantelAhead()
 		{
-			bool flag = false;
+			bool inRange = false;
 			if (featureDetectionResults.IsVaultOrMantelAhead())
 			{
 				if (featureDetectionResults.PathAheadBlockerDistance <= mantellingData.triggerDistanceThreshold &&
 				    featureDetectionResults.PathAheadBlockerHeight >= mantellingData.validHeightRange.x &&
 				    featureDetectionResults.PathAheadBlockerHeight <= mantellingData.validHeightRange.y)
 				{
-					flag = true;
+					inRange = true;
 				}
 
 				if (featureDetectionResults.PathAheadBlockerDistance <=
@@ -1313,11 +1313,11 @@ namespace brivatia
 				    featureDetectionResults.PathAheadBlockerHeight >= vaultMantellingData.validHeightRange.x &&
 				    featureDetectionResults.PathAheadBlockerHeight <= vaultMantellingData.validHeightRange.y)
 				{
-					flag = true;
+					inRange = true;
 				}
 			}
 
-			return flag;
+			return inRange;
 		}
 
 		private bool CheckForBlockersForSoftBraking(bool in2dMode, ref float distance, ref Vector3 hitPos,
