@@ -81,13 +81,13 @@ namespace brivatia
             var vectorToEmitterNormalized = vec.normalized;
             var vecXZ = new Vector2(vec.x, vec.z);
             var vecXZNormalized = vecXZ.normalized;
-            var vector2 = new Vector2(vecXZ.magnitude, vec.y).normalized;
+            var elevationVector = new Vector2(vecXZ.magnitude, vec.y).normalized;
 
             paramObj.heightMetres = vec.y;
             // Atan2(x, z): 0 straight ahead, 90 to the right, -90 to the left, ±180 behind.
             paramObj.azimuthDegrees = Mathf.Atan2(vecXZNormalized.x, vecXZNormalized.y) * Mathf.Rad2Deg;
             // Ranges -90 to 90; e.g. 1 m up at 1 m horizontal distance gives 45.
-            paramObj.elevationDegrees = Mathf.Atan2(vector2.y, vector2.x) * Mathf.Rad2Deg;
+            paramObj.elevationDegrees = Mathf.Atan2(elevationVector.y, elevationVector.x) * Mathf.Rad2Deg;
             // 0 to 180 degrees from the listener's forward, regardless of side.
             paramObj.coneAngle = Vector3.Angle(Vector3.forward, vectorToEmitterNormalized);
             return true;
