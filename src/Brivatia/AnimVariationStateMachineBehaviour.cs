@@ -85,11 +85,11 @@ namespace brivatia
             {
                 // Any enabled condition blocks switching to the variant; the timer keeps running,
                 // so the switch happens as soon as the blocks clear.
-                bool useDetault = (ignoreIfWading && animator.GetFloat("fluid_wade_depth") > 1.2f);
+                bool useDefault = (ignoreIfWading && animator.GetFloat("fluid_wade_depth") > 1.2f);
                 bool useDefaultInjured = (ignoreIfNotInjured && animator.GetFloat("emo_injured") < 0.7f);
                 bool useDefaultCrouching = (ignoreIfCrouching && animator.GetFloat("crouch_amount") > 0.6f);
 
-                if (!useDetault && !useDefaultInjured && !useDefaultCrouching && timer >= randomTimePeriod)
+                if (!useDefault && !useDefaultInjured && !useDefaultCrouching && timer >= randomTimePeriod)
                 {
                     usingVariant = true;
                     timer = 0;
