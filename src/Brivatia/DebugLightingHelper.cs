@@ -17,7 +17,7 @@ namespace brivatia
 
 
         UnityEngine.Rendering.AmbientMode originalMode;
-        Color originalAmientLight;
+        Color originalAmbientLight;
 
         // Start is called before the first frame update
         void Start()
@@ -25,7 +25,7 @@ namespace brivatia
             // The originals are captured in Start, before Update first overrides them. Restore
             // depends on this order.
             originalMode = RenderSettings.ambientMode;
-            originalAmientLight = RenderSettings.ambientLight;
+            originalAmbientLight = RenderSettings.ambientLight;
         }
 
         private void OnDisable()
@@ -49,7 +49,7 @@ namespace brivatia
         void Restore()
         {
             RenderSettings.ambientMode = originalMode;
-            RenderSettings.ambientLight = originalAmientLight;
+            RenderSettings.ambientLight = originalAmbientLight;
         }
     }
 }
