@@ -15,7 +15,7 @@ namespace brivatia
         [Header("Only set these when debugging the nav code etc")]
         public GameObject debugTargetTest;
         private PathBase gotoPathFromCommand;
-        private string debugDurrentActiveTargetObjectName = "";
+        private string debugCurrentActiveTargetObjectName = "";
         
 
         [Header("Here you can specify some goto target offsets")]
@@ -828,7 +828,7 @@ namespace brivatia
             DoSetMode(target ? eMode.ActiveTargetObjectValid : eMode.None);
             if (currentMode == eMode.ActiveTargetObjectValid)
             {
-              debugDurrentActiveTargetObjectName = target.name;
+              debugCurrentActiveTargetObjectName = target.name;
             }
 
             if (currentTargetIsPath)
