@@ -69,10 +69,10 @@ namespace brivatia
             {
                 foreach (AnimLayer layer in animStateLayerLists)
                 {
-                    float ingoreThis;
+                    float ignoreThis;
                     // Turns parameter writes off when the animator has no float named after the
                     // layer, so SetFloat is never called on a missing parameter.
-                    if (layer.setAnimParameter && !SomervilleUtils.AnimatorGetFloat(animator, layer.layerName, out ingoreThis))
+                    if (layer.setAnimParameter && !SomervilleUtils.AnimatorGetFloat(animator, layer.layerName, out ignoreThis))
                     {
                         layer.setAnimParameter = false;
                     }
