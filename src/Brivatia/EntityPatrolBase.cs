@@ -61,10 +61,10 @@ namespace brivatia
                 currentlyActive = true;
             }
 
-            EntityBase playerEntitiy = AppManagerSomerville.Helper_PlayerEntity;
+            EntityBase playerEntity = AppManagerSomerville.Helper_PlayerEntity;
             // Points are checked in child order and the first zone containing the player wins, so
             // overlapping zones favour earlier points.
-            int newIndex = FindActivePatrolPoint(playerEntitiy.WorldPosition);
+            int newIndex = FindActivePatrolPoint(playerEntity.WorldPosition);
             if (newIndex != activePatrolIndex)
             {
                 OnNewPatrolIndex(newIndex);
