@@ -269,8 +269,8 @@ namespace brivatia
 			var terrainIncline = Mathf.Abs(Mathf.Max(inclineGrndFrntRow, inclineGrndLeftRght));
 			// Below 5 degrees the grounder gets no weight and the animal stands on its animated
 			// pose; by 15 degrees it reaches 0.4, e.g. 10 degrees gives 0.2.
-			var gorunderWeight = Utils.RangeToRange(terrainIncline, 5f, 15f, 0f, 0.4f);
-			grounderQuadruped.weight = gorunderWeight;
+			var grounderWeight = Utils.RangeToRange(terrainIncline, 5f, 15f, 0f, 0.4f);
+			grounderQuadruped.weight = grounderWeight;
 		}
 
 		//--------------------------------------------------------------------------------
