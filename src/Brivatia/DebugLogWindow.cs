@@ -89,14 +89,14 @@ namespace brivatia
             SetScrollBarValueFromLine();
         }
 
-        bool manuallySettingScrollBarInProgess = false;
+        bool manuallySettingScrollBarInProgress = false;
         /// <summary>
         /// Called by the scrollbar. A user drag stops auto-follow.
         /// </summary>
         protected virtual void OnValueChanged(float value)
         {
             //Ignore if we're programatically setting the position
-            if (manuallySettingScrollBarInProgess)
+            if (manuallySettingScrollBarInProgress)
                 return;
             SetLineFromScrollBar();
             UpdateDisplay();
@@ -144,9 +144,9 @@ namespace brivatia
                 }
                 // The flag makes OnValueChanged ignore this change, so setting the value from code
                 // does not move the line back or turn auto-follow off.
-                manuallySettingScrollBarInProgess = true;
+                manuallySettingScrollBarInProgress = true;
                 scrollBar.value = new_value;
-                manuallySettingScrollBarInProgess = false;
+                manuallySettingScrollBarInProgress = false;
             }
 
         }
