@@ -190,8 +190,8 @@ namespace brivatia
                             // layer of the effect gets the same start colour.
                             foreach (var subPS in footstepParticleSystemInstance.GetComponentsInChildren<ParticleSystem>())
                             {
-                                var main2 = subPS.main;
-                                main2.startColor = colorToSet;
+                                var subMain = subPS.main;
+                                subMain.startColor = colorToSet;
                             }
                         }
 
