@@ -252,8 +252,8 @@ public class ChargeLightManager {
     private ChargeLightValue _GetLightValue(Rigidbody rigidbody) {
         // Includes colliders on child objects, and also disabled ones; no enabled check is made
         // here.
-        var coliders = rigidbody.transform.GetComponentsInChildren<Collider>();
-        return _GetLightValue(coliders);
+        var colliders = rigidbody.transform.GetComponentsInChildren<Collider>();
+        return _GetLightValue(colliders);
     }
     private ChargeLightValue _GetLightValue(Collider[] colliders) {
         ChargeLightValue output = new ChargeLightValue();
