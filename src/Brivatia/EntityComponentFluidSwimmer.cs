@@ -1235,9 +1235,9 @@ namespace brivatia
 				float angleForTest = Do180AnimThreshold;
 				float _180FlipAngle = currentSwimAngle2d + 180;
 				
-				Color clr3 = Mathf.Abs(Mathf.DeltaAngle(_180FlipAngle, targetSwimAngle2d)) < angleForTest*0.5f ? Color.green : Color.red;
-				if(!CanPerform180) clr3 = new Color(0.2f, 0.2f, 0.2f);
-				DebugManager.DrawArc(rightVector, pos, radius*0.9f, 16, clr3, _180FlipAngle - angleForTest*0.5f, angleForTest);
+				Color flipArcColour = Mathf.Abs(Mathf.DeltaAngle(_180FlipAngle, targetSwimAngle2d)) < angleForTest*0.5f ? Color.green : Color.red;
+				if(!CanPerform180) flipArcColour = new Color(0.2f, 0.2f, 0.2f);
+				DebugManager.DrawArc(rightVector, pos, radius*0.9f, 16, flipArcColour, _180FlipAngle - angleForTest*0.5f, angleForTest);
 			}
 		}
 		
