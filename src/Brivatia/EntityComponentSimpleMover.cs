@@ -1357,9 +1357,9 @@ namespace brivatia
                 if (active)
                 {
                     bool allowFloorCheckHop = IsGoingToNavMeshSubTarget();
-                    bool naverNavigationInteractionActive = interactionBehaviours && interactionBehaviours.IsNavToInteractionRequired;
+                    bool interactionNavInProgress = interactionBehaviours && interactionBehaviours.IsNavToInteractionRequired;
 
-                    characterMover.SetCurrentTarget(naverNavigationInteractionActive, position, optionalDesiredYaw, yawActive, allowFloorCheckHop);
+                    characterMover.SetCurrentTarget(interactionNavInProgress, position, optionalDesiredYaw, yawActive, allowFloorCheckHop);
                 }
                 else
                 {
