@@ -246,10 +246,10 @@ namespace brivatia
             allowTriggers = false;
             // A tiny blend time is swapped in only for this call, then restored so later detaches
             // keep the configured blend.
-            var temp = lerpTime;
+            var savedLerpTime = lerpTime;
             lerpTime = 0.001f;
             OnDetachEventFired();
-            lerpTime = temp;
+            lerpTime = savedLerpTime;
             allowTriggers = true;
         }
 
@@ -571,16 +571,16 @@ namespace brivatia
 
         private Transform TryBoneLookUp(BipedSkeletonRuntimeInstance instance, BipedSkeletonDefinition.eBone bone)
         {
-            Transform thing = null;
+            Transform boneTransform = null;
             if (instance)
             {
                 GameObject obj = instance.GetBone(bone);
                 if (obj)
                 {
-                    thing = obj.transform;
+                    boneTransform = obj.transform;
                 }
             }
-            return thing;
+            return boneTransform;
         }
 
         [HideInInspector]
