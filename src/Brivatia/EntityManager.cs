@@ -54,12 +54,12 @@ namespace brivatia
             }
 
             // I am a generic holder for something else or of nothing
-            SpawnableItem test = prefab.GetComponent<SpawnableItem>();
+            SpawnableItem spawnable = prefab.GetComponent<SpawnableItem>();
             // The SpawnableItem check comes first, so a prefab carrying both components still
             // reaches SpawnEntity, through SpawnHelper's own EntityBase check.
-            if ( test )
+            if ( spawnable )
             {
-                SpawnableItem item = SpawnHelper( test, position, rotation, optionalParent, hidden, overrideEntityAssetID );
+                SpawnableItem item = SpawnHelper( spawnable, position, rotation, optionalParent, hidden, overrideEntityAssetID );
                 if ( null == item )
                 {
                     return null;
@@ -68,11 +68,11 @@ namespace brivatia
             }
 
             // Honor override
-            // Assume callers protect thenselfs from deep recursion if !test2
-            EntityBase test2 = prefab.GetComponent<EntityBase>();
-            if ( test2 )
+            // Assume callers protect thenselfs from deep recursion if !entityPrefab
+            EntityBase entityPrefab = prefab.GetComponent<EntityBase>();
+            if ( entityPrefab )
             {
-                SpawnableItem item = SpawnEntity( test2, position, rotation, optionalParent, hidden, overrideEntityAssetID );
+                SpawnableItem item = SpawnEntity( entityPrefab, position, rotation, optionalParent, hidden, overrideEntityAssetID );
                 if ( null == item )
                 {
                     return null;
