@@ -114,12 +114,12 @@ namespace brivatia
 
 						// Full path hash is "LayerName.StateName", e.g. "Base Layer.Vault", so
 						// stateName must be given without the layer prefix.
-						int test = Animator.StringToHash(string.Format("{0}.{1}", animator.GetLayerName(stateAddress.layerIndex), stateAddress.stateName));
+						int stateHash = Animator.StringToHash(string.Format("{0}.{1}", animator.GetLayerName(stateAddress.layerIndex), stateAddress.stateName));
 
 						var parse = animator.GetCurrentAnimatorStateInfo(states[c].layerIndex);
 						int idMatch = parse.fullPathHash;
 
-						if (idMatch == test)
+						if (idMatch == stateHash)
 						{
 							return true;
 						}
