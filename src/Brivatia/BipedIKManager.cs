@@ -604,11 +604,11 @@ namespace brivatia
 				if (target)
 				{
 					// untested!
-					float test = item.target.TargetValue;
+					float targetValue = item.target.TargetValue;
 					// Pull targets are tracked live: every frame their current world pose is
 					// converted to local space and then cleared, and the next Set call provides it
 					// again.
-					ConvertPositionRotationToLocalSpace(limbState, target.position, test, target.rotation, test);
+					ConvertPositionRotationToLocalSpace(limbState, target.position, targetValue, target.rotation, targetValue);
 					limbState.targetTransform = null;
 				}
 				limbState.timeUnderCurrentOwner += elapsed;
