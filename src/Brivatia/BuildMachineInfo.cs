@@ -27,10 +27,10 @@ namespace brivatia
 		{
 			if(File.Exists(file))
 			{
-				string test = File.ReadAllText(file);
-				if(!string.IsNullOrEmpty(test))
+				string json = File.ReadAllText(file);
+				if(!string.IsNullOrEmpty(json))
 				{
-					return JsonUtility.FromJson<BuildMachineInfo>(test);
+					return JsonUtility.FromJson<BuildMachineInfo>(json);
 				}
 			}
 			return null;
