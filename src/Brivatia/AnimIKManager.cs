@@ -48,7 +48,7 @@ namespace brivatia
     }
 
     /// <summary>
-    /// A target that a caller wants for this frame. When target or bendGoal is set, CalulateOffsets
+    /// A target that a caller wants for this frame. When target or bendGoal is set, CalculateOffsets
     /// reads the live transform again; otherwise the stored position and rotation are used.
     /// </summary>
     [Serializable]
@@ -60,7 +60,7 @@ namespace brivatia
         public Vector3 targetPosition;
         public Quaternion targetRotation;
         /// <summary>
-        /// A zero value means "no bend goal given", so CalulateOffsets falls back to a derived bend
+        /// A zero value means "no bend goal given", so CalculateOffsets falls back to a derived bend
         /// offset.
         /// </summary>
         public Vector3 bendGoalPosition;
@@ -341,7 +341,7 @@ namespace brivatia
 
                 if (chain.enabled)
                 {
-                    CalulateOffsets(chain);
+                    CalculateOffsets(chain);
 
                     Vector3 targetPosition = chain.target.position + chain.positionOffset;
                     Quaternion targetRotation = chain.target.rotation * chain.rotationOffset;
@@ -404,7 +404,7 @@ namespace brivatia
         /// Weights strictly between 0.01 and 1 scale the stored offsets down; for example, at
         /// weight 0.5 a 0.2 offset becomes 0.1.
         /// </summary>
-        private void CalulateOffsets(LimbChainData limbData)
+        private void CalculateOffsets(LimbChainData limbData)
         {
             Vector3 positionOffset = new Vector3();
             Quaternion rotationOffset = Quaternion.identity;
@@ -683,7 +683,7 @@ namespace brivatia
         }
 
         /// <summary>
-        /// target must not be null; its pose is read here and again each frame in CalulateOffsets.
+        /// target must not be null; its pose is read here and again each frame in CalculateOffsets.
         /// The request lasts one frame.
         /// </summary>
         public void SetLimbTarget(LimbChain chain, Transform target, float positionWeight, float rotationWeight = 0f, Transform bendGoal=null)
