@@ -398,7 +398,7 @@ namespace brivatia
 						CopyPropValues(puppetProp, prefabProp);
 					}
 					// SETTINGS ALL CHARACTERS MUST SHARE
-					CopyPupperMasterSettings(puppetMaster, prefabPuppetMaster);
+					CopyPuppetMasterSettings(puppetMaster, prefabPuppetMaster);
 				}
 			}
 
@@ -442,7 +442,7 @@ namespace brivatia
 		}
 
 		//
-		void CopyPupperMasterSettings(PuppetMaster puppetMaster, PuppetMaster puppetPrefab)
+		void CopyPuppetMasterSettings(PuppetMaster puppetMaster, PuppetMaster puppetPrefab)
 		{
 			puppetMaster.mappingWeight = puppetPrefab.mappingWeight;
 			puppetMaster.pinWeight = puppetPrefab.pinWeight;
