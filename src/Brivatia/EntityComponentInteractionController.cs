@@ -290,7 +290,7 @@ public class EntityComponentInteractionController : EntityComponent
 	/// forced-stop target is kept while it is still in use, so it cannot be re-grabbed in the same
 	/// moment.
 	/// </summary>
-	private void UpdateCheckOutOfRangeOfIgnoreInterations(float elapsed)
+	private void UpdateCheckOutOfRangeOfIgnoreInteractions(float elapsed)
 	{
 		List<int> list = new List<int>();
 		for (int i = 0; i < ignoreInteractions.Count; i++)
@@ -333,7 +333,7 @@ public class EntityComponentInteractionController : EntityComponent
 	/// </summary>
 	public override void OnUpdate(float elapsed)
 	{
-		UpdateCheckOutOfRangeOfIgnoreInterations(elapsed);
+		UpdateCheckOutOfRangeOfIgnoreInteractions(elapsed);
 		if (IsItemInteractionInProgress)
 		{
 			currentInteractingTime += elapsed;
