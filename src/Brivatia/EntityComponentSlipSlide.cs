@@ -32,7 +32,7 @@ namespace brivatia
         [Header("How player slides down slope")]
         public float maxSlipVelocity = 6.0f;
         public float slipAcceleration = 2.0f;
-        private float _postSlipDecceleration = 8.0f;
+        private float _postSlipDeceleration = 8.0f;
 
         public float activeSlideTime{ get; protected set; }
 
@@ -407,7 +407,7 @@ namespace brivatia
             }
             else
             {
-                currentSlipVelocity = Mathf.MoveTowards(currentSlipVelocity, 0.0f, elapsed * _postSlipDecceleration);
+                currentSlipVelocity = Mathf.MoveTowards(currentSlipVelocity, 0.0f, elapsed * _postSlipDeceleration);
             }
         }
 
