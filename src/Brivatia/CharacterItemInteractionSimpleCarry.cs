@@ -809,22 +809,22 @@ namespace brivatia
                         currentIKWeight = 1.0f;
                         if (aimable)
                         {
-                            float reqestedAngle = aimable.centreAngle;
+                            float requestedAngle = aimable.centreAngle;
                             if (user_input_aim_2d.y > 0)
                             {
-                                reqestedAngle += Utils.RangeToRange(user_input_aim_2d.y, 0, aimable.maxInput, 0.0f,
+                                requestedAngle += Utils.RangeToRange(user_input_aim_2d.y, 0, aimable.maxInput, 0.0f,
                                     aimable.maxAngle);
                             }
                             else if (user_input_aim_2d.y < 0)
                             {
-                                reqestedAngle += Utils.RangeToRange(user_input_aim_2d.y, aimable.minInput, 0, aimable.minAngle,
+                                requestedAngle += Utils.RangeToRange(user_input_aim_2d.y, aimable.minInput, 0, aimable.minAngle,
                                     0);
                             }
 
-                            bool returningToCentre = Mathf.Abs(aimAngle - aimable.centreAngle) > Mathf.Abs(reqestedAngle - aimable.centreAngle);
+                            bool returningToCentre = Mathf.Abs(aimAngle - aimable.centreAngle) > Mathf.Abs(requestedAngle - aimable.centreAngle);
                             float upRate = returningToCentre ? aimable._aimBackToCentreRate : aimable._aimUpRate;
                             float downRate = returningToCentre ? aimable._aimBackToCentreRate : aimable._aimDownRate;
-                            aimAngle = Utils.ApproachPerFrame(aimAngle, reqestedAngle, upRate * elapsed, downRate * elapsed);
+                            aimAngle = Utils.ApproachPerFrame(aimAngle, requestedAngle, upRate * elapsed, downRate * elapsed);
 
                             if (aimable.setAnimatorAimVariable)
                             {
