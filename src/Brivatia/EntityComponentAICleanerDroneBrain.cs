@@ -15,7 +15,7 @@ namespace brivatia
 		public float normalLookDampingPeriod = 0.2f;
 		public float quickLookDampingPeriod = 0.05f;
 
-		private void UpdateBlinking(float elasped)
+		private void UpdateBlinking(float elapsed)
 		{
 			// A value of -1 means no blink gap has been rolled yet. The gap is rolled from the
 			// range for the current mode, so a drone in physics idle blinks often (0.5–1s) and any
@@ -31,7 +31,7 @@ namespace brivatia
 					this.nextBlinkTimer = UnityEngine.Random.Range(this.blinkGapRange.x, this.blinkGapRange.y);
 				}
 			}
-			this.nextBlinkTimer -= elasped;
+			this.nextBlinkTimer -= elapsed;
 			if (this.nextBlinkTimer <= 0f)
 			{
 				// blinkStyles lists Once three times and Twice once, so a blink is single three

@@ -754,7 +754,7 @@ namespace brivatia
         }
 
 
-        private void UpdateHeadLook(float elasped)
+        private void UpdateHeadLook(float elapsed)
         {
             if ((headTransform != null) && (neckTransform != null))
             {

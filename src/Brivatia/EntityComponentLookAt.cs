@@ -505,14 +505,14 @@ namespace brivatia
 			}
 		}
 
-		public virtual void UpdateAimIK(float elasped)
+		public virtual void UpdateAimIK(float elapsed)
 		{
 			if (aimIK)
 			{
 				// Uses the lower of the state's amount and the caller's requested amount, eased by
 				// the current state's ease type.
 				float amount = Brivatia.Ease.GetValue(currentEvaluatedEase, Mathf.Min(currentLookAmount, requestedLookAmount));
-				float newIKPositionWeight = Utils.ApproachPerFrame(aimIK.solver.GetIKPositionWeight(), amount, elasped);
+				float newIKPositionWeight = Utils.ApproachPerFrame(aimIK.solver.GetIKPositionWeight(), amount, elapsed);
 				aimIK.solver.SetIKPositionWeight(newIKPositionWeight);
 
 				if (amount > 0f)
@@ -522,7 +522,7 @@ namespace brivatia
 			}
 		}
 
-		public virtual void UpdateHeadLook(float elasped)
+		public virtual void UpdateHeadLook(float elapsed)
 		{
 			//Final IK for head look-at ignores rotation - only position. 
 			//Rotation can be used with the Head bone, but Head might be too high up in the spine.
