@@ -41,7 +41,7 @@ namespace brivatia
 							isOnFire = false;
 						}
 					}
-					// Partial fix for DEV-472, will prevent at least some of the cases where the 
+					// Partial fix, will prevent at least some of the cases where the 
 					// flechette becomes a permanent fire
 					if (transform.position - lastPosition == Vector3.zero)
 					{
