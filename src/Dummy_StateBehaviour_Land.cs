@@ -23,13 +23,13 @@ public class Dummy_StateBehaviour_Land : StateMachineBehaviour
                 dap = go.AddComponent<Dummy_AnimParameter>();
         }
 
-        var faf = animator.GetFloat("forward_speed");
+        var forwardSpeed = animator.GetFloat("forward_speed");
 
         dap.Trigger("crouch_amount", 0.15f, 1f, 0f, 1.25f); // 0 - 1 - 0 - 1.25f = very slow anim
         
         // Above a forward speed of 0.5 the fall crouch starts at 0.5 and lasts longer at 1.25,
         // while slower landings use 0 and 1.
-        if(faf > 0.5f)
+        if(forwardSpeed > 0.5f)
             dap.Trigger("fall_crouch_amount", 0.5f, 1f, 0f, 1.25f);
         else
             dap.Trigger("fall_crouch_amount", 0f, 1f, 0f, 1f);
