@@ -144,8 +144,8 @@ namespace brivatia
                 const float minAnimTriggerPeriod = 0.4f;
 
                 var currentYaw = OwningEntity.WorldRotation.eulerAngles.y;
-                var raw1 = Mathf.Abs(Mathf.DeltaAngle(currentYaw, YawLastFrame));
-                var isNotRotating = raw1 < thresholdYawChangeForDoneTurningOnSpot && travelModeTimer > minAnimTriggerPeriod;
+                var yawChange = Mathf.Abs(Mathf.DeltaAngle(currentYaw, YawLastFrame));
+                var isNotRotating = yawChange < thresholdYawChangeForDoneTurningOnSpot && travelModeTimer > minAnimTriggerPeriod;
 
                 var raw = Mathf.DeltaAngle(currentYaw, turnToFaceFinalYaw);
                 // Within 10 degrees of the final yaw is close enough; the snap below covers the
