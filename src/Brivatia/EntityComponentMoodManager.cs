@@ -20,11 +20,11 @@ namespace brivatia
             {
                 foreach (EntityMoodMode e in this.moodPrefabs)
                 {
-                    EntityMoodMode e2 = UnityEngine.Object.Instantiate(e, this.transform);
-                    e2.name = e.name;
-                    e2.SetOwner(this.owner);
-                    e2.OnReset();
-                    moods.Add(e2);
+                    EntityMoodMode mood = UnityEngine.Object.Instantiate(e, this.transform);
+                    mood.name = e.name;
+                    mood.SetOwner(this.owner);
+                    mood.OnReset();
+                    moods.Add(mood);
                 }
             }
         }
