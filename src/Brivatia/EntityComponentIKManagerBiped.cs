@@ -872,7 +872,7 @@ namespace brivatia
 
             // Calculate the Yaw and Pitch of the direction and send it to the animators
             float pitch = 0.0f;
-            float yaw2 = 0.0f;
+            float lookYaw = 0.0f;
 
             // When the eased amount is 0, pitch and yaw target zero and the damped parameters
             // drift back to neutral.
@@ -893,12 +893,12 @@ namespace brivatia
                     }
 
                     direction.y = 0f;
-                    yaw2 = Vector3.SignedAngle(Vector3.forward, direction, Vector3.up) / 180.0f;
+                    lookYaw = Vector3.SignedAngle(Vector3.forward, direction, Vector3.up) / 180.0f;
                 }
             }
 
             currentLookPitch = Mathf.SmoothDamp(currentLookPitch, pitch, ref velocityPitch, poiParamDampTime);
-            currentLookYaw = Mathf.SmoothDamp(currentLookYaw, yaw2, ref velocityYaw, poiParamDampTime);
+            currentLookYaw = Mathf.SmoothDamp(currentLookYaw, lookYaw, ref velocityYaw, poiParamDampTime);
 
             // Index 0 is the base layer, so a test of greater than 0 also means the layer is not
             // the base one. Both indices are -1 when the POI parameters are missing, which skips
