@@ -732,10 +732,10 @@ namespace brivatia
 			}
 			if (this.pendingExaminePOICommand && this.CurrentMode != EntityComponentAICleanerDroneBrain.eMasterMode.ScanPOITarget)
 			{
-				EntityAICommand command2 = this.pendingExaminePOICommand;
+				EntityAICommand examineCommand = this.pendingExaminePOICommand;
 				this.pendingExaminePOICommand = null;
-				command2.onCommandComplete(command2);
-				command2.onCommandComplete = null;
+				examineCommand.onCommandComplete(examineCommand);
+				examineCommand.onCommandComplete = null;
 			}
 			if (this.pendingCleanTargetCommand)
 			{
@@ -748,10 +748,10 @@ namespace brivatia
 				}
 				if (done)
 				{
-					EntityAICommand command3 = this.pendingCleanTargetCommand;
+					EntityAICommand cleanCommand = this.pendingCleanTargetCommand;
 					this.pendingCleanTargetCommand = null;
-					command3.onCommandComplete(command3);
-					command3.onCommandComplete = null;
+					cleanCommand.onCommandComplete(cleanCommand);
+					cleanCommand.onCommandComplete = null;
 					this.pendingCleanerTarget = null;
 				}
 			}
