@@ -97,8 +97,8 @@ namespace brivatia
                     }
                     else if (command is EntityAICommandFireEvent)
                     {
-                        var command2 = command as EntityAICommandFireEvent;
-                        EventManager.FireEvent(owner.gameObject, command2.m_Event);
+                        var fireEventCommand = command as EntityAICommandFireEvent;
+                        EventManager.FireEvent(owner.gameObject, fireEventCommand.m_Event);
                         instantCommand = true;
                     }
                 }
