@@ -191,10 +191,10 @@ namespace brivatia
                         {
                             if (camMgr)
                             {
-                                Transform target2;
+                                Transform targetTransform;
                                 EntityComponentPathFollower followComp;
-                                camMgr.GetTarget(out target2, out followComp);
-                                return target2;
+                                camMgr.GetTarget(out targetTransform, out followComp);
+                                return targetTransform;
                             }
                             else
                                 return AppManagerSomerville.singleton.gameSettings.currentPlayerTransform;
