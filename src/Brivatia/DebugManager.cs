@@ -662,14 +662,14 @@ namespace brivatia
             if (singleton && AppManager.MainCamera)
             {
                 Vector3 screenPosition = AppManager.MainCamera.WorldToScreenPoint(worldPosition);
-                Rect rect1 = singleton.debugRect;
-                rect1.x += screenPosition.x + screenOffset.x;
-                rect1.y += (Screen.height - screenPosition.y) + screenOffset.y;
+                Rect labelRect = singleton.debugRect;
+                labelRect.x += screenPosition.x + screenOffset.x;
+                labelRect.y += (Screen.height - screenPosition.y) + screenOffset.y;
 
                 // This changes the shared style's colour for every later label that uses it, not
                 // just this one.
                 singleton.debugGUIStyle.normal.textColor = colour;
-                GUI.Label(rect1, text, singleton.debugGUIStyle);
+                GUI.Label(labelRect, text, singleton.debugGUIStyle);
             }
         }
 
