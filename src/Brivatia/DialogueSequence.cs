@@ -28,8 +28,8 @@ namespace brivatia
 	            // replySequences must be non-null, or this throws.
 	            for (int i = 0; i < replySequences.Length; i++)
 	            {
-	                string debug0 = replySequences[i].GetAsDebugInfo();
-					debugText += $"<{debug0}>";
+	                string sequenceDebug = replySequences[i].GetAsDebugInfo();
+					debugText += $"<{sequenceDebug}>";
 	            }
 
 				return debugText;
