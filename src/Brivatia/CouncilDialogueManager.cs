@@ -381,11 +381,11 @@ namespace brivatia
 			bool johnIsChargingRing = JohnIsHoldingHandsToCommunicate;
 			// Comms are disabled externally whenever the player is not holding hands, so charging
 			// only registers during the hold.
-			bool weShouldAllowJohnToTalk = !JohnIsHoldingHandsToCommunicate;
+			bool disableJohnComms = !JohnIsHoldingHandsToCommunicate;
 
 			if (m_CommunicationSequenceManager && m_CommunicationSequenceManager.OwnerPower)
 			{
-				m_CommunicationSequenceManager.OwnerPower.ExternallyDisableComms = weShouldAllowJohnToTalk;
+				m_CommunicationSequenceManager.OwnerPower.ExternallyDisableComms = disableJohnComms;
 			}
 
 			// Support interupting the council and know if we
@@ -405,8 +405,8 @@ namespace brivatia
 			{
 				// This object is shown only after the first question while the council cannot be
 				// interrupted, telling the player to wait.
-				bool weCanAllowJohnToTalk = !CanPlayerInterruptCouncil() && councilHaveAskedTheirFirstQuestion;
-				Utils.EnsureActive(cachedEnabledWhenCouncilNotListening.gameObject, weCanAllowJohnToTalk);
+				bool johnMustWait = !CanPlayerInterruptCouncil() && councilHaveAskedTheirFirstQuestion;
+				Utils.EnsureActive(cachedEnabledWhenCouncilNotListening.gameObject, johnMustWait);
 			}
 
 			{
