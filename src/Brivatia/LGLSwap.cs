@@ -10,8 +10,8 @@ namespace brivatia
 
         void Start()
         {
-            for (int a = list.Length, b = 0; b < a; b++)
-                list[b].Stop();
+            for (int count = list.Length, i = 0; i < count; i++)
+                list[i].Stop();
         }
 
         void Update()

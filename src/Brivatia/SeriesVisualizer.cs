@@ -16,10 +16,10 @@ namespace brivatia
         void OnValidate()
         {
             curve = new AnimationCurve();
-            for (float a = 0, b = startValue; a < iterations; a++)
+            for (float iteration = 0, value = startValue; iteration < iterations; iteration++)
             {
-                b = f(b);
-                curve.AddKey(a / (iterations - 1), b);
+                value = f(value);
+                curve.AddKey(iteration / (iterations - 1), value);
             }
         }
     }

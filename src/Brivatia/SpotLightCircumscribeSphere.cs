@@ -19,10 +19,10 @@ namespace brivatia
             // width and height are the base radius and the slant edge of the spot cone.
             float width = range * Mathf.Tan(spotAngle * .5f),
                 height = Mathf.Sqrt(width * width + range * range),
-                v = height * height / (2f * range);
-            Gizmos.color = v < range ? Color.cyan : Color.gray; //drawing circumscribed sphere first
-            Gizmos.DrawWireSphere(transform.position + transform.forward * v, v);
-            Gizmos.color = v > range ? Color.cyan : Color.gray; //drawing range sphere second
+                sphereRadius = height * height / (2f * range);
+            Gizmos.color = sphereRadius < range ? Color.cyan : Color.gray; //drawing circumscribed sphere first
+            Gizmos.DrawWireSphere(transform.position + transform.forward * sphereRadius, sphereRadius);
+            Gizmos.color = sphereRadius > range ? Color.cyan : Color.gray; //drawing range sphere second
             Gizmos.DrawWireSphere(transform.position, range);
         }
     }
