@@ -89,7 +89,7 @@ namespace brivatia
             if (light == null) return false;
             EntityComponentChargePower.Power power = light.currentCharge;
 
-            if ((int)charge == 0) value = (power == EntityComponentChargePower.Power.None);
+            if (charge == Charge.None) value = (power == EntityComponentChargePower.Power.None);
             else
             {
                 if ((charge & Charge.Blue) == Charge.Blue) value |= power == EntityComponentChargePower.Power.Blue;
@@ -106,7 +106,7 @@ namespace brivatia
             description += ListObjectNames(lights, groupTarget == GroupMode.AnyTarget ? " or " : " and ");
 
             // Only the empty mask is described differently; the selected colours are not listed.
-            if ((int)charge == 0)
+            if (charge == Charge.None)
             {
                 description += " not to be charged";
             }

@@ -3001,11 +3001,11 @@ namespace brivatia
                 float chargeSpeedCostNormalised = (chargeSpeedCostPercentage * 0.01f);
                 // For example a 30% cost gives 0.7 while charging and 1.0 when power is 0. A blend
                 // time of 0 moves 100 units per second, which is effectively instant.
-                float targetSpeedMutliplier = (int)chargePower.currentPower == 0 ? 1.0f : 1.0f - chargeSpeedCostNormalised;
+                float targetSpeedMutliplier = chargePower.currentPower == EntityComponentChargePower.Power.None ? 1.0f : 1.0f - chargeSpeedCostNormalised;
                 var onSpeed = animBlendOnTime > 0.0f ? chargeSpeedCostNormalised / animBlendOnTime : 100.0f;
                 var offSpeed = animBlendOffTime > 0.0f ? chargeSpeedCostNormalised / animBlendOffTime : 100.0f;
                 currentSpeedCostMuliplier = Mathf.MoveTowards(currentSpeedCostMuliplier, targetSpeedMutliplier,
-                    ((int)chargePower.currentPower != 0 ? onSpeed : offSpeed) * Time.deltaTime);
+                    (chargePower.currentPower != EntityComponentChargePower.Power.None ? onSpeed : offSpeed) * Time.deltaTime);
                 currentSpeedCostMuliplier = Mathf.Clamp01(currentSpeedCostMuliplier);
             }
         }
