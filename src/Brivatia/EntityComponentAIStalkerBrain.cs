@@ -116,19 +116,19 @@ namespace brivatia
         return false;
       if ((bool)this.losDetector && !attackIgnoreGeoBlockers)
       {
-        float b = (this.OwnerPositionTracker.position - this.TargetsTransform.position).magnitude;
+        float distance = (this.OwnerPositionTracker.position - this.TargetsTransform.position).magnitude;
         // Within 2 units no ray is cast and the jump is allowed; beyond that the ray is shortened
         // by 1 so hits on the stalker's own body near the end are not counted as blockers.
-        if ((double) b > 2.0)
+        if (distance > 2.0)
         {
-          b -= 1f;
+          distance -= 1f;
           Vector3 rayOffset = new Vector3(0.0f, 0.5f, 0.0f);
           RaycastHit hitInfo;
           // The ray runs from the target, lifted half a unit, back towards the stalker using the
           // LOS detector's layer mask; any hit blocks the jump.
           if (Physics.Raycast(new Ray(
                 this.TargetsTransform.position + rayOffset,
-                (this.OwnerPositionTracker.position - this.TargetsTransform.position).normalized), out hitInfo, b,
+                (this.OwnerPositionTracker.position - this.TargetsTransform.position).normalized), out hitInfo, distance,
               this.losDetector.rayCastLayerMask.value))
           {
             DebugManager.DrawArrow(this.TargetsTransform.position + rayOffset,
@@ -405,7 +405,7 @@ namespace brivatia
         if ((bool) playerEntity)
         {
           float freezeRangeSq = this.playerFreezeRange * this.playerFreezeRange;
-          if ((playerEntity.WorldPosition - this.owner.WorldPosition).sqrMagnitude <= (double) freezeRangeSq)
+          if ((playerEntity.WorldPosition - this.owner.WorldPosition).sqrMagnitude <= freezeRangeSq)
           {
             EntityComponentChargePower component =
               playerEntity.GetEntityComponent<EntityComponentChargePower>();
@@ -594,7 +594,7 @@ namespace brivatia
       bool wanted = false;
       // A POI look is wanted only after the POI has been present continuously for a random 0.5 to
       // 1.5 second ignore period.
-      if ((double) this.poiTimer >= (double) this.poiIgnorePeriod && (bool) this.poiManager &&
+      if (this.poiTimer >= this.poiIgnorePeriod && (bool) this.poiManager &&
           this.poiManager.GetCurrentPOILook(out target))
         wanted = true;
       else
