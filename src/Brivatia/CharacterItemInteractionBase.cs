@@ -1106,7 +1106,7 @@ public class CharacterItemInteractionBase : RegisteredObject
 		}
 		updateSentDataThisFrame = false;
 		isReceivingData = false;
-		if ((bool)sceneCommunicatorTransmitter)
+		if (sceneCommunicatorTransmitter)
 		{
 			float transmitterData = GetTransmitterData();
 			// A value is only transmitted when it differs from the last one sent.

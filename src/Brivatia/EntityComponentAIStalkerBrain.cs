@@ -114,7 +114,7 @@ namespace brivatia
       // be within 196 squared units.
       if ((TargetsTransform.position - OwnerPositionTracker.position).sqrMagnitude > this.attackTargetWhenInRange * this.attackTargetWhenInRange)
         return false;
-      if ((bool)this.losDetector && !attackIgnoreGeoBlockers)
+      if (this.losDetector && !attackIgnoreGeoBlockers)
       {
         float distance = (this.OwnerPositionTracker.position - this.TargetsTransform.position).magnitude;
         // Within 2 units no ray is cast and the jump is allowed; beyond that the ray is shortened
@@ -145,7 +145,7 @@ namespace brivatia
     {
       // Without a LOS detector the target is never seen; with an empty targetLOSOffsets list it is
       // never seen either.
-      if (!(bool)this.losDetector)
+      if (!this.losDetector)
         return false;
       for (int index = 0; index < this.targetLOSOffsets.Count; ++index)
       {
@@ -402,14 +402,14 @@ namespace brivatia
       if (this.CheckForPlayerUsingRedCharge)
       {
         var playerEntity = AppManagerSomerville.Helper_PlayerEntity;
-        if ((bool) playerEntity)
+        if (playerEntity)
         {
           float freezeRangeSq = this.playerFreezeRange * this.playerFreezeRange;
           if ((playerEntity.WorldPosition - this.owner.WorldPosition).sqrMagnitude <= freezeRangeSq)
           {
             EntityComponentChargePower component =
               playerEntity.GetEntityComponent<EntityComponentChargePower>();
-            if ((bool) component)
+            if (component)
             {
               if (!this.IsFrozen)
               {
@@ -433,7 +433,7 @@ namespace brivatia
       if (this.requestFreeze)
       {
         this.DoSetFrozen(true);
-        if ((bool)this.stalkerLensFlare)
+        if (this.stalkerLensFlare)
         {
           this.stalkerLensFlare.SetActive(false);
         }
@@ -441,7 +441,7 @@ namespace brivatia
       else if (this.requestUnfreeze)
       {
         this.DoSetFrozen(false);
-        if ((bool)this.stalkerLensFlare)
+        if (this.stalkerLensFlare)
         {
           this.stalkerLensFlare.SetActive(true);
         }
@@ -458,11 +458,11 @@ namespace brivatia
       {
         return;
       }
-      if ((bool)this.surfaceSnakerMover)
+      if (this.surfaceSnakerMover)
       {
         this.surfaceSnakerMover.SetFrozen(wantFrozen);
       }
-      if ((bool)this.stalkerComponent)
+      if (this.stalkerComponent)
       {
         if (wantFrozen)
         {
@@ -473,7 +473,7 @@ namespace brivatia
           this.stalkerComponent.UnFreeze();
         }
       }
-      if ((bool)this.stalkerAnimator)
+      if (this.stalkerAnimator)
       {
         this.stalkerAnimator.SetFrozen(wantFrozen);
       }
@@ -484,7 +484,7 @@ namespace brivatia
     public override void OnUpdate(float elapsed)
     {
       base.OnUpdate(elapsed);
-      if ((bool)this.beamVisualsParent)
+      if (this.beamVisualsParent)
       {
         Utils.EnsureActive(this.beamVisualsParent, 
         (!this.disableBeam) 
@@ -512,7 +512,7 @@ namespace brivatia
         {
           this.TargetsTransform = ReferencingUtils.ResolveGameObjectFromReferenceOrDirectLinkOrEntityAssetTagId<UnityEngine.Transform>(this.optionalTarget, false);
         }
-        else if ((bool) AppManagerSomerville.Helper_PlayerEntity)
+        else if (AppManagerSomerville.Helper_PlayerEntity)
         {
           this.TargetsTransform = AppManagerSomerville.Helper_PlayerEntity.PositionTracker;
         }
@@ -544,7 +544,7 @@ namespace brivatia
         this.TargetCanBeAttacked = true;
       }
       this.UpdateStalkingMode(elapsed);
-      if ((bool) stalkerCore)
+      if (stalkerCore)
       {
         EntityComponentStalkerCore.eMode masterMode = EntityComponentStalkerCore.eMode.Idle;
         // Outside a running sequence the core is forced back to Idle every frame.
@@ -553,7 +553,7 @@ namespace brivatia
           stalkerCore.MasterMode = masterMode;
         }
       }
-      if ((bool) this.pendingPlaySequenceCommand)
+      if (this.pendingPlaySequenceCommand)
       {
         if (this.stalkerCore == null || !(this.stalkerCore.MasterMode ==
                                                                EntityComponentStalkerCore.eMode.PlayingSequence))
@@ -567,7 +567,7 @@ namespace brivatia
         }
       }
 
-      if ((bool) this.pendingLongAttackCommand && this.longAttackEnded)
+      if (this.pendingLongAttackCommand && this.longAttackEnded)
       {
         EntityAICommand pendingLongAttackCommand = this.pendingLongAttackCommand;
         this.pendingLongAttackCommand = null;
@@ -594,7 +594,7 @@ namespace brivatia
       bool wanted = false;
       // A POI look is wanted only after the POI has been present continuously for a random 0.5 to
       // 1.5 second ignore period.
-      if (this.poiTimer >= this.poiIgnorePeriod && (bool) this.poiManager &&
+      if (this.poiTimer >= this.poiIgnorePeriod && this.poiManager &&
           this.poiManager.GetCurrentPOILook(out target))
         wanted = true;
       else
@@ -608,7 +608,7 @@ namespace brivatia
       int lookIndex = this.lookIndex;
       Transform target = null;
       Transform look;
-      if ((bool) this.poiManager && this.poiManager.GetCurrentPOILook(out look))
+      if (this.poiManager && this.poiManager.GetCurrentPOILook(out look))
       {
         this.poiTimer += elapsed;
       }
@@ -648,7 +648,7 @@ namespace brivatia
           EventData targetSelected =
             this.activeStalkerTargetData.GetEventOnTargetSelected(
               this.lookIndex);
-          if ((bool) targetSelected)
+          if (targetSelected)
           {
             EventManager.FireEvent((this.owner).gameObject, targetSelected);
           }
@@ -656,11 +656,11 @@ namespace brivatia
       }
       // Priority, lowest to highest: look targets, POI, default idle target, look override, then
       // the jump attack target.
-      if (this.allowStalkerBrainSetLookFromPOIManager && (bool) this.poiManager &&
+      if (this.allowStalkerBrainSetLookFromPOIManager && this.poiManager &&
           this.IsPoiLookWanted(out look))
         target = look;
       if (target == null &&
-          (bool) this.defaultIdleLookAtTarget)
+          this.defaultIdleLookAtTarget)
       {
         target = this.defaultIdleLookAtTarget.transform;
         lookingAtDefaultTarget = true;
@@ -672,7 +672,7 @@ namespace brivatia
       }
       if (this.stalkTargetSubState ==
           EntityComponentAIStalkerBrain.eStalkTargetSubState.PerformingJumpAttack &&
-          (bool) this.TargetsTransform)
+          this.TargetsTransform)
       {
         target = this.TargetsTransform;
         lookingAtDefaultTarget = false;
@@ -688,10 +688,10 @@ namespace brivatia
       {
         defaultLookTimer = 0f;
       }
-      if ((bool) this.stalkerAnimator
-          && (bool) stalkerAnimator.stalker)
+      if (this.stalkerAnimator
+          && stalkerAnimator.stalker)
       {
-        if ((bool) target)
+        if (target)
         {
           Vector3 position = target.position;
           float stepFraction = 1.0f;
@@ -759,7 +759,7 @@ namespace brivatia
         this.longRangeAttackInstance =
           AppManagerSomerville.Helper_SpawnMaster<StalkerLongRangeAttack>(attackPrefab, this.OwnerPositionTracker.position,
             Quaternion.identity, null);
-        if ((bool) this.longRangeAttackInstance)
+        if (this.longRangeAttackInstance)
         {
           this.longRangeAttackInstance.startPoint = losDetector.transform;
         }
@@ -789,7 +789,7 @@ namespace brivatia
           this.longRangeAttackInstance.HasAttackFinished())
       {
         finished = true;
-        if ((bool) this.longRangeAttackInstance)
+        if (this.longRangeAttackInstance)
         {
           this.longRangeAttackInstance.TriggerFinished();
         }
@@ -800,7 +800,7 @@ namespace brivatia
     private void DoStartJumpAttack(bool killPlayer)
     {
       this.navigationInteractionBehaviours.CancelCurrentNavigation(false);
-      if ((bool) this.stalkerAttackTarget)
+      if (this.stalkerAttackTarget)
       {
         this.stalkerAttackTarget.OnStartAttack(this);
       }
@@ -815,19 +815,19 @@ namespace brivatia
     private void OnSetLookCommand(UnityEngine.Object lookAtTarget)
     {
       // A null target clears the look override but keeps the old override target.
-      if ((bool) lookAtTarget)
+      if (lookAtTarget)
       {
         Transform target = ReferencingUtils.ResolveGameObjectFromReferenceOrDirectLinkOrEntityAssetTagId<Transform>(lookAtTarget, false);
         EntityBase component = ReferencingUtils.ResolveGameObjectFromReferenceOrDirectLinkOrEntityAssetTagId<EntityBase>(lookAtTarget, false);
-        if ((bool) component)
+        if (component)
         {
           EntityComponentIKManagerBase entityComponent = component.GetEntityComponent<EntityComponentIKManagerBase>();
           // Entities with an IK manager are looked at through their look-at-me transform instead
           // of their root.
-          if ((bool) entityComponent)
+          if (entityComponent)
             target = entityComponent.MyLookAtMeTransform.transform;
         }
-        if ((bool) target)
+        if (target)
         {
           this.hasLookAtOverride = true;
           this.lookAtOverrideTarget = target;
@@ -883,13 +883,13 @@ namespace brivatia
     {
       BaseStalker stalker =
         (this.owner).gameObject.GetComponentInChildren<BaseStalker>(true);
-      if ((bool) stalker)
+      if (stalker)
       {
         stalker.gameObject.SetActive(show);
       }
       SurfaceSnaker snaker =
         (this.owner).gameObject.GetComponentInChildren<SurfaceSnaker>(true);
-      if ((bool) snaker)
+      if (snaker)
       {
         // The surface snaker debug visuals show only while the stalker is hidden.
         snaker.SetDebugVisibility(!show);

@@ -79,7 +79,7 @@ public class EntityComponentInteractionController : EntityComponent
 	{
 		// Only the first active interaction decides the collider size. The Unity bool check also
 		// skips an entry whose object has been destroyed.
-		if (allCurrentInteractions.Count > 0 && (bool)allCurrentInteractions[0] && allCurrentInteractions[0].clientUsesLargerColliderWhenInUse)
+		if (allCurrentInteractions.Count > 0 && allCurrentInteractions[0] && allCurrentInteractions[0].clientUsesLargerColliderWhenInUse)
 		{
 			newRadius = allCurrentInteractions[0].clientRadiusWhenItemInUse;
 			return true;
@@ -162,7 +162,7 @@ public class EntityComponentInteractionController : EntityComponent
 		for (int i = 0; i < count; i++)
 		{
 			CharacterItemInteractionBase characterItemInteractionBase = allCurrentInteractions[i];
-			if ((bool)characterItemInteractionBase && characterItemInteractionBase.ControlsUsersHighLevelAction() != StateDrivenCharacterBase.eHighLevelAction.None)
+			if (characterItemInteractionBase && characterItemInteractionBase.ControlsUsersHighLevelAction() != StateDrivenCharacterBase.eHighLevelAction.None)
 			{
 				return characterItemInteractionBase.ControlsUsersHighLevelAction();
 			}
@@ -176,7 +176,7 @@ public class EntityComponentInteractionController : EntityComponent
 		for (int i = 0; i < count; i++)
 		{
 			CharacterItemInteractionBase characterItemInteractionBase = allCurrentInteractions[i];
-			if ((bool)characterItemInteractionBase && !characterItemInteractionBase.AllowUserTurnAround())
+			if (characterItemInteractionBase && !characterItemInteractionBase.AllowUserTurnAround())
 			{
 				return true;
 			}
@@ -196,7 +196,7 @@ public class EntityComponentInteractionController : EntityComponent
 		for (int i = 0; i < count; i++)
 		{
 			CharacterItemInteractionBase characterItemInteractionBase = allCurrentInteractions[i];
-			if ((bool)characterItemInteractionBase && !characterItemInteractionBase.IsActionAllowed(PlayerStatus.ePlayerAction.MoveAround))
+			if (characterItemInteractionBase && !characterItemInteractionBase.IsActionAllowed(PlayerStatus.ePlayerAction.MoveAround))
 			{
 				firstItem = characterItemInteractionBase;
 				return true;
@@ -212,7 +212,7 @@ public class EntityComponentInteractionController : EntityComponent
 		for (int i = 0; i < count; i++)
 		{
 			CharacterItemInteractionBase characterItemInteractionBase = allCurrentInteractions[i];
-			if ((bool)characterItemInteractionBase && !characterItemInteractionBase.IsActionAllowed(PlayerStatus.ePlayerAction.RunWhenInsideAndOutside))
+			if (characterItemInteractionBase && !characterItemInteractionBase.IsActionAllowed(PlayerStatus.ePlayerAction.RunWhenInsideAndOutside))
 			{
 				return true;
 			}
@@ -226,7 +226,7 @@ public class EntityComponentInteractionController : EntityComponent
 		for (int i = 0; i < count; i++)
 		{
 			CharacterItemInteractionBase characterItemInteractionBase = allCurrentInteractions[i];
-			if ((bool)characterItemInteractionBase && !characterItemInteractionBase.Is180Allowed)
+			if (characterItemInteractionBase && !characterItemInteractionBase.Is180Allowed)
 			{
 				return true;
 			}
@@ -242,7 +242,7 @@ public class EntityComponentInteractionController : EntityComponent
 			for (int i = 0; i < count; i++)
 			{
 				CharacterItemInteractionBase characterItemInteractionBase = allCurrentInteractions[i];
-				if ((bool)characterItemInteractionBase && characterItemInteractionBase.IsUsingIK)
+				if (characterItemInteractionBase && characterItemInteractionBase.IsUsingIK)
 				{
 					return true;
 				}
@@ -312,7 +312,7 @@ public class EntityComponentInteractionController : EntityComponent
 			int index = list[list.Count - j - 1];
 			ignoreInteractions.RemoveAt(index);
 		}
-		if ((bool)ForcedStopIntendedInteraction)
+		if (ForcedStopIntendedInteraction)
 		{
 			// A disabled or destroyed target no longer needs blocking.
 			if (!ForcedStopIntendedInteraction.isActiveAndEnabled)
@@ -370,7 +370,7 @@ public class EntityComponentInteractionController : EntityComponent
 			for (int j = 0; j < potentialInteractions.Count; j++)
 			{
 				CharacterItemInteractionBase candidate = potentialInteractions[j];
-				if ((bool)candidate && candidate.CanClientInteract(owner, false))
+				if (candidate && candidate.CanClientInteract(owner, false))
 				{
 					chosenInteraction = candidate;
 					break;
@@ -383,7 +383,7 @@ public class EntityComponentInteractionController : EntityComponent
 		}
 		// The aim weight drops to 0 when no aim target is set, but the last aim position is still
 		// passed on.
-		if ((bool)iKManager)
+		if (iKManager)
 		{
 			iKManager.SetDesiredAim(HasAimTarget ? AimTargetAmount : 0f);
 			iKManager.SetAimTargetPosition(AimTargetPosition);
@@ -420,7 +420,7 @@ public class EntityComponentInteractionController : EntityComponent
 		{
 			totalActiveItemWithInput++;
 		}
-		if ((bool)poiManager && item.disableAllPOI)
+		if (poiManager && item.disableAllPOI)
 		{
 			poiManager.ExternallyDisabled = true;
 		}
@@ -430,7 +430,7 @@ public class EntityComponentInteractionController : EntityComponent
 	public virtual void OnInteractionEnd(CharacterItemInteractionBase item)
 	{
 		// A destroyed item still gets removed, and its counters and POI state are rolled back too.
-		if ((bool)item)
+		if (item)
 		{
 			if (item.ItemCanShareControlWithOthers)
 			{
@@ -443,7 +443,7 @@ public class EntityComponentInteractionController : EntityComponent
 				// input before starting another.
 				HasBeenNoInputSinceLastInteraction = true;
 			}
-			if ((bool)poiManager && item.disableAllPOI)
+			if (poiManager && item.disableAllPOI)
 			{
 				poiManager.ExternallyDisabled = false;
 			}
@@ -451,7 +451,7 @@ public class EntityComponentInteractionController : EntityComponent
 		else if ((object)item != null)
 		{
 			RecountActiveItems();
-			if ((bool)poiManager && item.disableAllPOI)
+			if (poiManager && item.disableAllPOI)
 			{
 				poiManager.ExternallyDisabled = false;
 			}
@@ -465,7 +465,7 @@ public class EntityComponentInteractionController : EntityComponent
 		int withNoInput = 0;
 		foreach (CharacterItemInteractionBase active in allCurrentInteractions)
 		{
-			if (!(bool)active)
+			if (!active)
 			{
 				continue;
 			}
@@ -498,7 +498,7 @@ public class EntityComponentInteractionController : EntityComponent
 	{
 		List<CharacterItemInteractionBase> potentialInteractions = new List<CharacterItemInteractionBase>();
 		List<CharacterItemInteractionBase> candidates = new List<CharacterItemInteractionBase>();
-		if ((bool)IntendedInteraction)
+		if (IntendedInteraction)
 		{
 			candidates.Add(IntendedInteraction);
 		}
@@ -507,7 +507,7 @@ public class EntityComponentInteractionController : EntityComponent
 			CharacterItemInteractionBase characterItemInteractionBase = candidates[i];
 			// An item that needs input is accepted only when no input-taking item is already
 			// active.
-			if ((bool)characterItemInteractionBase && (characterItemInteractionBase.HasNoUserInputRequirement || totalActiveItemWithInput == 0) && characterItemInteractionBase.CanClientInteract(owner, true))
+			if (characterItemInteractionBase && (characterItemInteractionBase.HasNoUserInputRequirement || totalActiveItemWithInput == 0) && characterItemInteractionBase.CanClientInteract(owner, true))
 			{
 				if (!IsUnderAIControl)
 				{
@@ -542,7 +542,7 @@ public class EntityComponentInteractionController : EntityComponent
 			if (allCurrentInteraction.ItemFullyInUse && allCurrentInteraction is CharacterItemInteractionSimpleCarry)
 			{
 				CharacterItemInteractionSimpleCarry characterItemInteractionSimpleCarry = (CharacterItemInteractionSimpleCarry)allCurrentInteraction;
-				if ((bool)characterItemInteractionSimpleCarry)
+				if (characterItemInteractionSimpleCarry)
 				{
 					// The first fully used carry decides the result. Later carries are not
 					// checked.
@@ -569,7 +569,7 @@ public class EntityComponentInteractionController : EntityComponent
 	{
 		// An intent on an ignored interaction is dropped and the previous intent is kept. A null
 		// intent always clears it.
-		if ((bool)targetInteraction && ignoreInteractions.Contains(targetInteraction))
+		if (targetInteraction && ignoreInteractions.Contains(targetInteraction))
 		{
 			return;
 		}
@@ -586,7 +586,7 @@ public class EntityComponentInteractionController : EntityComponent
 
 	public bool HasRemainingInteractionTarget()
 	{
-		if ((bool)IntendedInteraction && HasInteractionTargetValue && IntendedInteraction.GetTransmitterData() != InteractionTargetValue)
+		if (IntendedInteraction && HasInteractionTargetValue && IntendedInteraction.GetTransmitterData() != InteractionTargetValue)
 		{
 			return true;
 		}
@@ -599,7 +599,7 @@ public class EntityComponentInteractionController : EntityComponent
 		for (int i = 0; i < count; i++)
 		{
 			CharacterItemInteractionBase characterItemInteractionBase = allCurrentInteractions[i];
-			if ((bool)characterItemInteractionBase && characterItemInteractionBase.InteractionIsStealingMovementInput())
+			if (characterItemInteractionBase && characterItemInteractionBase.InteractionIsStealingMovementInput())
 			{
 				return true;
 			}
@@ -616,7 +616,7 @@ public class EntityComponentInteractionController : EntityComponent
 		}
 		// Ending the intent alone would not release an item already in use. Marking it as
 		// forced-stop makes the next update end it.
-		if ((bool)targetInteraction && targetInteraction.InUseBy(owner))
+		if (targetInteraction && targetInteraction.InUseBy(owner))
 		{
 			ForcedStopIntendedInteraction = targetInteraction;
 		}
@@ -639,7 +639,7 @@ public class EntityComponentInteractionController : EntityComponent
 
 	public EntityComponentChargePower GetEntityComponentChargePowerInUse()
 	{
-		if ((bool)HasOwnChargePower())
+		if (HasOwnChargePower())
 		{
 			return owner.cached_EntityComponentChargePower;
 		}
@@ -653,7 +653,7 @@ public class EntityComponentInteractionController : EntityComponent
 
 	private bool IsHandHolding()
 	{
-		return (bool)simpleMover && simpleMover.CurrentlyLockedToPartnerHandHold;
+		return simpleMover && simpleMover.CurrentlyLockedToPartnerHandHold;
 	}
 
 	public virtual void SetSharingCharge(EntityComponentChargePower otherPower)
@@ -663,7 +663,7 @@ public class EntityComponentInteractionController : EntityComponent
 
 	public virtual EntityComponentChargePower.Power GetActiveCharge()
 	{
-		if ((bool)SharingChargePower && IsHandHolding())
+		if (SharingChargePower && IsHandHolding())
 		{
 			return SharingChargePower.currentPower;
 		}
@@ -672,12 +672,12 @@ public class EntityComponentInteractionController : EntityComponent
 
 	public bool IsItemInUseAndChargable(CharacterItemInteractionBase interactionItem)
 	{
-		if ((bool)interactionItem && IsItemInUseByCharacter(interactionItem))
+		if (interactionItem && IsItemInUseByCharacter(interactionItem))
 		{
 			return !interactionItem.IsNotCurrentlyChargeable();
 		}
 		// This is reached also when interactionItem is null, and then reads its conduit.
-		if ((bool)interactionItem.ourConduit && (interactionItem.ourConduit.isConnectedToChargeBlue || interactionItem.ourConduit.isConnectedToChargeRed))
+		if (interactionItem.ourConduit && (interactionItem.ourConduit.isConnectedToChargeBlue || interactionItem.ourConduit.isConnectedToChargeRed))
 		{
 			return true;
 		}
@@ -705,7 +705,7 @@ public class EntityComponentInteractionController : EntityComponent
 
 	private bool IsDefaultOperationDirectionReverse(CharacterItemInteractionBase item)
 	{
-		if ((bool)item)
+		if (item)
 		{
 			// Items that start past the midpoint are operated back toward 0 by default.
 			return item.ValueOnInteractionStart > 0.5f;
@@ -961,7 +961,7 @@ public class EntityComponentInteractionController : EntityComponent
 
 	public bool IsRestrictedToPathOrZone(out Vector3 forward, out PathBase path)
 	{
-		if ((bool)pathFollower && pathFollower.IsFollowingPathOrZoneCentre)
+		if (pathFollower && pathFollower.IsFollowingPathOrZoneCentre)
 		{
 			forward = pathFollower.currentPathFacing;
 			path = pathFollower.GetCurrentPath();
@@ -1016,10 +1016,10 @@ public class EntityComponentInteractionController : EntityComponent
 
 	public virtual GameObject GetCarryParent(BipedSkeletonDefinition.eBone optionalBone)
 	{
-		if ((bool)bipedSkeletonRuntimeInstance)
+		if (bipedSkeletonRuntimeInstance)
 		{
 			GameObject bone = bipedSkeletonRuntimeInstance.GetBone(optionalBone);
-			if ((bool)bone)
+			if (bone)
 			{
 				return bone;
 			}
@@ -1038,7 +1038,7 @@ public class EntityComponentInteractionController : EntityComponent
 
 	public virtual GameObject GetBone(BipedSkeletonDefinition.eBone bone, bool postMissingWarning = false)
 	{
-		if ((bool)bipedSkeletonRuntimeInstance)
+		if (bipedSkeletonRuntimeInstance)
 		{
 			return bipedSkeletonRuntimeInstance.GetBone(bone, postMissingWarning);
 		}
@@ -1047,7 +1047,7 @@ public class EntityComponentInteractionController : EntityComponent
 
 	public virtual bool GetBonePreIK(BipedSkeletonDefinition.eBone bone, ref Vector3 worldPosition, ref Quaternion worldRotation)
 	{
-		if ((bool)bipedSkeletonRuntimeInstance)
+		if (bipedSkeletonRuntimeInstance)
 		{
 			return bipedSkeletonRuntimeInstance.GetBonePreIK(bone, ref worldPosition, ref worldRotation);
 		}
@@ -1058,7 +1058,7 @@ public class EntityComponentInteractionController : EntityComponent
 
 	public virtual bool GetBonePreIK(BipedSkeletonDefinition.eBone bone, ref Vector3 worldPosition)
 	{
-		if ((bool)bipedSkeletonRuntimeInstance)
+		if (bipedSkeletonRuntimeInstance)
 		{
 			return bipedSkeletonRuntimeInstance.GetBonePreIK(bone, ref worldPosition);
 		}

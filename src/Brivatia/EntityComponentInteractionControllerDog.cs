@@ -12,10 +12,10 @@ public class EntityComponentInteractionControllerDog : EntityComponentInteractio
 
 	public override GameObject GetCarryParent(BipedSkeletonDefinition.eBone optionalBone)
 	{
-		if ((bool)bipedSkeletonRuntimeInstance)
+		if (bipedSkeletonRuntimeInstance)
 		{
 			GameObject bone = bipedSkeletonRuntimeInstance.GetBone(overrideCarry);
-			if ((bool)bone)
+			if (bone)
 			{
 				return bone;
 			}
@@ -28,10 +28,10 @@ public class EntityComponentInteractionControllerDog : EntityComponentInteractio
 	/// </summary>
 	public override bool HasOverrideCarryPosition(out Vector3 worldPosition, out Quaternion worldRotation)
 	{
-		if ((bool)bipedSkeletonRuntimeInstance)
+		if (bipedSkeletonRuntimeInstance)
 		{
 			GameObject bone = bipedSkeletonRuntimeInstance.GetBone(overrideCarry);
-			if ((bool)bone)
+			if (bone)
 			{
 				worldPosition = bone.transform.position;
 				worldRotation = bone.transform.rotation;

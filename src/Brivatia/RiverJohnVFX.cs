@@ -33,7 +33,7 @@ namespace brivatia
         // Update is called once per frame
         void Update()
         {
-            if ((bool)head && (bool)hip)
+            if (head && hip)
             {
                 var head = this.head.position;
                 var hip = this.hip.position;
@@ -86,7 +86,7 @@ namespace brivatia
 
         private void OnDrawGizmosSelected()
         {
-            if ((bool)head && (bool)hip)
+            if (head && hip)
             {
                 var head = this.head.position;
                 var hip = this.hip.position;

@@ -47,7 +47,7 @@ namespace brivatia
         {
             // The bool cast uses Unity's object check, so an unset reference falls back to the
             // player's position tracker. Resolved once only.
-            target = (bool)targetEntity ? ReferencingUtils.ResolveGameObjectFromReferenceOrDirectLinkOrEntityAssetTagId<Transform>(targetEntity) : AppManagerSomerville.Helper_PlayerEntity.PositionTracker;
+            target = targetEntity ? ReferencingUtils.ResolveGameObjectFromReferenceOrDirectLinkOrEntityAssetTagId<Transform>(targetEntity) : AppManagerSomerville.Helper_PlayerEntity.PositionTracker;
             initialised = true;
 
         }
