@@ -30,9 +30,9 @@ namespace brivatia
 		/// </summary>
 		private void UpdateCamerasComplex(float elapsed)
 		{
-			List<GameObject> list = new List<GameObject>();
-			List<GameObject> list2 = new List<GameObject>();
-			List<GameObject> list3 = new List<GameObject>();
+			List<GameObject> reshowList = new List<GameObject>();
+			List<GameObject> enableList = new List<GameObject>();
+			List<GameObject> disableList = new List<GameObject>();
 			for (int i = 0; i < cameraManagers.Count; i++)
 			{
 				CameraOcclusionManager cameraOcclusionManager = cameraManagers[i];
@@ -40,76 +40,76 @@ namespace brivatia
 				{
 					List<GameObject> objectsToEnable = cameraOcclusionManager.GetObjectsToEnable();
 					List<GameObject> objectsToDisable = cameraOcclusionManager.GetObjectsToDisable();
-					bool flag = cameraOcclusionManager.IsActiveCamera(brain);
+					bool isActiveCamera = cameraOcclusionManager.IsActiveCamera(brain);
 					for (int j = 0; j < objectsToEnable.Count; j++)
 					{
 						GameObject gameObject = objectsToEnable[j];
-						if (flag)
+						if (isActiveCamera)
 						{
 							// Lists deduplicate with Contains, so each pass costs O(n²) in shared
 							// objects; fine for small lists only.
-							if (!list2.Contains(gameObject))
+							if (!enableList.Contains(gameObject))
 							{
-								list2.Add(gameObject);
+								enableList.Add(gameObject);
 							}
 						}
-						else if (!list3.Contains(gameObject))
+						else if (!disableList.Contains(gameObject))
 						{
-							list3.Add(gameObject);
+							disableList.Add(gameObject);
 						}
 					}
 					for (int k = 0; k < objectsToDisable.Count; k++)
 					{
-						GameObject gameObject2 = objectsToDisable[k];
-						if (flag)
+						GameObject objectToDisable = objectsToDisable[k];
+						if (isActiveCamera)
 						{
-							if (!list3.Contains(gameObject2))
+							if (!disableList.Contains(objectToDisable))
 							{
-								list3.Add(gameObject2);
+								disableList.Add(objectToDisable);
 							}
 						}
-						else if (!list.Contains(gameObject2))
+						else if (!reshowList.Contains(objectToDisable))
 						{
-							list.Add(gameObject2);
+							reshowList.Add(objectToDisable);
 						}
 					}
 				}
 			}
 			// Enable beats disable: an object named in both an active camera's enable list and any
 			// disable set stays on.
-			for (int l = 0; l < list2.Count; l++)
+			for (int l = 0; l < enableList.Count; l++)
 			{
-				if (list3.Contains(list2[l]))
+				if (disableList.Contains(enableList[l]))
 				{
-					list3.Remove(list2[l]);
+					disableList.Remove(enableList[l]);
 				}
 			}
-			for (int m = 0; m < list2.Count; m++)
+			for (int m = 0; m < enableList.Count; m++)
 			{
-				if (!list2[m].activeSelf)
+				if (!enableList[m].activeSelf)
 				{
-					list2[m].SetActive(true);
+					enableList[m].SetActive(true);
 				}
 			}
-			for (int n = 0; n < list3.Count; n++)
+			for (int n = 0; n < disableList.Count; n++)
 			{
-				GameObject gameObject3 = list3[n];
-				if (gameObject3.activeSelf)
+				GameObject hiddenObject = disableList[n];
+				if (hiddenObject.activeSelf)
 				{
-					gameObject3.SetActive(false);
+					hiddenObject.SetActive(false);
 				}
 				// An object hidden this frame is dropped from the re-show list so the last loop
 				// cannot turn it straight back on.
-				if (list.Contains(gameObject3))
+				if (reshowList.Contains(hiddenObject))
 				{
-					list.Remove(gameObject3);
+					reshowList.Remove(hiddenObject);
 				}
 			}
-			for (int num = 0; num < list.Count; num++)
+			for (int index = 0; index < reshowList.Count; index++)
 			{
-				if (!list[num].activeSelf)
+				if (!reshowList[index].activeSelf)
 				{
-					list[num].SetActive(true);
+					reshowList[index].SetActive(true);
 				}
 			}
 		}
@@ -143,8 +143,8 @@ namespace brivatia
 		/// </summary>
 		private void UpdateCamerasSimpleMode(float elapsed)
 		{
-			List<GameObject> list = new List<GameObject>();
-			List<GameObject> list2 = new List<GameObject>();
+			List<GameObject> enableList = new List<GameObject>();
+			List<GameObject> disableList = new List<GameObject>();
 			for (int i = 0; i < cameraManagers.Count; i++)
 			{
 				CameraOcclusionManager cameraOcclusionManager = cameraManagers[i];
@@ -156,44 +156,44 @@ namespace brivatia
 					for (int j = 0; j < objectsToEnable.Count; j++)
 					{
 						GameObject gameObject = objectsToEnable[j];
-						if (isActiveCamera && !list.Contains(gameObject))
+						if (isActiveCamera && !enableList.Contains(gameObject))
 						{
-							list.Add(gameObject);
+							enableList.Add(gameObject);
 						}
 					}
 					for (int k = 0; k < objectsToDisable.Count; k++)
 					{
-						GameObject gameObject2 = objectsToDisable[k];
-						if (isActiveCamera && !list2.Contains(gameObject2))
+						GameObject objectToDisable = objectsToDisable[k];
+						if (isActiveCamera && !disableList.Contains(objectToDisable))
 						{
-							list2.Add(gameObject2);
+							disableList.Add(objectToDisable);
 						}
 					}
 				}
 			}
-			// Removing from list2 while iterating list is fine because a different list is
+			// Removing from disableList while iterating enableList is fine because a different list is
 			// modified.
-			foreach (GameObject gameObject3 in list)
+			foreach (GameObject enabledObject in enableList)
 			{
-				if (list2.Contains(gameObject3))
+				if (disableList.Contains(enabledObject))
 				{
-					list2.Remove(gameObject3);
+					disableList.Remove(enabledObject);
 				}
 			}
-			for (int l = 0; l < list.Count; l++)
+			for (int l = 0; l < enableList.Count; l++)
 			{
 				// Checking activeSelf first avoids redundant SetActive calls and the
 				// enable/disable callbacks they trigger.
-				if (!list[l].activeSelf)
+				if (!enableList[l].activeSelf)
 				{
-					list[l].SetActive(true);
+					enableList[l].SetActive(true);
 				}
 			}
-			for (int m = 0; m < list2.Count; m++)
+			for (int m = 0; m < disableList.Count; m++)
 			{
-				if (list2[m].activeSelf)
+				if (disableList[m].activeSelf)
 				{
-					list2[m].SetActive(false);
+					disableList[m].SetActive(false);
 				}
 			}
 		}
