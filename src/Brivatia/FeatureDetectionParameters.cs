@@ -611,7 +611,7 @@ namespace brivatia
                         Vector3 offsetLedgePoint = ((hit.point - sphereCastPosition) * 0.5f) + sphereCastPosition;
                         if (Physics.Raycast(offsetLedgePoint, Vector3.down, out RaycastHit hitOffsetLedge, maxSheerDropRayCastDepth, ledgeLayerMask.value))
                         {
-                            float fClifeHeight = ledgePoint.y - hitOffsetLedge.point.y;
+                            float fCliffHeight = ledgePoint.y - hitOffsetLedge.point.y;
                             Vector3 playerToLedgeOrigin = ledgePoint - characterRootPosition;
                             Vector3 ledgeToHitPoint = hit.point - sphereCastPosition;
 
@@ -624,7 +624,7 @@ namespace brivatia
                             // degrees count as an incline.
                             float angle = playerToLedgeOrigin.magnitude > 0 ? Mathf.Asin(Mathf.Abs(playerToLedgeOrigin.y) / playerToLedgeOrigin.magnitude) : 0;
 
-                            if (Mathf.Abs(fClifeHeight) > percentable && Mathf.Rad2Deg * angle < 60)
+                            if (Mathf.Abs(fCliffHeight) > percentable && Mathf.Rad2Deg * angle < 60)
                                 inclineAhead = true;
 
                             // Doesn't always illustrate well
