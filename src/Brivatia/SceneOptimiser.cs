@@ -72,7 +72,7 @@ namespace brivatia
                 }
             }
         }
-        void DoUpdate(float elapesd)
+        void DoUpdate(float elapsed)
         {
             // Compared squared to avoid a square root per light; for example 20 gives 400.
             float clipDstSqr = clipDistance*clipDistance;
