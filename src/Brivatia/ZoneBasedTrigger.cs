@@ -163,10 +163,10 @@ namespace brivatia
 			zonesInstances.Clear();
 			foreach (Object item in zones)
 			{
-				ZoneBase zase = ReferencingUtils.ResolveGameObjectFromReferenceOrDirectLink<ZoneBase>(item);
-				if (zase)
+				ZoneBase zone = ReferencingUtils.ResolveGameObjectFromReferenceOrDirectLink<ZoneBase>(item);
+				if (zone)
 				{
-					zonesInstances.Add(zase);
+					zonesInstances.Add(zone);
 				}
 			}
 		}
