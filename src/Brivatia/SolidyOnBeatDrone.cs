@@ -18,18 +18,18 @@ namespace brivatia
         private float timer;
 
         private enum eState { INTERVAL, CHARGE, BURST }
-        private eState currentStae = eState.INTERVAL;
+        private eState currentState = eState.INTERVAL;
 
         private void Update()
         {
-            switch (currentStae)
+            switch (currentState)
             {
                 case eState.INTERVAL:
                     timer += Time.deltaTime;
                     if (timer >= interval)
                     {
                         charge.Play();
-                        currentStae = eState.CHARGE;
+                        currentState = eState.CHARGE;
                         timer = 0;
                     }
                     break;
@@ -38,14 +38,14 @@ namespace brivatia
                     // would keep the drone in this state.
                     if (!charge.isPlaying)
                     {
-                        currentStae = eState.BURST;
+                        currentState = eState.BURST;
                         burst.SetActive(true);
                     }
                     break;
                 case eState.BURST:
                     if (!burst.activeSelf)
                     {
-                        currentStae = eState.INTERVAL;
+                        currentState = eState.INTERVAL;
                         timer = 0;
                     }
                     break;
