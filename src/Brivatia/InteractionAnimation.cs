@@ -199,13 +199,13 @@ namespace brivatia
 					var intent = Vector3.zero;
 					if ((interaction != null && interaction.IsInUseByPlayer) || (interactionCrankWheel != null && interactionCrankWheel.IsInUseByPlayer))
 					{
-						var historocInput = AppManagerSomerville.Helper_PlayerStateDrivenCharacterBase.GetHistoricInput(0);
+						var historicInput = AppManagerSomerville.Helper_PlayerStateDrivenCharacterBase.GetHistoricInput(0);
 
 						var camLocalRotation = AppManagerSomerville.singleton.inGameCamera.transform.rotation;
-						var horinzontalOffset = historocInput.primaryX < 0 ? data.offsetMin.x * Mathf.Abs(historocInput.primaryX) : data.offsetMax.x * Mathf.Abs(historocInput.primaryX);
-						var verticalOffset = historocInput.primaryY < 0 ? data.offsetMin.y * Mathf.Abs(historocInput.primaryY) : data.offsetMax.y * Mathf.Abs(historocInput.primaryY);
+						var horizontalOffset = historicInput.primaryX < 0 ? data.offsetMin.x * Mathf.Abs(historicInput.primaryX) : data.offsetMax.x * Mathf.Abs(historicInput.primaryX);
+						var verticalOffset = historicInput.primaryY < 0 ? data.offsetMin.y * Mathf.Abs(historicInput.primaryY) : data.offsetMax.y * Mathf.Abs(historicInput.primaryY);
 					
-						intent = new Vector3(horinzontalOffset, verticalOffset,0);
+						intent = new Vector3(horizontalOffset, verticalOffset,0);
 					}
 					else if (data.intentSmoothed != Vector3.zero)
 					{
@@ -481,12 +481,12 @@ namespace brivatia
 		/// Blends the interaction layer weight along blendData.AnimCurve, after an optional delay,
 		/// then snaps to target and stops every coroutine on this object.
 		/// </summary>
-		private IEnumerator BlendLayer(float elapsed, BlendData blendData, bool IsInterrutping, float target, float delayTime = 0f)
+		private IEnumerator BlendLayer(float elapsed, BlendData blendData, bool IsInterrupting, float target, float delayTime = 0f)
 		{
 			var journey = 0f;
 			var delayTimer = 0f;
 
-			if (IsInterrutping)
+			if (IsInterrupting)
 			{
 				// journeyTime holds the normalized position the interrupted blend reached, so
 				// resuming starts at the mirror point. Example: with BlendPeriod 0.2 and an
