@@ -133,14 +133,14 @@ namespace brivatia
         /// gives 0.54. The sediment multiplier is an auto property with no initialiser, so it reads
         /// 0 until something sets it, and that drives this value to 0.
         /// </summary>
-        public float walkTargetSpeed => _walkTargetSpeed * currentWalkSpeedMultiplier * currentSpeedCostMuliplier * sedimentCoatLocomotionSpeedMultiplier;
-        public float runTargetSpeed => _runTargetSpeed * currentRunSpeedMultiplier * currentSpeedCostMuliplier * sedimentCoatLocomotionSpeedMultiplier;
+        public float walkTargetSpeed => _walkTargetSpeed * currentWalkSpeedMultiplier * currentSpeedCostMultiplier * sedimentCoatLocomotionSpeedMultiplier;
+        public float runTargetSpeed => _runTargetSpeed * currentRunSpeedMultiplier * currentSpeedCostMultiplier * sedimentCoatLocomotionSpeedMultiplier;
         /// <summary>
         /// Never below walkTargetSpeed, so forcing a walk can never cap speed under the walk
         /// threshold. The sediment coat multiplier is left out of the first term, so a coat slows
         /// the walk threshold without lowering this cap.
         /// </summary>
-        public float limitInputWhenWalkingEnforced => Mathf.Max(_limitInputWhenWalkingEnforced * currentWalkSpeedMultiplier * currentSpeedCostMuliplier, walkTargetSpeed);
+        public float limitInputWhenWalkingEnforced => Mathf.Max(_limitInputWhenWalkingEnforced * currentWalkSpeedMultiplier * currentSpeedCostMultiplier, walkTargetSpeed);
         [Header("Locomotion - Forward Speed")]
         public float _walkTargetSpeed;
         public float minSpeedForRun;
@@ -152,7 +152,7 @@ namespace brivatia
         public int chargeSpeedCostPercentage;
         public float animBlendOnTime;
         public float animBlendOffTime;
-        float currentSpeedCostMuliplier = 1.0f;
+        float currentSpeedCostMultiplier = 1.0f;
 
 
         [Header("As the players path angles away from parallel to the view, we reduce the amount of the threshold required to make player walk and run - this compensates for the player not realising the path isnt parallel")]
@@ -1869,31 +1869,31 @@ namespace brivatia
             if (interactionController && interactionController.IsItemInteractionUsingInputInProgress)
                 return;
 
-            bool overriden = false;
-            Vector2 overidden_joy = Vector2.zero;
+            bool overridden = false;
+            Vector2 overridden_joy = Vector2.zero;
             // If player is trying to go more than 45 degrees away from intended direction towards the handholding partner then we want to stop this
             // We need a result that will give the player correct input and therefore ensure player turns to face intended direction
 
             if (playerCharacterInput.InputState.GetYawPrimaryMovementDirection(out float movement_intent))
             {
                 float movement_direction = OwnerPositionTracker.eulerAngles.y;
-                float movment_direction_to_intent = Mathf.DeltaAngle(movement_direction, movement_intent);
+                float movement_direction_to_intent = Mathf.DeltaAngle(movement_direction, movement_intent);
                 // If movement is greater than 45 degrees we need to act
-                if (Mathf.Abs(movment_direction_to_intent) > 45.0f)
+                if (Mathf.Abs(movement_direction_to_intent) > 45.0f)
                 {
                     // we are deviating more than 45 degrees from intended move so we set movement to 45 degrees towards the intended move
-                    movement_direction += movment_direction_to_intent < 0 ? -45.0f : 45.0f;
-                    overriden = true;
-                    Vector3 overidden_direction = Quaternion.AngleAxis(movement_direction, Vector3.up) * Vector3.forward;
-                    overidden_joy = new Vector2(overidden_direction.x, overidden_direction.z);
+                    movement_direction += movement_direction_to_intent < 0 ? -45.0f : 45.0f;
+                    overridden = true;
+                    Vector3 overridden_direction = Quaternion.AngleAxis(movement_direction, Vector3.up) * Vector3.forward;
+                    overridden_joy = new Vector2(overridden_direction.x, overridden_direction.z);
                 }
             }
 
             // Override players input direction
-            if (overriden)
+            if (overridden)
             {
-                overidden_joy = PlayerCharacterInput.ConvertToInputSpace(overidden_joy);
-                playerCharacterInput.FillOutInput(overidden_joy, new
+                overridden_joy = PlayerCharacterInput.ConvertToInputSpace(overridden_joy);
+                playerCharacterInput.FillOutInput(overridden_joy, new
                     Vector2(playerCharacterInput.InputState.secondaryX, playerCharacterInput.InputState.secondaryY),
                     playerCharacterInput.InputState.actionAPressed, playerCharacterInput.InputState.actionAHeld, playerCharacterInput.InputState.actionBPressed,
                     playerCharacterInput.InputState.actionBHeld);
@@ -3001,12 +3001,12 @@ namespace brivatia
                 float chargeSpeedCostNormalised = (chargeSpeedCostPercentage * 0.01f);
                 // For example a 30% cost gives 0.7 while charging and 1.0 when power is 0. A blend
                 // time of 0 moves 100 units per second, which is effectively instant.
-                float targetSpeedMutliplier = chargePower.currentPower == EntityComponentChargePower.Power.None ? 1.0f : 1.0f - chargeSpeedCostNormalised;
+                float targetSpeedMultiplier = chargePower.currentPower == EntityComponentChargePower.Power.None ? 1.0f : 1.0f - chargeSpeedCostNormalised;
                 var onSpeed = animBlendOnTime > 0.0f ? chargeSpeedCostNormalised / animBlendOnTime : 100.0f;
                 var offSpeed = animBlendOffTime > 0.0f ? chargeSpeedCostNormalised / animBlendOffTime : 100.0f;
-                currentSpeedCostMuliplier = Mathf.MoveTowards(currentSpeedCostMuliplier, targetSpeedMutliplier,
+                currentSpeedCostMultiplier = Mathf.MoveTowards(currentSpeedCostMultiplier, targetSpeedMultiplier,
                     (chargePower.currentPower != EntityComponentChargePower.Power.None ? onSpeed : offSpeed) * Time.deltaTime);
-                currentSpeedCostMuliplier = Mathf.Clamp01(currentSpeedCostMuliplier);
+                currentSpeedCostMultiplier = Mathf.Clamp01(currentSpeedCostMultiplier);
             }
         }
 
