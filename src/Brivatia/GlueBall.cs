@@ -182,12 +182,12 @@ namespace brivatia
             for (int i = 0; i < FootTotal; i++)
             {
                 numHits = Physics.OverlapSphereNonAlloc(LocalFootOffset(i) + localCentre, footRadius, colliderResults, collisionMask.value);
-                bool isCollding = numHits > 0;
-                if (isCollding)
+                bool isColliding = numHits > 0;
+                if (isColliding)
                 {
                     totalActiveFootCollisions += 1;
                 }
-                activeFootCollisions[i] = isCollding;
+                activeFootCollisions[i] = isColliding;
             }
 
             // No contact this frame leaves the previous contact pattern in place, so steering
