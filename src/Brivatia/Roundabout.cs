@@ -36,7 +36,7 @@ namespace brivatia
         private float bufferedForce;
         private float currentForce;
         private float momentum;
-        private float momenTime;
+        private float momentumTime;
         private bool grabbing;
         private bool pushed;
 
@@ -68,10 +68,10 @@ namespace brivatia
                 var axisInput = input.x + input.y;
 
                 //Getting abrupt change
-                if (Time.time > momenTime + momentumDelay)
+                if (Time.time > momentumTime + momentumDelay)
                 {
                     momentum = axisInput;
-                    momenTime = Time.time;
+                    momentumTime = Time.time;
                 }
 
                 var shouldSoak = Mathf.Abs(axisInput - momentum) * Mathf.Sign(axisInput);
@@ -91,7 +91,7 @@ namespace brivatia
             else
             {
                 johnDummy.SetPose(0);
-                momenTime = 0;
+                momentumTime = 0;
                 pushed = false;
             }
         }
