@@ -339,24 +339,24 @@ namespace brivatia
 			if (elapsed == 0)
 				return;
 
-			const int maxItterationsPerFrame = 2;
-			int itterationsPerFrame = 1;
+			const int maxIterationsPerFrame = 2;
+			int iterationsPerFrame = 1;
 			
 			// Whole part of speedScale, capped at 2. A scale of 1.7 gives one step, 2.5 gives two;
 			// with 0.02s elapsed, two steps take 0.01s each.
 			if(speedScale > 1.0f)
-				itterationsPerFrame = Mathf.Min((int)speedScale, maxItterationsPerFrame);
+				iterationsPerFrame = Mathf.Min((int)speedScale, maxIterationsPerFrame);
 
-			if (itterationsPerFrame > 1)
+			if (iterationsPerFrame > 1)
 			{
 				float remainingElapsed = elapsed;
-				int iterations = itterationsPerFrame;
+				int iterations = iterationsPerFrame;
 				float thisIterationElapsed = elapsed / iterations;
-				for(int itterationIdx = 0; itterationIdx < iterations; itterationIdx++)
+				for(int iterationIdx = 0; iterationIdx < iterations; iterationIdx++)
 				{
 					// The last sub-step takes whatever is left, so the sub-steps always sum to the
 					// full elapsed time.
-					float thisElapsed = itterationIdx == (iterations - 1) ? remainingElapsed : thisIterationElapsed;
+					float thisElapsed = iterationIdx == (iterations - 1) ? remainingElapsed : thisIterationElapsed;
 					remainingElapsed -= thisIterationElapsed;
 
 					UpdateTraversal(thisElapsed);
