@@ -37,20 +37,20 @@ namespace brivatia
         /// Reset on both enable and disable, so a disabled-then-enabled object can fire again.
         /// </summary>
         bool activated = false;
-        float inputCriteraMetForDuration = 0f;        
+        float inputCriteriaMetForDuration = 0f;        
 
         private void OnEnable()
         {
             activated = false;
-            inputCriteraMetForDuration = 0f;
+            inputCriteriaMetForDuration = 0f;
         }
 
         private void OnDisable()
         {
-            if (!activated && inputCriteraMetForDuration > 0f && !AllowChargingDuringActivation)
+            if (!activated && inputCriteriaMetForDuration > 0f && !AllowChargingDuringActivation)
                 SetChargingAllowed(true);
             activated = false;
-            inputCriteraMetForDuration = 0f;
+            inputCriteriaMetForDuration = 0f;
         }
 
         void Update()
@@ -92,13 +92,13 @@ namespace brivatia
                     // The check comes before the increment, so activation lands on the first frame
                     // after the accumulated time reaches inputTimeRequired; with 0 it fires on the
                     // first qualifying frame.
-                    if (inputCriteraMetForDuration >= inputTimeRequired)
+                    if (inputCriteriaMetForDuration >= inputTimeRequired)
                     {
                         SetActive();
                     }
                     else
                     {
-                        inputCriteraMetForDuration += Time.deltaTime;
+                        inputCriteriaMetForDuration += Time.deltaTime;
                         // Input (charging) is blocked each frame while the timer builds up; it is
                         // restored when the criteria drop or after activation.
                         if(!AllowChargingDuringActivation)
@@ -108,9 +108,9 @@ namespace brivatia
                 else
                 {
                     // Any gap in the input restarts the hold from zero rather than pausing it.
-                    if(inputCriteraMetForDuration > 0f)
+                    if(inputCriteriaMetForDuration > 0f)
                     {
-                        inputCriteraMetForDuration = 0f;
+                        inputCriteriaMetForDuration = 0f;
                         if (!AllowChargingDuringActivation)
                             SetChargingAllowed(true);
                     }
