@@ -31,7 +31,7 @@ namespace brivatia
         private float bufferedForce;
         private float currentForce;
         private float momentum;
-        private float momenTime;
+        private float momentumTime;
         private bool pushed;
         private float pulledValue;
         private bool bounced;
@@ -47,10 +47,10 @@ namespace brivatia
                 var axisInput = pullDirection.x * horizontalInput + pullDirection.y * verticalInput;
 
                 //Getting abrupt change
-                if (Time.time > momenTime + momentumDelay)
+                if (Time.time > momentumTime + momentumDelay)
                 {
                     momentum = axisInput;
-                    momenTime = Time.time;
+                    momentumTime = Time.time;
                 }
                 
                 var shouldSoak = Mathf.Abs(axisInput - momentum) * Mathf.Sign(axisInput);
@@ -69,7 +69,7 @@ namespace brivatia
             else
             {
                 johnDummy.SetPose(0);
-                momenTime = 0;
+                momentumTime = 0;
                 pushed = false;
                 bounced = false;
             }
