@@ -304,10 +304,10 @@ namespace brivatia
         /// <summary>
         /// Euler angles are in degrees here, unlike EulerXYZ above.
         /// </summary>
-        Vector3 RotatePointAroundPivot(Vector3 point, Vector3 pivot, Vector3 eularAngle)
+        Vector3 RotatePointAroundPivot(Vector3 point, Vector3 pivot, Vector3 eulerAngle)
         {
             Vector3 dir = point - pivot; // get point direction relative to pivot
-            dir = Quaternion.Euler(eularAngle) * dir; // rotate it
+            dir = Quaternion.Euler(eulerAngle) * dir; // rotate it
             point = dir + pivot; // calculate rotated point
             return point; // return it
         }
