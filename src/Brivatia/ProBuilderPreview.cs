@@ -38,8 +38,8 @@ namespace brivatia
         /// </summary>
         static Vector3 ConvertToWorld(Vector3 origin, Quaternion rotation, Vector3 local, Vector3 scale)
         {
-            Vector3 localScalePositon = new Vector3(local.x * scale.x, local.y * scale.y, local.z * scale.z);
-            return (rotation) * localScalePositon + origin;
+            Vector3 localScalePosition = new Vector3(local.x * scale.x, local.y * scale.y, local.z * scale.z);
+            return (rotation) * localScalePosition + origin;
         }
 
         public void OnRender(Camera camera, Vector3 parentPosition, Quaternion parentRotation, Color colour)
