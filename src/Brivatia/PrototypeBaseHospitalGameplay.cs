@@ -18,7 +18,7 @@ namespace brivatia
         public GameObject BlueCursorTemplate;
         public GameObject RedCursorTemplate;
         public GameObject PurpleCursorTemplate;
-        private float LayerSeperation = 0.001f; // The local Unity units between each layer
+        private float LayerSeparation = 0.001f; // The local Unity units between each layer
         public Color BluePromptColour = Color.blue;
         public float BluePromptBrightness = 1; // used for Emissive colour tint, keeps graph simpler if the emissive intensity isn't used and everything is just squashed into this one parameter
         public Color BlueCursorColour = Color.blue;
@@ -254,7 +254,7 @@ namespace brivatia
                         prompt.PromptOutline.transform.localPosition = new Vector3(0, heightOfPrompt, 0); // moves the circle, then only the diamond vertically between prompts. The circle layer is always in the same column. 
                         // The fill sits one layer separation in front of the outline so that it
                         // draws over it and leaves only a ring of the outline visible.
-                        prompt.PromptInnerFill.transform.localPosition = new Vector3(0, heightOfPrompt, -LayerSeperation); // Slightly in front of the background screen
+                        prompt.PromptInnerFill.transform.localPosition = new Vector3(0, heightOfPrompt, -LayerSeparation); // Slightly in front of the background screen
 
                         // Work out how large we want the prompt to be after the first anim. A period of very minor prompt animations is about to start after this first one
                         float promptSizeBeforeAnim = MinimumPromptSize;
@@ -343,7 +343,7 @@ namespace brivatia
                             float heightOfPrompt = heightOfFirstPrompt - (pIndex * spaceBetweenPrompts);
                             // The cursor sits two layer separations in front of the screen, ahead
                             // of the inner fill, which sits at one.
-                            cursor.transform.localPosition = new Vector3(0, heightOfPrompt, -LayerSeperation * 2);
+                            cursor.transform.localPosition = new Vector3(0, heightOfPrompt, -LayerSeparation * 2);
 
                             float promptAnimProgress = 0;
 
