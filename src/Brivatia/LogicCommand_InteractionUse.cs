@@ -25,19 +25,19 @@ namespace brivatia
     public override bool DoneExecuting()
     {
       int interactionsLength = interactions.Length;
-      bool tryeResolveGameObject = false;
+      bool tryResolveGameObject = false;
 
       if (interactionsBase == null)
       {
         interactionsBase = new CharacterItemInteractionBase[interactionsLength];
-        tryeResolveGameObject = true;
+        tryResolveGameObject = true;
       }
 
       // Entries that are still null are retried every poll, so interactions that spawn late are
       // picked up.
       for (int i = 0; i < interactionsLength; i++)
       {
-        if (tryeResolveGameObject || interactionsBase[i] == null)
+        if (tryResolveGameObject || interactionsBase[i] == null)
         {
           interactionsBase[i] = ReferencingUtils.ResolveGameObjectFromReferenceOrDirectLinkOrEntityAssetTagId<CharacterItemInteractionBase>(interactions[i], false);
         }
