@@ -45,14 +45,14 @@ namespace brivatia
 						Vector3 targetHandLocationBR = Vector3.zero;
 						// -1 marks a pair whose bones could not be read. A real squared distance
 						// is never negative.
-						float sqaredDistanceLR = -1.0f;
-						float sqaredDistanceRL = -1.0f;
+						float squaredDistanceLR = -1.0f;
+						float squaredDistanceRL = -1.0f;
 
 						// Check
 						if ( ikManagerA.bipedSkeletonInstance.GetBonePreIK(BipedSkeletonDefinition.eBone.LeftHand, ref targetHandLocationAL)
 							&& ikManagerB.bipedSkeletonInstance.GetBonePreIK(BipedSkeletonDefinition.eBone.RightHand, ref targetHandLocationBR) )
 						{
-							sqaredDistanceLR = (targetHandLocationAL - targetHandLocationBR).sqrMagnitude;
+							squaredDistanceLR = (targetHandLocationAL - targetHandLocationBR).sqrMagnitude;
 							this.currentHandHoldPositionLR = (targetHandLocationAL + targetHandLocationBR) * 0.5f;
 							style = eStyle.LeftRight;
 						}
@@ -62,16 +62,16 @@ namespace brivatia
 						if (ikManagerB.bipedSkeletonInstance.GetBonePreIK(BipedSkeletonDefinition.eBone.LeftHand, ref targetHandLocationBR)
 							&& ikManagerA.bipedSkeletonInstance.GetBonePreIK(BipedSkeletonDefinition.eBone.RightHand, ref targetHandLocationAL))
 						{
-							sqaredDistanceRL = (targetHandLocationAL - targetHandLocationBR).sqrMagnitude;
+							squaredDistanceRL = (targetHandLocationAL - targetHandLocationBR).sqrMagnitude;
 							this.currentHandHoldPositionRL = (targetHandLocationAL + targetHandLocationBR) * 0.5f;
 							style = eStyle.RightLeft;
 						}
 
 						// When both pairs are valid the closer one is used. If only one is valid,
 						// its style stands because it was set last.
-						if ((sqaredDistanceLR != -1.0f) && (sqaredDistanceRL != -1.0f))
+						if ((squaredDistanceLR != -1.0f) && (squaredDistanceRL != -1.0f))
 						{
-							style = sqaredDistanceLR < sqaredDistanceRL ? eStyle.LeftRight : eStyle.RightLeft;
+							style = squaredDistanceLR < squaredDistanceRL ? eStyle.LeftRight : eStyle.RightLeft;
 						}
 					}
 
