@@ -128,13 +128,13 @@ namespace brivatia
         /// The amount is negative when the rope is slack. For example, rest length 5 and current
         /// length 5.3 give 0.3, which counts as stretched for any minimum up to 0.3.
         /// </summary>
-        public static bool IsRopeStretched(ObiRope rope, float minimumStrectch, out float stretchedAmount)
+        public static bool IsRopeStretched(ObiRope rope, float minimumStretch, out float stretchedAmount)
         {
             float ropeRestLength = rope.restLength;
             float ropeLength = rope.CalculateLength();
             stretchedAmount = ropeLength - ropeRestLength;
 
-            return stretchedAmount >= minimumStrectch;
+            return stretchedAmount >= minimumStretch;
         }
 
         /// <summary>
