@@ -405,24 +405,24 @@ namespace brivatia
 
                         if (CurrentSoakData.reloadPointsToUse[currentReloadPointIndex] == null)
                         {
-                            NextSceneStreamControl nixtSceneStreamControl = RuntimeDebugScriptDoGameCommand.FindBestNextSceneStreamControl();
+                            NextSceneStreamControl nextSceneStreamControl = RuntimeDebugScriptDoGameCommand.FindBestNextSceneStreamControl();
                             // With no stream control found the state does not change, so this case
                             // runs again next frame and advances the index once more.
-                            if(nixtSceneStreamControl)
+                            if(nextSceneStreamControl)
                             {
-                                Utils.EnsureActive(nixtSceneStreamControl.gameObject, true);
-                                if(nixtSceneStreamControl.zone)
+                                Utils.EnsureActive(nextSceneStreamControl.gameObject, true);
+                                if(nextSceneStreamControl.zone)
                                 {
-                                    Vector3 centre = nixtSceneStreamControl.zone.Center();
+                                    Vector3 centre = nextSceneStreamControl.zone.Center();
                                     if (AppManagerSomerville.Helper_PlayerEntity)
                                     {
                                         AppManagerSomerville.Helper_PlayerEntity.OnTeleport(centre, Quaternion.identity, false, false);
-                                        DebugOutputSOAK(string.Format("NextSceneStreamControl - Teleport {0}", UnityUtils.AddRichTextColourTag(nixtSceneStreamControl.gameObject.scene.name, Color.yellow)));
+                                        DebugOutputSOAK(string.Format("NextSceneStreamControl - Teleport {0}", UnityUtils.AddRichTextColourTag(nextSceneStreamControl.gameObject.scene.name, Color.yellow)));
                                     }
                                 }
                                 else
                                 {
-                                    DebugOutputSOAK(string.Format("NextSceneStreamControl {0} (no zone)", UnityUtils.AddRichTextColourTag(nixtSceneStreamControl.gameObject.scene.name, Color.yellow)));
+                                    DebugOutputSOAK(string.Format("NextSceneStreamControl {0} (no zone)", UnityUtils.AddRichTextColourTag(nextSceneStreamControl.gameObject.scene.name, Color.yellow)));
                                 }
 
                                 ++currentReloadPointIndex;
