@@ -74,13 +74,13 @@ namespace brivatia
             }
         }
 
-        void ResetPlayerControlOverride(float transtitionTime)
+        void ResetPlayerControlOverride(float transitionTime)
         {
             if (AppManagerSomerville.IsGameReady && AppManagerSomerville.Helper_PlayerStateDrivenCharacterBase != null)
             {
                 AppManagerSomerville.Helper_PlayerStateDrivenCharacterBase.userdefWalkSpeedMultiplier = 1;
                 AppManagerSomerville.Helper_PlayerStateDrivenCharacterBase.userdefRunSpeedMultiplier = 1;
-                AppManagerSomerville.Helper_PlayerStateDrivenCharacterBase.userdefTransitionTime = transtitionTime;
+                AppManagerSomerville.Helper_PlayerStateDrivenCharacterBase.userdefTransitionTime = transitionTime;
 
                 // Marks the action as done so Update does not reapply it.
                 isTriggered = true;
