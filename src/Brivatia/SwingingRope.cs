@@ -155,15 +155,15 @@ namespace brivatia
                 // The last bone sits at 0, earlier ones go down, so bone 0 is the bottom.
                 savedPos.y = (i - (boneCount - 1)) * distanceBetweenBones;
 
-                var boneDesnity = (float)i / boneCount;
+                var boneDensity = (float)i / boneCount;
 
                 if (grabbing)
                 {
                     // Only bones below the climber's height bend; those above stay straight.
-                    var savedDensity = Mathf.Clamp01(johnHeight - boneDesnity);
+                    var savedDensity = Mathf.Clamp01(johnHeight - boneDensity);
                     savedPos.x = -currentSpeed * speedInfluence * savedDensity;
                 }
-                else savedPos.x = Mathf.Lerp(line.GetPosition(i).x, -currentSpeed * speedInfluence * (1f - boneDesnity) * (1f - boneDesnity), catchUpSpeed * deltaTime);
+                else savedPos.x = Mathf.Lerp(line.GetPosition(i).x, -currentSpeed * speedInfluence * (1f - boneDensity) * (1f - boneDensity), catchUpSpeed * deltaTime);
 
                 // Lifts bent bones so the rope seems to keep its length.
                 savedPos.y += (savedPos.x * savedPos.x) / fullRopeLength;
