@@ -215,10 +215,10 @@ namespace brivatia
             {
                 // Resolved every frame, so a reference that only resolves later still starts being
                 // watched; an unresolved one adds nothing.
-                var intertactionTest = wakeOnExternalInteractionUse.ResolveGameObjectFromReferenceOrDirectLinkOrEntityAssetTagId<CharacterItemInteractionBase>();
-                if (intertactionTest)
+                var interactionTest = wakeOnExternalInteractionUse.ResolveGameObjectFromReferenceOrDirectLinkOrEntityAssetTagId<CharacterItemInteractionBase>();
+                if (interactionTest)
                 {
-                    if ((!sleepMonitor.MonitorItem(3, intertactionTest.transform, sleep_movement_threshold)) || intertactionTest.IsInUse)
+                    if ((!sleepMonitor.MonitorItem(3, interactionTest.transform, sleep_movement_threshold)) || interactionTest.IsInUse)
                     {
                         countOfMovingItems++;
                     }
@@ -226,10 +226,10 @@ namespace brivatia
             }
             if (wakeOnExternalInteractionUseExtra)
             {
-                var intertactionTest = wakeOnExternalInteractionUseExtra.ResolveGameObjectFromReferenceOrDirectLinkOrEntityAssetTagId<CharacterItemInteractionBase>();
-                if (intertactionTest)
+                var interactionTest = wakeOnExternalInteractionUseExtra.ResolveGameObjectFromReferenceOrDirectLinkOrEntityAssetTagId<CharacterItemInteractionBase>();
+                if (interactionTest)
                 {
-                    if ((!sleepMonitor.MonitorItem(6, intertactionTest.transform, sleep_movement_threshold)) || intertactionTest.IsInUse)
+                    if ((!sleepMonitor.MonitorItem(6, interactionTest.transform, sleep_movement_threshold)) || interactionTest.IsInUse)
                     {
                         countOfMovingItems++;
                     }
@@ -237,10 +237,10 @@ namespace brivatia
             }
             if (wakeOnExternalInteractionUseExtra2)
             {
-                var intertactionTest = wakeOnExternalInteractionUseExtra2.ResolveGameObjectFromReferenceOrDirectLinkOrEntityAssetTagId<CharacterItemInteractionBase>();
-                if (intertactionTest)
+                var interactionTest = wakeOnExternalInteractionUseExtra2.ResolveGameObjectFromReferenceOrDirectLinkOrEntityAssetTagId<CharacterItemInteractionBase>();
+                if (interactionTest)
                 {
-                    if ((!sleepMonitor.MonitorItem(7, intertactionTest.transform, sleep_movement_threshold)) || intertactionTest.IsInUse)
+                    if ((!sleepMonitor.MonitorItem(7, interactionTest.transform, sleep_movement_threshold)) || interactionTest.IsInUse)
                     {
                         countOfMovingItems++;
                     }
