@@ -2578,14 +2578,14 @@ namespace brivatia
             }
 
             // set speed
-            float overidingSpeedScale = -1f;
+            float overridingSpeedScale = -1f;
             bool speedLimitIsActive = false;
             if (slowCharacterWhenSnakeTethered && (isPlayerInteracting || isNPCInteracting) && restrictRange > 0f)
             {
                 speedLimitIsActive = true;
                 // A restriction from 0 to 1 maps to a speed scale from 1 to 0. For example, a
                 // restriction of 0.25 gives a speed scale of 0.75.
-                overidingSpeedScale = Utils.RangeToRange(restrictRange, 0f, 1f, 1f, 0f);
+                overridingSpeedScale = Utils.RangeToRange(restrictRange, 0f, 1f, 1f, 0f);
             }
 
             
@@ -2603,7 +2603,7 @@ namespace brivatia
             if (stateDrivenCharacter)
             {
                 stateDrivenCharacter.SetSpeedLimit(speedLimitIsActive,
-                    overidingSpeedScale);   
+                    overridingSpeedScale);   
             }
 
 
