@@ -42,7 +42,7 @@ namespace brivatia
         //Rotation Variables
         private bool m_OutOfControlRotSet = false; //Has the current spin direction been set
         private bool m_ClockwiseOutOfControl = false; //Are we spinning clockwise
-        float3 m_RotEularAngle; //this is modified constantly 
+        float3 m_RotEulerAngle; //this is modified constantly 
         //Referenced Stuffs
         private Transform m_RotationChild;
         private Animator m_Animator;
@@ -64,7 +64,7 @@ namespace brivatia
             if (angle < 0f) angle += 360f;
             transform.localRotation = quaternion.EulerXYZ(new float3(0f, 0f, math.radians(angle)));
 
-            m_RotEularAngle = new float3(0f, 0f, 0f);
+            m_RotEulerAngle = new float3(0f, 0f, 0f);
             // Found by fixed child names, so renaming these objects in the scene breaks Awake.
             m_Animator = transform.GetChild(0).Find("mdl_chr_john_outdoor_WIP_physics_ANIMTESTER").GetComponent<Animator>();
             m_MixingCamera = transform.parent.Find("Flight_MixCam").GetComponent<CinemachineMixingCamera>();
@@ -75,7 +75,7 @@ namespace brivatia
             AnglularMomentum(playerInputDir);
 
             //Finally, new rot angle
-            m_RotEularAngle.z += m_AngularVelocity;
+            m_RotEulerAngle.z += m_AngularVelocity;
 
             // Leaving stable movement clears the spin flag, so the next out-of-control phase picks
             // its spin direction again.
@@ -112,7 +112,7 @@ namespace brivatia
                 // Divides by m_AngularMaxSpeed, which is zero unless set in the inspector.
                 m_AngularVelocity = m_AngularVelocity / m_AngularMaxSpeed * 20f;
                 m_AngularVelocity *= 1f - m_Damping;//damping - resistance
-                m_AngularVelocity -= (m_RotEularAngle.z - (m_RotEularAngle.z + directionAngle)) * m_Tension; //tension - pullback force
+                m_AngularVelocity -= (m_RotEulerAngle.z - (m_RotEulerAngle.z + directionAngle)) * m_Tension; //tension - pullback force
             }
 
             //Override for epic shots
@@ -161,7 +161,7 @@ namespace brivatia
                 m_AngularVelocity = m_AngularMaxSpeed * math.sign(m_AngularVelocity);
 
             //Draw Epicness rotation.
-            m_RotEularAngle.z += m_AngularVelocity;
+            m_RotEulerAngle.z += m_AngularVelocity;
         }
 
         void RearFacingMovement()
@@ -182,10 +182,10 @@ namespace brivatia
             else OutOfControlMovement(rotDir);
 
             //Apply Rotation
-            m_RotationChild.localPosition = RotatePointAroundPivot(Vector3.zero, m_LocalRotationPoint, (Vector3)m_RotEularAngle);
+            m_RotationChild.localPosition = RotatePointAroundPivot(Vector3.zero, m_LocalRotationPoint, (Vector3)m_RotEulerAngle);
             // Euler angles are in degrees while quaternion.EulerXYZ takes radians, hence the
             // conversion.
-            m_RotationChild.localRotation = quaternion.EulerXYZ(math.radians(m_RotEularAngle));
+            m_RotationChild.localRotation = quaternion.EulerXYZ(math.radians(m_RotEulerAngle));
 
             UpdateMovement(rotDir);
             UpdateFlyAnim(rotDir);
