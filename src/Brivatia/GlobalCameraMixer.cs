@@ -652,26 +652,26 @@ namespace brivatia {
 
 
             // Find the closest point between the zones and the circle bounds
-            Vector3 boundrySphere1 = Vector3.zero;
-            Vector3 boundrySphere2 = Vector3.zero;
-            Vector3 boundrySphere3 = Vector3.zero;
-            Vector3 boundrySphere4 = Vector3.zero;
+            Vector3 boundarySphere1 = Vector3.zero;
+            Vector3 boundarySphere2 = Vector3.zero;
+            Vector3 boundarySphere3 = Vector3.zero;
+            Vector3 boundarySphere4 = Vector3.zero;
 			// X is tested before Z, so a direction with both flags builds the X-style edges. With
 			// neither flag every corner stays at the origin.
 			if((blendData.BlendDirection & CameraZone3D.BLEND_DIRECTION.X) > 0) {
-				boundrySphere1 = cam3D.transform.position + cam3D.transform.right * cam3D.transform.lossyScale.x * 0.5f + cam3D.transform.forward * cam3D.transform.lossyScale.z * 0.5f;
-				boundrySphere2 = cam3D.transform.position + cam3D.transform.right * cam3D.transform.lossyScale.x * 0.5f - cam3D.transform.forward * cam3D.transform.lossyScale.z * 0.5f;
-				boundrySphere3 = cam3D.transform.position - cam3D.transform.right * cam3D.transform.lossyScale.x * 0.5f + cam3D.transform.forward * cam3D.transform.lossyScale.z * 0.5f;
-				boundrySphere4 = cam3D.transform.position - cam3D.transform.right * cam3D.transform.lossyScale.x * 0.5f - cam3D.transform.forward * cam3D.transform.lossyScale.z * 0.5f;
+				boundarySphere1 = cam3D.transform.position + cam3D.transform.right * cam3D.transform.lossyScale.x * 0.5f + cam3D.transform.forward * cam3D.transform.lossyScale.z * 0.5f;
+				boundarySphere2 = cam3D.transform.position + cam3D.transform.right * cam3D.transform.lossyScale.x * 0.5f - cam3D.transform.forward * cam3D.transform.lossyScale.z * 0.5f;
+				boundarySphere3 = cam3D.transform.position - cam3D.transform.right * cam3D.transform.lossyScale.x * 0.5f + cam3D.transform.forward * cam3D.transform.lossyScale.z * 0.5f;
+				boundarySphere4 = cam3D.transform.position - cam3D.transform.right * cam3D.transform.lossyScale.x * 0.5f - cam3D.transform.forward * cam3D.transform.lossyScale.z * 0.5f;
 			} else if ((blendData.BlendDirection & CameraZone3D.BLEND_DIRECTION.Z) > 0) {
-				boundrySphere1 = cam3D.transform.position + cam3D.transform.forward * cam3D.transform.lossyScale.z * 0.5f + cam3D.transform.right * cam3D.transform.lossyScale.x * 0.5f;
-				boundrySphere2 = cam3D.transform.position + cam3D.transform.forward * cam3D.transform.lossyScale.z * 0.5f - cam3D.transform.right * cam3D.transform.lossyScale.x * 0.5f;
-				boundrySphere3 = cam3D.transform.position - cam3D.transform.forward * cam3D.transform.lossyScale.z * 0.5f + cam3D.transform.right * cam3D.transform.lossyScale.x * 0.5f;
-				boundrySphere4 = cam3D.transform.position - cam3D.transform.forward * cam3D.transform.lossyScale.z * 0.5f - cam3D.transform.right * cam3D.transform.lossyScale.x * 0.5f;
+				boundarySphere1 = cam3D.transform.position + cam3D.transform.forward * cam3D.transform.lossyScale.z * 0.5f + cam3D.transform.right * cam3D.transform.lossyScale.x * 0.5f;
+				boundarySphere2 = cam3D.transform.position + cam3D.transform.forward * cam3D.transform.lossyScale.z * 0.5f - cam3D.transform.right * cam3D.transform.lossyScale.x * 0.5f;
+				boundarySphere3 = cam3D.transform.position - cam3D.transform.forward * cam3D.transform.lossyScale.z * 0.5f + cam3D.transform.right * cam3D.transform.lossyScale.x * 0.5f;
+				boundarySphere4 = cam3D.transform.position - cam3D.transform.forward * cam3D.transform.lossyScale.z * 0.5f - cam3D.transform.right * cam3D.transform.lossyScale.x * 0.5f;
 			}
 
-			Vector3 point3DClosestNear = Utils.NearestPointOnLine(boundrySphere1, boundrySphere2, playerPos);
-			Vector3 point3DClosestFar = Utils.NearestPointOnLine(boundrySphere3, boundrySphere4, playerPos);
+			Vector3 point3DClosestNear = Utils.NearestPointOnLine(boundarySphere1, boundarySphere2, playerPos);
+			Vector3 point3DClosestFar = Utils.NearestPointOnLine(boundarySphere3, boundarySphere4, playerPos);
 			// Of the two opposite box edges, the one nearer the player is used as the 3D boundary.
 			Vector3 point3DClosest = Vector3.Distance(playerPos, point3DClosestNear) < Vector3.Distance(playerPos, point3DClosestFar) ? point3DClosestNear : point3DClosestFar;
 			float ptDistance3DClosest = Vector3.Distance(playerPos, point3DClosest);
@@ -1055,61 +1055,61 @@ namespace brivatia {
 		/// Returns the boundary point of zone that the linear blend measures against, and the
 		/// player's distance to it. ignoreY flattens the player onto the zone's height first.
 		/// </summary>
-		private void CalculateLinearWeightingInDir(Vector3 playerPos, Transform zone, Transform neighbourZone, int direction, out Vector3 closestBoundry, out float playerDistanceToClosestBoundry, bool ignoreY = false) {
+		private void CalculateLinearWeightingInDir(Vector3 playerPos, Transform zone, Transform neighbourZone, int direction, out Vector3 closestBoundary, out float playerDistanceToClosestBoundary, bool ignoreY = false) {
 			// ignore y-axis
 			if(ignoreY) {
 				playerPos.y = zone.transform.position.y;
 			}
 
 			// Calculate the verticies of the sides of the cuboid
-			Vector3 boundryPointA = Vector3.zero;
-			Vector3 boundryPointB = Vector3.zero;
-			Vector3 boundryPointC = Vector3.zero;
-			Vector3 boundryPointD = Vector3.zero;
+			Vector3 boundaryPointA = Vector3.zero;
+			Vector3 boundaryPointB = Vector3.zero;
+			Vector3 boundaryPointC = Vector3.zero;
+			Vector3 boundaryPointD = Vector3.zero;
 
 			// Direction 0 and 2 both build the two edges on the box's horizontal plane: A-B on one
 			// side and C-D on the opposite side.
 			if(direction == 0) {
-				boundryPointA = zone.transform.position + zone.transform.right * zone.transform.lossyScale.x * 0.5f + zone.transform.forward * zone.transform.lossyScale.z * 0.5f;
-				boundryPointB = zone.transform.position + zone.transform.right * zone.transform.lossyScale.x * 0.5f - zone.transform.forward * zone.transform.lossyScale.z * 0.5f;
-				boundryPointC = zone.transform.position - zone.transform.right * zone.transform.lossyScale.x * 0.5f + zone.transform.forward * zone.transform.lossyScale.z * 0.5f;
-				boundryPointD = zone.transform.position - zone.transform.right * zone.transform.lossyScale.x * 0.5f - zone.transform.forward * zone.transform.lossyScale.z * 0.5f;
+				boundaryPointA = zone.transform.position + zone.transform.right * zone.transform.lossyScale.x * 0.5f + zone.transform.forward * zone.transform.lossyScale.z * 0.5f;
+				boundaryPointB = zone.transform.position + zone.transform.right * zone.transform.lossyScale.x * 0.5f - zone.transform.forward * zone.transform.lossyScale.z * 0.5f;
+				boundaryPointC = zone.transform.position - zone.transform.right * zone.transform.lossyScale.x * 0.5f + zone.transform.forward * zone.transform.lossyScale.z * 0.5f;
+				boundaryPointD = zone.transform.position - zone.transform.right * zone.transform.lossyScale.x * 0.5f - zone.transform.forward * zone.transform.lossyScale.z * 0.5f;
 			} else if(direction == 1) {
-				boundryPointA = zone.transform.position + zone.transform.up * zone.transform.lossyScale.y * 0.5f;
-				boundryPointB = zone.transform.position - zone.transform.up * zone.transform.lossyScale.y * 0.5f;
+				boundaryPointA = zone.transform.position + zone.transform.up * zone.transform.lossyScale.y * 0.5f;
+				boundaryPointB = zone.transform.position - zone.transform.up * zone.transform.lossyScale.y * 0.5f;
 			} else if(direction == 2) {
-                boundryPointA = zone.transform.position + zone.transform.forward * zone.transform.lossyScale.z * 0.5f + zone.transform.right * zone.transform.lossyScale.x * 0.5f;
-                boundryPointB = zone.transform.position + zone.transform.forward * zone.transform.lossyScale.z * 0.5f - zone.transform.right * zone.transform.lossyScale.x * 0.5f;
-                boundryPointC = zone.transform.position - zone.transform.forward * zone.transform.lossyScale.z * 0.5f + zone.transform.right * zone.transform.lossyScale.x * 0.5f;
-                boundryPointD = zone.transform.position - zone.transform.forward * zone.transform.lossyScale.z * 0.5f - zone.transform.right * zone.transform.lossyScale.x * 0.5f;
+                boundaryPointA = zone.transform.position + zone.transform.forward * zone.transform.lossyScale.z * 0.5f + zone.transform.right * zone.transform.lossyScale.x * 0.5f;
+                boundaryPointB = zone.transform.position + zone.transform.forward * zone.transform.lossyScale.z * 0.5f - zone.transform.right * zone.transform.lossyScale.x * 0.5f;
+                boundaryPointC = zone.transform.position - zone.transform.forward * zone.transform.lossyScale.z * 0.5f + zone.transform.right * zone.transform.lossyScale.x * 0.5f;
+                boundaryPointD = zone.transform.position - zone.transform.forward * zone.transform.lossyScale.z * 0.5f - zone.transform.right * zone.transform.lossyScale.x * 0.5f;
             }
 
             // Special case for blending on the Y axis
             if (direction == 1) {
-				Vector3 boundryPointTop = zone.transform.position + zone.transform.up * zone.transform.lossyScale.y * 0.5f;
-                Vector3 boundryPointBtm = zone.transform.position - zone.transform.up * zone.transform.lossyScale.y * 0.5f;
-                float boundryMinTop = boundryPointTop.y < boundryPointBtm.y ? boundryPointTop.y : boundryPointBtm.y;
-                float boundryMaxTop = boundryPointTop.y > boundryPointBtm.y ? boundryPointTop.y : boundryPointBtm.y;
-                float boundryMinPlayer = boundryPointA.y < boundryPointB.y ? boundryPointA.y : boundryPointB.y;
-                float boundryMaxPlayer = boundryPointA.y > boundryPointB.y ? boundryPointA.y : boundryPointB.y;
+				Vector3 boundaryPointTop = zone.transform.position + zone.transform.up * zone.transform.lossyScale.y * 0.5f;
+                Vector3 boundaryPointBtm = zone.transform.position - zone.transform.up * zone.transform.lossyScale.y * 0.5f;
+                float boundaryMinTop = boundaryPointTop.y < boundaryPointBtm.y ? boundaryPointTop.y : boundaryPointBtm.y;
+                float boundaryMaxTop = boundaryPointTop.y > boundaryPointBtm.y ? boundaryPointTop.y : boundaryPointBtm.y;
+                float boundaryMinPlayer = boundaryPointA.y < boundaryPointB.y ? boundaryPointA.y : boundaryPointB.y;
+                float boundaryMaxPlayer = boundaryPointA.y > boundaryPointB.y ? boundaryPointA.y : boundaryPointB.y;
 
 				bool earlyEntryIntoY = true;
 				bool earlyExitFromY = true;
 
-				if(boundryMinPlayer < boundryMinTop) { earlyEntryIntoY = false; }
-				if(boundryMaxPlayer > boundryMaxTop) { earlyExitFromY = false; }
+				if(boundaryMinPlayer < boundaryMinTop) { earlyEntryIntoY = false; }
+				if(boundaryMaxPlayer > boundaryMaxTop) { earlyExitFromY = false; }
 
 				if(earlyEntryIntoY && earlyExitFromY) {
-                    playerDistanceToClosestBoundry = Mathf.Abs(boundryPointA.y - playerPos.y) < Mathf.Abs(boundryPointB.y - playerPos.y) ? Mathf.Abs(boundryPointA.y - playerPos.y) : Mathf.Abs(boundryPointB.y - playerPos.y);
-                    closestBoundry = Mathf.Abs(boundryPointA.y - playerPos.y) < Mathf.Abs(boundryPointB.y - playerPos.y) ? boundryPointA : boundryPointB;
+                    playerDistanceToClosestBoundary = Mathf.Abs(boundaryPointA.y - playerPos.y) < Mathf.Abs(boundaryPointB.y - playerPos.y) ? Mathf.Abs(boundaryPointA.y - playerPos.y) : Mathf.Abs(boundaryPointB.y - playerPos.y);
+                    closestBoundary = Mathf.Abs(boundaryPointA.y - playerPos.y) < Mathf.Abs(boundaryPointB.y - playerPos.y) ? boundaryPointA : boundaryPointB;
                     return;
                 } else if(earlyEntryIntoY) {
-                    closestBoundry = boundryPointA;
-                    playerDistanceToClosestBoundry = Mathf.Abs(boundryPointA.y - playerPos.y);
+                    closestBoundary = boundaryPointA;
+                    playerDistanceToClosestBoundary = Mathf.Abs(boundaryPointA.y - playerPos.y);
                     return;
                 } else {
-                    closestBoundry = boundryPointB;
-                    playerDistanceToClosestBoundry = Mathf.Abs(boundryPointB.y - playerPos.y);
+                    closestBoundary = boundaryPointB;
+                    playerDistanceToClosestBoundary = Mathf.Abs(boundaryPointB.y - playerPos.y);
                     return;
                 }
             }
@@ -1138,22 +1138,22 @@ namespace brivatia {
             Vector3 intersect = Vector3.zero;
             // An edge counts as touching the neighbour when it crosses either of the neighbour's
             // edges or has an end inside the neighbour's box.
-            intersection1 = Utils.FixedSizeLineIntersection(boundryPointA, boundryPointB, neighbourPointA, neighbourPointB, ref intersect, true, true) || Utils.FixedSizeLineIntersection(boundryPointA, boundryPointB, neighbourPointC, neighbourPointD, ref intersect, true, true) || Utils.PointInOBB(boundryPointA, neighbourZone) || Utils.PointInOBB(boundryPointB, neighbourZone);
-	        intersection2 = Utils.FixedSizeLineIntersection(boundryPointC, boundryPointD, neighbourPointA, neighbourPointB, ref intersect, true, true) || Utils.FixedSizeLineIntersection(boundryPointC, boundryPointD, neighbourPointC, neighbourPointD, ref intersect, true, true) || Utils.PointInOBB(boundryPointC, neighbourZone) || Utils.PointInOBB(boundryPointD, neighbourZone);
+            intersection1 = Utils.FixedSizeLineIntersection(boundaryPointA, boundaryPointB, neighbourPointA, neighbourPointB, ref intersect, true, true) || Utils.FixedSizeLineIntersection(boundaryPointA, boundaryPointB, neighbourPointC, neighbourPointD, ref intersect, true, true) || Utils.PointInOBB(boundaryPointA, neighbourZone) || Utils.PointInOBB(boundaryPointB, neighbourZone);
+	        intersection2 = Utils.FixedSizeLineIntersection(boundaryPointC, boundaryPointD, neighbourPointA, neighbourPointB, ref intersect, true, true) || Utils.FixedSizeLineIntersection(boundaryPointC, boundaryPointD, neighbourPointC, neighbourPointD, ref intersect, true, true) || Utils.PointInOBB(boundaryPointC, neighbourZone) || Utils.PointInOBB(boundaryPointD, neighbourZone);
 
 			// Find the point that lies within the newly limited bounds and the distance from the player to it for inverse blend weighting
-			Vector3 point1 = Utils.NearestPointOnLine(boundryPointA, boundryPointB, playerPos);
-			Vector3 point2 = Utils.NearestPointOnLine(boundryPointC, boundryPointD, playerPos);
+			Vector3 point1 = Utils.NearestPointOnLine(boundaryPointA, boundaryPointB, playerPos);
+			Vector3 point2 = Utils.NearestPointOnLine(boundaryPointC, boundaryPointD, playerPos);
 
 			// When only A-B touches, A-B is used. When neither edge touches, C-D is used.
 			if(intersection1 && intersection2) {
-				closestBoundry = Vector3.Distance(playerPos, point1) < Vector3.Distance(playerPos, point2) ? point1 : point2;
+				closestBoundary = Vector3.Distance(playerPos, point1) < Vector3.Distance(playerPos, point2) ? point1 : point2;
 			} else if(intersection1) {
-				closestBoundry = point1;
+				closestBoundary = point1;
 			} else {
-				closestBoundry = point2;
+				closestBoundary = point2;
 			}
-			playerDistanceToClosestBoundry = Vector3.Distance(playerPos, closestBoundry);
+			playerDistanceToClosestBoundary = Vector3.Distance(playerPos, closestBoundary);
 		}
 
 		/// <summary>
