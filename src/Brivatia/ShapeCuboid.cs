@@ -288,7 +288,7 @@ namespace brivatia
     /// side in the order RIGHT, LOWER, LEFT, UPPER, and the ref outputs are only written for the
     /// winning side.
     /// </summary>
-    public CUBOID_BOUNDRY GetClosestBoundry(Vector3 position, ref Vector3 closestPointOnBoundry, ref Vector3 boundryDir, ref float closestBoundryDist, bool clampToEdge = false)
+    public CUBOID_BOUNDRY GetClosestBoundry(Vector3 position, ref Vector3 closestPointOnBoundary, ref Vector3 boundaryDir, ref float closestBoundaryDist, bool clampToEdge = false)
     {
       Vector3 upperRight = Vector3.zero;
       Vector3 lowerRight = Vector3.zero;
@@ -304,37 +304,37 @@ namespace brivatia
       lowerLeft.y = 0;
       upperLeft.y = 0;
 
-      closestBoundryDist = float.MaxValue;
+      closestBoundaryDist = float.MaxValue;
       // Stays 0 (no flag) only if every distance is NaN or infinite; any finite distance beats
       // float.MaxValue.
       CUBOID_BOUNDRY ret = 0;
 
-      if (closestBoundryDist > Vector3.Distance(position, Utils.NearestPointOnLine(lowerRight, upperRight, position, clampToEdge)))
+      if (closestBoundaryDist > Vector3.Distance(position, Utils.NearestPointOnLine(lowerRight, upperRight, position, clampToEdge)))
       {
-        boundryDir = Vector3.Normalize(lowerRight - upperRight);
-        closestPointOnBoundry = Utils.NearestPointOnLine(lowerRight, upperRight, position, clampToEdge);
-        closestBoundryDist = Vector3.Distance(position, closestPointOnBoundry);
+        boundaryDir = Vector3.Normalize(lowerRight - upperRight);
+        closestPointOnBoundary = Utils.NearestPointOnLine(lowerRight, upperRight, position, clampToEdge);
+        closestBoundaryDist = Vector3.Distance(position, closestPointOnBoundary);
         ret = CUBOID_BOUNDRY.RIGHT;
       }
-      if (closestBoundryDist > Vector3.Distance(position, Utils.NearestPointOnLine(lowerLeft, lowerRight, position, clampToEdge)))
+      if (closestBoundaryDist > Vector3.Distance(position, Utils.NearestPointOnLine(lowerLeft, lowerRight, position, clampToEdge)))
       {
-        boundryDir = Vector3.Normalize(lowerLeft - lowerRight);
-        closestPointOnBoundry = Utils.NearestPointOnLine(lowerLeft, lowerRight, position, clampToEdge);
-        closestBoundryDist = Vector3.Distance(position, closestPointOnBoundry);
+        boundaryDir = Vector3.Normalize(lowerLeft - lowerRight);
+        closestPointOnBoundary = Utils.NearestPointOnLine(lowerLeft, lowerRight, position, clampToEdge);
+        closestBoundaryDist = Vector3.Distance(position, closestPointOnBoundary);
         ret = CUBOID_BOUNDRY.LOWER;
       }
-      if (closestBoundryDist > Vector3.Distance(position, Utils.NearestPointOnLine(upperLeft, lowerLeft, position, clampToEdge)))
+      if (closestBoundaryDist > Vector3.Distance(position, Utils.NearestPointOnLine(upperLeft, lowerLeft, position, clampToEdge)))
       {
-        boundryDir = Vector3.Normalize(upperLeft - lowerLeft);
-        closestPointOnBoundry = Utils.NearestPointOnLine(upperLeft, lowerLeft, position, clampToEdge);
-        closestBoundryDist = Vector3.Distance(position, closestPointOnBoundry);
+        boundaryDir = Vector3.Normalize(upperLeft - lowerLeft);
+        closestPointOnBoundary = Utils.NearestPointOnLine(upperLeft, lowerLeft, position, clampToEdge);
+        closestBoundaryDist = Vector3.Distance(position, closestPointOnBoundary);
         ret = CUBOID_BOUNDRY.LEFT;
       }
-      if (closestBoundryDist > Vector3.Distance(position, Utils.NearestPointOnLine(upperRight, upperLeft, position, clampToEdge)))
+      if (closestBoundaryDist > Vector3.Distance(position, Utils.NearestPointOnLine(upperRight, upperLeft, position, clampToEdge)))
       {
-        boundryDir = Vector3.Normalize(upperRight - upperLeft);
-        closestPointOnBoundry = Utils.NearestPointOnLine(upperRight, upperLeft, position, clampToEdge);
-        closestBoundryDist = Vector3.Distance(position, closestPointOnBoundry);
+        boundaryDir = Vector3.Normalize(upperRight - upperLeft);
+        closestPointOnBoundary = Utils.NearestPointOnLine(upperRight, upperLeft, position, clampToEdge);
+        closestBoundaryDist = Vector3.Distance(position, closestPointOnBoundary);
         ret = CUBOID_BOUNDRY.UPPER;
       }
 
@@ -343,9 +343,9 @@ namespace brivatia
 
     /// <summary>
     /// Checks only the sides whose flags are set, in the order RIGHT, LOWER, LEFT, UPPER, and
-    /// returns at the first hit; boundryLineDir is left as is when nothing is hit.
+    /// returns at the first hit; boundaryLineDir is left as is when nothing is hit.
     /// </summary>
-    public bool LineIntersectsBorder(Vector3 p1, Vector3 p2, CUBOID_BOUNDRY boundries, ref Vector3 boundryLineDir)
+    public bool LineIntersectsBorder(Vector3 p1, Vector3 p2, CUBOID_BOUNDRY boundaries, ref Vector3 boundaryLineDir)
     {
       Vector3 upperRight = Vector3.zero;
       Vector3 lowerRight = Vector3.zero;
@@ -361,38 +361,38 @@ namespace brivatia
 
       Vector3 intersection = Vector3.zero;
 
-      if (((int)boundries & (int)CUBOID_BOUNDRY.RIGHT) > 0)
+      if (((int)boundaries & (int)CUBOID_BOUNDRY.RIGHT) > 0)
       {
         if (Utils.FixedSizeLineIntersection(p1, p2, lowerRight, upperRight, ref intersection, true, true))
         {
-          boundryLineDir = Vector3.Normalize(lowerRight - upperRight);
+          boundaryLineDir = Vector3.Normalize(lowerRight - upperRight);
           return true;
         }
       }
 
-      if (((int)boundries & (int)CUBOID_BOUNDRY.LOWER) > 0)
+      if (((int)boundaries & (int)CUBOID_BOUNDRY.LOWER) > 0)
       {
         if (Utils.FixedSizeLineIntersection(p1, p2, lowerLeft, lowerRight, ref intersection, true, true))
         {
-          boundryLineDir = Vector3.Normalize(lowerLeft - lowerRight);
+          boundaryLineDir = Vector3.Normalize(lowerLeft - lowerRight);
           return true;
         }
       }
 
-      if (((int)boundries & (int)CUBOID_BOUNDRY.LEFT) > 0)
+      if (((int)boundaries & (int)CUBOID_BOUNDRY.LEFT) > 0)
       {
         if (Utils.FixedSizeLineIntersection(p1, p2, upperLeft, lowerLeft, ref intersection, true, true))
         {
-          boundryLineDir = Vector3.Normalize(upperLeft - lowerLeft);
+          boundaryLineDir = Vector3.Normalize(upperLeft - lowerLeft);
           return true;
         }
       }
 
-      if (((int)boundries & (int)CUBOID_BOUNDRY.UPPER) > 0)
+      if (((int)boundaries & (int)CUBOID_BOUNDRY.UPPER) > 0)
       {
         if (Utils.FixedSizeLineIntersection(p1, p2, upperRight, upperLeft, ref intersection, true, true))
         {
-          boundryLineDir = Vector3.Normalize(upperRight - upperLeft);
+          boundaryLineDir = Vector3.Normalize(upperRight - upperLeft);
           return true;
         }
       }
