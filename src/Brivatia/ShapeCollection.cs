@@ -274,7 +274,7 @@ namespace brivatia
 			}
 		}
 
-		public ShapeCuboid FindClosestCuboid(Vector3 position, ref Vector3 closestPointOnBoundry, ref Vector3 boundryDir, ref float boundryDist)
+		public ShapeCuboid FindClosestCuboid(Vector3 position, ref Vector3 closestPointOnBoundary, ref Vector3 boundaryDir, ref float boundaryDist)
 		{
 			// Find closest cuboid
 			ShapeCuboid closestPrimitive = null;
@@ -286,17 +286,17 @@ namespace brivatia
 				if (shapes[i] is ShapeCuboid)
 				{
 					ShapeCuboid cube = (ShapeCuboid)shapes[i];
-					Vector3 curPoint = closestPointOnBoundry;
-					Vector3 curDir = boundryDir;
-					float curDist = boundryDist;
+					Vector3 curPoint = closestPointOnBoundary;
+					Vector3 curDir = boundaryDir;
+					float curDist = boundaryDist;
 					cube.GetClosestBoundry(position, ref curPoint, ref curDir, ref curDist);
 					if (closestPrimitiveBoundaryDist > curDist)
 					{
 						closestPrimitive = cube;
 						closestPrimitiveBoundaryDist = curDist;
-						closestPointOnBoundry = curPoint;
-						boundryDir = curDir;
-						boundryDist = curDist;
+						closestPointOnBoundary = curPoint;
+						boundaryDir = curDir;
+						boundaryDist = curDist;
 					}
 				}
 			}
