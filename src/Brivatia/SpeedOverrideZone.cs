@@ -152,13 +152,13 @@ namespace brivatia
                 Vector3 normal = Vector3.zero;
                 Vector3 middle = Vector3.zero;
                 float distance = 0f;
-                ShapeCuboid.CUBOID_BOUNDRY boundryUsed = localCuboid.GetClosestBoundry(closestPoint, ref middle, ref normal, ref distance, false);
+                ShapeCuboid.CUBOID_BOUNDRY boundaryUsed = localCuboid.GetClosestBoundry(closestPoint, ref middle, ref normal, ref distance, false);
 
-                if (boundryUsed == ShapeCuboid.CUBOID_BOUNDRY.UPPER)
+                if (boundaryUsed == ShapeCuboid.CUBOID_BOUNDRY.UPPER)
                 {                    
                     targetMultiplier = exitMultiplier;
                 }
-                else if (boundryUsed == ShapeCuboid.CUBOID_BOUNDRY.LOWER)
+                else if (boundaryUsed == ShapeCuboid.CUBOID_BOUNDRY.LOWER)
                 {
                     targetMultiplier = enterMultiplier;
                 }
