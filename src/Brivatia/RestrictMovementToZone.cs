@@ -59,10 +59,10 @@ namespace brivatia
 			Boundries = m_CuboidBoundries;
 		}
 
-		public void ClearBoundry(ShapeCuboid.CUBOID_BOUNDRY boundry)
+		public void ClearBoundry(ShapeCuboid.CUBOID_BOUNDRY boundary)
 		{
 			// Masks the side out, so clearing a side that is already clear leaves it clear.
-			m_CuboidBoundries &= ~boundry;
+			m_CuboidBoundries &= ~boundary;
 		}
 
         public void OnDestroy()
