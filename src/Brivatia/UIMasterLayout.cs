@@ -41,7 +41,7 @@ namespace brivatia
 
         public Rect ConvertToContainedCentredRect(Rect rect)
         {
-            Rect maserRect = new Rect(masterScreenRectCentred);
+            Rect masterRect = new Rect(masterScreenRectCentred);
             eStyle containedStyle = style;
             if (style == eStyle.AutoSizeLongerEdge)
             {
@@ -54,14 +54,14 @@ namespace brivatia
                 case eStyle.CalcWidthFromHeight:
                     // Multiplies the stored width so the master rect keeps its shape on screens of
                     // any aspect; Standard leaves it unchanged.
-                    maserRect.width *= Utils.ScreenAspectY() * maserRect.height;
+                    masterRect.width *= Utils.ScreenAspectY() * masterRect.height;
                     break;
                 case eStyle.CalcHeightFromWidth:
-                    maserRect.height *= Utils.ScreenAspectX() * maserRect.width;
+                    masterRect.height *= Utils.ScreenAspectX() * masterRect.width;
                     break;
             }
             
-            rect = Utils.ConvertToContainedRect(rect, maserRect);
+            rect = Utils.ConvertToContainedRect(rect, masterRect);
             return rect;
         }
         
