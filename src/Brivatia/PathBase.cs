@@ -262,13 +262,13 @@ namespace brivatia
                     newList.Add(p);
                     if (p == afterThisNode)
                     {
-                        GameObject temp2 = new GameObject("node");
-                        PathNode pn = temp2.AddComponent<PathNode>();
+                        GameObject newNodeObject = new GameObject("node");
+                        PathNode pn = newNodeObject.AddComponent<PathNode>();
                         newList.Add(pn);
                         if (i < nodes.Count - 1)
                         {
-                            Vector3 dir = (nodes[i + 1].transform.position - p.transform.position) * 0.5f + p.transform.position;
-                            pn.transform.position = dir;
+                            Vector3 midpoint = (nodes[i + 1].transform.position - p.transform.position) * 0.5f + p.transform.position;
+                            pn.transform.position = midpoint;
                         }
                     }
                 }
