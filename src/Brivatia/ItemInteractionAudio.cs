@@ -41,9 +41,9 @@ namespace brivatia
             wasInUse = interaction.IsInUse;
             audioObject = AudioObjectManager.Register(this.gameObject);
 
-            foreach (var thing in interactionAmountEvents)
+            foreach (var amountEvent in interactionAmountEvents)
             {
-                thing.audioObject = audioObject;
+                amountEvent.audioObject = audioObject;
             }
         }
 
