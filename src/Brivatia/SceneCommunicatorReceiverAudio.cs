@@ -49,16 +49,16 @@ namespace brivatia
             Brivatia.AudioListenerManager.OverrideListenerForObject(listener, audioObject.handleId);
 
             // Events are muted until DelayInit runs, so values arriving at spawn make no sound.
-            foreach (var thing in thresholdEvents)
+            foreach (var thresholdEvent in thresholdEvents)
             {
-                thing.audioObject = audioObject;
-                thing.isAllowedToPlay = false;
+                thresholdEvent.audioObject = audioObject;
+                thresholdEvent.isAllowedToPlay = false;
             }
 
-            foreach (var thing in valueDeltaEvents)
+            foreach (var deltaEvent in valueDeltaEvents)
             {
-                thing.audioObject = audioObject;
-                thing.isAllowedToPlay = false;
+                deltaEvent.audioObject = audioObject;
+                deltaEvent.isAllowedToPlay = false;
             }
 
             // Init RTPCs
