@@ -375,16 +375,16 @@ namespace brivatia
 
 			//Huge job of filing events for "fire event after X number of cycles" into a dictionary:
 
-			foreach (var thing in eventsAfterEachCycle)
+			foreach (var entry in eventsAfterEachCycle)
 			{
 				// If two entries share a cycle number, only the first is kept.
-				if (!eventDictionary.ContainsKey(thing.afterThisManyCycles))
+				if (!eventDictionary.ContainsKey(entry.afterThisManyCycles))
 				{
-					eventDictionary.Add(thing.afterThisManyCycles, thing.fireTheseEvents);
+					eventDictionary.Add(entry.afterThisManyCycles, entry.fireTheseEvents);
 				}
 				else
 				{
-					Debug.LogError("The 'Events After Each Cycle' list contains multiple entries with the same cycle number. (" + thing.afterThisManyCycles + ")");
+					Debug.LogError("The 'Events After Each Cycle' list contains multiple entries with the same cycle number. (" + entry.afterThisManyCycles + ")");
 				}
 			}
 		}
