@@ -188,12 +188,12 @@ namespace brivatia
         private static GameObject GetPooledItem(GameObject prefab)
         {
             attractFXPool.RemoveAll(item => item == null);
-            foreach (GameObject test in attractFXPool)
+            foreach (GameObject pooledFX in attractFXPool)
             {
-                if (!test.activeSelf)
+                if (!pooledFX.activeSelf)
                 {
-                    test.SetActive(true);
-                    return test;
+                    pooledFX.SetActive(true);
+                    return pooledFX;
                 }
             }
 
