@@ -21,10 +21,10 @@ namespace brivatia
 		{
 			if(File.Exists(file))
 			{
-				string test = File.ReadAllText(file);
-				if(!string.IsNullOrEmpty(test))
+				string json = File.ReadAllText(file);
+				if(!string.IsNullOrEmpty(json))
 				{
-					return JsonUtility.FromJson<GameConfig>(test);
+					return JsonUtility.FromJson<GameConfig>(json);
 				}
 			}
 			return null;
