@@ -36,10 +36,10 @@ namespace brivatia
             if (activations == null || activations.Count == 0)
                 return;
 
-            float num = timer / testingPeriod;
+            float progress = timer / testingPeriod;
             // Each object gets an equal slice of the period. For example, 4 objects, a period of 4
             // and a timer of 2.5 give 0.625 * 4 = 2.5, truncated to index 2.
-            int activatedIndex = (int)(activations.Count * num);
+            int activatedIndex = (int)(activations.Count * progress);
             for (int i = 0; i < activations.Count; i++)
             {
                 bool isActive = (activatedIndex == i);
