@@ -244,7 +244,7 @@ namespace brivatia
 			{
 				return;
 			}
-			bool flag = false;
+			bool hasUnresolvedReference = false;
 			// Rebuilt every call with one slot per GUID entry, null where unresolved, keeping
 			// indices aligned.
 			m_CrossSceneObjects.Clear();
@@ -257,7 +257,7 @@ namespace brivatia
 					gameObject = m_CrossSceneObjectGUIDs[i].gameObject;
 					if (gameObject == null)
 					{
-						flag = true;
+						hasUnresolvedReference = true;
 					}
 				}
 				m_CrossSceneObjects.Add(gameObject);
@@ -266,7 +266,7 @@ namespace brivatia
 			// Debug event to warn people when attention is required debugging - issue occurs when commands linked to another scene that does not exist or is not loaded in the level context the commands are being run
 			if (Application.isPlaying)
 			{
-				if (flag)
+				if (hasUnresolvedReference)
 				{
 					bool shouldAlert = true;
 					// Frames spent while streaming is busy are not counted toward the stall
