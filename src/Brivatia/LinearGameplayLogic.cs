@@ -158,8 +158,8 @@ namespace brivatia
 			{
 				// Loading blocks only the first start; once execution has started, later loading
 				// does not halt it while isReady holds.
-				bool flag = AppManagerSomerville.singleton.streamManager.IsBusy();
-				if ((!isReady) || (waitUntilLoadingFinishedBeforeExecuting && flag))
+				bool isStreamBusy = AppManagerSomerville.singleton.streamManager.IsBusy();
+				if ((!isReady) || (waitUntilLoadingFinishedBeforeExecuting && isStreamBusy))
 				{
 					shouldCommandSetContinue = false;
 				}
