@@ -54,15 +54,15 @@ namespace brivatia
                             b01Done &= (interaction01Back.Get01Value() == 0);
                         }
 
-                        Transform player2 = AppManagerSomerville.Helper_PlayerEntity.PositionTracker;
+                        Transform playerTracker = AppManagerSomerville.Helper_PlayerEntity.PositionTracker;
                         // While both values are at zero, the side nearest the player is enabled,
                         // using squared distance to each bounding zone. Ties go to the back.
                         if (b01Done)
                         {
                             if (interaction01Back)
                             {
-                                float distFront = (player2.position - interaction01Front.boundingZone.GetClosestPoint(player2.position)).sqrMagnitude;
-                                float distBack = (player2.position - interaction01Back.boundingZone.GetClosestPoint(player2.position)).sqrMagnitude;
+                                float distFront = (playerTracker.position - interaction01Front.boundingZone.GetClosestPoint(playerTracker.position)).sqrMagnitude;
+                                float distBack = (playerTracker.position - interaction01Back.boundingZone.GetClosestPoint(playerTracker.position)).sqrMagnitude;
                                 if (distFront < distBack)
                                 {
                                     interaction01Back.enabled = false;
@@ -81,19 +81,19 @@ namespace brivatia
                         }
                        
 
-                        EntityBase cinteractor = interaction01Front.GetCurrentClient();
-                        if (!cinteractor && interaction01Back)
+                        EntityBase currentClient = interaction01Front.GetCurrentClient();
+                        if (!currentClient && interaction01Back)
                         {
-                            cinteractor = interaction01Back.GetCurrentClient();
+                            currentClient = interaction01Back.GetCurrentClient();
                         }
-                        Vector2 aim2 = new Vector2(0, 0);
-                        if (cinteractor)
+                        Vector2 clientAim = new Vector2(0, 0);
+                        if (currentClient)
                         {
-                            cinteractor.cached_EntityComponentInteractionController.GetUserInputAim2D(ref aim2);
+                            currentClient.cached_EntityComponentInteractionController.GetUserInputAim2D(ref clientAim);
                         }
                         // Having no client counts as non-vertical input, so letting go also counts
                         // toward the swap back.
-                        if (!cinteractor || Mathf.Abs(aim2.y) <= Mathf.Abs(aim2.x))
+                        if (!currentClient || Mathf.Abs(clientAim.y) <= Mathf.Abs(clientAim.x))
                         {
                             end01Time += Time.deltaTime;
                             // The timer keeps running while a value is non-zero, so the swap back
