@@ -915,16 +915,16 @@ namespace brivatia
         /// </summary>
         private float GetInput(InputControllerSomerville.eControlType input, out bool pressedOnThisFrame)
         {
-            var foundInputValue = AppManagerSomerville.singleton.inputControllerManager.currentInputController.GetInput(input, out float value,
+            var foundInputValue = AppManagerSomerville.singleton.inputControllerManager.currentInputController.GetInput(input, out float pressedValue,
                 InputControllerSomerville.eTrigger.OnFrameWeWerePressedOnly);
 
-            var unused = AppManagerSomerville.singleton.inputControllerManager.currentInputController.GetInput(input, out float value2,
+            var unused = AppManagerSomerville.singleton.inputControllerManager.currentInputController.GetInput(input, out float heldValue,
                 InputControllerSomerville.eTrigger.OnHeld);
 
             pressedOnThisFrame = foundInputValue;
 
 
-            return value2;
+            return heldValue;
         }
 
         
