@@ -72,7 +72,7 @@ namespace brivatia
 
         void StableMovement(float3 playerInputDir)
         {
-            AnglularMomentum(playerInputDir);
+            AngularMomentum(playerInputDir);
 
             //Finally, new rot angle
             m_RotEulerAngle.z += m_AngularVelocity;
@@ -83,7 +83,7 @@ namespace brivatia
                 m_OutOfControlRotSet = false;
         }
 
-        void AnglularMomentum(float3 playerInputDir)
+        void AngularMomentum(float3 playerInputDir)
         {
             float directionAngle = Vector3.SignedAngle(Vector3.Normalize(m_RotationChild.right), Vector3.Normalize(playerInputDir), Vector3.forward);
 
