@@ -147,7 +147,7 @@ namespace brivatia
 				StopCoroutine(m_BalaTargetMatchRoutine);
 			}
 
-			m_BalaTargetMatchRoutine = StartCoroutine(BalaTakeDownStalkerTargertMatching());
+			m_BalaTargetMatchRoutine = StartCoroutine(BalaTakeDownStalkerTargetMatching());
 		}
 
 		void PlayerTripLogic()
@@ -159,7 +159,7 @@ namespace brivatia
 			}
 		}
 
-		IEnumerator BalaTakeDownStalkerTargertMatching()
+		IEnumerator BalaTakeDownStalkerTargetMatching()
 		{
 			// Each single-frame yield lets the previous request take effect before the next step
 			// reads its state.
