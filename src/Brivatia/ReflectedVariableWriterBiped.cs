@@ -76,7 +76,7 @@ namespace brivatia
 			get { return isActive; }
 		}
 
-		bool DeprecatedIsEanbled()
+		bool DeprecatedIsEnabled()
         {
             bool enabled = true;
 
@@ -143,7 +143,7 @@ namespace brivatia
             }
             else
             {
-                enabled = DeprecatedIsEanbled();
+                enabled = DeprecatedIsEnabled();
             }
 
             if (animator == null)
