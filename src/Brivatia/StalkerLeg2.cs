@@ -378,7 +378,7 @@ namespace Brivatia
                 }
                 // Only the leg with the largest potential among its neighbours lifts, and only
                 // while none of them is lifting.
-                if (potential > 0 && !NeighboursAreStepping() && potential >= MaxNaighbourPotential())
+                if (potential > 0 && !NeighboursAreStepping() && potential >= MaxNeighbourPotential())
                 {
                     isStepping = true;
                     lastTarget = currentTarget;
@@ -541,7 +541,7 @@ namespace Brivatia
             return false;
         }
 
-        float MaxNaighbourPotential()
+        float MaxNeighbourPotential()
         {
             if (neighbours != null)
             {
