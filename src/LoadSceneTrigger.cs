@@ -13,7 +13,7 @@ public class LoadSceneTrigger : MonoBehaviour
     /// <summary>
     /// Clears the handle once an operation finishes, so a later exit unloads right away.
     /// </summary>
-    private void NullfySceneLoadOp(AsyncOperation asyncOp)
+    private void NullifySceneLoadOp(AsyncOperation asyncOp)
     {
         sceneLoadOp = null;
     }
@@ -25,7 +25,7 @@ public class LoadSceneTrigger : MonoBehaviour
             sceneLoadOp = SceneManager.LoadSceneAsync(sceneName, LoadSceneMode.Additive);
 
             if(sceneLoadOp != null)
-                sceneLoadOp.completed += NullfySceneLoadOp;
+                sceneLoadOp.completed += NullifySceneLoadOp;
         }
     }
 
@@ -41,14 +41,14 @@ public class LoadSceneTrigger : MonoBehaviour
                 {
                     sceneLoadOp = SceneManager.UnloadSceneAsync(sceneName);
                     if(sceneLoadOp != null)
-                        sceneLoadOp.completed += NullfySceneLoadOp;
+                        sceneLoadOp.completed += NullifySceneLoadOp;
                 };
             }
             else
             {
                 sceneLoadOp = SceneManager.UnloadSceneAsync(sceneName);
                 if(sceneLoadOp != null)
-                    sceneLoadOp.completed += NullfySceneLoadOp;
+                    sceneLoadOp.completed += NullifySceneLoadOp;
             }
         }
     }
