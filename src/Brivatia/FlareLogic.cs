@@ -80,7 +80,7 @@ namespace brivatia
             {
                 TestIfFlareSubmerged();
 
-                UpdateFlarePlaybles();
+                UpdateFlarePlayables();
             }
 
         }
@@ -108,7 +108,7 @@ namespace brivatia
             }
         }
 
-        void UpdateFlarePlaybles()
+        void UpdateFlarePlayables()
         {
             bool changedState = false;
 
