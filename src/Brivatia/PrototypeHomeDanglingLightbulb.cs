@@ -119,7 +119,7 @@ namespace brivatia
 				if (bulbPickup.IsInUse)
 				{
 					// Update measurements
-					UpdateMeasurments();
+					UpdateMeasurements();
 
 					// Change John's speed
 					ChangePlayerSpeed();
@@ -151,7 +151,7 @@ namespace brivatia
         }
 
 
-		void UpdateMeasurments()
+		void UpdateMeasurements()
 		{
 			// Distances are measured flat on the floor plane, so height differences never affect
 			// slowdown or pull.
