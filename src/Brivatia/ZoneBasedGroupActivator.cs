@@ -51,20 +51,20 @@ namespace brivatia
 			int insideCount = 0;
             int outsideCount = 0;
 
-			Vector3 vector3;
+			Vector3 memberPosition;
 			// Members are enumerated by index up to the total member count. A null or unresolved
 			// optional member is skipped, so later members are still counted.
 			int memberCount = (includePlayerInTheTest ? 1 : 0) + (hiveMindGroup ? hiveMindGroup.CurrentMembers.Count : 0) + (optionalGameObjectMembers != null ? optionalGameObjectMembers.Count : 0);
 			for (int index = 0; index < memberCount; index++)
 			{
-				if (!TryGetMember(index, out vector3))
+				if (!TryGetMember(index, out memberPosition))
 				{
 					continue;
 				}
 				groupSize++;
 
 
-				if (IsInside(vector3))
+				if (IsInside(memberPosition))
 				{
                     insideCount++;
 				}
