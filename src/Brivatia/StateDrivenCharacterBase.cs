@@ -4378,20 +4378,20 @@ namespace brivatia
         /// Keeps a direction in the wedge between the two set vectors, judged by 2D cross-product
         /// signs on XZ. A direction outside is replaced by whichever bound is nearer in angle.
         /// </summary>
-        Vector3 RestrictYawBetweenDirectionVectors(Vector3 someVal)
+        Vector3 RestrictYawBetweenDirectionVectors(Vector3 direction)
         {
-            Vector3 finalVal = someVal;
+            Vector3 finalVal = direction;
 
             Vector2 dir1 = new Vector2(m_RestrictYawDir_1.x, m_RestrictYawDir_1.z);
-            Vector2 val = new Vector2(someVal.x, someVal.z);
+            Vector2 val = new Vector2(direction.x, direction.z);
             Vector2 dir2 = new Vector2(m_RestrictYawDir_2.x, m_RestrictYawDir_2.z);
 
-            // If someval is inside the two given values - we return it untouched
+            // If direction is inside the two given values - we return it untouched
             if (!((dir1.y * val.x - dir1.x * val.y) * (dir1.y * dir2.x - dir1.x * dir2.y) >= 0 &&
                 (dir2.y * val.x - dir2.x * val.y) * (dir2.y * dir1.x - dir2.x * dir1.y) >= 0))
             {
-                // If someval is not inside the given values - we return the values that it is closest to
-                if (Vector3.Angle(m_RestrictYawDir_1, someVal) < Vector3.Angle(m_RestrictYawDir_2, someVal))
+                // If direction is not inside the given values - we return the values that it is closest to
+                if (Vector3.Angle(m_RestrictYawDir_1, direction) < Vector3.Angle(m_RestrictYawDir_2, direction))
                 {
                     finalVal = m_RestrictYawDir_1;
                 }
