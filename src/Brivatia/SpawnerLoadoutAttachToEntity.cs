@@ -12,10 +12,10 @@ namespace brivatia
         public override void OnSpawned(SpawnableItem owner)
         {
             // Only the first AttachToEntityBone found in the hierarchy gets the target.
-            var attachme = owner.GetComponentInChildren<AttachToEntityBone>();
-            if (attachme)
+            var attachToBone = owner.GetComponentInChildren<AttachToEntityBone>();
+            if (attachToBone)
             {
-                attachme._entity = entity;
+                attachToBone._entity = entity;
             }
         }
     }
