@@ -170,14 +170,13 @@ namespace brivatia
 
 		protected bool EnsureRuntimeDataIsValid()
 		{
-			bool flag = false;
 			if (this.CSRDataStyle == eCSRDataStyle.ObjectArray)
 			{
 				var csrArray = this.CSRDataArray;
 				if (csrArray != null)
 				{
 					// For array style, the array returned is filled in place.
-					return this.IfNullUpdateFromCrossSceneComponent(csrArray) || flag;
+					return this.IfNullUpdateFromCrossSceneComponent(csrArray);
 				}
 			}
 			if (this.CSRDataStyle == eCSRDataStyle.SingleComponent)
@@ -188,7 +187,7 @@ namespace brivatia
 					this.SetCSRDataComponent(component);
 				}
 			}
-			return flag;
+			return false;
 		}
 
 		public enum eErrorReport { None, AllDataLocalButHasCSRData, ContainsNullItems, MissingCSRData, ObjectListIsEmpty }
