@@ -42,7 +42,11 @@ namespace brivatia
                         p.z += targets[i].position.z;
                     }
                 }
-                // If no target resolved, used is zero and the division yields NaN components.
+                // If no target resolved, the object stays where it is.
+                if (used == 0)
+                {
+                    return;
+                }
                 p.x /= used;
                 p.y /= used;
                 p.z /= used;

@@ -135,6 +135,24 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>AveragePosition leaves its object where it is while none of its targets is in the level.</summary>
+        [Fact]
+        public void AnAverageOfTargetsNoneOfWhichIsInTheLevelKeepsItsPosition()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                GameObject go = new GameObject("BoatCamTarget");
+                go.SetActive(false);
+                go.transform.position = new Vector3(3f, 1f, 2f);
+                AveragePosition average = go.AddComponent<AveragePosition>();
+                Inspector(average, "targetObjects", new Object[] { PrefabAssets.Create("BoatTag").AddComponent<AssetTagID>() });
+                go.SetActive(true);
+                game.Frames(2);
+
+                AssertNear(new Vector3(3f, 1f, 2f), go.transform.position);
+            }
+        }
+
         /// <summary>Sets a script's serialized field, as the inspector does.</summary>
         static void Inspector(object script, string field, object value)
         {
