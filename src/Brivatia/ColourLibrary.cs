@@ -8,10 +8,7 @@ namespace brivatia
     {
         public static class Red
         {
-            /// <summary>
-            /// Set to an equal grey despite its group name.
-            /// </summary>
-            public static Color Desire = new Color(234.0f / 255.0f, 234.0f / 255.0f, 234.0f / 255.0f);
+            public static Color Desire = new Color(234.0f / 255.0f, 60.0f / 255.0f, 83.0f / 255.0f);
             public static Color Burgandy = new Color(141.0f / 255.0f, 2.0f / 255.0f, 31.0f / 255.0f);
             public static Color Ferrari = new Color(1.0f, 40.0f / 255.0f, 0.0f);
             public static Color Indian = new Color(205.0f / 255.0f, 92.0f / 255.0f, 92.0f / 255.0f);
