@@ -57,13 +57,13 @@ namespace brivatia
                 m_CharacterController = owner.unityCharacterController;
                 m_InputController = AppManagerSomerville.singleton.inputControllerManager.currentInputController;
                 m_RootTrans = owner.transform;
-                m_Init = true;
             
                 // Only the first flight guide found across all loaded scenes is used; with no
                 // guide present the indexing throws and init stays incomplete until a guide is
                 // found.
                 List<FlightGuide> flightGuides = UnityUtils.FindComponentsInAllScenes<FlightGuide>(true);
                 m_FlightGuide = flightGuides[0];
+                m_Init = true;
 
                 m_TravelDir = Vector3.zero;
             }

@@ -177,6 +177,35 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>A flyer placed before its flight guide's scene has one starts steering once the guide is there:
+        /// its travel direction follows the guide's path.</summary>
+        [Fact]
+        public void AFlyerPlacedBeforeItsFlightGuideFollowsTheGuideOnceItIsThere()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                GameObject flyer = Level.Object("Spectre", new Vector3(0f, 5f, 20f));
+                flyer.AddComponent<CharacterController>();
+                EntityBase entity = flyer.AddComponent<EntityBase>();
+                entity.useDebugDialog = false;
+                EntityComponentFlyMovement fly = Level.Object("EntityComponentFlyMovement", Vector3.zero, flyer).AddComponent<EntityComponentFlyMovement>();
+                Level.Wake(entity);
+                game.Frames(3);
+
+                GameObject guide = Level.Object("FlightGuide", new Vector3(0f, 5f, 20f));
+                guide.AddComponent<ShapeCuboid>();
+                guide.AddComponent<FlightGuide>().m_FlightGuideAnimator = guide.AddComponent<Animator>();
+                guide.SetActive(true);
+                for (int i = 1; i <= 3; i++)
+                {
+                    guide.transform.position = new Vector3(i, 5f, 20f);
+                    game.Frames(1);
+                }
+
+                Assert.Equal(Vector3.right, fly.m_TravelDir);
+            }
+        }
+
         /// <summary>A private [SerializeField] as the inspector sets it.</summary>
         static void SetSerialized(object target, string field, object value)
         {
