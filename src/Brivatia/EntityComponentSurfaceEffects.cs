@@ -310,6 +310,14 @@ namespace brivatia
                     {
                         particleSystemInstances.TryGetValue(particleSystemToUse.GetInstanceID(), out instance);
                     }
+
+                    if (instance)
+                    {
+                        //Spawn the effect at the position of impact
+                        instance.transform.position = handInfo.impactPosition + transform.TransformDirection(positionOffset);
+                        instance.transform.rotation = Quaternion.LookRotation(transform.forward, handInfo.surfaceNormal);
+                        instance.Play(true);
+                    }
                 }
             }
         }
