@@ -86,13 +86,13 @@ namespace brivatia
                         return true;
 
                     case eControlType.MoveUp:
-                        // Up keeps the negative y range and down the positive one, the opposite of
-                        // the stick's usual direction.
-                        value = Mathf.Clamp(gamepad.leftStick.ReadValue().y, -1, 0);
+                        // Up keeps the positive y range and down the negative one, as left and
+                        // right do with x.
+                        value = Mathf.Clamp(gamepad.leftStick.ReadValue().y, 0, 1);
                         return true;
 
                     case eControlType.MoveDown:
-                        value = Mathf.Clamp(gamepad.leftStick.ReadValue().y, 0, 1);
+                        value = Mathf.Clamp(gamepad.leftStick.ReadValue().y, -1, 0);
                         return true;
 
                     case eControlType.SecondaryHorizontal:
