@@ -49,8 +49,8 @@ namespace brivatia {
                 // force state to asking question, to force the sequence to go through
                 droneComms.ForceOverrideState = CommunicationStatesBase.State.Asking_Question;
                 droneComms.ForceSequence = sequence;
-                hasBeenTriggered = true;
             }
+            hasBeenTriggered = true;
 
             // Always returns false on the triggering call, so completion is checked from the next
             // call on.

@@ -219,6 +219,27 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>A drone sequence for a drone without communication states is done on the next poll, and the sequence
+        /// goes on.</summary>
+        [Fact]
+        public void DroneSequenceForADroneWithoutCommsFinishes()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                EntityBase drone = AIScene.Entity<EntityBase>("MuteDrone", Vector3.zero, go => { });
+                GameObject lamp = Level.Object("Lamp", Vector3.zero);
+                LogicCommand_DronePlaySequence play = ScriptableObject.CreateInstance<LogicCommand_DronePlaySequence>();
+                play.drone = drone.gameObject;
+                play.sequence = ScriptableObject.CreateInstance<CommunicationSequence>();
+                play.style = LogicCommand_DronePlaySequence.eStyle.TriggerSequenceAndWaitTillFinished;
+                LinearGameplayLogic logic = Logic("DroneLogic", play, Enable(lamp));
+                game.Frames(4);
+
+                Assert.True(lamp.activeSelf);
+                Assert.True(logic.Ended());
+            }
+        }
+
         /// <summary>A wait for a target that was destroyed before the wait began passes at once.</summary>
         [Fact]
         public void DestroyedConditionPassesForATargetAlreadyGone()
