@@ -23,7 +23,7 @@ namespace brivatia
 			newParent = ReferencingUtils.ResolveGameObjectFromReferenceOrDirectLinkOrEntityAssetTagId<Transform>(newParentObject, false);
 
 			//Find the new parent bone from the unity object
-			if (m_Bone != BipedSkeletonDefinition.eBone.None)
+			if (m_Bone != BipedSkeletonDefinition.eBone.None && newParent)
 			{
 				//Convert the GameObject to a transform to get the moving parts.
 				BipedSkeletonRuntimeInstance ParentSkeletonInstance = newParent.gameObject.GetComponentInChildren<BipedSkeletonRuntimeInstance>();

@@ -240,6 +240,28 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>A reparent to a bone whose parent object does not resolve moves nothing, and the sequence goes on.</summary>
+        [Fact]
+        public void ReparentToABoneOfAParentThatDoesNotResolveMovesNothing()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                NamedReference missing = ScriptableObject.CreateInstance<NamedReference>();
+                GameObject crate = Level.Wake(Level.Object("Crate", Vector3.zero).transform).gameObject;
+                GameObject lamp = Level.Object("Lamp", Vector3.zero);
+                LogicCommand_ReparentToBone reparent = ScriptableObject.CreateInstance<LogicCommand_ReparentToBone>();
+                reparent.targets = new Object[] { crate };
+                reparent.newParentObject = missing;
+                reparent.m_Bone = BipedSkeletonDefinition.eBone.RightHand;
+                LinearGameplayLogic logic = Logic("HandOver", reparent, Enable(lamp));
+                game.Frames(3);
+
+                Assert.Null(crate.transform.parent);
+                Assert.True(lamp.activeSelf);
+                Assert.True(logic.Ended());
+            }
+        }
+
         /// <summary>A wait for a target that was destroyed before the wait began passes at once.</summary>
         [Fact]
         public void DestroyedConditionPassesForATargetAlreadyGone()
