@@ -3,8 +3,8 @@ using UnityEngine;
 namespace brivatia
 {
 	/// <summary>
-	/// Condition that waits on attachment of placement goal users. The result depends only on
-	/// goalInUse and groupTarget; triggerMode only changes the debug text.
+	/// Condition that waits on attachment of placement goal users, or on their detachment when
+	/// triggerMode is IsNotAttached, for every target or any one per groupTarget.
 	/// </summary>
 	public class LogicCommand_PlacementGoalUserStatus : LogicCommand_Condition
 	{
@@ -38,6 +38,7 @@ namespace brivatia
 		private bool Resolved()
 		{
 			int targets = _users.Length;
+			bool attached = triggerMode == TriggerMode.IsAttached;
 			switch(groupTarget)
 			{
 				case GroupMode.EveryTarget:
@@ -46,7 +47,7 @@ namespace brivatia
 					{
 						// An unresolved target blocks EveryTarget for good. With an empty array
 						// the loop is skipped and the condition passes at once.
-						if(_users[i] == null || !_users[i].goalInUse)
+						if(_users[i] == null || (bool)_users[i].goalInUse != attached)
 							return false;
 					}
 					return true;
@@ -57,7 +58,7 @@ namespace brivatia
 					{
 						// Unresolved targets are ignored here. With an empty array AnyTarget never
 						// passes.
-						if(_users[i] && _users[i].goalInUse)
+						if(_users[i] && (bool)_users[i].goalInUse == attached)
 							return true;
 					}
 					return false;

@@ -262,6 +262,27 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>A wait for a placement goal user to be not attached passes at once for a user that is on no goal.</summary>
+        [Fact]
+        public void NotAttachedConditionPassesForAUserOnNoGoal()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                GameObject battery = Level.Object("Battery", Vector3.zero);
+                battery.AddComponent<PlacementGoalUser>();
+                Level.Wake(battery.transform);
+                GameObject lamp = Level.Object("Lamp", Vector3.zero);
+                LogicCommand_PlacementGoalUserStatus free = ScriptableObject.CreateInstance<LogicCommand_PlacementGoalUserStatus>();
+                free.placementGoalUsers = new Object[] { battery };
+                free.triggerMode = LogicCommand_PlacementGoalUserStatus.TriggerMode.IsNotAttached;
+                LinearGameplayLogic logic = Logic("BatteryLogic", free, Enable(lamp));
+                game.Frames(3);
+
+                Assert.True(lamp.activeSelf);
+                Assert.True(logic.Ended());
+            }
+        }
+
         /// <summary>A wait for a target that was destroyed before the wait began passes at once.</summary>
         [Fact]
         public void DestroyedConditionPassesForATargetAlreadyGone()
