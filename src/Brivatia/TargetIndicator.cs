@@ -30,13 +30,17 @@ namespace brivatia
             {
                 return;
             }
-            if (!player)
+            if (!player || !target)
             {
                 my = transform;
-                // Everything is resolved once, keyed on the player; a target that fails to resolve
-                // is not retried.
+                // Everything is resolved again until both the player and the target are found; a
+                // target that does not resolve yet is retried on the next frame.
                 target = _target.ResolveGameObjectFromReferenceOrDirectLinkOrEntityAssetTagId<Transform>();
                 player = AppManagerSomerville.Helper_PlayerEntity.PositionTracker;
+            }
+            if (!target)
+            {
+                return;
             }
 
             Vector3 tPos = target.position + targetOffset;

@@ -330,5 +330,23 @@ namespace Game.Tests
                 Assert.True(torch.enableOnFinishedBurning.activeSelf);
             }
         }
+
+        /// <summary>A target indicator whose target is placed only after the game is ready shows at the target once it
+        /// is there.</summary>
+        [Fact]
+        public void TargetIndicatorFindsATargetPlacedLater()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                NamedReference targetName = ScriptableObject.CreateInstance<NamedReference>();
+                GameObject marker = AIScene.Place("TargetMarker", Vector3.zero, go => Level.Set(go.AddComponent<TargetIndicator>(), "_target", targetName));
+                game.Frames(3);
+
+                GameObject crate = AIScene.Place("Crate", new Vector3(3f, 1f, 0f), go => go.AddComponent<NamedReferenceInstance>().namedReference = targetName);
+                game.Frames(2);
+
+                Assert.Equal(crate.transform.position, marker.transform.position);
+            }
+        }
     }
 }
