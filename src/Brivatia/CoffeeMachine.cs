@@ -48,7 +48,7 @@ namespace brivatia
 						{
 							hasMug = true;
 							emptyMug.SetActive(true);
-							AppManagerSomerville.singleton.gameStatus.currentPlayerStatus.inventory.AddItem(coffeeItem.itemID, false);
+							AppManagerSomerville.singleton.gameStatus.currentPlayerStatus.inventory.TryRemoveItem(coffeeItem.itemID);
 						}
 					}
 					if (fillTime > 0f && hasMug)

@@ -93,6 +93,44 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>The coffee machine fills the mug in it and puts out a full one; a player holding a drunk coffee who
+        /// presses at the machine again gives the mug back: the coffee leaves the inventory and the empty mug stands in
+        /// the machine.</summary>
+        [Fact]
+        public void ReturningADrunkCoffeeToTheMachineTakesTheCoffee()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                GameItemInventory inventory = AppManager.CurrentPlayerCharactersInventory;
+                CharacterItemCoffee coffee = game.Player.GetComponentInChildren<CharacterItemCoffee>();
+                ZoneBase zone = Level.Wake(Level.Zone("KitchenZone", Shelf, Vector3.one * 2f));
+                GameObject mugPrefab = PrefabAssets.Create("FullMug");
+                Pickup<PickupCoffee>(mugPrefab, Item("Coffee"), zone);
+                GameObject go = Level.Object("CoffeeMachine", Shelf);
+                GameObject emptyMug = Level.Object("EmptyMug", Shelf, go);
+                CoffeeMachine machine = go.AddComponent<CoffeeMachine>();
+                Level.Set(machine, "zone", zone);
+                Level.Set(machine, "coffeeFall", Level.Object("CoffeeFall", Shelf, go));
+                Level.Set(machine, "emptyMug", emptyMug);
+                Level.Set(machine, "coffeeMug", mugPrefab.GetComponent<PickupItem>());
+                Level.Set(machine, "coffeeItem", Item("Coffee"));
+                Level.Set(machine, "coffeeRef", coffee.GetComponent<NamedReferenceInstance>().namedReference);
+                Level.Wake(machine);
+                Level.Teleport(game.Player, Shelf);
+                game.Frames(3);
+
+                Press(game, KeyCode.LeftShift);
+                game.Frames(150);
+                Assert.False(emptyMug.activeSelf);
+                inventory.AddItem("Coffee");
+                coffee.drankValue = coffee.timeToDrink;
+
+                Press(game, KeyCode.LeftShift);
+                Assert.Equal(0, inventory.CountItems("Coffee"));
+                Assert.True(emptyMug.activeSelf);
+            }
+        }
+
         /// <summary>A pickup that needs crouching takes the item only while the player holds down.</summary>
         [Theory]
         [InlineData(false, 0)]
