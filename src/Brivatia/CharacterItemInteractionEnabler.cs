@@ -16,7 +16,7 @@ namespace brivatia
 			if(inUse == true)
 			{
 				// Lost
-				if(currentClient == null)
+				if(IsInUse == false)
 				{
 					inUse = false;
 					// Toggles only if the client let go within half a second of starting; longer
@@ -32,7 +32,7 @@ namespace brivatia
 			}
 			else
 			{
-				if(currentClient != null)
+				if(IsInUse == true)
 				{
 					inUse = true;
 					// Start time of this use.

@@ -131,6 +131,27 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>An enabler toggles its objects when the player lets go of it after a short click.</summary>
+        [Theory]
+        [InlineData(true, 10)]
+        public void AnEnablerTogglesItsObjectsOnRelease(bool shortClickOnly, int heldFrames)
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                Hands(game);
+                GameObject lamp = Level.Object("Lamp", Vector3.zero);
+                CharacterItemInteractionEnabler enabler = Interaction<CharacterItemInteractionEnabler>("LampSwitch", new Vector3(0f, 1f, 0.7f));
+                Level.Set(enabler, "toToggle", new[] { lamp });
+                Level.Set(enabler, "shortClickOnly", shortClickOnly);
+                Level.Wake(enabler);
+                game.Frames(3);
+
+                Press(game, KeyCode.LeftControl, heldFrames);
+                game.Frames(3);
+                Assert.True(lamp.activeSelf);
+            }
+        }
+
         /// <summary>A carried animated entity is set down again in front of the player, at the item's put-down offset,
         /// back under the object it was placed in.</summary>
         [Fact]
