@@ -19,9 +19,9 @@ namespace brivatia
 				if(IsInUse == false)
 				{
 					inUse = false;
-					// Toggles only if the client let go within half a second of starting; longer
-					// holds toggle nothing, even when shortClickOnly is false.
-					if(Time.time - lastInput <= shortClickTime)
+					// With shortClickOnly, toggles only if the client let go within half a second of
+					// starting; longer holds toggle nothing.
+					if(shortClickOnly == false || Time.time - lastInput <= shortClickTime)
 					{
 						foreach(var item in toToggle)
 						{

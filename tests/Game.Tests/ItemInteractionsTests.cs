@@ -131,9 +131,11 @@ namespace Game.Tests
             }
         }
 
-        /// <summary>An enabler toggles its objects when the player lets go of it after a short click.</summary>
+        /// <summary>An enabler toggles its objects when the player lets go of it after a short click, or after a long
+        /// hold when it takes more than short clicks.</summary>
         [Theory]
         [InlineData(true, 10)]
+        [InlineData(false, 60)]
         public void AnEnablerTogglesItsObjectsOnRelease(bool shortClickOnly, int heldFrames)
         {
             using (BootedGame game = new BootedGame())
