@@ -273,6 +273,8 @@ namespace brivatia
 			// lost ability to do this? 
 			if(HasRequiredInput(currentClient, false) == false )
 			{
+				if(disableOnceUsed == true)
+					isDisabled = true;
 				return eState.ReleasingItem;
 			}
 

@@ -154,6 +154,29 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>A drag point that stays used once used (as it does by default) takes no second drag.</summary>
+        [Fact]
+        public void ADragPointUsedOnceTakesNoSecondDrag()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                Hands(game);
+                CharacterItemInteractionDragPoint sack = Interaction<CharacterItemInteractionDragPoint>("Sack", new Vector3(0f, 1f, 0.7f));
+                Level.Wake(sack);
+                game.Frames(3);
+
+                Input.SetKey(KeyCode.LeftControl, true);
+                game.Frames(30);
+                Assert.Same(game.Player, sack.GetCurrentClient());
+                Input.SetKey(KeyCode.LeftControl, false);
+                game.Frames(60);
+                Assert.False(sack.IsInUse);
+                Input.SetKey(KeyCode.LeftControl, true);
+                game.Frames(5);
+                Assert.False(sack.IsInUse);
+            }
+        }
+
         /// <summary>A carried animated entity is set down again in front of the player, at the item's put-down offset,
         /// back under the object it was placed in.</summary>
         [Fact]
