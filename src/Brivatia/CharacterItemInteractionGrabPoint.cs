@@ -173,6 +173,8 @@ namespace brivatia
                     
                     if (!HasRequiredInput(currentClient))
                     {
+                        if (disableOnceUsed)
+                            isDisabled = true;
                         nextState = eState.ReleasingItem;
                     }
                     else

@@ -177,6 +177,29 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>A grab point that stays used once used (as it does by default) takes no second grab.</summary>
+        [Fact]
+        public void AGrabPointUsedOnceTakesNoSecondGrab()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                Hands(game);
+                CharacterItemInteractionGrabPoint handle = Interaction<CharacterItemInteractionGrabPoint>("Handle", new Vector3(0f, 1f, 0.7f));
+                Level.Wake(handle);
+                game.Frames(3);
+
+                Input.SetKey(KeyCode.LeftControl, true);
+                game.Frames(30);
+                Assert.Same(game.Player, handle.GetCurrentClient());
+                Input.SetKey(KeyCode.LeftControl, false);
+                game.Frames(60);
+                Assert.False(handle.IsInUse);
+                Input.SetKey(KeyCode.LeftControl, true);
+                game.Frames(5);
+                Assert.False(handle.IsInUse);
+            }
+        }
+
         /// <summary>A carried animated entity is set down again in front of the player, at the item's put-down offset,
         /// back under the object it was placed in.</summary>
         [Fact]
