@@ -184,7 +184,9 @@ namespace brivatia
                         Vector2 direction;
                         GetUserInput(out direction);
 
-                        currentDirection = direction;
+                        // A centred stick keeps the last arm, so the slider runs back along it.
+                        if (direction != Vector2.zero)
+                            currentDirection = direction;
                         // The squared magnitude gives distance. Since GetUserInput zeroes one
                         // axis, this is the square of the remaining stick value, for example 0.5
                         // gives 0.25.
@@ -197,9 +199,6 @@ namespace brivatia
                     var t = Mathf.Min(1.0f, stateTimer / timeToPutDown);
                     t = CurveManager.EvaluateCurve(CurveBase.eType.EaseInOutSine, t);
                     targetDistance = 0;
-                    // Zeroing the direction snaps the slider to the centre at once, whatever
-                    // currentDistance is.
-                    currentDirection = Vector2.zero;
                     currentIKWeight = 1.0f;
                     
                     if (stateTimer >= timeToPutDown)

@@ -200,6 +200,34 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>A cross slider pushed along an arm past its auto-open threshold and let go (with the stick, or a few
+        /// frames after it) runs on to fully open along that arm.</summary>
+        [Theory]
+        [InlineData(0)]
+        [InlineData(5)]
+        public void ACrossSliderLetGoPastItsThresholdRunsFullyOpen(int framesAfterStick)
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                Hands(game);
+                CharacterItemInteractionCrossSlider slider = Interaction<CharacterItemInteractionCrossSlider>("Hatch", new Vector3(0f, 1f, 0.7f));
+                slider.pickUpPose = Level.Object("Pose", slider.transform.position, slider.gameObject).AddComponent<IKPoseBase>();
+                slider.sliderTransform = Level.Object("Knob", slider.transform.position, slider.gameObject).transform;
+                Level.Wake(slider);
+                game.Frames(3);
+
+                Input.SetKey(KeyCode.LeftControl, true);
+                game.Frames(5);
+                Assert.Same(game.Player, slider.GetCurrentClient());
+                Press(game, KeyCode.D, 40);
+                game.Frames(framesAfterStick);
+                Input.SetKey(KeyCode.LeftControl, false);
+                game.Frames(60);
+                Assert.False(slider.IsInUse);
+                Assert.Equal(slider.crossRadius, slider.sliderTransform.localPosition.x, 3);
+            }
+        }
+
         /// <summary>A carried animated entity is set down again in front of the player, at the item's put-down offset,
         /// back under the object it was placed in.</summary>
         [Fact]
