@@ -36,9 +36,6 @@ namespace brivatia
 
 		void OnEnable()
 		{
-			if (playOnEnabled)
-				Play();
-
 			// The burst effect is created once under the charge light; RedBurst needs it and a
 			// chargeLight.
 			if (!_redBurstFX && chargeLight)
@@ -46,6 +43,9 @@ namespace brivatia
 				_redBurstFX = Instantiate(redBurstFX, chargeLight.transform);
 				_redBurstFX.transform.localPosition = Vector3.zero;
 			}
+
+			if (playOnEnabled)
+				Play();
 		}
 
 		void Update()

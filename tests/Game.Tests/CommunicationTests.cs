@@ -287,5 +287,34 @@ namespace Game.Tests
                 Assert.Equal(State.Signalling_Minor_Panic, council.CurrentState);
             }
         }
+
+        /// <summary>A drone's power sequence played as it is enabled can open with a red burst: the burst effect
+        /// under its charge light plays.</summary>
+        [Fact]
+        public void ASequencePlayedOnEnableOpensWithItsRedBurst()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                GameObject lightGo = LevelContent.NewObject("Drone light", Vector3.forward * 3f);
+                lightGo.AddComponent<Light>();
+                lightGo.AddComponent<UnityEngine.Rendering.HighDefinition.HDAdditionalLightData>();
+                ChargeLight chargeLight = lightGo.AddComponent<ChargeLight>();
+                chargeLight.chargeStyle = ChargeLight.eChargeStyle.Fixed;
+                lightGo.SetActive(true);
+
+                GameObject go = LevelContent.NewObject("Drone sequence", Vector3.forward * 3f);
+                PowerSequencePrototype sequence = go.AddComponent<PowerSequencePrototype>();
+                Designer.Set(sequence, "redBurstFX", PrefabAssets.Create("RedBurstFX").AddComponent<ParticleSystem>());
+                sequence.chargeLight = chargeLight;
+                sequence.powerSequence = new[] { PowerSequencePrototype.Power.RedBurst, PowerSequencePrototype.Power.BlueCharge };
+                sequence.playOnEnabled = true;
+                go.SetActive(true);
+
+                ParticleSystem burst = lightGo.GetComponentInChildren<ParticleSystem>();
+                Assert.NotNull(burst);
+                Assert.True(burst.isPlaying);
+                Assert.Equal(EntityComponentChargePower.Power.Red, chargeLight.currentCharge);
+            }
+        }
     }
 }
