@@ -186,8 +186,9 @@ namespace brivatia
         {
             if (Conduit.Count > 0)
             {
-                foreach (RedChargeTarget_Dane conductive in Conduit)
+                for (int i = 0; i < Conduit.Count; i++)
                 {
+                    RedChargeTarget_Dane conductive = Conduit[i];
                     conductive.ConductRedPower();
                     conductive.Conducting = true;
                 }

@@ -48,6 +48,35 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>A fall-off pipe in the red wave's chain drops once the wave passes its threshold, cutting the wave
+        /// there, and the wave goes on.</summary>
+        [Fact]
+        public void AWeakPipeInTheRedWaveFallsOffAndCutsTheWave()
+        {
+            using (var game = new BootedGame())
+            using (var errors = new LoggedExceptions())
+            {
+                GameObject waveGo = LevelContent.NewObject("Red wave", Vector3.zero);
+                waveGo.AddComponent<RedChargeWaveVisualizer>();
+                waveGo.SetActive(true);
+                ZoneBase zone = LevelContent.Zone("Pipe zone", new Vector3(0f, 1f, 0.5f), 1f);
+                GameObject go = LevelContent.NewObject("Weak pipe", new Vector3(0f, 2.5f, 1f));
+                Rigidbody body = go.AddComponent<Rigidbody>();
+                body.isKinematic = true;
+                go.AddComponent<BoxCollider>();
+                go.AddComponent<MeshRenderer>();
+                RedChargeTargetWeakPipeSegment pipe = go.AddComponent<RedChargeTargetWeakPipeSegment>();
+                Designer.Set(pipe, "zone", zone);
+                Designer.Set(pipe, "amplitudeThreshold", 0.1f);
+                go.SetActive(true);
+
+                Input.SetKey(KeyCode.LeftShift, true);
+                game.Frames(30);
+                Assert.False(body.isKinematic);
+                errors.AssertNone();
+            }
+        }
+
         [Fact]
         public void MainsPowerSwitchedOnSpreadsThroughTheLinkedConduits()
         {
