@@ -33,12 +33,12 @@ namespace brivatia
         public float flareFadeSpeed;
 
         /// <summary>
-        /// Returns true when the scene ambient mode already matches the stored one, and false
+        /// Returns false when the scene ambient mode already matches the stored one, and true
         /// otherwise.
         /// </summary>
         public bool WillSceneNeedSaving()
         {
-            if ( RenderSettings.ambientMode != ambientMode )
+            if ( RenderSettings.ambientMode == ambientMode )
             {
                 return false;
             }

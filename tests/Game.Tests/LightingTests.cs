@@ -6,6 +6,7 @@ using brivatia;
 using Brivatia;
 using Host;
 using UnityEngine;
+using UnityEngine.Rendering;
 using UnityEngine.Rendering.HighDefinition;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -144,6 +145,23 @@ namespace Game.Tests
                 game.Frames(3);
                 Assert.Equal(1f, level.keyLight.intensity);
                 Assert.Equal(Color.white, level.keyLight.color);
+            }
+        }
+
+        /// <summary>The level's scene lighting setup needs the scene saved only while the scene's ambient mode differs
+        /// from the one it stores.</summary>
+        [Fact]
+        public void SceneLightingSetupNeedsSavingOnlyWhenTheAmbientModeDiffers()
+        {
+            using (LitLevel level = new LitLevel())
+            using (BootedGame game = new BootedGame())
+            {
+                SceneLightingSetup setup = UnityEngine.Object.FindObjectOfType<WorldEnvironmentSystem>().defaultLightSettingsPrefab;
+                setup.SetFromCurrentSceneLightSettings();
+                Assert.False(setup.WillSceneNeedSaving());
+
+                setup.ambientMode = setup.ambientMode == AmbientMode.Flat ? AmbientMode.Skybox : AmbientMode.Flat;
+                Assert.True(setup.WillSceneNeedSaving());
             }
         }
 
