@@ -76,6 +76,10 @@ namespace Brivatia
         void OnDisable()
         {
             DestroyImmediate(canvasObj);
+            DestroyImmediate(sourceTexture);
+            DestroyImmediate(resultTexture);
+            DestroyImmediate(source);
+            DestroyImmediate(result);
         }
 
         void Update()
