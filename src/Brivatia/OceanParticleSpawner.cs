@@ -43,7 +43,7 @@ namespace brivatia
         {
             // Size doubles with each enum step, e.g. _256 gives 256 texels per side.
             int getResolution = 64 << (int)resolution;
-            oceanMaskRT = new RenderTexture(getResolution, getResolution, 0, GraphicsFormat.R8G8B8A8_SRGB);
+            oceanMaskRT = new RenderTexture(getResolution, getResolution, 0, GraphicsFormat.R8G8B8A8_UNorm);
             // Random write access has to be enabled before Create so the kernel can write to it.
             oceanMaskRT.enableRandomWrite = true;
             oceanMaskRT.Create();
