@@ -189,13 +189,14 @@ namespace brivatia
 
             for (int i = 0; i < boneCount; i++)
             {
-                Vector3 lerpPos = Vector3.zero;
-                Quaternion lerpRot = new Quaternion(0.0f, 0.0f, 0.0f, 0.0f);
+                Vector3 lerpPos = poseBones[poseIDs[0]][i].localPosition;
+                Quaternion lerpRot = poseBones[poseIDs[0]][i].localRotation;
 
                 for (int n = 0; n < poseIDs.Length; n++)
                 {  
                     // Weights feed successive slerps, so each weight is the fraction moved toward
-                    // that pose from the running result, not an absolute share.
+                    // that pose from the running result, not an absolute share. The running result
+                    // starts at the first pose.
                     lerpPos = Vector3.Slerp(lerpPos, poseBones[poseIDs[n]][i].localPosition, weights[n]);
                     lerpRot = Quaternion.Slerp(lerpRot, poseBones[poseIDs[n]][i].localRotation, weights[n]);
                 }

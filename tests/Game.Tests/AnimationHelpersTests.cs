@@ -79,6 +79,33 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>A dummy blended half and half between two poses holds its hand halfway between them, and keeps the
+        /// turn both poses share.</summary>
+        [Fact]
+        public void DummyBlendedHalfAndHalfSitsBetweenItsTwoPoses()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                GameObject dummyObject = Level.Object("JohnDummy", Vector3.zero);
+                DummyAnimator dummy = dummyObject.AddComponent<DummyAnimator>();
+                System.Collections.Generic.List<Transform> poses = new System.Collections.Generic.List<Transform>();
+                for (int i = 0; i < 2; i++)
+                {
+                    Transform pose = Level.Object("Pose" + i, Vector3.zero).transform;
+                    Level.Object("Hand", new Vector3(0f, 0.2f + i * 0.4f, 0f), pose.gameObject).transform.localRotation = Quaternion.Euler(0f, 90f, 0f);
+                    poses.Add(pose);
+                }
+                Level.Set(dummy, "poses", poses);
+                Level.Wake(dummy);
+                game.Frames(1);
+
+                dummy.BlendPoses(new[] { 0, 1 }, new[] { 0.5f, 0.5f });
+                Transform hand = dummy.dummy.GetChild(0);
+                Assert.Equal(0.4f, hand.localPosition.y, 3);
+                Assert.Equal(90f, hand.localEulerAngles.y, 1);
+            }
+        }
+
         /// <summary>The start's curve manager eases along the curve named for each type: a quarter of the way in, the
         /// sine easings are where their sines are (within the fit of their two-key curves).</summary>
         [Fact]
