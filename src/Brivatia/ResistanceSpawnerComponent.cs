@@ -166,10 +166,11 @@ namespace brivatia {
 
         public eSedimentType sedimentType;
         /// <summary>
-        /// Uses a strict greater-than, so a value of 1 needs the smoothed charge to go above 1,
-        /// which SmoothDamp toward 1 may never reach.
+        /// Uses a strict greater-than, so it must stay below 1: SmoothDamp toward the target of 1
+        /// never goes above 1. The default 0.9 is passed after about four seconds of melting at
+        /// the default charge time of 2.
         /// </summary>
-        [Range(0,1)] public float changeStateWhenChargeReaches = 1;
+        [Range(0,1)] public float changeStateWhenChargeReaches = 0.9f;
 
         public ZoneBase canBeAffectedWhenInZone;
 

@@ -355,6 +355,33 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>A fuel block left at its default threshold, in its zone while the cannon's blue beam melts fuel,
+        /// charges blue and goes back to its emitter's pool.</summary>
+        [Fact]
+        public void AFuelBlockMeltedByTheBlueBeamGoesBackToThePool()
+        {
+            using (BootedGame game = new BootedGame())
+            using (LoggedExceptions errors = new LoggedExceptions())
+            {
+                Vector3 at = game.Player.transform.position + new Vector3(0f, 0f, 30f);
+                ZoneBase meltZone = Level.Wake(Level.Zone("MeltZone", at, Vector3.one * 4f));
+                PrototypeResistanceBaseCannonGameplay03 cannon = Level.Object("Cannon", Vector3.zero).AddComponent<PrototypeResistanceBaseCannonGameplay03>();
+                Serialized(cannon, "fuelBlocksShouldBeMelting", true);
+                GameObject prefab = PrefabAssets.Create("FuelBlock");
+                prefab.AddComponent<ResistanceBaseEmittedObject>();
+                prefab.AddComponent<ResistanceBaseGlowingObject>();
+                ResistanceBaseEmittedSediment sediment = prefab.AddComponent<ResistanceBaseEmittedSediment>();
+                sediment.canBeAffectedWhenInZone = meltZone;
+                sediment.resistanceBaseLaunchController = cannon;
+                ResistanceBaseEmitObjectsOverTime emitter = new ResistanceBaseEmitObjectsOverTime(prefab.GetComponent<ResistanceBaseEmittedObject>(), new Vector2(1f, 1f), meltZone.transform);
+                ResistanceBaseEmittedObject block = emitter.EmitInstantly();
+
+                Assert.True(game.host.RunUntil(() => !block.gameObject.activeSelf, 900));
+                Assert.Empty(emitter.GetListOfActiveEmittedObjects());
+                errors.AssertNone();
+            }
+        }
+
         /// <summary>The underground chase: the stalker heads for John, and once John passes the last checkpoint the
         /// chase is over and switches itself off.</summary>
         [Fact]
