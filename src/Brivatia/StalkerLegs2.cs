@@ -112,9 +112,9 @@ namespace Brivatia
 
         void LateUpdate()
         {
-            if (stalker && stalker.freeze) return;
-
             raycastHandle.Complete();
+
+            if (stalker && stalker.freeze) return;
             
             for (int i = 0; i < legs.Length; i++)
             {
