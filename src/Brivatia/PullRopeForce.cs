@@ -56,8 +56,11 @@ namespace brivatia
                 var shouldSoak = Mathf.Abs(axisInput - momentum) * Mathf.Sign(axisInput);
                 bufferedForce = shouldSoak * speed;
 
-                if (axisInput > 0f) johnDummy.LerpPose(startPoseID: 0, endPoseID: 2, axisInput);
-                else johnDummy.LerpPose(startPoseID: 0, endPoseID: 1, -axisInput);
+                if (johnDummy != null)
+                {
+                    if (axisInput > 0f) johnDummy.LerpPose(startPoseID: 0, endPoseID: 2, axisInput);
+                    else johnDummy.LerpPose(startPoseID: 0, endPoseID: 1, -axisInput);
+                }
 
                 // Only one fling per stick press; releasing resets pushed.
                 if (!pushed && Mathf.Abs(bufferedForce) > 0.001f)
@@ -68,7 +71,8 @@ namespace brivatia
             }
             else
             {
-                johnDummy.SetPose(0);
+                if (johnDummy != null)
+                    johnDummy.SetPose(0);
                 momentumTime = 0;
                 pushed = false;
                 bounced = false;

@@ -204,6 +204,26 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>A force rope needs no dummy, as a pull rope doesn't: grabbed, a jerk of the stick flings its value.</summary>
+        [Fact]
+        public void ForceRopeWithoutADummyIsFlungByAJerkOfTheStick()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                ZoneBase zone = Level.Wake(Level.Zone("RopeZone", Spot, Vector3.one * 3f));
+                PullRopeForce rope = Level.Object("Rope", Spot).AddComponent<PullRopeForce>();
+                Level.Set(rope, "zone", zone);
+                Level.Wake(rope);
+                Level.Teleport(game.Player, Spot);
+                game.Frames(2);
+
+                GrabAndPush(game, "Mouse X", 0.1f, 2);
+                Axis("Mouse X", -1f);
+                game.Frames(10);
+                Assert.True(Level.Get<float>(rope, "pulledValue") > 0.1f);
+            }
+        }
+
         static GameObject Child(GameObject parent, string name, Vector3 localPosition)
         {
             GameObject go = new GameObject(name);
