@@ -32,9 +32,9 @@ namespace brivatia
 				newParent = TryBoneLookUp(ParentSkeletonInstance, m_Bone);
 			}
 
-			// If the parent or bone cannot be resolved, nothing moves, even though the tooltip
-			// says to leave it null to unparent. The command still completes.
-			if (newParent != null)
+			// With the parent left null the targets are unparented; if a set parent or bone cannot
+			// be resolved, nothing moves. The command still completes.
+			if (newParent != null || newParentObject == null)
 			{
 				int targetsCount = targets.Length;
 

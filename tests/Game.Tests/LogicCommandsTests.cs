@@ -262,6 +262,23 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>A reparent to a bone with its parent left null unparents its targets, as its tooltip says.</summary>
+        [Fact]
+        public void ReparentToBoneWithTheParentLeftNullUnparents()
+        {
+            using (BootedGame game = new BootedGame())
+            {
+                GameObject shelf = Level.Object("Shelf", Vector3.zero);
+                GameObject crate = Level.Wake(Level.Object("Crate", Vector3.zero, shelf).transform).gameObject;
+                LogicCommand_ReparentToBone reparent = ScriptableObject.CreateInstance<LogicCommand_ReparentToBone>();
+                reparent.targets = new Object[] { crate };
+                Logic("Unshelve", reparent);
+                game.Frames(3);
+
+                Assert.Null(crate.transform.parent);
+            }
+        }
+
         /// <summary>A wait for a placement goal user to be not attached passes at once for a user that is on no goal.</summary>
         [Fact]
         public void NotAttachedConditionPassesForAUserOnNoGoal()
