@@ -154,49 +154,28 @@ namespace Game.Tests
             }
         }
 
-        /// <summary>A drag point that stays used once used (as it does by default) takes no second drag.</summary>
-        [Fact]
-        public void ADragPointUsedOnceTakesNoSecondDrag()
+        /// <summary>A drag point or grab point that stays used once used (as it does by default) takes no second use.</summary>
+        [Theory]
+        [InlineData(typeof(CharacterItemInteractionDragPoint))]
+        [InlineData(typeof(CharacterItemInteractionGrabPoint))]
+        public void APointUsedOnceTakesNoSecondUse(System.Type type)
         {
             using (BootedGame game = new BootedGame())
             {
                 Hands(game);
-                CharacterItemInteractionDragPoint sack = Interaction<CharacterItemInteractionDragPoint>("Sack", new Vector3(0f, 1f, 0.7f));
-                Level.Wake(sack);
+                CharacterItemInteractionBase point = (CharacterItemInteractionBase)Level.Object("Handle", new Vector3(0f, 1f, 0.7f)).AddComponent(type);
+                Level.Wake(point);
                 game.Frames(3);
 
                 Input.SetKey(KeyCode.LeftControl, true);
                 game.Frames(30);
-                Assert.Same(game.Player, sack.GetCurrentClient());
+                Assert.Same(game.Player, point.GetCurrentClient());
                 Input.SetKey(KeyCode.LeftControl, false);
                 game.Frames(60);
-                Assert.False(sack.IsInUse);
+                Assert.False(point.IsInUse);
                 Input.SetKey(KeyCode.LeftControl, true);
                 game.Frames(5);
-                Assert.False(sack.IsInUse);
-            }
-        }
-
-        /// <summary>A grab point that stays used once used (as it does by default) takes no second grab.</summary>
-        [Fact]
-        public void AGrabPointUsedOnceTakesNoSecondGrab()
-        {
-            using (BootedGame game = new BootedGame())
-            {
-                Hands(game);
-                CharacterItemInteractionGrabPoint handle = Interaction<CharacterItemInteractionGrabPoint>("Handle", new Vector3(0f, 1f, 0.7f));
-                Level.Wake(handle);
-                game.Frames(3);
-
-                Input.SetKey(KeyCode.LeftControl, true);
-                game.Frames(30);
-                Assert.Same(game.Player, handle.GetCurrentClient());
-                Input.SetKey(KeyCode.LeftControl, false);
-                game.Frames(60);
-                Assert.False(handle.IsInUse);
-                Input.SetKey(KeyCode.LeftControl, true);
-                game.Frames(5);
-                Assert.False(handle.IsInUse);
+                Assert.False(point.IsInUse);
             }
         }
 
